@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class PersistedDataChangeInfoThemeUnlock : PersistedDataChangeInfoBase {
+    public string _themeType;
+}

@@ -1,0 +1,4 @@
+public class FlowControl {
+    
+    public bool _enabled = true;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[AddComponentMenu("tgLib/Utils/Sorting Layer Exposed")]
+public class SortingLayerExposed : MonoBehaviour
+{
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class WhackAMoleSetup : MonoBehaviour
+{
+    public GameObject _ballPrefab;
+    public GameObject _targetPrefab;
+}

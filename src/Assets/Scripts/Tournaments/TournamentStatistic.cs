@@ -1,0 +1,8 @@
+public class TournamentStatistic
+{
+  public double totalBet;
+  public double score;
+  public int numSpins;
+  public int numBigWins;
+  public double bonusGameDiamonds;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using TinyFSM;
+
+public class AudioFadeController
+{
+    public bool fading = false;
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+public class UnusedThemes : MonoBehaviour
+{
+    public SlotMachineLobbyConfig[] _themes;
+}

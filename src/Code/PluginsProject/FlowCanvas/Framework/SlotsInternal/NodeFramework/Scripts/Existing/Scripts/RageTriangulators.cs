@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public interface IRageTriangulator {
+	int[] Triangulate(Vector2[] verts);
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BrainPrefab : MonoBehaviour 
+{
+	public PlatformResolutionPlatform _platformResolution;
+}

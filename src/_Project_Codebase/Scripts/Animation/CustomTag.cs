@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CustomTag : MonoBehaviour
+{
+    public string _tag;
+}
