@@ -585,7 +585,7 @@ public class DataPersister
   }
   void RegisterSocialNetworkIdCallback(RemoteSaves.RegisterSocialNetworkResponse response)
   {
-    if (response == RemoteSaves.RegisterSocialNetworkResponse.Failed)
+    if (response == RemoteSaves.RegisterSocialNetworkResponse.Error)
     {
       FC.Debug.LogError("OnFbConnected: error");
     }

@@ -11,7 +11,7 @@ public static class Migrations
 
       if (int.TryParse(machineString, out machineEnumValue)) // legacy numeric enum values are converted to their names
       {
-        if (machineEnumValue >= 0 && machineEnumValue < (int)SlotMachineThemeTypeLegacy.Tournament)
+        if (machineEnumValue >= 0 && machineEnumValue < (int)SlotMachineThemeTypeLegacy.END_ENUM)
         {
           string machineEnumString = ((SlotMachineThemeTypeLegacy)machineEnumValue).ToString();
           updatedUnlockedMachines.Add(machineEnumString);

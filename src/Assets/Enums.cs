@@ -621,6 +621,9 @@ public enum TrackingEventType
 	hourly_bonus = 25,
 	out_of_coin = 26,
 	ad = 27,
+	excalibur_room = 28,
+	iapOffer = 29,
+	saleOffer = 30,
 }
 
 public enum TrackingObjective

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using System;
-using Debug = ZENLANIX.Debug;
+using Debug = FC.Debug;
 
 [RequireComponent(typeof(UiManagerSlotMachine))]
 public class SlotMachine : MonoBehaviour
@@ -1564,7 +1564,7 @@ public class SlotMachine : MonoBehaviour
 
                     if (points > 0.0d && TournamentDataManager.instance.IsTournamentKeyStillValid(tourneyKey))
                     {
-                        SpewManager.instance.SpewTournamentPoints(points, amount: customAmount, outputTransform: CreditBalance.instanceTotalCredits._coinTarget, delay: delay);
+                        SpewManager.instance.SpewTournamentPoints(points, amount: customAmount, start: CreditBalance.instanceTotalCredits._coinTarget, delay: delay);
                     }
                 }
 			}
@@ -1816,7 +1816,7 @@ public class SlotMachine : MonoBehaviour
 
 					fsPayout = (double)CreditBalance.instanceFreeSpin._actualCredits;
 					TournamentDataManager.instance.AddPointsToModel(fsPayout);
-					SpewManager.instance.SpewTournamentPoints(fsPayout, amount: 0.6f, outputTransform: CreditBalance.instanceFreeSpin._coinTarget, useCoinSound: GameLoadingManager._tabletSlotMachine);
+					SpewManager.instance.SpewTournamentPoints(fsPayout, amount: 0.6f, start: CreditBalance.instanceFreeSpin._coinTarget);
 
 					CreditBalance.instanceFreeSpin.AddCredits(-fsPayout, false, false, CreditBalanceModel.Giver.Normal, "<sprite=0>");
 				}
@@ -2366,7 +2366,7 @@ public class SlotMachine : MonoBehaviour
 			{
 				_oocEventLimiter = DateTime.UtcNow.AddMinutes(1);
 				// we need the system to remember that we're out of coins even if we restart the app.
-				DataPersister.instance.SaveData(forceServerSave: true);
+				DataPersister.instance.SaveData(forceUploadSave: true);
 				TrackingEngine.UploadEvent(
 					new TrackingEvent(TrackingEventCategory.play, TrackingEventType.out_of_coin)
 					{
@@ -2922,7 +2922,7 @@ public class SlotMachine : MonoBehaviour
             }
             else
             {
-                SpewManager.instance.SpewTournamentPoints(points, amount: 0.1f, delay: 0, outputTransform: _spewCoinsTransform, outputCreditBalance: null, useCoinSound: GameLoadingManager._tabletSlotMachine ? false : true);
+                SpewManager.instance.SpewTournamentPoints(points, amount: 0.1f, delay: 0, start: _spewCoinsTransform, creditBalance: null);
             }
         }
     }
@@ -3050,7 +3050,7 @@ public class SlotMachine : MonoBehaviour
 	private void ShowPaytable()
 	{
 		FullScreenWindow._sExpandFromPosition = null;
-		UiManager.instance.ShowPaytable(PaytablePage.Layout.None, 0, shouldShowPayTableWindow: false);
+		UiManager.instance.ShowPaytable(PaytablePage.Layout.None, 0, themeStart: false);
 	}
 
 	public void StopTest()

@@ -44,7 +44,7 @@ public class FCScriptedAnimBehavior : MonoBehaviour
             {
                 yield return StartCoroutine(RunAnim(anim));
             }
-            else if (anim._loopType == FCScriptAnimLoopType.Restart)
+            else if (anim._loopType == FCScriptAnimLoopType.Loop)
             {
                 while (true)
                 {

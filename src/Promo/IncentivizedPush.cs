@@ -24,7 +24,7 @@ public static class IncentivizedPush
         _incPushVariant = 0;
 
         PersistedDataLog log = PersistedDataLog.GetLog();
-        ZENLANIX.Debug.Log(string.Format("RegisterForPush.GotTuningData: _incPushVariant({0}) incPuStatus({1})", _incPushVariant, log.incPuStatus));
+        FC.Debug.Log(string.Format("RegisterForPush.GotTuningData: _incPushVariant({0}) incPuStatus({1})", _incPushVariant, log.incPuStatus));
 
         _registeredForPush = false;
         if (log.incPuStatus == IncentivizedPushStatus.Yes || _incPushVariant < 1)
@@ -110,7 +110,7 @@ public static class IncentivizedPush
             Brain.instance._slotMachineModel._onSlotMachineWinBig -= OnBigWin;
         }
 
-        ZENLANIX.Debug.Log("RegisterForPush! YES!");
+        FC.Debug.Log("RegisterForPush! YES!");
         DeviceNotifs.RegisterForPushNotifications();
     }
 

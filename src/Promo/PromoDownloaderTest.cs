@@ -36,7 +36,7 @@ public class PromoDownloaderTest : MonoBehaviour
 
     public bool OnPromoDownloaded(DownloadRequest request)
     {
-        ZENLANIX.Debug.Log("Attempted to downloaded promo " + request + " with path " + request._path);
+        FC.Debug.Log("Attempted to downloaded promo " + request + " with path " + request._path);
         request.LoadAssetBundle(DownloadRequestSource.Promo);
         return true;
     }

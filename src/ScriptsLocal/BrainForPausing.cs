@@ -122,7 +122,7 @@ public class BrainForPausing : MonoBehaviour
 		if (!_loaded)
 			return;
 
-		ZENLANIX.Debug.Log("OnApplicationPause: " + paused);
+		FC.Debug.Log("OnApplicationPause: " + paused);
 
 		ServerTimeManager.instance._hasServerTime = false; // userWasBackgrounded
 		
@@ -261,11 +261,11 @@ public class BrainForPausing : MonoBehaviour
 		if (Bonus.instance != null)
 		{
 			int secondsUntilBonus = Bonus.instance.SecondsUntilNextBonus();
-			ZENLANIX.Debug.Log("seconds until bonus (absolute): " + secondsUntilBonus);
+			FC.Debug.Log("seconds until bonus (absolute): " + secondsUntilBonus);
 			
 			// safeguard against too-soon notifications, which override the bonus wheel served notif
 			secondsUntilBonus = Mathf.Max(MINIMUM_DELAY_FOR_NOTIFICATION, secondsUntilBonus);
-			ZENLANIX.Debug.Log("seconds until bonus (applying minimum delay): " + secondsUntilBonus);
+			FC.Debug.Log("seconds until bonus (applying minimum delay): " + secondsUntilBonus);
 			
 			CreateMediumNotifs(secondsUntilBonus);
 		}
@@ -273,7 +273,7 @@ public class BrainForPausing : MonoBehaviour
 	
 	void CreateMediumNotifs(int secondsUntilBonus)
 	{
-		ZENLANIX.Debug.Log("Creating medium notifs!");
+		FC.Debug.Log("Creating medium notifs!");
 		
 		// today, we create notifications for the next bonus, and then each day evenly split throughout the day
 		
@@ -283,7 +283,7 @@ public class BrainForPausing : MonoBehaviour
 		if(IsDaytimeHours(secondsUntilBonus))
 		{
 			if(_chestNotifs == null || _chestNotifs.Size == 0)
-				ZENLANIX.Debug.Log("BrainForPausing.CreateMediumNotifs: _chestNotifs is null or empty!");
+				FC.Debug.Log("BrainForPausing.CreateMediumNotifs: _chestNotifs is null or empty!");
 			ScheduleLocalNotification(_chestNotifs.Next(), secondsUntilBonus, null, false);
 			
 			if(IsDaytimeHours(secondsUntilBonus + (60 * 60 * 4)))
@@ -309,7 +309,7 @@ public class BrainForPausing : MonoBehaviour
 			int toToday12pm = today12Pm + (i * 60 * 60 * 24) + (hour * 60 * 60);
 			
 			if(_playNotifs == null || _playNotifs.Size == 0)
-				ZENLANIX.Debug.Log("BrainForPausing.CreateMediumNotifs: _playNotifs is null or empty!");
+				FC.Debug.Log("BrainForPausing.CreateMediumNotifs: _playNotifs is null or empty!");
 			ScheduleLocalNotification(_playNotifs.Next(), toToday12pm, null, false);
 		}
 	}
@@ -389,7 +389,7 @@ public class BrainForPausing : MonoBehaviour
 	
 	void ScheduleLocalNotification(string msg, int secondsUntilNotif, string extraData = null, bool throwAwayIfNight = false)
 	{
-		ZENLANIX.Debug.LogFormat("ScheduleLocalNotification: secs({0}): {1}", secondsUntilNotif, msg);
+		FC.Debug.LogFormat("ScheduleLocalNotification: secs({0}): {1}", secondsUntilNotif, msg);
 		
 		msg = AddFirstNameToMsg(msg);
 		

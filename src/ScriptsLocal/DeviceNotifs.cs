@@ -28,7 +28,7 @@ public static class DeviceNotifs
 
 	static void OnInitialized()
 	{
-		ZENLANIX.Debug.Log("DeviceNotifs: OnInitialized!");
+		FC.Debug.Log("DeviceNotifs: OnInitialized!");
 		DeviceNotifs.OnResumeFromPause();
 	}
 	
@@ -46,7 +46,7 @@ public static class DeviceNotifs
 			return;
 		
 		_sentSuccessTrackingEvent = true;
-		ZENLANIX.Debug.LogFormat("DeviceNotifs: RegisteredForPushSuccess! token({0}) HWID({1})", token, Pushwoosh.Instance.HWID);
+		FC.Debug.LogFormat("DeviceNotifs: RegisteredForPushSuccess! token({0}) HWID({1})", token, Pushwoosh.Instance.HWID);
 		TrackingEvent eventTmp = new TrackingEvent (TrackingEventCategory.channel) {
 			sub1 = TrackingEventSub1.notification_register,
 			sub6 = TrackingEventSub6.success.ToString(),
@@ -58,7 +58,7 @@ public static class DeviceNotifs
 	
 	public static void RegisteredForPushFail(string error)
 	{
-		ZENLANIX.Debug.Log("RegisterForPushFail: " + error);
+		FC.Debug.Log("RegisterForPushFail: " + error);
 		
 		_registeredForPushResponse = true;
 		if (_sentFailTrackingEvent)
@@ -116,7 +116,7 @@ public static class DeviceNotifs
 		if (string.IsNullOrEmpty(payload))
 			return;
 
-		ZENLANIX.Debug.Log("OnGotLaunchOptions: " + payload);
+		FC.Debug.Log("OnGotLaunchOptions: " + payload);
 		
 		if (DataPersister.instance == null)
 		{
@@ -124,7 +124,7 @@ public static class DeviceNotifs
 			
 			if (Brain.instance == null)
 			{
-				ZENLANIX.Debug.LogError("OnGotLaunchOptions: Brain.instance was null!");
+				FC.Debug.LogError("OnGotLaunchOptions: Brain.instance was null!");
 				return;
 			}
 			
@@ -142,7 +142,7 @@ public static class DeviceNotifs
 				if (envObject != null && envObject is string)
 				{
 					title = envObject as string;
-					ZENLANIX.Debug.Log("OnGotLaunchOptions: parsed msg from payload: " + title);
+					FC.Debug.Log("OnGotLaunchOptions: parsed msg from payload: " + title);
 				}
 			}
 		}

@@ -57,7 +57,7 @@ public class FCDiskUtility
 			FileInfo newFile = new FileInfo(fullPath);
 			if (newFile == null)
 			{
-				ZENLANIX.Debug.LogError("FCCacheDisk: Add: get file info for writing failed: " + fullPath);
+				FC.Debug.LogError("FCCacheDisk: Add: get file info for writing failed: " + fullPath);
 				// this probably isn't an error we should throw.
 			}
 			else
@@ -159,10 +159,10 @@ public class FCDiskUtility
 		else
 		{
 			Brain.instance.ShowGenericErrorMessage("Error: " + ex.Message, null, "Retry");
-			ZENLANIX.Debug.Log(ex.ToString());
+			FC.Debug.Log(ex.ToString());
 			if (extraInfo != null)
 			{
-				ZENLANIX.Debug.Log("ExtraInfo: " + extraInfo);
+				FC.Debug.Log("ExtraInfo: " + extraInfo);
 			}
 			string exText = ex.ToString();
 			RemoteSaves.instance.UploadUserError("disk_error", exText.Substring(0, System.Math.Min(200, exText.Length)), false);
@@ -195,7 +195,7 @@ public class FCDiskUtility
 			}
 			catch (System.Exception e)
 			{
-				ZENLANIX.Debug.LogErrorFormat("DeleteDirectory: failed deleting '{0}': {1}", directory, e.ToString());
+				FC.Debug.LogErrorFormat("DeleteDirectory: failed deleting '{0}': {1}", directory, e.ToString());
 			}
 			CreateRootFolder();
 		}

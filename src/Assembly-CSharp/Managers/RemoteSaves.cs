@@ -25,7 +25,8 @@ public class RemoteSaves : MonoBehaviour {
 	public static int _localServerCounter = 0;
 	public static string _versionVersion = "prod";
 	public static S3ServerType _s3Server = S3ServerType.Cloudfront;
-	public static ServerType _server = ServerType.Prod;
+	public static ServerType _server = ServerType.Local;
+	public const string LOCAL_SERVER_PREF = "localServerHost";
 	public static int DEVICEID_GUID_MISMATCH_ERROR_INT = -101;
 	public static string DEVICEID_GUID_MISMATCH_ERROR = DEVICEID_GUID_MISMATCH_ERROR_INT.ToString();
 	public static float DEVICEID_GUID_REGISTER_GAME_START_TIME = 30f;
@@ -52,7 +53,7 @@ public class RemoteSaves : MonoBehaviour {
 	public string _newVersionText;
     Coroutine _uploadUserTrackingData;
 
-	public static string VERSION_HOST { get { return _s3Server == S3ServerType.Cloudfront ? S3_CLOUDFRONT : _s3Server == S3ServerType.S3 ? S3_NORMAL : S3_WEBSITE; } }
+	public static string VERSION_HOST { get { return _server == ServerType.Local ? SAVE_HOST : _s3Server == S3ServerType.Cloudfront ? S3_CLOUDFRONT : _s3Server == S3ServerType.S3 ? S3_NORMAL : S3_WEBSITE; } }
 	public static string SAVE_HOST {
 		get {
 			if ( _server == ServerType.Prod ) {
@@ -62,7 +63,7 @@ public class RemoteSaves : MonoBehaviour {
 			} else if ( _server == ServerType.Stage ) {
 				return SERVER_PROD_STAGE;
 			} else {
-				return _localServerCounter % 2 == 0 ? "http://localhost:8080/" : _localServerCounter % 2 == 1 ? "http://10.0.0.5:8080" : "http://192.168.1.6:8080";
+				return PlayerPrefs.GetString( LOCAL_SERVER_PREF, "http://127.0.0.1:8080" );
 			}
 		}
 	}
@@ -1215,7 +1216,7 @@ public class RemoteSaves : MonoBehaviour {
 			Debug.LogError( "GetTournaments: failed: error(" + error + ")");
 			Debug.Log( TOURNAMENTS_URL + "/List" );
 			yield return new WaitForSeconds( UnityEngine.Random.Range( 2f, 5f ) );
-			if (UiManager.instance.GetCurrentGameState() == UiManager.GameState.SlotMachine) {
+			if (UiManager.instance.GetCurrentGameState() == GameState.SlotMachine) {
 				StartCoroutine( GetTournamentsCor( cb, findMyTournaments, ++retries ) );
 			} else {
 				_fetchingTournaments = false;

@@ -37,7 +37,7 @@ public class AdManager : MonoBehaviour {
 		if (instance == null) {
 			instance = this;
 		} else {
-			ZENLANIX.Debug.LogError("Error! Non-null ad manager! There should be only one!");
+			FC.Debug.LogError("Error! Non-null ad manager! There should be only one!");
 		}
 
 		AppLovin.InitializeSdk();
@@ -60,7 +60,7 @@ public class AdManager : MonoBehaviour {
 	}
 
 	private void Log(string log) {
-		ZENLANIX.Debug.Log(log);
+		FC.Debug.Log(log);
 	}
 
 	private void GotTuningData(TuningData data) {
@@ -72,7 +72,7 @@ public class AdManager : MonoBehaviour {
 	
 	public void LoadAdData(int[] adData) {
 		if (adData == null || adData.Length < 7) {
-			ZENLANIX.Debug.LogError("AdManager: Ad data incorrect! Throwing out!");
+			FC.Debug.LogError("AdManager: Ad data incorrect! Throwing out!");
 			return;
 		}
 

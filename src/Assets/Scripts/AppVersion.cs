@@ -123,7 +123,7 @@ public static class AppVersion {
 				_baseVersion = data[1];
 				_jenkinsBuildNumber = int.Parse(data[2]);
 			} catch(Exception e) {
-				ZENLANIX.Debug.LogError("Bad input: " + e.ToString());
+				FC.Debug.LogError("Bad input: " + e.ToString());
 			}
 		} 
 		

@@ -20,7 +20,7 @@ public sealed class AssetBundleManager
        		Instance._assetBundles.Add(bundle);			
 		}
 		
-		ZENLANIX.Debug.Log(string.Format("AssetBundleManager: now have {0} loaded bundles.", Instance._assetBundles.Count));
+		FC.Debug.Log(string.Format("AssetBundleManager: now have {0} loaded bundles.", Instance._assetBundles.Count));
     }
 
     public static void removeBundle(AssetBundle bundle)
@@ -81,7 +81,7 @@ public sealed class AssetBundleManager
 				tk2dResource resource = bundle.LoadAsset(path, type) as tk2dResource;
 				if(resource != null) {
 					if(resource.objectReference == null) {
-						ZENLANIX.Debug.LogError("resource has a null object reference: "+path);
+						FC.Debug.LogError("resource has a null object reference: "+path);
 					} else {
 	               		return resource.objectReference as T;					
 					}

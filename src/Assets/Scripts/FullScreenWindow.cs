@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Tweener = Holoville.HOTween.Tweener;
 
 public class FullScreenWindow : MonoBehaviour, iWindow {
     // We need to keep track of which window is showing etc.
@@ -189,7 +190,7 @@ public class FullScreenWindow : MonoBehaviour, iWindow {
                 _lastWindowHidingCallback = null;
             }
             // if we aren't using any state transition, we can use this as a callback mechanism for UpdatePromoStack
-            if (UiManager.instance._state == UiManager.UiState.Lobby) {
+            if (UiManager.instance._state == UiState.Lobby) {
                 if (PromoManager.instance != null) {
                     PromoManager.instance.TryShowingLobbyPopUps();
                 }
@@ -289,18 +290,18 @@ public class FullScreenWindow : MonoBehaviour, iWindow {
         if (_transitionOut == TransitionType.flip)
             return;
         if (status && _showBlackLayer) {
-            UiManager.instance.SetBlackStatus(true, true, _showTime, alphaMagnitude: _blackAlpha);
+            UiManager.instance.SetBlackStatus(true, true, _showTime, alpha: _blackAlpha);
         } else {
-            UiManager.instance.SetBlackStatus(false, true, _hideTime, alphaMagnitude: _blackAlpha);
+            UiManager.instance.SetBlackStatus(false, true, _hideTime, alpha: _blackAlpha);
         }
     }
 
     public virtual void PlayShowSound() {
         if (_playOpenCloseSounds) {
             if (_openSound != null && _openSound._audioClip != null)
-                AudioPlayer.instance.PlaySoundEffect(_openSound, forceCustomBus: AudioPlayer.SoundGroup.Important);
+                AudioPlayer.instance.PlaySoundEffect(_openSound, soundGroup: AudioPlayer.SoundGroup.Important);
             else if (AudioPlayer.instance != null && AudioPlayer.instance._globalAudio != null)
-                AudioPlayer.instance.PlaySoundEffect(AudioPlayer.instance._globalAudio._menuSlideOpenIn, forceCustomBus: AudioPlayer.SoundGroup.Important);
+                AudioPlayer.instance.PlaySoundEffect(AudioPlayer.instance._globalAudio._menuSlideOpenIn, soundGroup: AudioPlayer.SoundGroup.Important);
         }
     }
 
@@ -424,7 +425,7 @@ public class FullScreenWindow : MonoBehaviour, iWindow {
         WindowIsHiding(this);
 
         if (_playOpenCloseSounds && AudioPlayer.instance != null && AudioPlayer.instance._globalAudio != null)
-            AudioPlayer.instance.PlaySoundEffect(AudioPlayer.instance._globalAudio._menuSlideClosedOut, forceCustomBus: AudioPlayer.SoundGroup.Important);
+            AudioPlayer.instance.PlaySoundEffect(AudioPlayer.instance._globalAudio._menuSlideClosedOut, soundGroup: AudioPlayer.SoundGroup.Important);
 
         if (_transitionOut == TransitionType.scale) {
             Transform expandOutPosition = (_expandFromPosition != null) ? _expandFromPosition : FullScreenWindow._sExpandFromPosition;

@@ -237,7 +237,7 @@ public class JackpotCounterManager : MonoBehaviour
     {
         if (string.IsNullOrEmpty(key))
         {
-            ZENLANIX.Debug.LogError("JackpotCounterManager.SetCounter Error: null tourney!!");
+            FC.Debug.LogError("JackpotCounterManager.SetCounter Error: null tourney!!");
             return;
         }
         if (!_counterList.ContainsKey(key))

@@ -49,7 +49,7 @@ public class KeyManager : FCMonoBehaviour
 
     public void AddKeys(int amount, bool updateView = true) {
         amount = Mathf.Max(0, amount);
-        ZENLANIX.Debug.LogFormat("KeyManager.AddKeys: {0} + {1}", _keys, amount);
+        FC.Debug.LogFormat("KeyManager.AddKeys: {0} + {1}", _keys, amount);
         _keys += amount;
         OnKeyAmountChange(updateView);
     }

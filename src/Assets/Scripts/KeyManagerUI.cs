@@ -40,7 +40,7 @@ public class KeyManagerUI : MonoBehaviour
             };
         }
         else {
-            ZENLANIX.Debug.LogError("Key manager not created.");
+            FC.Debug.LogError("Key manager not created.");
         }
         _showTime = Time.time;	//for TrackingEvents
     }
@@ -99,7 +99,7 @@ public class KeyManagerUI : MonoBehaviour
         _themeWasUnlocked = false;
         _keyManagerWindow = Instantiate(_keyManagerWindowPrefab);
         if (_keyManagerWindow == null) {
-            ZENLANIX.Debug.LogError("Key manager window is null.");
+            FC.Debug.LogError("Key manager window is null.");
             return;
         }
 
@@ -125,7 +125,7 @@ public class KeyManagerUI : MonoBehaviour
     }
 
     void OnDataChange(bool updateView) {
-        ZENLANIX.Debug.LogFormat("KeyManagerUI.OnDataChange: _keys({0}), _displayedKeys({1}), updateView({2})", _keyManager._keys, _displayedKeys, updateView);
+        FC.Debug.LogFormat("KeyManagerUI.OnDataChange: _keys({0}), _displayedKeys({1}), updateView({2})", _keyManager._keys, _displayedKeys, updateView);
         if (updateView) {
             SetKeys(_keyManager._keys);
         }
@@ -158,7 +158,7 @@ public class KeyManagerUI : MonoBehaviour
             _themeWasUnlocked = false;
             UITileNew tileContainingTheme = window._sender as UITileNew;
             if(tileContainingTheme != null){
-                ZENLANIX.Debug.Log("KeyManagerUI: theme was unlocked, so triggering download: " + tileContainingTheme._theme._id);
+                FC.Debug.Log("KeyManagerUI: theme was unlocked, so triggering download: " + tileContainingTheme._theme._id);
                 tileContainingTheme.OnUnlock();
             }
         }
@@ -187,7 +187,7 @@ public class KeyManagerUI : MonoBehaviour
 			TrackingEngine.UploadEvent(wiEvent);
         }
         else {
-            ZENLANIX.Debug.LogError("KeyManagerWindowOnBuy: Failed to unlock theme: " + themeType);
+            FC.Debug.LogError("KeyManagerWindowOnBuy: Failed to unlock theme: " + themeType);
         }
     }
 
@@ -250,11 +250,11 @@ public class KeyManagerUI : MonoBehaviour
 
             HOTween.To(key, 0.7f, new TweenParms().Prop("position", new Holoville.HOTween.Plugins.PlugVector3Path(path, PathType.Curved))
                 .Delay(startDelay + (0.3f * index))
-                .OnStart(delegate {
+                .OnStart(() => {
                     key.gameObject.SetActive(true);
                     HelperMethods.ChangeLayer(key.gameObject, "Treasure");
                 })
-                .OnComplete(delegate{
+                .OnComplete(() =>{
                     AudioPlayer.instance.PlaySoundEffect(AudioPlayer.instance._globalAudio._unlockKeyHit);
                     if(index == keyCount - 1 && _keyManagerWindow != null)
                     {

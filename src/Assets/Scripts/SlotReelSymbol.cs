@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using FC = DorleRen.Framework;
+using Debug = FC.Debug;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
 

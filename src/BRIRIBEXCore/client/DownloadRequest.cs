@@ -99,7 +99,7 @@ public class DownloadRequest
 
 			if (_theme == "Global")
 			{
-				ZENLANIX.Debug.Log("loading asset bundle from cache or download: " + prefix + _path);
+				FC.Debug.Log("loading asset bundle from cache or download: " + prefix + _path);
 
 				www = WWW.LoadFromCacheOrDownload(prefix + _path,0);
 				
@@ -107,7 +107,7 @@ public class DownloadRequest
 			}
 			else
 			{
-				ZENLANIX.Debug.Log("loading asset bundle: " + prefix + _path);
+				FC.Debug.Log("loading asset bundle: " + prefix + _path);
 				www = new WWW(prefix + _path);
 				yield return www;
 			}
@@ -118,9 +118,9 @@ public class DownloadRequest
 			{
 				if (!string.IsNullOrEmpty(www.error))
 				{
-					ZENLANIX.Debug.Log(www.error);
+					FC.Debug.Log(www.error);
 				}
-				ZENLANIX.Debug.Log("could not load asset bundle. we should delete it and redownload.");
+				FC.Debug.Log("could not load asset bundle. we should delete it and redownload.");
 				if (_retryCount >= 1)
 				{
 					Brain.instance.ShowGenericErrorMessage(
@@ -140,7 +140,7 @@ public class DownloadRequest
 			}
 			_assetBundle = www.assetBundle;
 		}
-		ZENLANIX.Debug.Log("loaded asset bundle: " + _path);
+		FC.Debug.Log("loaded asset bundle: " + _path);
 
 		var callbacks = new HashSet<Action<DownloadRequest>>();
 		foreach (var cb in _callbacks.Values)
@@ -191,7 +191,7 @@ public class DownloadRequest
 				_texture != null)
 		{
 			if (this == null || BrainForPausing._appIsQuitting || _texture == null) yield break; 
-			ZENLANIX.Debug.Log("DlMgr: Destroying texture! " + _filename);
+			FC.Debug.Log("DlMgr: Destroying texture! " + _filename);
 			UnityEngine.Object.Destroy(_texture);
 			_texture = null;
 			_complete = false;
@@ -207,7 +207,7 @@ public class DownloadRequest
 		{
 			return;
 		}
-		ZENLANIX.Debug.Log("Done with asset bundle: " + _theme + ", " + source);
+		FC.Debug.Log("Done with asset bundle: " + _theme + ", " + source);
 		if (_assetBundleUsage.Contains(source))
 		{
 			_assetBundleUsage.Remove(source);
@@ -246,12 +246,12 @@ public class DownloadRequest
 		foreach (var kvp in _assetBundleUsage)
 		{
 			unused = false;
-			ZENLANIX.Debug.Log(string.Format("UnloadAssetBundle: NO : not unloading asset bundle: {0}, {1}", _theme, kvp));
+			FC.Debug.Log(string.Format("UnloadAssetBundle: NO : not unloading asset bundle: {0}, {1}", _theme, kvp));
 			break;
 		}
 		if (unused)
 		{
-			ZENLANIX.Debug.Log("UnloadAssetBundle: YES: unloading asset bundle: " + _theme);
+			FC.Debug.Log("UnloadAssetBundle: YES: unloading asset bundle: " + _theme);
 			var bundle = _assetBundle;
 			_assetBundle = null;
 			AssetBundleManager.removeBundle(bundle);
@@ -263,7 +263,7 @@ public class DownloadRequest
 			yield return unloadCor;
 			yield return 1;
 
-			ZENLANIX.Debug.Log("UnloadAssetBundle: done!: " + _theme);
+			FC.Debug.Log("UnloadAssetBundle: done!: " + _theme);
 		}
 		_isUnloading = false;
 		_unloadRefCount--;

@@ -4,7 +4,7 @@ using System.Text;
 using UnityEngine;
 using Holoville.HOTween;
 using System;
-using Debug = ZENLANIX.Debug;
+using Debug = FC.Debug;
 
 public class OptionsScreen : FullScreenWindow
 {
@@ -241,10 +241,10 @@ public class OptionsScreen : FullScreenWindow
     public void ShowPaytable()
     {
         bool usingTournamentLayout = TournamentDataManager.instance.CanPlayInTournament(true) && !GameSettings.instance._isClassic;
-        PaytablePage.Layout layout = PaytablePage.Layout.normal;
+        PaytablePage.Layout layout = PaytablePage.Layout.None;
         if (usingTournamentLayout)
         {
-            layout = TournamentDataManager.instance.ProgressiveTournamentActive() ? PaytablePage.Layout.progressiveTournament : PaytablePage.Layout.tournament;
+            layout = TournamentDataManager.instance.ProgressiveTournamentActive() ? PaytablePage.Layout.ProgressiveTournament : PaytablePage.Layout.Tournament;
         }
 
         UiManager.instance.ShowPaytable(layout, 0, false);
@@ -292,7 +292,7 @@ public class OptionsScreen : FullScreenWindow
     
     void IncreaseLevel()
     {
-        int nextExp = ExpManager.instance._nextExpAmountView;
+        double nextExp = ExpManager.instance._nextExpAmountView;
         Brain.instance._xp.AddExperienceRaw(nextExp, true);
         Hide();
     }
@@ -494,7 +494,7 @@ public class OptionsScreen : FullScreenWindow
     {
         if (SlotMachine.instance != null)
         {
-            SlotModel m = SlotMachine.instance._model;
+            SlotMachineModel m = SlotMachine.instance._model;
             if (m._isFreeSpinning)
                 m._numFreeSpins = 1;
         }
@@ -848,7 +848,7 @@ public class OptionsScreen : FullScreenWindow
     {
         if (SlotMachine.instance != null && SlotMachine.instance._model != null)
         {
-            SlotModel m = SlotMachine.instance._model;
+            SlotMachineModel m = SlotMachine.instance._model;
             m._nextSpinForcedWinOverride = win;
         }
         Hide();

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Debug = ZENLANIX.Debug;
+using Debug = FC.Debug;
 
 
 public class PromoRequest

@@ -105,7 +105,7 @@ public class PromoManager : MonoBehaviour
                 string fullPath = FCDiskUtility.instanceCache.GetFullPath(path );
                 if ( Directory.Exists(fullPath))
                 {
-                    ZENLANIX.Debug.Log("PromoManager: Deleting Old Promo - " + key );
+                    FC.Debug.Log("PromoManager: Deleting Old Promo - " + key );
                     Directory.Delete( fullPath, true);
                     if ( log.seenPromoLog.ContainsKey(key))
                     {
@@ -230,18 +230,18 @@ public class PromoManager : MonoBehaviour
             {
                 if (info.TimeForRetrigger(log.seenPromoLog[promoId]))
                 {
-                    ZENLANIX.Debug.Log("PromoWindow.GetAndSetEndTimeForPromoId: TIME TO RESET VIEW TIME: " + promoId);
+                    FC.Debug.Log("PromoWindow.GetAndSetEndTimeForPromoId: TIME TO RESET VIEW TIME: " + promoId);
                     log.seenPromoLog[promoId] = DateTime.UtcNow;
                 }
             }
             else
             {
-                ZENLANIX.Debug.Log("PromoWindow.GetAndSetEndTimeForPromoId: FIRST TIME SEEING PROMO: " + promoId);
+                FC.Debug.Log("PromoWindow.GetAndSetEndTimeForPromoId: FIRST TIME SEEING PROMO: " + promoId);
                 log.seenPromoLog.Add(promoId, DateTime.UtcNow);
             }
             return info.GetPromoInstanceDisplayEndTime(log.seenPromoLog[promoId]);
         }
-        ZENLANIX.Debug.LogError("PromoWindow.GetAndSetEndTimeForPromoId: Error! couldn't find this promo id in our list: " + promoId);
+        FC.Debug.LogError("PromoWindow.GetAndSetEndTimeForPromoId: Error! couldn't find this promo id in our list: " + promoId);
         return DateTime.MinValue;
     }
 
@@ -330,23 +330,23 @@ public class PromoManager : MonoBehaviour
         PromoInfo promoToForce = null;
         if (_fullPromoList == null || _fullPromoList.Length <= 0)
         {
-            ZENLANIX.Debug.LogError("NO PROMOS LOADED IN CLIENT!");
+            FC.Debug.LogError("NO PROMOS LOADED IN CLIENT!");
         }
         for (int i = 0; i < _fullPromoList.Length; i++)
         {
             if (_fullPromoList[i]._id == promoId && (segmentId.IsEmpty() || _fullPromoList[i]._segmentName == segmentId))
             {
                 promoToForce = _fullPromoList[i];
-                ZENLANIX.Debug.Log("Found promo with id " + promoId + " on the client");
+                FC.Debug.Log("Found promo with id " + promoId + " on the client");
                 break;
             }
         }
         if ( promoToForce == null )
         {
-            ZENLANIX.Debug.LogError("Could not find promo on the client! ID: " + promoId + " Full promo list: ");
+            FC.Debug.LogError("Could not find promo on the client! ID: " + promoId + " Full promo list: ");
 			for( int i = 0; i < _fullPromoList.Length; i++ )
 			{
-				ZENLANIX.Debug.Log((i+1) + ": " + _fullPromoList[i]._id);
+				FC.Debug.Log((i+1) + ": " + _fullPromoList[i]._id);
 			}
         }
         if (_promos != null)
@@ -459,7 +459,7 @@ public class PromoManager : MonoBehaviour
         _checkedPromos = true;
         if (!IAPManager.instance._billingSupported && !IAPManager.IsFreeIap() )
         {
-            ZENLANIX.Debug.LogWarning("Waiting for the SKUs to download before we process promos!");
+            FC.Debug.LogWarning("Waiting for the SKUs to download before we process promos!");
             while (!IAPManager.instance._billingSupported && !IAPManager.IsFreeIap() )
             {
                 yield return 1;
@@ -514,7 +514,7 @@ public class PromoManager : MonoBehaviour
     //the following is used to ask the DownloadManager to download the bundle, the returned bundle can be cached or downloaded
     public bool OnPromoDownloaded(DownloadRequest request)
     {
-        ZENLANIX.Debug.Log("Attempted to downloaded promo " + request + " with path " + request._path);
+        FC.Debug.Log("Attempted to downloaded promo " + request + " with path " + request._path);
         request.LoadAssetBundle(DownloadRequestSource.Promo); //load the bundle synchronously - this doesn't download the bundle
         return true;
     }
@@ -536,7 +536,7 @@ public class PromoManager : MonoBehaviour
 				}
                 if (promoInfo == null)
                 {
-                    ZENLANIX.Debug.LogError("Error! Couldn't find promo info for downloaded promo! " + request._filename);
+                    FC.Debug.LogError("Error! Couldn't find promo info for downloaded promo! " + request._filename);
                     return;
                 }
                 Promo promo = instance.AddPromo(request._assetBundle, promoInfo._id, response: promoInfo);
@@ -566,12 +566,12 @@ public class PromoManager : MonoBehaviour
                 }
                 else
                 {
-                    ZENLANIX.Debug.LogError("Promo is null! This should never happen!");
+                    FC.Debug.LogError("Promo is null! This should never happen!");
                 }
                 return;
             }
         }
-        ZENLANIX.Debug.LogError("Could not find download request for downloaded promo! Filename: " + request._filename);
+        FC.Debug.LogError("Could not find download request for downloaded promo! Filename: " + request._filename);
     }
 
 	//called when a new promo is downloaded - filters through the action list to determine what needs to occur as a result
@@ -582,7 +582,7 @@ public class PromoManager : MonoBehaviour
 			switch( promo._promoActions[i] )
 			{
 			case PromoActionType.BonusXp:
-				ZENLANIX.Debug.LogError("BONUS XP PROMO CURRENTLY NOT SUPPORTED");
+				FC.Debug.LogError("BONUS XP PROMO CURRENTLY NOT SUPPORTED");
 				break;
 			case PromoActionType.ThemeUnlock:
 				if( !DataPersister.instance._data.IsMachineUnlocked( promo._validTheme ) )
@@ -595,7 +595,7 @@ public class PromoManager : MonoBehaviour
 				}
 				break;
 			case PromoActionType.ChangeSlotTuning:
-				ZENLANIX.Debug.LogError("CHANGE SLOT TUNING PROMOS NOT SUPPORTED");
+				FC.Debug.LogError("CHANGE SLOT TUNING PROMOS NOT SUPPORTED");
 				break;
 			case PromoActionType.NewCoinStore:
                 //nothing to do here anymore - the Promo associated with the coin store knows how to handle it
@@ -614,7 +614,7 @@ public class PromoManager : MonoBehaviour
 			switch( promo._promoActions[i] )
 			{
 			case PromoActionType.BonusXp:
-				ZENLANIX.Debug.LogError("BONUS XP PROMO CURRENTLY NOT SUPPORTED");
+				FC.Debug.LogError("BONUS XP PROMO CURRENTLY NOT SUPPORTED");
 				break;
 			case PromoActionType.ThemeUnlock:
 				RemovePromo(_machineUnlockPromos, promo);
@@ -624,7 +624,7 @@ public class PromoManager : MonoBehaviour
 				}
 				break;
 			case PromoActionType.ChangeSlotTuning:
-				ZENLANIX.Debug.LogError("CHANGE SLOT TUNING PROMOS NOT SUPPORTED");
+				FC.Debug.LogError("CHANGE SLOT TUNING PROMOS NOT SUPPORTED");
 				break;
 			case PromoActionType.NewCoinStore:
                 //nothing to do here anymore - the Promo associated with the coin store knows how to handle it
@@ -643,7 +643,7 @@ public class PromoManager : MonoBehaviour
     //reset downloaded promos - used for dev testing
     public static void ResetPromos()
     {
-        ZENLANIX.Debug.Log("Removing all active and inactive promos");
+        FC.Debug.Log("Removing all active and inactive promos");
         PersistedDataLog.GetLog().seenPromoLog.Clear();
         instance._promos.Clear();
         instance._fullPromoList = new PromoInfo[0];
@@ -653,7 +653,7 @@ public class PromoManager : MonoBehaviour
     //this makes a new call to the server for a promo list - used for dev testing
     public static void RefreshPromos()
     {
-        ZENLANIX.Debug.Log("Grabbing new promos from the server with our current promo save");
+        FC.Debug.Log("Grabbing new promos from the server with our current promo save");
         ResetCheckTime();
         DataPersister.instance.SaveData(true, false);
     }

@@ -212,11 +212,11 @@ public class SlotMachineSpinResolverModel {
                     }
                 }
             } else {
-                for (var c = 0, len = _board.GetLength(0); c < len; c++) {
+                for (int c = 0, len = _board.GetLength(0); c < len; c++) {
                     if (c >= count) {
                         break;
                     }
-                    for (var r = 0, len1 = _board.GetLength(1); r < len1; r++) {
+                    for (int r = 0, len1 = _board.GetLength(1); r < len1; r++) {
                         if (_board[c,r]._symbolValue != _originalBoard[c,r]._symbolValue &&
                             _originalBoard[c,r]._symbolValue == symbol) {
                             if (res == -1) {
@@ -752,7 +752,7 @@ public class SlotMachineSpinResolverModel {
             PaylineResult best = null;
             for (int j = 0; j < w.Count; j++) {
                 var p = w[j];
-                if (p._match != PaylineResultMatchType.NoMatch) {
+                if (p._match != PaylineResultMatchType.None) {
                     if (p._isSpecialCombination) {
                         if (best != null && best._isSpecialCombination) {
                             if (p._payOut > best._payOut) {

@@ -36,13 +36,13 @@ public class PaytablePage : MonoBehaviour
 
 				if (symbols == null || prefab == null)
 				{
-					ZENLANIX.Debug.LogError("Wrong argument type.");
+					FC.Debug.LogError("Wrong argument type.");
 					return;
 				}
 
 				foreach (Symbol symbol in symbols)
 				{
-					if (symbol._value == SymbolValue.Null)
+					if (symbol._value == SymbolValue.None)
 						continue;
 
 					PaytableSymbol s = Instantiate(prefab) as PaytableSymbol;
@@ -54,7 +54,7 @@ public class PaytablePage : MonoBehaviour
 			}
 			else
 			{
-				ZENLANIX.Debug.LogError("Wrong arguments.");
+				FC.Debug.LogError("Wrong arguments.");
 			}
 		}
 
@@ -86,13 +86,13 @@ public class PaytablePage : MonoBehaviour
 
 				if (symbols == null || prefab == null || entry == null)
 				{
-					ZENLANIX.Debug.LogError("Wrong argument type.");
+					FC.Debug.LogError("Wrong argument type.");
 					return;
 				}
 
 				foreach (Symbol symbol in symbols)
 				{
-					if (symbol._value == SymbolValue.Null)
+					if (symbol._value == SymbolValue.None)
 						continue;
 					
 					PaytableSymbol s = Instantiate(prefab) as PaytableSymbol;
@@ -110,7 +110,7 @@ public class PaytablePage : MonoBehaviour
 			}
 			else
 			{
-				ZENLANIX.Debug.LogError("Wrong arguments.");
+				FC.Debug.LogError("Wrong arguments.");
 			}
 		}
 
@@ -138,7 +138,7 @@ public class PaytablePage : MonoBehaviour
 
 				if (info == null)
 				{
-					ZENLANIX.Debug.LogError("Wrong argument type.");
+					FC.Debug.LogError("Wrong argument type.");
 					return;
 				}
 
@@ -149,7 +149,7 @@ public class PaytablePage : MonoBehaviour
 			}
 			else
 			{
-				ZENLANIX.Debug.LogError("Wrong arguments.");
+				FC.Debug.LogError("Wrong arguments.");
 			}
 		}
 
@@ -178,7 +178,7 @@ public class PaytablePage : MonoBehaviour
 
 				if (symbols == null || prefab == null)
 				{
-					ZENLANIX.Debug.LogError("Wrong argument type.");
+					FC.Debug.LogError("Wrong argument type.");
 					return;
 				}
 
@@ -193,7 +193,7 @@ public class PaytablePage : MonoBehaviour
 			}
 			else
 			{
-				ZENLANIX.Debug.LogError("Wrong arguments.");
+				FC.Debug.LogError("Wrong arguments.");
 			}
 		}
 
@@ -217,7 +217,7 @@ public class PaytablePage : MonoBehaviour
 			// Symbol List
 			if (data == null || data.Length != 2)
 			{
-				ZENLANIX.Debug.LogError("Wrong arguments.");
+				FC.Debug.LogError("Wrong arguments.");
 			}
 		}
 	}	
@@ -241,7 +241,7 @@ public class PaytablePage : MonoBehaviour
 
 				if (symbol == null || prefab == null)
 				{
-					ZENLANIX.Debug.LogError("Wrong argument type.");
+					FC.Debug.LogError("Wrong argument type.");
 					return;
 				}
 				
@@ -293,7 +293,7 @@ public class PaytablePage : MonoBehaviour
 			}
 			else
 			{
-				ZENLANIX.Debug.LogError("Wrong arguments.");
+				FC.Debug.LogError("Wrong arguments.");
 			}
 		}
 	}	
@@ -316,7 +316,7 @@ public class PaytablePage : MonoBehaviour
 
 				if (symbol == null || prefab == null)
 				{
-					ZENLANIX.Debug.LogError("Wrong argument type.");
+					FC.Debug.LogError("Wrong argument type.");
 					return;
 				}
 				
@@ -330,7 +330,7 @@ public class PaytablePage : MonoBehaviour
 			}
 			else
 			{
-				ZENLANIX.Debug.LogError("Wrong arguments.");
+				FC.Debug.LogError("Wrong arguments.");
 			}
 		}
 
@@ -361,7 +361,7 @@ public class PaytablePage : MonoBehaviour
 
 				if (symbol == null || prefab == null)
 				{
-					ZENLANIX.Debug.LogError("Wrong argument type.");
+					FC.Debug.LogError("Wrong argument type.");
 					return;
 				}
 
@@ -390,7 +390,7 @@ public class PaytablePage : MonoBehaviour
 			}
 			else
 			{
-				ZENLANIX.Debug.LogError("Wrong arguments.");
+				FC.Debug.LogError("Wrong arguments.");
 			}
 		}
 
@@ -421,7 +421,7 @@ public class PaytablePage : MonoBehaviour
 				
 				if (paylines == null || prefab == null)
 				{
-					ZENLANIX.Debug.LogError("Wrong argument type.");
+					FC.Debug.LogError("Wrong argument type.");
 					return;
 				}
 				
@@ -442,7 +442,7 @@ public class PaytablePage : MonoBehaviour
 			}
 			else
 			{
-				ZENLANIX.Debug.LogError("Wrong arguments.");
+				FC.Debug.LogError("Wrong arguments.");
 			}
 		}
 
@@ -471,7 +471,7 @@ public class PaytablePage : MonoBehaviour
 				
 				if (paytable_rules == null)
 				{
-					ZENLANIX.Debug.LogError("Wrong argument type.");
+					FC.Debug.LogError("Wrong argument type.");
 					return;
 				}
 
@@ -479,7 +479,7 @@ public class PaytablePage : MonoBehaviour
 			}
 			else
 			{
-				ZENLANIX.Debug.LogError("Wrong arguments.");
+				FC.Debug.LogError("Wrong arguments.");
 			}
 		}
 
@@ -689,7 +689,7 @@ public class PaytablePage : MonoBehaviour
 			break;
 		case SymbolValue.Hi_Bonus: // bonus
 
-			if (sm._themeConfig._bonusGameType == SlotMachineBonusGameType.Pachinko || sm._themeConfig._bonusGameType == SlotMachineBonusGameType.Default)
+			if (sm._themeConfig._bonusGameType == SlotMachineBonusGameType.Pachinko || sm._themeConfig._bonusGameType == SlotMachineBonusGameType.OldBonus)
 			{
 				ret += string.Format("3+ {0} awards the PACHINKO BONUS.\nLand each PACHINKO BALL in a BASKET to WIN the corresponding PRIZE!"
 				     	  +

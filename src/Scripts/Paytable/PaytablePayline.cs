@@ -45,7 +45,7 @@ public class PaytablePayline : MonoBehaviour
 
 		if (layout == null)
 		{
-			ZENLANIX.Debug.LogError("Layout is null or not supported : " + config);
+			FC.Debug.LogError("Layout is null or not supported : " + config);
 			return;
 		}
 		

@@ -14,7 +14,7 @@ public class ConsistentWildMultipliers : CustomMechanics
 
 		if (null == _wildsMulitiplier)
 		{
-			ZENLANIX.Debug.LogError("No WildsMultiplier found.");
+			FC.Debug.LogError("No WildsMultiplier found.");
 		}
 
 		_model.OnBeforeDetermineBestResultOnPayline += OnBeforeDetermineBestResultOnPayline;

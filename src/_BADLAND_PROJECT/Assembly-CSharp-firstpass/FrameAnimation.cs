@@ -212,11 +212,11 @@ public class FrameAnimation : MonoBehaviour
 		{
 			return;
 		}
-		Holoville.HOTween.Sequence item = new Holoville.HOTween.Sequence(new Holoville.HOTween.SequenceParms().Loops(-1).OnStepComplete(delegate
+		Holoville.HOTween.Sequence item = new Holoville.HOTween.Sequence(new Holoville.HOTween.SequenceParms().Loops(-1).OnStepComplete(() =>
 		{
 			_blinkRoot.gameObject.SetActive(true);
 		}));
-		item.Append(Holoville.HOTween.HOTween.To(base.transform, duration, new Holoville.HOTween.TweenParms().Prop("localPosition", Vector3.zero, isRelative: true).OnComplete(delegate
+		item.Append(Holoville.HOTween.HOTween.To(base.transform, duration, new Holoville.HOTween.TweenParms().Prop("localPosition", Vector3.zero, isRelative: true).OnComplete(() =>
 		{
 			_blinkRoot.gameObject.SetActive(false);
 		})));

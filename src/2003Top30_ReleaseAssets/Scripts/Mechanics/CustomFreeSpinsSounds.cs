@@ -53,7 +53,7 @@ public class CustomFreeSpinsSounds : MonoBehaviour
         if (summary._freeSpins != 0)
         {
             if (_toFreeSpins._audioClip != null)
-                AudioPlayer.instance.PlaySoundEffect(_toFreeSpins, delay: .5f, audioGroup: AudioPlayer.SoundGroup.Important);
+                AudioPlayer.instance.PlaySoundEffect(_toFreeSpins, delay: .5f, soundGroup: AudioPlayer.SoundGroup.Important);
         }
     }
 

@@ -71,8 +71,8 @@ public class CustomAmbientSounds : MonoBehaviour {
     void PlaySound(PlayingSound snd) {
         AudioPlayer.instance.PlayRandomSoundEffect(
             snd._sound._sound,
-            onCreate: (src) => _audioSources.Add(src),
-            onFinish: (src) => _audioSources.RemoveAll(source => source == src)
+            sourceCb: (src) => _audioSources.Add(src),
+            finishCb: (src) => _audioSources.RemoveAll(source => source == src)
         );
         snd._startTime = Time.time;
         var tr = _slotMachine._model._isFreeSpinning ? snd._sound._timeRangeFreeSpins : snd._sound._timeRange;

@@ -86,7 +86,7 @@ public class NewVersionAvailableDialog : FullScreenWindow
 		{
 			var evt1 = new TrackingEvent(TrackingEventCategory.debug);
 			evt1.sub1 = TrackingEventSub1.download_update;
-			evt1.sub2 = (_required ? TrackingEventSub2.update_required : TrackingEventSub2.update_optional);
+			evt1.sub2 = (_required ? TrackingEventSub2.@required : TrackingEventSub2.optional);
 			evt1.sub3 = (_required ? RemoteSaves.instance._versionRequired.ToString() : RemoteSaves.instance._versionOptional.ToString());
 			evt1.sub6 = TrackingEventSub6.feedback_click.ToString();
 			evt1.val = AppVersion.buildDateInt;
@@ -104,7 +104,7 @@ public class NewVersionAvailableDialog : FullScreenWindow
 		{
 			var evt1 = new TrackingEvent(TrackingEventCategory.debug);
 			evt1.sub1 = TrackingEventSub1.download_update;
-			evt1.sub2 = (_required ? TrackingEventSub2.update_required : TrackingEventSub2.update_optional);
+			evt1.sub2 = (_required ? TrackingEventSub2.@required : TrackingEventSub2.optional);
 			evt1.sub3 = (_required ? RemoteSaves.instance._versionRequired.ToString() : RemoteSaves.instance._versionOptional.ToString());
 			evt1.sub6 = TrackingEventSub6.close.ToString();
 			evt1.val = AppVersion.buildDateInt;
@@ -120,7 +120,7 @@ public class NewVersionAvailableDialog : FullScreenWindow
 		{
 			var evt1 = new TrackingEvent(TrackingEventCategory.debug);
 			evt1.sub1 = TrackingEventSub1.download_update;
-			evt1.sub2 = (_required ? TrackingEventSub2.update_required : TrackingEventSub2.update_optional);
+			evt1.sub2 = (_required ? TrackingEventSub2.@required : TrackingEventSub2.optional);
 			evt1.sub3 = (_required ? RemoteSaves.instance._versionRequired.ToString() : RemoteSaves.instance._versionOptional.ToString());
 			evt1.sub6 = TrackingEventSub6.click.ToString();
 			evt1.val = AppVersion.buildDateInt;
@@ -149,7 +149,7 @@ public class NewVersionAvailableDialog : FullScreenWindow
 		{
 			var evt1 = new TrackingEvent(TrackingEventCategory.debug);
 			evt1.sub1 = TrackingEventSub1.download_update;
-			evt1.sub2 = (_required ? TrackingEventSub2.update_required : TrackingEventSub2.update_optional);
+			evt1.sub2 = (_required ? TrackingEventSub2.@required : TrackingEventSub2.optional);
 			evt1.sub3 = (_required ? RemoteSaves.instance._versionRequired.ToString() : RemoteSaves.instance._versionOptional.ToString());
 			evt1.sub6 = TrackingEventSub6.alternate_download.ToString();
 			evt1.val = AppVersion.buildDateInt;

@@ -25,7 +25,7 @@ public class CustomSlotMachineButtonSound : MonoBehaviour
 
         if (sound._audioClip != null)
         {
-            AudioPlayer.instance.PlaySoundEffect(sound, importance: AudioPlayer.SoundGroup.Important);
+            AudioPlayer.instance.PlaySoundEffect(sound, soundGroup: AudioPlayer.SoundGroup.Important);
         }
     }
 }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Linq;
 using FC;
 
 // Because the tuning data are fetched on runtime we can't set all the values in

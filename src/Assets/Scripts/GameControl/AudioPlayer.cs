@@ -1061,7 +1061,7 @@ public class AudioPlayer : MonoBehaviour
     {
         if (source == null || source.clip == null)
         {
-            ZENLANIX.Debug.LogError("AudioPlayer.FadeAudioSource: AudioSource or clip is null!");
+            FC.Debug.LogError("AudioPlayer.FadeAudioSource: AudioSource or clip is null!");
             return;
         }
 
@@ -1077,7 +1077,7 @@ public class AudioPlayer : MonoBehaviour
     {
         if (source == null || source.clip == null)
         {
-            ZENLANIX.Debug.LogError("AudioPlayer.ChangePitchOfLooopingCLip: AudioSource or clip is null!");
+            FC.Debug.LogError("AudioPlayer.ChangePitchOfLooopingCLip: AudioSource or clip is null!");
             return;
         }
 
@@ -1126,7 +1126,7 @@ public class AudioPlayer : MonoBehaviour
     {
         if (fcClip._audioClip == null)
         {
-            ZENLANIX.Debug.LogError(string.Format("AudioPlayer.PlaySoundEffect: No AudioClip attached to FCSoundClip"));
+            FC.Debug.LogError(string.Format("AudioPlayer.PlaySoundEffect: No AudioClip attached to FCSoundClip"));
             return;
         }
 
@@ -1147,7 +1147,7 @@ public class AudioPlayer : MonoBehaviour
     {
         if (fcClip._audioClip == null)
         {
-            ZENLANIX.Debug.LogError(string.Format("AudioPlayer.PlayMusic: No AudioClip attached to FCMusicClip"));
+            FC.Debug.LogError(string.Format("AudioPlayer.PlayMusic: No AudioClip attached to FCMusicClip"));
             return;
         }
 
@@ -1187,7 +1187,7 @@ public class AudioPlayer : MonoBehaviour
 
         if (fcClip._audioClip == null)
         {
-            ZENLANIX.Debug.LogError(string.Format("AudioPlayer.PlayRandomSoundEffect: No AudioClip attached to FCSoundClip"));
+            FC.Debug.LogError(string.Format("AudioPlayer.PlayRandomSoundEffect: No AudioClip attached to FCSoundClip"));
             return;
         }
 
@@ -1286,7 +1286,7 @@ public class AudioPlayer : MonoBehaviour
             }
         }
 
-        ZENLANIX.Debug.LogError(string.Format("Could not get volume for sound group {0}", soundGroup.ToString()));
+        FC.Debug.LogError(string.Format("Could not get volume for sound group {0}", soundGroup.ToString()));
         return volume;
     }
 

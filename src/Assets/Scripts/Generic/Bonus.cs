@@ -42,17 +42,17 @@ public class Bonus : MonoBehaviour
 	{
 		if (this._displayButton == null)
 		{
-			ZENLANIX.Debug.LogError("[TimedBonusController] Must have a display button reference");
+			FC.Debug.LogError("[TimedBonusController] Must have a display button reference");
 		}
 		
 		if (this._offButton == null)
 		{
-			ZENLANIX.Debug.LogError("[TimedBonusController] Must have an off button reference");
+			FC.Debug.LogError("[TimedBonusController] Must have an off button reference");
 		}
 		
 		if (this._displayText == null)
 		{
-			ZENLANIX.Debug.LogError("[TimedBonusController] Must have a text reference");
+			FC.Debug.LogError("[TimedBonusController] Must have a text reference");
 		}
 
 		//instantiate our model used for model/controller stuff
@@ -322,7 +322,7 @@ public class Bonus : MonoBehaviour
 	{
 		//is bonus available?
 		if (this._IsBonusReady && !this._isCollectingBonus) {
-			ZENLANIX.Debug.Log("GetBonus - opening chest!");
+			FC.Debug.Log("GetBonus - opening chest!");
 			this._isCollectingBonus = true;
             float returnVal = 0;
 
@@ -356,7 +356,7 @@ public class Bonus : MonoBehaviour
             TrackingEngine.UploadEvent(collectEvent, true);
 
             if (GameSettings.instance._isClassic) {
-                Brain.instance._credits.AddCredits(returnVal, true, giver: CreditBalanceModel.Giver.Normal, windurationoverride: returnVal / 5f);
+                Brain.instance._credits.AddCredits(returnVal, true, giver: CreditBalanceModel.Giver.Normal, betOverride: returnVal / 5f);
                 SpewManager.instance.LoopCoinAudio(CreditBalance.AnimationTimeForWinAmountSpew(returnVal, returnVal / 5f));
             }
             else {
@@ -371,7 +371,7 @@ public class Bonus : MonoBehaviour
 				RegularWinMessages.instance.ShowWinAmount (returnVal, _effectSpawnLoc.position + new Vector3 (0, 160, 0) );
 			}
 
-            DataPersister.instance.SaveData(immediate: true);
+            DataPersister.instance.SaveData(forceUploadSave: true);
 
             if (this._hideBackgroundInReadyState && this._background != null) {
 				this._background.SetActive(true);

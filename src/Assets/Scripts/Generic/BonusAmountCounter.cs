@@ -23,7 +23,7 @@ public class BonusAmountCounter : MonoBehaviour
                 if (this._currentAmt < this._maxAmt)
                 {
                     if (this._counterSound == null) {
-                        AudioPlayer.instance.PlaySoundEffect(AudioPlayer.instance._globalAudio._dailyBonusCounter, onCompleted: (AudioSource aSrc) => {
+                        AudioPlayer.instance.PlaySoundEffect(AudioPlayer.instance._globalAudio._dailyBonusCounter, sourceCb: (AudioSource aSrc) => {
                             this._counterSound = aSrc;
                         });
                     }
@@ -42,7 +42,7 @@ public class BonusAmountCounter : MonoBehaviour
                     {
                         this._currentAmt = this._maxAmt;
                         if(this._counterSound != null) {
-                            AudioPlayer.instance.FadeAudioSource(this._counterSound, 0f, fadeShouldDestroy: true);
+                            AudioPlayer.instance.FadeAudioSource(this._counterSound, 0f, looping: true);
                             this._counterSound = null;
                         }
                         this._startCounting = false;
@@ -74,7 +74,7 @@ public class BonusAmountCounter : MonoBehaviour
 
     void OnDestroy() {
         if (this._counterSound != null) {
-            AudioPlayer.instance.FadeAudioSource(this._counterSound, 0f, fadeShouldDestroy: true);
+            AudioPlayer.instance.FadeAudioSource(this._counterSound, 0f, looping: true);
             this._counterSound = null;
         }
     }

@@ -418,7 +418,7 @@ public class PeterPanMiniGame : MonoBehaviour
 
 	void WheelSpinFinished(WheelSpinScreen.WheelSpinPrize prize)
 	{
-		if(prize._type == WheelSpinScreen.WheelSpinPrize.TYPE.CANNON_BALL)
+		if(prize._type == WheelSpinScreen.WheelSpinPrizeType.CANNON_BALLS)
 		{
 			_numCannonBalls += (int)prize._amount;
 			SetCannoballsAmountText(_numCannonBalls.ToString());

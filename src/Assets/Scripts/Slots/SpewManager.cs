@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Vectrosity;
 using ZENLANIX.UI;
 using Holoville.HOTween;
+using Holoville.HOTween.Plugins;
 using ZENLANIX.Logging;
 
 public class SpewManager : MonoBehaviour, iWindow {
@@ -315,7 +316,7 @@ public class SpewManager : MonoBehaviour, iWindow {
     float nextCoinLaunchTime = Time.time;
 
     if (coinsToAddToView > 0) {
-      HelperMethods.CallAfterDelay(() => creditBalance.AddCredits(coinsToAddToView, reverseRoll: false, tallyLargest: false, aGiver: CreditBalanceModel.Giver.Normal, preText: string.Empty, delay: 0, timeToAnimate: animationTime, isNonSpinWin: forceNonClassic), 1.0f);
+      HelperMethods.CallAfterDelay(() => creditBalance.AddCredits(coinsToAddToView, immediately: false, playCoinSounds: false, giver: CreditBalanceModel.Giver.Normal, preText: string.Empty, betOverride: 0, timeOverride: animationTime, forceNonClassic: forceNonClassic), 1.0f);
     }
 
     Vector3 startPos = startTransform.position + startPosMod;
@@ -437,7 +438,7 @@ public class SpewManager : MonoBehaviour, iWindow {
     }
 
     if (end == null || start == null) {
-      ZENLANIX.Debug.LogError("NULL START OR END POSITION IN SPEWTOURNAMENTPOINTSCOR");
+      FC.Debug.LogError("NULL START OR END POSITION IN SPEWTOURNAMENTPOINTSCOR");
       yield break;
     }
 
@@ -497,7 +498,7 @@ public class SpewManager : MonoBehaviour, iWindow {
     if (numStars <= 1)
     {
       numStars = 2;
-      ZENLANIX.Debug.Log("ERROR!! ######### min stars is 2.");
+      FC.Debug.Log("ERROR!! ######### min stars is 2.");
     }
 
     double xpAdded = 0;
@@ -565,14 +566,14 @@ public class SpewManager : MonoBehaviour, iWindow {
     {
       bool canPlayAudio = true;
 
-      if ((int)UiManager.instance.GetCurrentGameState() != (int)UiManager.GameStateType.Lobby)
+      if ((int)UiManager.instance.GetCurrentGameState() != (int)GameState.Lobby)
       {
         canPlayAudio = reference != null && reference._themeConfig != null && reference._themeConfig._playExperienceSound;
       }
 
       if (canPlayAudio)
       {
-        AudioPlayer.instance.PlayRandomSoundEffect(AudioPlayer.instance._globalAudio._starAccent, 0f, callback: delegate(AudioSource audioSource)
+        AudioPlayer.instance.PlayRandomSoundEffect(AudioPlayer.instance._globalAudio._starAccent, 0f, sourceCb: delegate(AudioSource audioSource)
         {
           _starsAudioSource = audioSource;
         });
@@ -807,13 +808,13 @@ public class SpewManager : MonoBehaviour, iWindow {
         if (creditBalance == null) {
           CreditBalance.instanceTotalCredits.AddCredits(credits);
         } else {
-          creditBalance.AddCredits(credits, reverseRoll: true, tallyLargest: false, aGiver: CreditBalanceModel.Giver.Normal, preText: preText);
+          creditBalance.AddCredits(credits, immediately: true, playCoinSounds: false, giver: CreditBalanceModel.Giver.Normal, preText: preText);
         }
       } else
       {
         if (creditBalance != null)
         {
-          creditBalance.AddCredits(credits, reverseRoll: true, tallyLargest: false, aGiver: CreditBalanceModel.Giver.Normal, preText: preText);
+          creditBalance.AddCredits(credits, immediately: true, playCoinSounds: false, giver: CreditBalanceModel.Giver.Normal, preText: preText);
         }
       }
     }
@@ -909,7 +910,7 @@ public class SpewManager : MonoBehaviour, iWindow {
     UnityEngine.Object prefab = Resources.Load(path);
 
     if (prefab == null) {
-      ZENLANIX.Debug.LogError("Level up animation not found");
+      FC.Debug.LogError("Level up animation not found");
       return null;
     }
 
@@ -917,7 +918,7 @@ public class SpewManager : MonoBehaviour, iWindow {
     LevelUpAnimationBase result = go.GetComponent<LevelUpAnimationBase>();
 
     if (result == null) {
-      ZENLANIX.Debug.LogError("Level up animation failed to load");
+      FC.Debug.LogError("Level up animation failed to load");
       return null;
     }
 
@@ -926,9 +927,9 @@ public class SpewManager : MonoBehaviour, iWindow {
 
   public virtual void SetBlackStatus(bool status) {
     if (status) {
-      UiManager.instance.SetBlackStatus(true, fade: true, alpha: 1, blackTime: 0f, fadeTime: 0.8f);
+      UiManager.instance.SetBlackStatus(true, animated: true, alpha: 1, delay: 0f, duration: 0.8f);
     } else {
-      UiManager.instance.SetBlackStatus(false, fade: true, alpha: 1, blackTime: 0f, fadeTime: 0.8f);
+      UiManager.instance.SetBlackStatus(false, animated: true, alpha: 1, delay: 0f, duration: 0.8f);
     }
   }
 

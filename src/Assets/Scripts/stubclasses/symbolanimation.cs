@@ -110,7 +110,7 @@ public class SymbolAnimation : MonoBehaviour
 		}
 	}
 
-	public void Play(PaylineController.PaylineAnimationState state)
+	public void Play(PaylineController.PaylineAnimationState state = null)
 	{
 		if (_animatedGameObject != null)
 		{

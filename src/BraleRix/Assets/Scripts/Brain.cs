@@ -690,12 +690,12 @@ public class Brain : MonoBehaviour
 		IAPManager.instance.PurchaseFailedEvent("Store timeout.", 0);
 	}
 	
-	public void RunSetPromoWaitForBilling(PromoResponse promo)
+	public void RunSetPromoWaitForBilling(PromoInfo promo)
 	{
 		StopCoroutine("SetPromoWaitForBilling");
 		StartCoroutine("SetPromoWaitForBilling", promo);
 	}
-	private IEnumerator SetPromoWaitForBilling(PromoResponse promo)
+	private IEnumerator SetPromoWaitForBilling(PromoInfo promo)
 	{
 		yield return 0;
 	}

@@ -134,7 +134,7 @@ public class IAPPackageData : IEquatable<IAPPackageData>
             (baseSku == null ? 0 : baseSku.GetHashCode()) ^
             vipPoints.GetHashCode();
     }
-    public override bool Equals(Object obj)
+    public override bool Equals(object obj)
     {
         if (obj == null || GetType() != obj.GetType())
         {

@@ -960,7 +960,7 @@ public class IAPManager{
     }
 
     PromoManager.ResetCheckTime();
-    DataPersister.instance.SaveData(forceSave: true);
+    DataPersister.instance.SaveData(forceUploadSave: true);
     RunPendingIapCommand();
   }
   private void RunQueryInventoryCb ()
@@ -1249,7 +1249,7 @@ public class IAPManager{
         AddPurchasedSkuVerified(e.sub5,e.val,e.txt_val);
       }
     });
-    DataPersister.instance.SaveData(forceSave: true);
+    DataPersister.instance.SaveData(forceUploadSave: true);
   }
 
   private void OnPDCVSuccess(PersistedDataChangeInfoBase change, PersistedDataVerifyResponse response)

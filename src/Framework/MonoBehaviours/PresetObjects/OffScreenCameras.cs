@@ -114,7 +114,7 @@ public class OffScreenCameras : MonoBehaviour
 
       if( animation == null )
       {
-        ZENLANIX.Debug.LogError( "No animation associated with symbol: " + symbol._value );
+        FC.Debug.LogError( "No animation associated with symbol: " + symbol._value );
         return;
       }
 
@@ -177,7 +177,7 @@ public class OffScreenCameras : MonoBehaviour
       }
 
       if( symPos == null )
-        ZENLANIX.Debug.LogError( "Add symbol animation position to list." );
+        FC.Debug.LogError( "Add symbol animation position to list." );
 
       animationCopy._t.parent = symPos._reelsHolderT;
       animationCopy._t.localPosition = Vector3.zero;

@@ -45,7 +45,7 @@ public class SymbolLandAnimator : MonoBehaviour
 
         t.localScale = new Vector3(0, 1, 0);
 
-        _seq = new Sequence(new SequenceParms().OnComplete(delegate
+        _seq = new Sequence(new SequenceParms().OnComplete(() =>
         {
             Destroy(gameObject, 0.1f);
         }));

@@ -103,7 +103,7 @@ public class Promo : MonoBehaviour
 
 	public void DestroyPromo()
 	{
-		ZENLANIX.Debug.Log("Destroying promo!!! " + _id);
+		FC.Debug.Log("Destroying promo!!! " + _id);
 
         PromoManager.instance.ProcessDeletedPromo(this);
 
@@ -112,7 +112,7 @@ public class Promo : MonoBehaviour
 
     public void InitializePromo(bool resetShowPromo = false)
     {
-        ZENLANIX.Debug.Log(string.Format("Initializing promo {0} - Id({1}) Segment({2})", this.gameObject.name, _id, _info._segmentName));
+        FC.Debug.Log(string.Format("Initializing promo {0} - Id({1}) Segment({2})", this.gameObject.name, _id, _info._segmentName));
 
 		if(!_initialized)
 		{
@@ -252,13 +252,13 @@ public class Promo : MonoBehaviour
 		var fullScreenPromo = _fullScreenPromoWindow.GetComponent<FullScreenPromo>();
         if (fullScreenPromo == null)
         {
-            ZENLANIX.Debug.LogError("Promo.PurchaseIAPPackage: FullScreenPromo window is null! not purchasing.");
+            FC.Debug.LogError("Promo.PurchaseIAPPackage: FullScreenPromo window is null! not purchasing.");
             return;
         }
 
 		if(fullScreenPromo.IsPurchasing())
 		{
-			ZENLANIX.Debug.Log("ALREADY PURCHASING!");
+			FC.Debug.Log("ALREADY PURCHASING!");
 			return;
 		}
 
@@ -270,7 +270,7 @@ public class Promo : MonoBehaviour
             packageToPurchase.vipPoints = IAPManager.instance.GetVipPointsForSku(Brain.instance, packageToPurchase.sku);
         }
 
-        ZENLANIX.Debug.Log("Promo: PurchaseIAPPackage: " + packageToPurchase.sku);
+        FC.Debug.Log("Promo: PurchaseIAPPackage: " + packageToPurchase.sku);
 
 		var usedCombo = _info.GetPurchasingCombo();
 		double coins = usedCombo._coinAmount;
@@ -299,7 +299,7 @@ public class Promo : MonoBehaviour
     //From full screen promo window
     public virtual void PlayMachine()
     {
-        ZENLANIX.Debug.Log("Promo play button pressed! Playing machine " + _validTheme);
+        FC.Debug.Log("Promo play button pressed! Playing machine " + _validTheme);
 
         TrackingEngine.UploadEvent(new TrackingEvent(TrackingEventCategory.dialog, TrackingEventType.promo)
         {

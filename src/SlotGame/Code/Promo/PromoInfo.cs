@@ -49,7 +49,7 @@ public class PromoInfo
 	{	
 		if (comboId >= _comboInfo.Length)
 		{
-			ZENLANIX.Debug.LogError("PromoInfo: Invalid Combo Id: " + comboId);
+			FC.Debug.LogError("PromoInfo: Invalid Combo Id: " + comboId);
 			return null;
 		}
 
@@ -152,7 +152,7 @@ public class PromoInfo
         {
             if (_comboInfo[i]._sku.IsNotEmpty() && !IAPManager.instance.IsValidSku(GetSku(i)))
             {
-                ZENLANIX.Debug.LogError("PROMO WITH INVALID SKU THROWN OUT! " + _id + " Sku: " + _comboInfo[i]._sku);
+                FC.Debug.LogError("PROMO WITH INVALID SKU THROWN OUT! " + _id + " Sku: " + _comboInfo[i]._sku);
                 result = false;
             }
         }

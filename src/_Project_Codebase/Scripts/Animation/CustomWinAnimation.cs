@@ -54,7 +54,7 @@ public class CustomWinAnimation : MonoBehaviour
         }
         else
         {
-            ZENLANIX.Debug.LogError("Animation not set.");
+            FC.Debug.LogError("Animation not set.");
         }
     }
 }

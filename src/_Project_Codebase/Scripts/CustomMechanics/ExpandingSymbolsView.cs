@@ -22,7 +22,7 @@ public class ExpandingSymbolsView : MonoBehaviour {
 
 		if (_expandingSymbols == null)
 		{
-			ZENLANIX.Debug.LogError("Expanding symbols mechanics not found.");
+			FC.Debug.LogError("Expanding symbols mechanics not found.");
 		}
 
 		_slotMachine.OnReelStop += OnReelStop;

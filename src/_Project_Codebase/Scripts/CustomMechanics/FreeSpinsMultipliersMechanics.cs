@@ -9,7 +9,7 @@ public class FreeSpinsMultipliers : CustomMechanics
     	_wildsMulitiplier = _model.GetCustomMechanics<WildsMultiplier>();
     	if (_wildsMulitiplier == null)
     	{
-    		ZENLANIX.Debug.LogError("No WildsMultiplier found.");
+    		FC.Debug.LogError("No WildsMultiplier found.");
     	}
 
 

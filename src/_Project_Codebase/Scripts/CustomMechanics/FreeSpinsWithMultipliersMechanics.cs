@@ -21,7 +21,7 @@ public class FreeSpinsWithMultipliers : CustomMechanics
     	_wildsMulitiplier = _model.GetCustomMechanics<WildsMultiplier>();
     	if (_wildsMulitiplier == null)
     	{
-    		ZENLANIX.Debug.LogError("No WildsMultiplier found.");
+    		FC.Debug.LogError("No WildsMultiplier found.");
     	}
 
         _model.OnPostProcessSpinResults += OnPostProcessSpinResults;
@@ -94,7 +94,7 @@ public class FreeSpinsWithMultipliers : CustomMechanics
     	if (summary._freeSpins != 0 && _model._isFreeSpinning)
     	{
     		summary._freeSpins = FreeSpinsFromMulitplier(_startingOption);
-    		if (!_model.SimulatorRunning()) ZENLANIX.Debug.LogFormat("FreeSpnsWithMultipliers: retrigger : {0:N0} with {1}", summary._freeSpins, _startingOption);
+    		if (!_model.SimulatorRunning()) FC.Debug.LogFormat("FreeSpnsWithMultipliers: retrigger : {0:N0} with {1}", summary._freeSpins, _startingOption);
     	}
     }
 }

@@ -88,7 +88,7 @@ public class TournamentPayoutSlider : MonoBehaviour
 			}
 			else
 			{
-				ZENLANIX.Debug.LogError("Bad data in Tournament Payout Slot!");
+				FC.Debug.LogError("Bad data in Tournament Payout Slot!");
 			}
 
 			newSlot._coins.text = data.c.ToString("N0");
@@ -137,7 +137,7 @@ public class TournamentPayoutSlider : MonoBehaviour
 	{
 		if (payouts == null || payouts.Length == 0)
 		{
-			ZENLANIX.Debug.LogError("No data in TournamentPayoutSlider!");
+			FC.Debug.LogError("No data in TournamentPayoutSlider!");
 			return;
 		}
 

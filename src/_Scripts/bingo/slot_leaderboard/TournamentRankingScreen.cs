@@ -70,7 +70,7 @@ public class TournamentRankingScreen : FullScreenWindow
 
 		if (_playerData == null || _playerData.Length == 0)
 		{
-			ZENLANIX.Debug.LogError("NO LEADERBOARD RANKING DATA IN TOURNAMENT RANKING SCREEN!");
+			FC.Debug.LogError("NO LEADERBOARD RANKING DATA IN TOURNAMENT RANKING SCREEN!");
 			return;
 		}
 		

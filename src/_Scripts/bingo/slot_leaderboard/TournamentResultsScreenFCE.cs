@@ -92,7 +92,7 @@ public class TournamentResultsScreenFCE : FullScreenWindow
 	{
 		if (_data == null)
 		{
-			ZENLANIX.Debug.LogError("BIG PROBLEM! DATA IS NULL!");
+			FC.Debug.LogError("BIG PROBLEM! DATA IS NULL!");
 			return;
 		}
 		if (!_data.final)
@@ -126,7 +126,7 @@ public class TournamentResultsScreenFCE : FullScreenWindow
 
 				_themeName.text = string.IsNullOrEmpty(_data.displayName) ? SlotMachineThemeConfig.GetThemeNameFromId(_data.machine) : _data.displayName;
 			} else {
-				ZENLANIX.Debug.LogError("TournamentResultsScreenFCE Error: _data.machine is null");
+				FC.Debug.LogError("TournamentResultsScreenFCE Error: _data.machine is null");
 			}
 
 			if (GameSettings.instance._isClassic)
@@ -266,11 +266,11 @@ public class TournamentResultsScreenFCE : FullScreenWindow
 	IEnumerator ClaimRewardsCor()
 	{
 		// Take the gifts, then show the ranking screen and close
-		ZENLANIX.Debug.Log("TournamentResultsScreen.ClaimRewardsCor: start");
+		FC.Debug.Log("TournamentResultsScreen.ClaimRewardsCor: start");
 		
 		if (_data == null)
 		{
-			ZENLANIX.Debug.LogWarning("TournamentResultsScreen.ClaimRewardsCor: error, _data is null");
+			FC.Debug.LogWarning("TournamentResultsScreen.ClaimRewardsCor: error, _data is null");
 			_buttonsActive = true;
 			yield break;
 		}
@@ -296,7 +296,7 @@ public class TournamentResultsScreenFCE : FullScreenWindow
 			}
 			else
 			{
-				ZENLANIX.Debug.Log("TournamentResultsScreen: No gifts in list!");
+				FC.Debug.Log("TournamentResultsScreen: No gifts in list!");
 			}
 		}
 		else
@@ -343,7 +343,7 @@ public class TournamentResultsScreenFCE : FullScreenWindow
 			}
 			else
 			{	
-				ZENLANIX.Debug.LogError("GIFTS ARE NOT CLAIMABLE!");
+				FC.Debug.LogError("GIFTS ARE NOT CLAIMABLE!");
 			}
 		}
 

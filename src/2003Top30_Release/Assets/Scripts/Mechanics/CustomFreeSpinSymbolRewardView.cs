@@ -53,7 +53,7 @@ public class CustomFreeSpinSymbolRewardView : CustomMechanics
                 yield return new WaitForSeconds(.5f);
 
             var voSrc = AudioPlayer.instance._globalAudio._youWonXBonusPrizeVO[_customRewardModel._symbolsThisSpin - 1];
-            AudioPlayer.instance.PlaySoundEffect(voSrc, audioGroup: AudioPlayer.SoundGroup.Important);
+            AudioPlayer.instance.PlaySoundEffect(voSrc, soundGroup: AudioPlayer.SoundGroup.Important);
             if (_slotMachine._model._numFreeSpins == 0 || _slotMachine.WonMoreFreeSpins())
             {
                 yield return new WaitForSeconds(voSrc._audioClip.length);

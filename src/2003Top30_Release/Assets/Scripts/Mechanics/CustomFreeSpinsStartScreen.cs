@@ -21,7 +21,7 @@ public class CustomFreeSpinsStartScreen : MonoBehaviour
 
     void Awake()
     {
-        if (_type == FreeSpinSelectionType.NA)
+        if (_type == FreeSpinSelectionType.None)
         {
             FC.Debug.LogError("CustomFreeSpinsStartScreen: NO FreeSpinSelectionType SET! ABORT!");
             Destroy(gameObject);
@@ -96,8 +96,8 @@ public class CustomFreeSpinsStartScreen : MonoBehaviour
             //play sound, no music switch
             if (AudioPlayer.instance.GetGroupEnabled(AudioPlayer.SoundGroup.Music))
             {
-                AudioPlayer.instance.PlaySoundEffect(AudioPlayer.instance._globalAudio._bonusEntranceBgm, audioGroup: AudioPlayer.SoundGroup.Important, 
-                    onPlay: delegate(AudioSource aSrc)
+                AudioPlayer.instance.PlaySoundEffect(AudioPlayer.instance._globalAudio._bonusEntranceBgm, soundGroup: AudioPlayer.SoundGroup.Important, 
+                    sourceCb: delegate(AudioSource aSrc)
                     {
                         LightsWheelSelection._entranceBgmSource = aSrc;
                     });
@@ -120,7 +120,7 @@ public class CustomFreeSpinsStartScreen : MonoBehaviour
             //play sound, no music switch, ui will persist
             if (AudioPlayer.instance.GetGroupEnabled(AudioPlayer.SoundGroup.Music))
             {
-                AudioPlayer.instance.PlaySoundEffect(AudioPlayer.instance._globalAudio._bonusEntranceBgm, audioGroup: AudioPlayer.SoundGroup.Important);
+                AudioPlayer.instance.PlaySoundEffect(AudioPlayer.instance._globalAudio._bonusEntranceBgm, soundGroup: AudioPlayer.SoundGroup.Important);
             }
 
             //wait a bit to let the player overview how he just did

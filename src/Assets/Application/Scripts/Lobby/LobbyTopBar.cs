@@ -386,7 +386,7 @@ public class LobbyTopBar : MonoBehaviour
 	private void ShowPaytable()
 	{
 		FullScreenWindow._sExpandFromPosition = _paytableButton;
-		UiManager.instance.ShowPaytable(PaytablePage.Layout.None, numPages: 0, addPredefinedPays: false);
+		UiManager.instance.ShowPaytable(PaytablePage.Layout.None, numPageSkips: 0, themeStart: false);
 	}
 	
 	private void ShowVIPMainWindow()

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -282,7 +283,7 @@ public class VipManagerModel
   /// Adds [points] after applying any multipliers they have (use this for normal game points, not oddlots)
   /// </summary>
   /// <param name="points">Points</param>
-  public void AddPointsAndApplyMult(float points, TrackingEventSub2 source, DateTime actionTime, bool setPurchaseDate)
+  public void AddPointsAndApplyMult(float points, TrackingEventSub2 source, DateTime actionTime, bool setPurchaseDate = false)
   {
     //Get our multiplier
     points *= GetCurrentVipPointMultiplier();
@@ -294,7 +295,7 @@ public class VipManagerModel
   /// Adds [points] WITHOUT multipliers applied
   /// </summary>
   /// <param name="points">Points</param>
-  public void AddPointsNoMult(float points, TrackingEventSub2 source, DateTime actionTime, bool setPurchaseDate)
+  public void AddPointsNoMult(float points, TrackingEventSub2 source, DateTime actionTime, bool setPurchaseDate = false)
   {
     //Fetch our current level now...
     int previousLevel = GetCurrentLevel();

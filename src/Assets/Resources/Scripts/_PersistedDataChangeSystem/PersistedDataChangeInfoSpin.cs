@@ -37,7 +37,7 @@ public class PersistedDataChangeInfoSpin : PersistedDataChangeInfoBase {
     public string _lightSymbolsStr;
     public DateTime _updateTime;
 
-    public PromoResponse _bonusExperiencePromo;
+    public PromoInfo _bonusExperiencePromo;
     public string       _forcedWinsJson;
 
     public bool         _inTournament;

@@ -52,10 +52,10 @@ public class PersistedDataChangeInfoPurchase : PersistedDataChangeInfoBase
     return null;
   }
 
-  public static void GiveGoodsForSku( string sku, string skuPrefix, ZENLANIX.Data.Brain brain, DateTime purchaseTime, IAPPackageData[] packageData )
+  public static void GiveGoodsForSku( string sku, string skuPrefix, Brain brain, DateTime purchaseTime, IAPPackageData[] packageData )
   {
     sku = FixSku( sku, skuPrefix );
-    ZENLANIX.Debug.LogFormat( "GiveGoodsForSku: {0}", sku );
+    FC.Debug.LogFormat( "GiveGoodsForSku: {0}", sku );
 
     var skuType = GetSkuType( sku );
 
@@ -68,7 +68,7 @@ public class PersistedDataChangeInfoPurchase : PersistedDataChangeInfoBase
         var package = FindPackageForSku( sku, skuPrefix, packageData );
         if( package == null )
         {
-          ZENLANIX.Debug.LogError( "couldn't find package for " + sku );
+          FC.Debug.LogError( "couldn't find package for " + sku );
           return;
         }
 
@@ -85,12 +85,12 @@ public class PersistedDataChangeInfoPurchase : PersistedDataChangeInfoBase
       }
       default:
       {
-        ZENLANIX.Debug.LogError( "GiveGoodsForSku: Unsupported sku " + sku );
+        FC.Debug.LogError( "GiveGoodsForSku: Unsupported sku " + sku );
         return;
       }
     }
 
-    ZENLANIX.Debug.LogFormat( "GiveGoodsForSku: totalCredits({0}), vipPoints({1})", totalCredits, vip );
+    FC.Debug.LogFormat( "GiveGoodsForSku: totalCredits({0}), vipPoints({1})", totalCredits, vip );
 
     if( brain._vipManagerModel.IsVipSupported() )
     {
@@ -115,7 +115,7 @@ public class PersistedDataChangeInfoPurchase : PersistedDataChangeInfoBase
     return SkuType.Unknown;
   }
 
-  public static float GetVipPointsForPromo( ZENLANIX.Data.Brain brain, string sku, IAPPackageData[] packageData, Dictionary<string, float> skuPricesUSD )
+  public static float GetVipPointsForPromo( Brain brain, string sku, IAPPackageData[] packageData, Dictionary<string, float> skuPricesUSD )
   {
     if( !brain._vipManagerModel.IsVipSupported() )
     {

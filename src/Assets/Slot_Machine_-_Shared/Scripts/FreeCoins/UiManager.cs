@@ -1202,7 +1202,7 @@ public class UiManager : MonoBehaviour
 						{
 							if (TournamentDataManager.instance.CanPlayInTournament(true))
 							{
-								paytableLayout = TournamentDataManager.instance.ProgressiveTournamentActive() ? PaytablePage.Layout.JackpotGifts : PaytablePage.Layout.Prizes;
+								paytableLayout = TournamentDataManager.instance.ProgressiveTournamentActive() ? PaytablePage.Layout.ProgressiveTournament : PaytablePage.Layout.Tournament;
 							}
 						}
 					}
@@ -1494,7 +1494,7 @@ public class UiManager : MonoBehaviour
 	}
 	
 	private float _nextUnloadTime = 0;
-	public Coroutine UnloadAssets(float delay, bool ignoreTimer = true)
+	public Coroutine UnloadAssets(float delay = 0f, bool ignoreTimer = true)
 	{
 		if(this == null || this.gameObject == null)
 		{
@@ -2670,7 +2670,7 @@ public class UiManager : MonoBehaviour
 		}
 	}
 	
-	public void ShowReviewScreen(bool popUpReview, float delay = 0)
+	public void ShowReviewScreen(bool popUpReview = true, float delay = 0)
 	{
 
 		if (popUpReview)

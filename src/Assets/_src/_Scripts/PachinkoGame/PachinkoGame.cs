@@ -266,7 +266,7 @@ public class PachinkoGame : MiniGameBase
 				true, 
 				false, 
 				CreditBalanceModel.Giver.Normal,
-				specialPrefix: prefix
+				preText: prefix
 			);
 		_totalWinnings+=coins;
 	}

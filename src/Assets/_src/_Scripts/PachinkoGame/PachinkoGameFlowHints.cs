@@ -108,7 +108,7 @@ public class PachinkoGameFlowHints : MonoBehaviour
 					&& ((int)_game._ballsRemaining < msg._arg2));
 		}
 		
-		ZENLANIX.Debug.LogError("Message condition not supported.");
+		FC.Debug.LogError("Message condition not supported.");
 		return false;
 	}
 

@@ -307,7 +307,7 @@ public class TournamentGameUiFCE : MonoBehaviour
 
 	public void ShowPaytablePage()
 	{
-		var layout = TournamentDataManager.instance.ProgressiveTournamentActive() ? PaytablePage.Layout.PROGRESSIVE_TOURNAMENT_PAYTABLE : PaytablePage.Layout.TOURNAMENT_PAYTABLE;
+		var layout = TournamentDataManager.instance.ProgressiveTournamentActive() ? PaytablePage.Layout.ProgressiveTournament : PaytablePage.Layout.Tournament;
 		UiManager.instance.ShowPaytable(layout, 0, false);
 	}
 

@@ -11,7 +11,7 @@ public class CountdownTimer : MonoBehaviour
 	bool _running = false;
 	Action _onTimerFinishedCb = null;
 
-	public void StartTimer( DateTime startTime, DateTime endTime, Action onTimerFinishedCb )
+	public void StartTimer( DateTime startTime, DateTime endTime, Action onTimerFinishedCb = null )
 	{
 		_startTime = startTime;
 		_endTime = endTime;

@@ -403,6 +403,7 @@ public class TuningData
     
     // A list of promo sku names that is preceded by the flavor text
     public string[] promoSkus;
+    public string newIapPrefix;
 
     // purchaseButtonsData is used to drive what CoinPackages get
     // purchases in each of the job action buttons of an Iap screen

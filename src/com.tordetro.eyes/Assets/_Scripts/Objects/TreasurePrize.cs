@@ -70,7 +70,7 @@ public class TreasurePrize : FCMonoBehaviour {
 								double	quantity) {
 		brain._vipManagerModel.AddPointsNoMult(
 								(float) quantity,
-								TrackingEventSub2.level_up);
+								TrackingEventSub2.level_up, ServerTimeManager.instance.GetServerTimeUtcNow(false));
 	}
 
 	private static void GiveMaxBetModel(
@@ -133,7 +133,7 @@ public class TreasurePrize : FCMonoBehaviour {
 	}
 
 	public void GivePrize(
-								System.Action onPrizeGiveCb,
+								System.Action onPrizeGiveCb = null,
 								SyncType syncType = SyncType.ModelView) {
 		System.Action<System.Action, SyncType> givePrize = null;
 		switch (_type) {

@@ -83,7 +83,7 @@ public class RegularWinMessages : MonoBehaviour
                 // tweens
                 HOTween.From(tempText, 2,
                         new TweenParms().Prop("localPosition", delta, true).Ease(EaseType.EaseOutCubic).
-                        OnComplete(delegate
+                        OnComplete(() =>
                 {
                     Destroy(tempText.gameObject, destroyTime);
                 })

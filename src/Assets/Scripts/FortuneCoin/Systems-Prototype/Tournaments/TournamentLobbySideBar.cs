@@ -63,7 +63,7 @@ public class TournamentLobbySideBar : MonoBehaviour
         }
         else
         {
-            if (UiManager.instance.GetCurrentGameState() == LobbyState.Lobby)
+            if (UiManager.instance.GetCurrentGameState() == GameState.Lobby)
             {
                 UpdateTournaments(tournaments);
             }
@@ -174,7 +174,7 @@ public class TournamentLobbySideBar : MonoBehaviour
             if (_collapsedList.Count >= 4) break;
         }
         
-        if (!_isShown && UiManager.instance.GetCurrentGameState() == LobbyState.Lobby)
+        if (!_isShown && UiManager.instance.GetCurrentGameState() == GameState.Lobby)
         {
             ShowCollapsed(true);
         }

@@ -19,7 +19,7 @@ public class SlotMachineSpinResolverAnywhereMatchingModel : SlotMachineSpinResol
 			
 			for ( int i = 1; i < symbols.Length; ++i )
 			{
-				if ( symbols[i] == firstSymbol && _symbolsForMatchInARow.Contains( symbols[i] ) && symbols[i] != SymbolValue.Blank )
+				if ( symbols[i] == firstSymbol && _symbolsForMatchInARow.Contains( symbols[i] ) && symbols[i] != SymbolValue.None )
 				{
 					matchCount++;
 				}

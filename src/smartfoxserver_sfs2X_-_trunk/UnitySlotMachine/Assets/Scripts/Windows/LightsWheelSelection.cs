@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
@@ -125,7 +126,7 @@ public class LightsWheelSelection : MonoBehaviour, iWindow
         int modelPrizesLength = _model._prizes.Length;
         if (modelPrizesLength > _selectionPrizePositions.Count())
         {
-            ZENLANIX.Debug.LogError("LightsWheelSelection.Awake: Only " + _selectionPrizePositions.Count() + " prizes are currently supported. Adjust weight file or add more positions to the prefab.");
+            FC.Debug.LogError("LightsWheelSelection.Awake: Only " + _selectionPrizePositions.Count() + " prizes are currently supported. Adjust weight file or add more positions to the prefab.");
         }
     }
 
@@ -477,7 +478,7 @@ public class LightsWheelSelection : MonoBehaviour, iWindow
                 }
                 else
                 {
-                    ZENLANIX.Debug.LogError("LightsWheelSelection.Spin: prize index is fucked up!");
+                    FC.Debug.LogError("LightsWheelSelection.Spin: prize index is fucked up!");
                     break;
                 }
 
@@ -664,7 +665,7 @@ public class LightsWheelSelection : MonoBehaviour, iWindow
 
         if(prefab == null)
         {
-            ZENLANIX.Debug.LogError("LightsWheelSelection.GetPrefabForColor: Prefab for type is missing! Either you need to link it into this prefab or add your type to the switch statement");
+            FC.Debug.LogError("LightsWheelSelection.GetPrefabForColor: Prefab for type is missing! Either you need to link it into this prefab or add your type to the switch statement");
         }
 
         return prefab;

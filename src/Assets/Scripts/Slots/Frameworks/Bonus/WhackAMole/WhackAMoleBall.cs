@@ -31,7 +31,7 @@ public class WhackAMoleBall : MonoBehaviour
         }
         else
         {
-            ZENLANIX.Debug.LogError("End transform for target not set.");
+            FC.Debug.LogError("End transform for target not set.");
         }
     }
 

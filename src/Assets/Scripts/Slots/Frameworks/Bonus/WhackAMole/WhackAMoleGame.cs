@@ -110,7 +110,7 @@ public class WhackAMoleGame : MiniGameBase
             }
             else
             {
-                ZENLANIX.Debug.LogError("Setup for Whack-A-Mole game not set");
+                FC.Debug.LogError("Setup for Whack-A-Mole game not set");
             }
 
             if (_countdown == null)
@@ -183,7 +183,7 @@ public class WhackAMoleGame : MiniGameBase
     {
         if (_targetPrefab == null)
         {
-            ZENLANIX.Debug.LogError("Target prefab is null");
+            FC.Debug.LogError("Target prefab is null");
             return;
         }
 
@@ -278,7 +278,7 @@ public class WhackAMoleGame : MiniGameBase
 
         if (_ballPrefab == null)
         {
-            ZENLANIX.Debug.LogError("Ball prefab is null");
+            FC.Debug.LogError("Ball prefab is null");
             return;
         }
 
@@ -437,7 +437,7 @@ public class WhackAMoleGame : MiniGameBase
             return _payoutTable[hitNum];
         }
 
-        ZENLANIX.Debug.LogError("Payout table not loaded, using default values");
+        FC.Debug.LogError("Payout table not loaded, using default values");
         switch (hitNum)
         {
             case 1:

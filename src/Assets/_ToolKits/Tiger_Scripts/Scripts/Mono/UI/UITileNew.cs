@@ -314,7 +314,7 @@ public class UITileNew : MonoBehaviour, IPointerClickHandler, IPointerDownHandle
 
         HideStatus();
 
-        UiManager.instance.UnloadAssets(0.0f, load: false);
+        UiManager.instance.UnloadAssets(0.0f, ignoreTimer: false);
     }
 
     //---------------//

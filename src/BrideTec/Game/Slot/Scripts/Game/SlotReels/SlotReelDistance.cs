@@ -1270,7 +1270,7 @@ public class SlotReelDistance : MonoBehaviour, iReel
 		this._bg.ScrollBg(-distance);
 	}
 
-	public void Spin(float totalSpinTime, int symToPass, bool spinForever)
+	public void Spin(float totalSpinTime, int symToPass, bool spinForever = false)
 	{
 		foreach (SlotReelSymbol slotReelSymbol in this._symbolsFromTopToBottom)
 		{
@@ -1544,7 +1544,7 @@ public class SlotReelDistance : MonoBehaviour, iReel
 		sym._flyBy._cc.AnimateIdle();
 	}
 
-	public void StopBonusIdleAnimations(bool immediate)
+	public void StopBonusIdleAnimations(bool immediate = false)
 	{
 		foreach (FlyBy flyBy in this._flyBys)
 		{

@@ -26,7 +26,7 @@ public class BetAmountManager : MonoBehaviour
     private static List<BetAmount> _betAmounts;
     private static Dictionary<string, BetSetting> _betSettingOverrides;
 
-    public static double[] GetBetAmountsForLevelAndTheme(int level, string themeId, bool forLevelUp = false)
+    public static double[] GetBetAmountsForLevelAndTheme(int level, string themeId = null, bool forLevelUp = false)
     {
         if (_betAmounts == null)
             return null;

@@ -443,9 +443,9 @@ public class UiManagerSlotMachine : MonoBehaviour
 		_latestButtonPressed = _payTable;
 		var layout = TournamentDataManager.instance.CanPlayInTournament(true) && !GameSettings.instance._isClassic
 						? TournamentDataManager.instance.ProgressiveTournamentActive()
-							? PaytablePage.Layout.traditionalTournament
-							: PaytablePage.Layout.tournament
-						: PaytablePage.Layout.standard;
+							? PaytablePage.Layout.ProgressiveTournament
+							: PaytablePage.Layout.Tournament
+						: PaytablePage.Layout.None;
 		UiManager.instance.ShowPaytable(layout, 0, false);
 	}
 

@@ -125,7 +125,7 @@ public class CustomOverlaySymbols : CustomMechanics
             for (int i = 0; i < numSymbolsVisible; ++i)
             {
                 //if special or blank, we cant replace it with star
-                if ((Symbol.IsSpecialSymbol(finalSymbols[j, i]._symbolValue)) || (finalSymbols[j, i]._symbolValue == SymbolValue.Blank) || (finalSymbols[j, i]._tallSymbolPosition != -1))
+                if ((Symbol.IsSpecialSymbol(finalSymbols[j, i]._symbolValue)) || (finalSymbols[j, i]._symbolValue == SymbolValue.None) || (finalSymbols[j, i]._tallSymbolPosition != -1))
                 {
                     overlaySymbolTypes[j, i] = OverlayReplacementType.Special;
 					++overlayTypesCount;
@@ -210,7 +210,7 @@ public class CustomOverlaySymbols : CustomMechanics
                 }
 
 			}
-			while (freeSlotFound || (overlaySymbols[randomReel, randomVisible] != SymbolValue.Blank));
+			while (freeSlotFound || (overlaySymbols[randomReel, randomVisible] != SymbolValue.None));
 
 			overlaySymbols[randomReel, randomVisible] = starSymbol;
 		}
@@ -289,7 +289,7 @@ public class CustomOverlaySymbols : CustomMechanics
 		}
 
 		//if this is final board symbol, parent gets granny, not parent
-		if ((newSprite._overlaySymbol != SymbolValue.Blank) && (slotReel.IsFinalBoardSymbol()))
+		if ((newSprite._overlaySymbol != SymbolValue.None) && (slotReel.IsFinalBoardSymbol()))
 		{
 			AddOverlaySymbol(newSprite._overlaySymbol, symbol, true, reelModel);
 		}

@@ -405,7 +405,7 @@ public class SymbolCollectionManagerModel
 		if (_slotMachine._editReelMode)
 			return;
 
-		if(!denyThisWinType && forcedWin._toWin != ForcedWinType.NoForce)
+		if(!denyThisWinType && forcedWin._toWin != ForcedWinType.None)
 		{
 			// see if we can get a better win hook for this theme, to make sure we always hit our win objectives
 			forcedWin = _slotMachineModel.GetForcedWinForTheme (forcedWin);
@@ -416,7 +416,7 @@ public class SymbolCollectionManagerModel
             return;
         }
 
-		if(forcedWin._toWin == ForcedWinType.NoForce)
+		if(forcedWin._toWin == ForcedWinType.None)
 		{
 			FC.Debug.Log("FORCE WIN: failed! " + forcedWin);
 			return;

@@ -1,0 +1,74 @@
+// The start: does the engine's and the player's part only. It creates the first scene's root objects
+// (first-scene.json), starts the game's server stand-in, steps frames and reads the player's commands:
+//   tap PATH            a touch on the button at that GameObject path
+//   hold PATH SECONDS   a touch held for that long
+//   wait SECONDS        let the game run
+//   quit
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+
+static class Program
+{
+	static int Main(string[] args)
+	{
+		string dataPath = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "slots-example-data");
+		Directory.CreateDirectory(dataPath);
+		EngineHost.Init(dataPath, "example-device-0001", 1280, 720);
+		PlayerPrefs.SetString(RemoteSaves.LOCAL_SERVER_PREF, GameServer.Start(0));
+		EngineHost.LoadRoots(Path.Combine(AppContext.BaseDirectory, "first-scene.json"));
+		EngineHost.Run(5f);
+
+		string line;
+		while ((line = Console.ReadLine()) != null)
+		{
+			string[] parts = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (parts.Length == 0 || parts[0].StartsWith("#"))
+			{
+				continue;
+			}
+			Console.WriteLine("> " + line.Trim());
+			switch (parts[0])
+			{
+				case "tap":
+					if (!EngineHost.Tap(Rest(parts, 1, parts.Length)))
+					{
+						Console.WriteLine("no such button: " + Rest(parts, 1, parts.Length));
+					}
+					EngineHost.Run(0.5f);
+					break;
+				case "hold":
+					if (!EngineHost.Hold(Rest(parts, 1, parts.Length - 1), Seconds(parts[parts.Length - 1])))
+					{
+						Console.WriteLine("no such button: " + Rest(parts, 1, parts.Length - 1));
+					}
+					EngineHost.Run(0.5f);
+					break;
+				case "wait":
+					EngineHost.Run(Seconds(parts[1]));
+					break;
+				case "quit":
+					EngineHost.Quit();
+					GameServer.Stop();
+					return 0;
+				default:
+					Console.WriteLine("commands: tap PATH | hold PATH SECONDS | wait SECONDS | quit");
+					break;
+			}
+		}
+		EngineHost.Quit();
+		GameServer.Stop();
+		return 0;
+	}
+
+	static string Rest(string[] parts, int from, int to)
+	{
+		return string.Join(" ", parts, from, Math.Max(0, to - from));
+	}
+
+	static float Seconds(string s)
+	{
+		return float.Parse(s, CultureInfo.InvariantCulture);
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+public interface iWheel
+{
+	event Action OnSpinComplete;
+	void Init(int[] prizes);
+	void SetWinningSlice(int index);
+	void Hide();
+}

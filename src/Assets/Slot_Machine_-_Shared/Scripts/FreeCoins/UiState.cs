@@ -1,0 +1,10 @@
+// What the UI shows.
+public enum UiState
+{
+	None,
+	Lobby,
+	SlotMachine,
+	FullScreenWindow,
+	Normal,
+	MissionControl,
+}

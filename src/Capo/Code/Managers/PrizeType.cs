@@ -1,0 +1,15 @@
+namespace ProgressivePick
+{
+	public enum PrizeType
+	{
+		None,
+		Coins,
+		Skull,
+		Grail,
+		FreeSpins,
+		RevealAll,
+		Multiplier,
+		Diamonds,
+		Reveal
+	}
+}

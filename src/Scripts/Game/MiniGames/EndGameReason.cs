@@ -1,0 +1,6 @@
+public enum EndGameReason
+{
+	Unknown,
+	OutOfLives,
+	JackpotWin
+}

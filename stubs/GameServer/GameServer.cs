@@ -1,0 +1,192 @@
+// Plain stand-in of the game's server: HTTP on 127.0.0.1, in-process, in memory. It answers the endpoints RemoteSaves
+// calls in the forms the client checks (hashes through the game's SimpleHash with the request's rid, the save response
+// encrypted through the game's SimpleEncryption), with tuning, gifts, win notifications and the tournament from
+// data/server-data.json. Receipt verification always refuses.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+public static partial class GameServer
+{
+	public const string DATA_FILE = "GameServerData/server-data.json";
+
+	private static HttpListener _listener;
+	private static readonly object _lock = new object();
+	private static JObject _serverData;
+
+	public static string Url { get; private set; }
+
+	// "required,optional" client versions served as the version file; a test may raise them.
+	public static string VersionFile;
+
+	// Starts the server on 127.0.0.1 (port 0: a free port) and returns its base URL, e.g. "http://127.0.0.1:40123".
+	public static string Start(int port = 0)
+	{
+		Stop();
+		lock (_lock)
+		{
+			_serverData = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, DATA_FILE)));
+			VersionFile = (string)_serverData["versionFile"];
+			ResetState();
+		}
+		if (port == 0)
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+		}
+		Url = "http://" + IPAddress.Loopback + ":" + port;
+		_listener = new HttpListener();
+		_listener.Prefixes.Add(Url + "/");
+		_listener.Start();
+		HttpListener listener = _listener;
+		Task.Run(() => Serve(listener));
+		FC.Debug.Log("GameServer: listening on " + Url);
+		return Url;
+	}
+
+	public static void Stop()
+	{
+		if (_listener != null)
+		{
+			try { _listener.Close(); } catch (Exception) { }
+			_listener = null;
+		}
+	}
+
+	private static async Task Serve(HttpListener listener)
+	{
+		while (listener.IsListening)
+		{
+			HttpListenerContext ctx;
+			try { ctx = await listener.GetContextAsync(); }
+			catch (Exception) { return; }
+			_ = Task.Run(() => Answer(ctx));
+		}
+	}
+
+	private static void Answer(HttpListenerContext ctx)
+	{
+		int status = 200;
+		string text;
+		try
+		{
+			byte[] body;
+			using (MemoryStream ms = new MemoryStream())
+			{
+				ctx.Request.InputStream.CopyTo(ms);
+				body = ms.ToArray();
+			}
+			Request req = new Request
+			{
+				Path = ctx.Request.Url.AbsolutePath.TrimEnd('/'),
+				Query = ctx.Request.QueryString,
+				Body = body,
+				Form = System.Web.HttpUtility.ParseQueryString(Encoding.UTF8.GetString(body)),
+			};
+			lock (_lock)
+			{
+				text = Route(req);
+			}
+			if (text == null)
+			{
+				status = 404;
+				text = "not found";
+			}
+		}
+		catch (BadRequest e)
+		{
+			status = 400;
+			text = e.Message;
+		}
+		catch (Exception e)
+		{
+			status = 500;
+			text = e.Message;
+			FC.Debug.LogError("GameServer: " + e);
+		}
+		try
+		{
+			byte[] bytes = Encoding.UTF8.GetBytes(text);
+			ctx.Response.StatusCode = status;
+			ctx.Response.ContentType = "text/plain; charset=utf-8";
+			ctx.Response.ContentLength64 = bytes.Length;
+			ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+			ctx.Response.Close();
+		}
+		catch (Exception)
+		{
+		}
+	}
+
+	private class Request
+	{
+		public string Path;
+		public NameValueCollection Query;
+		public NameValueCollection Form;
+		public byte[] Body;
+	}
+
+	private class BadRequest : Exception
+	{
+		public BadRequest(string message) : base(message) { }
+	}
+
+	// The request message of RemoteSaves, checked with its own hash and rid.
+	private static PostData ReadPostData(Request req)
+	{
+		NameValueCollection f = req.Form;
+		PostData pd = new PostData();
+		pd.guid = f["guid"];
+		pd.deviceId = f["deviceId"];
+		pd.giftGuid = f["giftGuid"];
+		pd.json = f["json"];
+		pd.log = f["log"];
+		pd.gameVersion = f["gameVersion"];
+		pd.isError = f["isError"];
+		pd.snId = f["snId"];
+		pd.snType = ParseInt(f["snType"]);
+		pd.forcePromo = f["forcePromo"];
+		pd.env = f["env"];
+		pd.rid = ParseInt(f["rid"]);
+		pd.hash = f["hash"];
+		if (!pd.ValidateMessage(pd.rid))
+		{
+			throw new BadRequest("bad hash");
+		}
+		return pd;
+	}
+
+	private static int ParseInt(string s)
+	{
+		int value;
+		return int.TryParse(s, out value) ? value : 0;
+	}
+
+	// The hash a ValidatingMessage carries: its hash message, then ",rid" when the rid is set.
+	private static string Hash(string hashMessage, int rid)
+	{
+		string message = rid != 0 ? string.Format("{0},{1}", hashMessage, rid) : hashMessage;
+		return SimpleHash.Hash(Encoding.Unicode.GetBytes(message));
+	}
+
+	private static string Json(object o)
+	{
+		return JsonConvert.SerializeObject(o);
+	}
+
+	private static DateTime Now()
+	{
+		DateTime now = DateTime.UtcNow;
+		return new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerSecond, DateTimeKind.Utc);
+	}
+}

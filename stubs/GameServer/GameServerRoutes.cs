@@ -1,0 +1,492 @@
+// The endpoints of the game's server stand-in (see GameServer.cs) and the players' state they keep in memory.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Newtonsoft.Json.Linq;
+
+public static partial class GameServer
+{
+	private class Account
+	{
+		public string guid;
+		public string deviceId;
+		public string save;
+		public int version;
+		public DateTime created;
+		public HashSet<string> claimedGifts = new HashSet<string>();
+	}
+
+	private class Score
+	{
+		public string guid;
+		public string name;
+		public string fbId;
+		public double score;
+	}
+
+	private static Dictionary<string, Account> _accounts;
+	private static Dictionary<string, string> _snIds;
+	private static Dictionary<string, List<Score>> _scores;
+
+	private static void ResetState()
+	{
+		_accounts = new Dictionary<string, Account>();
+		_snIds = new Dictionary<string, string>();
+		_scores = new Dictionary<string, List<Score>>();
+	}
+
+	// The save of a player as the server holds it: the 12-character checksum, then the json.
+	public static string GetSave(string guid)
+	{
+		lock (_lock)
+		{
+			Account acc;
+			return _accounts.TryGetValue(guid ?? string.Empty, out acc) ? acc.save : null;
+		}
+	}
+
+	private static string Route(Request req)
+	{
+		switch (req.Path)
+		{
+			case "/saves/put2": return Save(req.Body);
+			case "/saves/new": return NewGuid(ReadPostData(req));
+			case "/saves/addSnId": return RegisterSnId(ReadPostData(req));
+			case "/saves/getDataForUsers": ReadPostData(req); return "{}";
+			case "/tuning/time": return ServerTime(ReadPostData(req));
+			case "/tuning/registerGuid": return RegisterGuid(ReadPostData(req));
+			case "/utd/event2":
+			case "/utd/user":
+			case "/logs/postLog":
+			case "/friend/saveFriendInvites": ReadPostData(req); return "0";
+			case "/friend/inviteCount": return FriendCount(ReadPostData(req));
+			case "/gifts/getGifts": return GetGifts(ReadPostData(req));
+			case "/gifts/claimGift": return ClaimGift(ReadPostData(req));
+			case "/winNotification/WinNotifs": return WinNotifs(ReadPostData(req));
+			case "/leaderboard/List": return Tournaments(ReadPostData(req));
+			case "/leaderboard/PostScore": return PostScore(req, false);
+			case "/leaderboard/PostScoreFinal": return PostScore(req, true);
+			case "/leaderboard/MyScores": return MyScores(req.Query["playerGuid"]);
+			case "/leaderboard/Scores": return Json(Ranks(req.Query["tournamentKey"]).Skip(Math.Max(0, ParseInt(req.Query["startRank"]) - 1)).Take(ParseInt(req.Query["numScores"])));
+			case "/leaderboard/Results": return Results(req);
+			case "/leaderboard/Payout":
+			case "/leaderboard/PayoutWithKey": return _serverData["tournament"]["payouts"].ToString();
+			case "/verify": return Verify(req.Body);
+			case "/rv/a": return VerifyReceipt(ReadPostData(req));
+		}
+		if (req.Path.StartsWith("/fb/"))
+		{
+			ReadPostData(req);
+			return Json(new { error = "facebook is not available on this server" });
+		}
+		if (req.Path.StartsWith("/version-") && req.Path.EndsWith(".txt"))
+		{
+			return VersionFile;
+		}
+		return null;
+	}
+
+	private static Account GetAccount(string guid, string deviceId)
+	{
+		if (string.IsNullOrEmpty(guid))
+		{
+			throw new BadRequest("no guid");
+		}
+		Account acc;
+		if (!_accounts.TryGetValue(guid, out acc))
+		{
+			acc = new Account { guid = guid, deviceId = deviceId, created = Now() };
+			_accounts.Add(guid, acc);
+		}
+		return acc;
+	}
+
+	private static Account NewAccount(string deviceId)
+	{
+		return GetAccount(Guid.NewGuid().ToString("N"), deviceId);
+	}
+
+	// Body: [client version][12-char checksum][get tuning][get promos][save json]. Answer: the encrypted SaveResponse.
+	private static string Save(byte[] body)
+	{
+		if (body.Length <= 15)
+		{
+			return "-3";
+		}
+		string checksum = Encoding.UTF8.GetString(body, 1, 12);
+		bool getTuning = body[13] == 1;
+		string json = Encoding.UTF8.GetString(body, 15, body.Length - 15);
+		if (HelperMethods.GetValidatingMessageHash(json) != checksum)
+		{
+			throw new BadRequest("save checksum does not match");
+		}
+		JObject pd = JObject.Parse(json);
+		string guid = (string)pd["guid"];
+		string deviceId = (string)pd["deviceId"];
+		int clientVersion = (int?)pd["versionNumber"] ?? -1;
+		if (string.IsNullOrEmpty(deviceId))
+		{
+			throw new BadRequest("no device id");
+		}
+		JObject gr = null;
+		Account acc;
+		if (string.IsNullOrEmpty(guid))
+		{
+			acc = NewAccount(deviceId);
+			gr = GuidResponse(acc.guid, false, deviceId, null, 0);
+		}
+		else
+		{
+			acc = GetAccount(guid, deviceId);
+			if (acc.deviceId != deviceId)
+			{
+				return RemoteSaves.DEVICEID_GUID_MISMATCH_ERROR;
+			}
+		}
+		acc.version = Math.Max(acc.version, clientVersion) + 1;
+		pd["guid"] = acc.guid;
+		acc.save = HelperMethods.GetValidatingMessageHash(pd.ToString(Newtonsoft.Json.Formatting.None)) + pd.ToString(Newtonsoft.Json.Formatting.None);
+		JObject response = new JObject
+		{
+			["saveVersion"] = acc.version,
+			["deviceId"] = deviceId,
+			["gr"] = gr,
+			["t"] = getTuning ? Tuning(deviceId) : null,
+			["dt"] = null,
+			["p"] = null,
+		};
+		string responseJson = Json(response);
+		byte[] encrypted = SimpleEncryption.EncryptBytes(HelperMethods.GetValidatingMessageHash(responseJson) + responseJson);
+		return Convert.ToBase64String(encrypted);
+	}
+
+	private static JObject Tuning(string deviceId)
+	{
+		JObject t = (JObject)_serverData["tuning"].DeepClone();
+		t["deviceId"] = deviceId;
+		t["serverTime"] = Now();
+		return t;
+	}
+
+	private static JObject GuidResponse(string guid, bool hasData, string deviceId, string pdJson, int rid)
+	{
+		DateTime date = Now();
+		StringBuilder sb = new StringBuilder();
+		sb.Append(guid).Append(',').Append(hasData).Append(',').Append(deviceId).Append(',');
+		sb.AppendSpecial(date);
+		if (!string.IsNullOrEmpty(pdJson))
+		{
+			sb.Append(',').Append(pdJson);
+		}
+		return new JObject
+		{
+			["guid"] = guid, ["hasData"] = hasData, ["deviceId"] = deviceId, ["pdJson"] = pdJson, ["date"] = date,
+			["rid"] = rid, ["hash"] = Hash(sb.ToString(), rid),
+		};
+	}
+
+	private static string NewGuid(PostData pd)
+	{
+		return Json(GuidResponse(NewAccount(pd.deviceId).guid, false, pd.deviceId, null, pd.rid));
+	}
+
+	// The device that asks takes the guid over (the answer to a device/guid conflict).
+	private static string RegisterGuid(PostData pd)
+	{
+		GetAccount(pd.guid, pd.deviceId).deviceId = pd.deviceId;
+		return "0";
+	}
+
+	private static string RegisterSnId(PostData pd)
+	{
+		string owner;
+		if (!string.IsNullOrEmpty(pd.snId) && _snIds.TryGetValue(pd.snId, out owner) && owner != pd.guid && _accounts[owner].save != null)
+		{
+			return Json(GuidResponse(owner, true, pd.deviceId, _accounts[owner].save, pd.rid));
+		}
+		GetAccount(pd.guid, pd.deviceId);
+		_snIds[pd.snId ?? string.Empty] = pd.guid;
+		return Json(GuidResponse(pd.guid, false, pd.deviceId, null, pd.rid));
+	}
+
+	private static string ServerTime(PostData pd)
+	{
+		DateTime dt = Now();
+		StringBuilder sb = new StringBuilder();
+		sb.AppendSpecial(dt);
+		return Json(new JObject { ["dt"] = dt, ["d"] = pd.deviceId, ["rid"] = pd.rid, ["hash"] = Hash(sb.ToString(), pd.rid) });
+	}
+
+	private static string FriendCount(PostData pd)
+	{
+		return Json(new JObject { ["cnt"] = 0, ["deviceId"] = pd.deviceId, ["rid"] = pd.rid, ["hash"] = Hash(string.Empty, pd.rid) });
+	}
+
+	private static string GetGifts(PostData pd)
+	{
+		Account acc = GetAccount(pd.guid, pd.deviceId);
+		JArray gifts = new JArray();
+		StringBuilder sb = new StringBuilder();
+		sb.Append(pd.guid).Append(',').Append(pd.deviceId);
+		foreach (JToken g in _serverData["gifts"])
+		{
+			string giftGuid = (string)g["giftGuid"] + "-" + acc.guid;
+			if (acc.claimedGifts.Contains(giftGuid))
+			{
+				continue;
+			}
+			int prizeId = (int)Enum.Parse(typeof(TreasurePrizeType), (string)g["prize"]);
+			ulong quantity = (ulong)g["quantity"];
+			string description = (string)g["giftDescription"];
+			string source = (string)g["giftSource"];
+			sb.Append(',');
+			sb.Append(acc.guid).Append(',').Append(giftGuid).Append(',').Append(',');
+			sb.AppendSpecial(acc.created);
+			sb.Append(',').Append(prizeId).Append(',').Append(quantity).Append(',').Append(description);
+			sb.Append(',').Append(false).Append(',').Append(false).Append(',').Append(source);
+			gifts.Add(new JObject
+			{
+				["guid"] = acc.guid, ["giftGuid"] = giftGuid, ["versionNumber"] = null, ["createdDate"] = acc.created,
+				["prizeId"] = prizeId, ["quantity"] = quantity, ["giftDescription"] = description, ["claimed"] = false,
+				["isAdmin"] = false, ["giftSource"] = source,
+			});
+		}
+		string json = "{}";
+		sb.Append(',').Append(pd.rid.ToString("d")).Append(',').Append(json);
+		return Json(new JObject
+		{
+			["freeGifts"] = gifts, ["guid"] = pd.guid, ["deviceId"] = pd.deviceId, ["json"] = json,
+			["rid"] = pd.rid, ["hash"] = Hash(sb.ToString(), pd.rid),
+		});
+	}
+
+	private static string ClaimGift(PostData pd)
+	{
+		GetAccount(pd.guid, pd.deviceId).claimedGifts.Add(pd.giftGuid);
+		return Json(GuidResponse(pd.giftGuid, false, pd.deviceId, null, pd.rid));
+	}
+
+	private static string WinNotifs(PostData pd)
+	{
+		JArray notifs = new JArray();
+		foreach (JToken n in _serverData["winNotifications"])
+		{
+			JObject notif = (JObject)n.DeepClone();
+			notif["timestamp"] = Now().AddMinutes(-(double)n["minutesAgo"]);
+			notif.Remove("minutesAgo");
+			notifs.Add(notif);
+		}
+		return Json(GuidResponse(pd.guid, true, pd.deviceId, Json(notifs), pd.rid));
+	}
+
+	// The current round of the data file's tournament: its key, start and end.
+	private static string CurrentTournament(out DateTime start, out DateTime end)
+	{
+		JToken t = _serverData["tournament"];
+		long minutes = (long)t["durationMinutes"];
+		long startMinute = (long)(Now() - DateTime.UnixEpoch).TotalMinutes / minutes * minutes;
+		start = DateTime.UnixEpoch.AddMinutes(startMinute);
+		end = start.AddMinutes(minutes);
+		return string.Format("{0}-{1}-{2}", t["type"], t["theme"], startMinute);
+	}
+
+	private static List<Score> Scores(string key)
+	{
+		List<Score> scores;
+		if (!_scores.TryGetValue(key ?? string.Empty, out scores))
+		{
+			scores = _serverData["tournament"]["players"].Select(p => new Score { name = (string)p["n"], fbId = (string)p["f"], score = (double)p["s"] }).ToList();
+			_scores[key ?? string.Empty] = scores;
+		}
+		return scores;
+	}
+
+	private static List<JObject> Ranks(string key)
+	{
+		List<Score> sorted = Scores(key).OrderByDescending(s => s.score).ToList();
+		List<JObject> ranks = new List<JObject>();
+		for (int i = 0; i < sorted.Count; i++)
+		{
+			JToken payout = Payout(i + 1);
+			ranks.Add(new JObject
+			{
+				["g"] = sorted[i].guid, ["n"] = sorted[i].name, ["f"] = sorted[i].fbId, ["s"] = sorted[i].score, ["r"] = i + 1,
+				["p"] = payout == null ? 0 : payout["c"], ["x"] = payout == null ? 0 : payout["x"],
+			});
+		}
+		return ranks;
+	}
+
+	private static JToken Payout(long rank)
+	{
+		return _serverData["tournament"]["payouts"].FirstOrDefault(p => (long)p["p"][0] <= rank && rank <= (long)p["p"][1]);
+	}
+
+	private static Score PlayerScore(string key, string guid)
+	{
+		return Scores(key).FirstOrDefault(s => s.guid == guid);
+	}
+
+	private static long Rank(string key, string guid)
+	{
+		JObject rank = Ranks(key).FirstOrDefault(r => (string)r["g"] == guid);
+		return rank == null ? 0 : (long)rank["r"];
+	}
+
+	private static string Tournaments(PostData pd)
+	{
+		JToken t = _serverData["tournament"];
+		DateTime start, end;
+		string key = CurrentTournament(out start, out end);
+		Score score = PlayerScore(key, pd.guid);
+		double yourScore = score == null ? 0 : score.score;
+		double yourBet = 0;
+		long yourRank = Rank(key, pd.guid);
+		int unlockLevel = (int)t["unlockLevel"];
+		string theme = (string)t["theme"];
+		string supportedThemes = (string)t["supportedThemes"];
+		string displayName = (string)t["displayName"];
+		double minBetAmount = (double)t["minBetAmount"];
+		bool forceJoin = false;
+		float gemsOnReels = 0f, bigWinPoints = 0f, betAnte = 0f;
+		bool ianPointMode = false;
+		StringBuilder sb = new StringBuilder();
+		sb.Append(pd.guid).Append(",").AppendFormat("{0:r}", yourBet).Append(",").Append(yourRank).Append(",");
+		sb.AppendFormat("{0:r}", yourScore).Append(",").Append(key).Append(",").Append(unlockLevel).Append(",").Append(theme);
+		if (!string.IsNullOrEmpty(supportedThemes))
+		{
+			sb.Append(supportedThemes).Append(",");
+		}
+		sb.Append(minBetAmount).Append(",").Append(forceJoin).Append(",").Append(gemsOnReels).Append(",").Append(bigWinPoints);
+		sb.Append(",").Append(ianPointMode).Append(",").Append(displayName).Append(",").Append(betAnte);
+		JObject tournament = new JObject
+		{
+			["key"] = key, ["name"] = t["name"], ["displayName"] = displayName, ["image"] = t["image"], ["theme"] = theme,
+			["durationMinutes"] = t["durationMinutes"], ["special"] = false,
+			["startSeconds"] = (start - DateTime.UtcNow).TotalSeconds, ["endSeconds"] = (end - DateTime.UtcNow).TotalSeconds,
+			["startTime"] = start, ["endTime"] = end, ["unlockLevel"] = unlockLevel, ["numPlayers"] = Scores(key).Count,
+			["prizePool"] = t["prizePool"], ["xpPool"] = t["xpPool"], ["guid"] = pd.guid, ["yourScore"] = yourScore,
+			["yourRank"] = yourRank, ["yourBet"] = yourBet, ["supportedThemes"] = supportedThemes, ["minBetAmount"] = minBetAmount,
+			["forceJoin"] = forceJoin, ["gemsOnReels"] = gemsOnReels, ["bigWinPoints"] = bigWinPoints, ["ianPointMode"] = ianPointMode,
+			["betAnte"] = betAnte, ["rid"] = pd.rid, ["hash"] = Hash(sb.ToString(), pd.rid),
+		};
+		return Json(new JArray(tournament));
+	}
+
+	// A LeaderboardScore posted as a form (g, k, s, b, v, d, hash and, for the final score, rid).
+	private static string PostScore(Request req, bool final)
+	{
+		var f = req.Form;
+		double s = double.Parse(f["s"]);
+		double b = double.Parse(f["b"]);
+		int rid = ParseInt(f["rid"]);
+		StringBuilder sb = new StringBuilder();
+		sb.Append(f["g"]).Append(",").Append(s.ToString("r")).Append(",").Append(f["k"]).Append(",").Append(",");
+		sb.Append(b).Append(",").Append(ParseInt(f["v"])).Append(",").Append(f["d"]).Append(",");
+		if (Hash(sb.ToString(), rid) != f["hash"])
+		{
+			throw new BadRequest("bad hash");
+		}
+		Account acc = GetAccount(f["g"], f["d"]);
+		if (acc.deviceId != f["d"])
+		{
+			return final ? Json(new { score = double.Parse(RemoteSaves.DEVICEID_GUID_MISMATCH_ERROR) }) : Json(new { e = double.Parse(RemoteSaves.DEVICEID_GUID_MISMATCH_ERROR) });
+		}
+		string key = f["k"];
+		Score score = PlayerScore(key, acc.guid);
+		if (score == null)
+		{
+			score = new Score { guid = acc.guid, name = "Player" };
+			Scores(key).Add(score);
+		}
+		score.score = Math.Max(score.score, s);
+		DateTime start, end;
+		string currentKey = CurrentTournament(out start, out end);
+		if (final)
+		{
+			return Json(UserScore(key, acc.guid, end, rid));
+		}
+		List<JObject> ranks = Ranks(key);
+		return Json(new JObject
+		{
+			["r"] = new JArray(ranks.Take(100)), ["p"] = _serverData["tournament"]["prizePool"], ["c"] = ranks.Count,
+			["e"] = key == currentKey ? (end - DateTime.UtcNow).TotalSeconds : 0, ["k"] = key,
+		});
+	}
+
+	private static JObject UserScore(string key, string guid, DateTime endDate, int rid)
+	{
+		Score score = PlayerScore(key, guid);
+		double s = score == null ? 0 : score.score;
+		long rank = Rank(key, guid);
+		JToken payout = Payout(rank);
+		ulong coinPrize = payout == null ? 0 : (ulong)payout["c"];
+		ulong xpPrize = payout == null ? 0 : (ulong)payout["x"];
+		bool final = true;
+		StringBuilder sb = new StringBuilder();
+		sb.Append(guid).Append(",").Append(key).Append(",").Append(s.ToString("r")).Append(",").Append(rank.ToString("d")).Append(",");
+		sb.Append(final).Append(",");
+		sb.AppendSpecial(endDate);
+		sb.Append(",").Append(coinPrize.ToString("d")).Append(",").Append(xpPrize.ToString("d")).Append(",,,,").Append(rid.ToString("d"));
+		return new JObject
+		{
+			["guid"] = guid, ["key"] = key, ["score"] = s, ["rank"] = rank, ["final"] = final, ["endDate"] = endDate,
+			["coinPrize"] = coinPrize, ["xpPrize"] = xpPrize, ["rid"] = rid, ["hash"] = Hash(sb.ToString(), rid),
+		};
+	}
+
+	private static string MyScores(string guid)
+	{
+		DateTime start, end;
+		CurrentTournament(out start, out end);
+		return Json(_scores.Keys.Where(k => PlayerScore(k, guid) != null).Select(k => UserScore(k, guid, end, 0)).ToList());
+	}
+
+	private static string Results(Request req)
+	{
+		string guid = req.Query["playerGuid"];
+		List<JObject> ranks = Ranks(req.Query["tournamentKey"]);
+		int index = Math.Max(0, ranks.FindIndex(r => (string)r["g"] == guid));
+		int from = Math.Max(0, index - ParseInt(req.Query["ranksAbove"]));
+		int to = Math.Min(ranks.Count - 1, index + ParseInt(req.Query["ranksBelow"]));
+		return Json(ranks.GetRange(from, to - from + 1));
+	}
+
+	// A PersistedDataChangeSet posted as its encrypted bytes: every change is taken as verified.
+	private static string Verify(byte[] body)
+	{
+		byte[] plain = SimpleEncryption.DecryptBytes(Convert.ToBase64String(body));
+		if (plain == null)
+		{
+			throw new BadRequest("cannot decrypt");
+		}
+		JObject set = JObject.Parse(Encoding.UTF8.GetString(plain));
+		string guid = (string)set["_guid"];
+		string deviceId = (string)set["_deviceId"];
+		ulong changeId = Math.Max((ulong)set["_minChangeId"], (ulong)set["_maxChangeId"]);
+		int rid = (int)set["rid"];
+		int result = 0;
+		StringBuilder sb = new StringBuilder();
+		sb.Append(guid).Append(",").Append(deviceId).Append(",,,").Append(changeId).Append(",").Append(result).Append(",,,");
+		sb.AppendSpecial((GenericKeyValueCollection)null);
+		return Json(new JObject
+		{
+			["_guid"] = guid, ["_deviceId"] = deviceId, ["_changeId"] = changeId, ["_result"] = result,
+			["rid"] = rid, ["hash"] = Hash(sb.ToString(), rid),
+		});
+	}
+
+	// Receipts are never accepted by this stand-in.
+	private static string VerifyReceipt(PostData pd)
+	{
+		bool valid = false;
+		StringBuilder sb = new StringBuilder();
+		sb.Append(pd.giftGuid).Append(',').Append(valid).Append(',').Append(pd.guid).Append(',').Append(pd.deviceId);
+		return Json(new JObject
+		{
+			["guid"] = pd.guid, ["valid"] = valid, ["deviceId"] = pd.deviceId, ["receiptId"] = pd.giftGuid,
+			["rid"] = pd.rid, ["hash"] = Hash(sb.ToString(), pd.rid),
+		});
+	}
+}

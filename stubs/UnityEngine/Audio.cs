@@ -1,0 +1,95 @@
+// Part of the plain stand-in of the Unity engine: audio (no sound; an AudioSource plays for its clip's length in game time).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class AudioSource : Behaviour
+	{
+		public AudioClip clip;
+		public bool playOnAwake = true;
+		public float volume = 1f;
+		public float pitch = 1f;
+		public bool loop;
+		public bool mute;
+		public int priority = 128;
+		public float panStereo;
+		public float spatialBlend;
+		public float minDistance = 1f;
+		public float maxDistance = 500f;
+		public bool ignoreListenerPause;
+		public bool ignoreListenerVolume;
+		public bool bypassEffects;
+		public Audio.AudioMixerGroup outputAudioMixerGroup;
+
+		// Playback position in seconds at _mark (unscaled game time); null when stopped.
+		float? _mark;
+		float _pos;
+		bool _paused;
+		float _oneShotEnd = -1f;
+
+		float Now { get { return Time.unscaledTime; } }
+		float Length { get { return clip == null ? 0f : clip.length; } }
+
+		public float time
+		{
+			get
+			{
+				if (_mark == null) return _paused ? _pos : 0f;
+				float t = _pos + (Now - _mark.Value) * Mathf.Abs(pitch);
+				return loop && Length > 0 ? t % Length : Mathf.Min(t, Length);
+			}
+			set { _pos = value; if (_mark != null) _mark = Now; }
+		}
+		public int timeSamples
+		{
+			get { return clip == null ? 0 : (int)(time * clip.frequency); }
+			set { time = clip == null ? 0f : (float)value / clip.frequency; }
+		}
+
+		public bool isPlaying
+		{
+			get
+			{
+				if (_oneShotEnd > Now) return true;
+				if (_mark == null || clip == null) return false;
+				return loop || _pos + (Now - _mark.Value) * Mathf.Abs(pitch) < Length;
+			}
+		}
+
+		public void Play() { _paused = false; _mark = Now; }
+		public void Play(ulong delay) { Play(); }
+		public void PlayDelayed(float delay) { Play(); _pos -= delay; }
+		public void PlayScheduled(double time) { Play(); }
+		public void Stop() { _mark = null; _pos = 0f; _paused = false; _oneShotEnd = -1f; }
+		public void Pause() { if (_mark != null) { _pos = time; _mark = null; _paused = true; } }
+		public void UnPause() { if (_paused) { _paused = false; _mark = Now; } }
+		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
+		public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null) _oneShotEnd = Mathf.Max(_oneShotEnd, Now + clip.length); }
+		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
+		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
+	}
+
+	public class AudioListener : Behaviour
+	{
+		public static float volume { get; set; } = 1f;
+		public static bool pause { get; set; }
+	}
+}
+
+namespace UnityEngine.Audio
+{
+	public class AudioMixer : Object
+	{
+		readonly Dictionary<string, float> _params = new Dictionary<string, float>();
+		public AudioMixerGroup outputAudioMixerGroup { get; set; }
+		public bool SetFloat(string name, float value) { _params[name] = value; return true; }
+		public bool GetFloat(string name, out float value) { return _params.TryGetValue(name, out value); }
+		public bool ClearFloat(string name) { return _params.Remove(name); }
+		public AudioMixerGroup[] FindMatchingGroups(string subPath) { return new AudioMixerGroup[0]; }
+	}
+
+	public class AudioMixerGroup : Object
+	{
+		public AudioMixer audioMixer { get; set; }
+	}
+}

@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class StartTests
+{
+	// The start as the example does it: the first scene's roots, the server stand-in, frames.
+	internal static void StartGame(float seconds)
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		EngineHost.Init(dir, "test-device-0001", 1280, 720);
+		PlayerPrefs.SetString(RemoteSaves.LOCAL_SERVER_PREF, GameServer.Start(0));
+		EngineHost.LoadRoots(Path.Combine(AppContext.BaseDirectory, "first-scene.json"));
+		EngineHost.Run(seconds);
+	}
+
+	[Fact]
+	public void StartRunsTheFirstSceneRoots()
+	{
+		StartGame(5f);
+		Assert.NotNull(Brain.instance);
+		Assert.NotNull(GameLoadingManager.instance);
+		Assert.NotNull(DataPersister.instance);
+	}
+}
