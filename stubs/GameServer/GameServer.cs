@@ -1,7 +1,7 @@
 // Plain stand-in of the game's server: HTTP on 127.0.0.1, in-process, in memory. It answers the endpoints RemoteSaves
 // calls in the forms the client checks (hashes through the game's SimpleHash with the request's rid, the save response
-// encrypted through the game's SimpleEncryption), with tuning, gifts, win notifications and the tournament from
-// data/server-data.json. Receipt verification always refuses.
+// encrypted through the game's SimpleEncryption), with tuning, promos, gifts, win notifications and the tournament from
+// data/server-data.json, and the downloadable files of data/files/. Receipt verification always refuses.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -9,14 +9,13 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 public static partial class GameServer
 {
-	public const string DATA_FILE = "GameServerData/server-data.json";
+	public const string DATA_DIR = "GameServerData";
 
 	private static HttpListener _listener;
 	private static readonly object _lock = new object();
@@ -33,7 +32,7 @@ public static partial class GameServer
 		Stop();
 		lock (_lock)
 		{
-			_serverData = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, DATA_FILE)));
+			_serverData = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, DATA_DIR, "server-data.json")));
 			VersionFile = (string)_serverData["versionFile"];
 			ResetState();
 		}
@@ -77,7 +76,8 @@ public static partial class GameServer
 	private static void Answer(HttpListenerContext ctx)
 	{
 		int status = 200;
-		string text;
+		string text = null;
+		byte[] file = null;
 		try
 		{
 			byte[] body;
@@ -99,6 +99,10 @@ public static partial class GameServer
 			}
 			if (text == null)
 			{
+				file = ReadFile(req.Path);
+			}
+			if (text == null && file == null)
+			{
 				status = 404;
 				text = "not found";
 			}
@@ -116,9 +120,9 @@ public static partial class GameServer
 		}
 		try
 		{
-			byte[] bytes = Encoding.UTF8.GetBytes(text);
+			byte[] bytes = file ?? Encoding.UTF8.GetBytes(text);
 			ctx.Response.StatusCode = status;
-			ctx.Response.ContentType = "text/plain; charset=utf-8";
+			ctx.Response.ContentType = file != null ? "application/octet-stream" : "text/plain; charset=utf-8";
 			ctx.Response.ContentLength64 = bytes.Length;
 			ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
 			ctx.Response.Close();
@@ -126,6 +130,14 @@ public static partial class GameServer
 		catch (Exception)
 		{
 		}
+	}
+
+	// The files the game downloads from its file host (textures, bundles): data/files/<path>.
+	private static byte[] ReadFile(string path)
+	{
+		string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, DATA_DIR, "files"));
+		string full = Path.GetFullPath(Path.Combine(root, path.TrimStart('/')));
+		return full.StartsWith(root + Path.DirectorySeparatorChar) && File.Exists(full) ? File.ReadAllBytes(full) : null;
 	}
 
 	private class Request

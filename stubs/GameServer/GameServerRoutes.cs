@@ -116,6 +116,7 @@ public static partial class GameServer
 		}
 		string checksum = Encoding.UTF8.GetString(body, 1, 12);
 		bool getTuning = body[13] == 1;
+		bool getPromos = body[14] != 0;
 		string json = Encoding.UTF8.GetString(body, 15, body.Length - 15);
 		if (HelperMethods.GetValidatingMessageHash(json) != checksum)
 		{
@@ -130,11 +131,13 @@ public static partial class GameServer
 			throw new BadRequest("no device id");
 		}
 		JObject gr = null;
-		Account acc;
+		Account acc = null;
+		int saveVersion;
 		if (string.IsNullOrEmpty(guid))
 		{
-			acc = NewAccount(deviceId);
-			gr = GuidResponse(acc.guid, false, deviceId, null, 0);
+			// a device that already has a game here gets it back (the cloud sync); else a new guid
+			acc = _accounts.Values.FirstOrDefault(a => a.deviceId == deviceId && a.save != null);
+			gr = acc != null ? GuidResponse(acc.guid, true, deviceId, acc.save, 0) : null;
 		}
 		else
 		{
@@ -144,18 +147,33 @@ public static partial class GameServer
 				return RemoteSaves.DEVICEID_GUID_MISMATCH_ERROR;
 			}
 		}
-		acc.version = Math.Max(acc.version, clientVersion) + 1;
-		pd["guid"] = acc.guid;
-		acc.save = HelperMethods.GetValidatingMessageHash(pd.ToString(Newtonsoft.Json.Formatting.None)) + pd.ToString(Newtonsoft.Json.Formatting.None);
+		if (gr != null)
+		{
+			saveVersion = -2;
+		}
+		else
+		{
+			if (acc == null)
+			{
+				acc = NewAccount(deviceId);
+				gr = GuidResponse(acc.guid, false, deviceId, null, 0);
+			}
+			acc.version = saveVersion = Math.Max(acc.version, clientVersion) + 1;
+			pd["guid"] = acc.guid;
+			string stored = pd.ToString(Newtonsoft.Json.Formatting.None);
+			acc.save = HelperMethods.GetValidatingMessageHash(stored) + stored;
+		}
 		JObject response = new JObject
 		{
-			["saveVersion"] = acc.version,
+			["saveVersion"] = saveVersion,
 			["deviceId"] = deviceId,
 			["gr"] = gr,
 			["t"] = getTuning ? Tuning(deviceId) : null,
 			["dt"] = null,
-			["p"] = null,
+			["p"] = getPromos ? _serverData["promos"] : null,
 		};
+		Console.WriteLine(string.Format("GameServer: save answered: guid({0}) saveVersion({1}) newGuid({2}) tuning({3}) serverTime({4})",
+			(string)(gr ?? pd)["guid"], saveVersion, gr != null && !(bool)gr["hasData"], getTuning, getTuning ? response["t"]["serverTime"] : null));
 		string responseJson = Json(response);
 		byte[] encrypted = SimpleEncryption.EncryptBytes(HelperMethods.GetValidatingMessageHash(responseJson) + responseJson);
 		return Convert.ToBase64String(encrypted);

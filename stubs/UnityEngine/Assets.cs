@@ -180,6 +180,22 @@ namespace UnityEngine
 			bounds = b;
 		}
 		public void RecalculateNormals() { normals = new Vector3[vertices.Length]; }
+
+		// The placeholder named "Cube" is Unity's built-in cube: 24 vertices (4 per face) in Unity's order.
+		internal void Builtin()
+		{
+			if (name != "Cube") return;
+			const float h = 0.5f;
+			vertices = new[] {
+				new Vector3(h, -h, h), new Vector3(-h, -h, h), new Vector3(h, h, h), new Vector3(-h, h, h),
+				new Vector3(h, h, -h), new Vector3(-h, h, -h), new Vector3(h, -h, -h), new Vector3(-h, -h, -h),
+				new Vector3(h, h, h), new Vector3(-h, h, h), new Vector3(h, h, -h), new Vector3(-h, h, -h),
+				new Vector3(h, -h, -h), new Vector3(h, -h, h), new Vector3(-h, -h, h), new Vector3(-h, -h, -h),
+				new Vector3(-h, -h, h), new Vector3(-h, h, h), new Vector3(-h, h, -h), new Vector3(-h, -h, -h),
+				new Vector3(h, -h, -h), new Vector3(h, h, -h), new Vector3(h, h, h), new Vector3(h, -h, h) };
+			triangles = new[] { 0, 2, 3, 0, 3, 1, 8, 4, 5, 8, 5, 9, 10, 6, 7, 10, 7, 11, 12, 13, 14, 12, 14, 15, 16, 17, 18, 16, 18, 19, 20, 21, 22, 20, 22, 23 };
+			RecalculateBounds();
+		}
 	}
 
 	public sealed class Font : Object

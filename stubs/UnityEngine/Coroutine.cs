@@ -82,6 +82,7 @@ namespace UnityEngine
 			if (a != null) a();
 			progress = 1f;
 			isDone = true;
+			Coroutine.ResumeWaitingOn(this);
 			var c = _completed; _completed = null;
 			if (c != null) EngineLoop.Safe(() => c(this));
 		}
@@ -123,6 +124,13 @@ namespace UnityEngine
 		}
 
 		internal static void Reset() { s_all.Clear(); }
+
+		// As in Unity, a routine that yields an AsyncOperation goes on as soon as the operation completes.
+		internal static void ResumeWaitingOn(AsyncOperation op)
+		{
+			foreach (var c in s_all.ToArray())
+				if (!c.Done && c._kind == Kind.Async && c._wait == op && c.Owner != null && c.Owner._gameObject.activeInHierarchy) c.Run();
+		}
 
 		internal static void StopWhere(Predicate<Coroutine> match)
 		{

@@ -85,7 +85,7 @@ namespace UnityEngine
 				EngineLoop.LogError("EngineHost: no active object at '" + path + "' to press");
 				return false;
 			}
-			var pos = (Vector2)go.transform.position;
+			var pos = ScreenPoint(go);
 			var data = new PointerEventData(null) { position = pos, pressPosition = pos, pointerId = 0, eligibleForClick = true, clickCount = 1, clickTime = Time.unscaledTime, rawPointerPress = go, pointerEnter = go };
 			PointerPressed = true; PointerPosition = pos; PointerDownFrame = Time.frameCount + 1;
 			var down = Execute<IPointerDownHandler>(go, h => h.OnPointerDown(data));
@@ -103,6 +103,20 @@ namespace UnityEngine
 			else if (Handler<IPointerClickHandler>(go) == null) any |= ClickButtonByReflection(go);
 			data.pointerPress = null;
 			return any;
+		}
+
+		// Where the object is on the screen: an overlay canvas is in screen units already; else through the canvas's
+		// camera, or the front-most camera that sees the object's layer (Camera.main failing that).
+		static Vector2 ScreenPoint(GameObject go)
+		{
+			var p = go.transform.position;
+			var canvas = go.GetComponentInParent<Canvas>();
+			Camera cam = null;
+			if (canvas != null) { canvas = canvas.rootCanvas; if (canvas.renderMode == RenderMode.ScreenSpaceOverlay) return p; cam = canvas.worldCamera; }
+			if (cam == null)
+				foreach (var c in Camera.allCameras) if ((c.cullingMask & (1 << go.layer)) != 0) cam = c;
+			if (cam == null) cam = Camera.main;
+			return cam != null ? (Vector2)cam.WorldToScreenPoint(p) : (Vector2)p;
 		}
 
 		static bool Usable(Component c) { var b = c as Behaviour; return !c._destroyed && (b == null || b.isActiveAndEnabled); }

@@ -11,13 +11,16 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 	public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-	// A call set in a view: "calls": [{"target": {"ref": "Path", "component": "Type"}, "method": "Name", "arg": "value"}].
+	// A call set in a view: "calls": [{"target": {"ref": "Path", "component": "Type"}, "method": "Name", "arg": "value"}];
+	// an object argument: "argObject" (or "argRef"): {"ref": "Path", "component": "Type"} or {"res": "path"}.
 	[Serializable]
 	public class PersistentCall
 	{
 		public Object target;
 		public string method;
 		public string arg;
+		public Object argObject;
+		Object argRef { set { argObject = value; } }
 
 		internal void Invoke(object[] args)
 		{
@@ -27,6 +30,7 @@ namespace UnityEngine.Events
 				if (m.Name != method) continue;
 				var ps = m.GetParameters();
 				if (ps.Length == 0) { m.Invoke(target, null); return; }
+				if (ps.Length == 1 && argObject != null && ps[0].ParameterType.IsInstanceOfType(argObject)) { m.Invoke(target, new object[] { argObject }); return; }
 				if (ps.Length == 1 && arg != null)
 				{
 					var t = ps[0].ParameterType;

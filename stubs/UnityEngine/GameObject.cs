@@ -60,6 +60,7 @@ namespace UnityEngine
 			var c = (Component)Activator.CreateInstance(componentType, true);
 			c._gameObject = this;
 			_components.Add(c);
+			Cloner.FillSerialized(c);
 			if (!_isAsset && activeInHierarchy) EngineLoop.Awaken(c);
 			return c;
 		}

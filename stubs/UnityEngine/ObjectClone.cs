@@ -28,7 +28,7 @@ namespace UnityEngine
 				{
 					clone = Shell(srcGo, map);
 					foreach (var kv in new List<KeyValuePair<object, object>>(map))
-						if (kv.Key is Component && !(kv.Key is Transform)) CopyFields(kv.Key, kv.Value, map, 0);
+						if (kv.Key is Component && !(kv.Key is Transform)) { CopyFields(kv.Key, kv.Value, map, 0); FillSerialized(kv.Value); }
 				}
 				finally { EngineLoop.AssetMode--; }
 				clone.name = srcGo.name + "(Clone)";
@@ -46,6 +46,7 @@ namespace UnityEngine
 				var so = (ScriptableObject)New(original.GetType());
 				map[original] = so;
 				CopyFields(original, so, map, 0);
+				FillSerialized(so);
 				so.name = original.name + "(Clone)";
 				so.Wake();
 				return so;
@@ -111,6 +112,53 @@ namespace UnityEngine
 			if (f.IsPublic) return true;
 			foreach (var a in f.GetCustomAttributes(true)) if (a.GetType().Name == "SerializeField") return true;
 			return false;
+		}
+
+		// As Unity's serializer: serialized fields of game types that are null get "" / empty arrays and lists /
+		// new instances of [Serializable] classes (nested ones too, to a depth of 7).
+		internal static void FillSerialized(object o, int depth = 0)
+		{
+			if (o == null || depth > 7) return;
+			List<FieldInfo> fs;
+			lock (s_fill)
+				if (!s_fill.TryGetValue(o.GetType(), out fs))
+				{
+					s_fill[o.GetType()] = fs = new List<FieldInfo>();
+					for (var t = o.GetType(); t != null && !IsEngineBase(t); t = t.BaseType)
+						if (IsGameType(t))
+							foreach (var f in t.GetFields(Fields))
+								if (IsSerialized(f) && !f.FieldType.IsValueType) fs.Add(f);
+				}
+			foreach (var f in fs)
+			{
+				if (f.GetValue(o) != null) continue;
+				var v = Empty(f.FieldType);
+				if (v == null) continue;
+				if (!(v is string) && !(v is IEnumerable)) FillSerialized(v, depth + 1);
+				f.SetValue(o, v);
+			}
+		}
+		static readonly Dictionary<Type, List<FieldInfo>> s_fill = new Dictionary<Type, List<FieldInfo>>();
+
+		static object Empty(Type t)
+		{
+			if (t == typeof(string)) return "";
+			if (t.IsArray) return t.GetArrayRank() == 1 && Leaf(t.GetElementType()) ? Array.CreateInstance(t.GetElementType(), 0) : null;
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Leaf(t.GetGenericArguments()[0]) ? Activator.CreateInstance(t) : null;
+			return IsSerializableClass(t) ? New(t) : null;
+		}
+
+		// A type Unity serializes as an array / list element.
+		static bool Leaf(Type t)
+		{
+			return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
+				|| (t.IsValueType && (t.Namespace == "UnityEngine" || t.IsDefined(typeof(SerializableAttribute), false))) || IsSerializableClass(t);
+		}
+
+		static bool IsSerializableClass(Type t)
+		{
+			return t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
+				&& t.Assembly != typeof(object).Assembly && !t.IsGenericTypeDefinition && t.IsDefined(typeof(SerializableAttribute), false);
 		}
 
 		static void CopyFields(object src, object dst, Dictionary<object, object> map, int depth)

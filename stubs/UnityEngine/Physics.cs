@@ -277,7 +277,14 @@ namespace UnityEngine
 			if ((c is Collider || c is Collider2D || c is Rigidbody || c is Rigidbody2D) && !s_tracked.Contains(c)) s_tracked.Add(c);
 		}
 
-		internal static void Reset() { s_tracked.Clear(); s_touching.Clear(); }
+		internal static void Reset()
+		{
+			s_tracked.Clear();
+			s_touching.Clear();
+			Physics.gravity = new Vector3(0, -9.81f, 0);
+			Physics2D.gravity = new Vector2(0, -9.81f);
+			Physics.bounceThreshold = 2f;
+		}
 
 		internal static void Step(float dt)
 		{

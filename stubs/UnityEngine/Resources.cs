@@ -90,6 +90,7 @@ namespace UnityEngine
 			{
 				var o = (Object)Cloner.New(t);
 				o.name = LastSegment(path);
+				if (o is Mesh) ((Mesh)o).Builtin();
 				return o;
 			});
 		}

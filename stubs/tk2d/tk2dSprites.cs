@@ -20,14 +20,28 @@ public class tk2dSpriteCollectionData : MonoBehaviour
 
 	public tk2dSpriteCollectionData inst { get { return this; } }
 
-	// The id of the sprite with that name, 0 when there is none (as tk2d).
+	// The id of the sprite with that name. The art is not here, so a name the collection lacks gets a new
+	// definition (full-texture uvs, unit bounds, the collection's material).
 	public int GetSpriteIdByName(string name)
 	{
 		for (int i = 0; i < spriteDefinitions.Length; i++)
 		{
 			if (spriteDefinitions[i] != null && spriteDefinitions[i].name == name) return i;
 		}
-		return 0;
+		Material mat = null;
+		foreach (var d in spriteDefinitions) if (d != null && d.materialInst != null) { mat = d.materialInst; break; }
+		if (mat == null) mat = new Material(Shader.Find("tk2d/BlendVertexColor")) { name = this.name };
+		var def = new tk2dSpriteDefinition
+		{
+			name = name, material = mat, materialInst = mat,
+			uvs = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) },
+			boundsData = new[] { Vector3.zero, new Vector3(1, 1, 0) }
+		};
+		var defs = new tk2dSpriteDefinition[spriteDefinitions.Length + 1];
+		spriteDefinitions.CopyTo(defs, 0);
+		defs[defs.Length - 1] = def;
+		spriteDefinitions = defs;
+		return defs.Length - 1;
 	}
 }
 

@@ -47,7 +47,7 @@ namespace FC
 			}
 			else if (_handleLogCallback != null)
 			{
-				_handleLogCallback(exception.Message, exception.StackTrace ?? string.Empty, LogType.Exception);
+				_handleLogCallback(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? string.Empty, LogType.Exception);
 			}
 		}
 

@@ -89,7 +89,7 @@ public class DownloadingAndErrorDialog : FullScreenWindow
                 break;
             case DialogState.DownloadedSaveReadyToLoad:
                 title = "Cloud Sync";
-                body = "We found your saved game on our servers. It is being loaded.";
+                body = "We found your saved game on our servers. Press OK to load it.";
                 break;
             case DialogState.NoInternet:
                 title = "No Connection";
@@ -105,6 +105,10 @@ public class DownloadingAndErrorDialog : FullScreenWindow
                 body = genericError ?? "Something went wrong.";
                 buttonText = buttonText ?? "OK";
                 break;
+        }
+        if (buttonText == null && onOneButtonCb != null)
+        {
+            buttonText = "OK";
         }
         _titleText.text = string.IsNullOrEmpty(customTitle) ? title : customTitle;
         _bodyText.text = body;

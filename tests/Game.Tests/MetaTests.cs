@@ -1,0 +1,310 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using Xunit;
+
+// The meta-game's rules (issue 7, jobs J21-J31) in the started game (first scene, server stand-in), through the game's
+// own classes and, where the player taps, through the views' buttons.
+[Collection("Engine")]
+public class MetaTests
+{
+	static Brain B { get { return Brain.instance; } }
+	static PersistedData Data { get { return DataPersister.instance._data; } }
+	static double Coins { get { return DataPersister.instance._data.numCoins; } }
+	static DateTime Now { get { return ServerTimeManager.instance.GetServerTimeUtcNow(false); } }
+
+	static void Start()
+	{
+		GameStatics.Restore();
+		StartTests.StartGame(12f);
+		Assert.True(Brain._fullyLoaded);
+	}
+
+	static void Tap(string path, float seconds = 0.5f)
+	{
+		Assert.True(EngineHost.Tap(path), "no button at " + path);
+		EngineHost.Run(seconds);
+	}
+
+	// J21: hourly = base (+ returning bonus) times the VIP daily-gift multiplier; daily adds the played-yesterday bonus.
+	[Fact]
+	public void HourlyAndDailyBonusesPayTheirBaseTimesTheVipMultiplier()
+	{
+		Start();
+		VipManagerModel vip = B._vipManagerModel;
+		vip.AddPointsNoMult(200, TrackingEventSub2.gift, Now);
+		float vipMult = vip.GetCurrentDailyGiftMultiplier();
+		Assert.Equal(1, vip.GetCurrentLevel());
+		Assert.True(vipMult > 1f);
+		EngineHost.Run(2f);
+		Tap("vipPopUp(Clone)/Close", 2f);
+
+		double coins = Coins;
+		float hourly = TuningDataManager._data.hourlyBase;
+		Tap("bottomBar(Clone)/Hourly/On", 3f);
+		Assert.Equal(coins + hourly * vipMult, Coins, 3);
+		Assert.False(Bonus.instance._IsBonusReady);
+
+		// the player played yesterday: the daily gift is ready, with the returning multiplier
+		Data.numSessions = 2;
+		Data.lastDayPlayed = ServerTimeManager.instance.GetServerTimeLocal(false).Date.AddDays(-1);
+		DailyGiftController.instance._nextCollectionTime = Data.lastDayPlayed.AddDays(1);
+		coins = Coins;
+		float daily = TuningDataManager._data.dailyBase;
+		float returning = daily * (TuningDataManager._data.dailyReturningMultiplier - 1f);
+		Tap("bottomBar(Clone)/Daily/On", 2f);
+		Tap("dailyBonus(Clone)/Collect", 3f);
+		Assert.Equal(coins + (daily + returning) * vipMult, Coins, 3);
+		Assert.Equal(1, Data.daysPlayedInARow);
+		Assert.False(DailyGiftController.instance._IsGiftReady);
+	}
+
+	// J22: a gift from the server is collected once from the gift box.
+	[Fact]
+	public void AGiftIsCollectedOnce()
+	{
+		Start();
+		FreeGifts gift = FreeGiftManager.instance._freeGifts.Values.First();
+		double coins = Coins;
+		Tap("bottomBar(Clone)/GiftBox", 2f);
+		Tap("giftBox(Clone)/Content/giftBoxRow(Clone)/Collect", 2f);
+		Assert.Equal(coins + (ulong)gift.quantity, Coins);
+		Assert.True(gift.claimed);
+
+		GiftBoxWindow.instance._model.ProcessGift(gift, DateTime.UtcNow);
+		Assert.Equal(coins + (ulong)gift.quantity, Coins);
+		Assert.False(FreeGiftManager.instance.IsGiftClaimable(gift));
+		Assert.Contains(gift.giftGuid, Data.claimedGifts);
+	}
+
+	// J23: XP past the level's target levels up (extra XP carried over) after the level-up prizes are given.
+	[Fact]
+	public void XpCrossingALevelGivesItsPrizes()
+	{
+		Start();
+		ExpManagerModel xp = B._xp;
+		B._tuningData.jackpotPrizesPick2 = "CoinVariableAmount,1,25000";
+		int raised = 0;
+		xp._onLevelIncreased += level => raised = level;
+		Assert.Equal(1, xp._expLevel);
+		double target = xp._nextExpAmount;
+
+		xp.AddExperienceRaw(target - 1);
+		Assert.False(xp.WillLevelUp());
+		xp.AddExperienceRaw(501);
+		Assert.True(xp.WillLevelUp());
+
+		double coins = Coins;
+		B._levelUpModel.GeneratePrizes();
+		Assert.Equal(3, B._levelUpModel._prizesToGive.Count);
+		Assert.All(B._levelUpModel._prizesToGive, p => Assert.Equal(TreasurePrizeType.CoinVariableAmount, p._type));
+		B._levelUpModel.GivePrizes();
+		xp.IncrementLevel();
+
+		Assert.Equal(coins + 2 * 25000, Coins);
+		Assert.Equal(2, xp._expLevel);
+		Assert.Equal(2, raised);
+		Assert.Equal(500, xp._expAmount);
+		Assert.Equal(xp._expLevels[2], xp._nextExpAmount);
+		Assert.Equal(2, (int)Data.xpLevel);
+		Assert.Equal(500, (double)Data.xpAmount);
+		Assert.False(xp.WillLevelUp());
+	}
+
+	// J24: VIP tiers from points, their multipliers and keys, and the monthly decay for players who stopped paying.
+	[Fact]
+	public void VipTiersMultipliersAndMonthlyDecay()
+	{
+		Start();
+		VipManagerModel vip = B._vipManagerModel;
+		int keys = B._keyManager._keys;
+		vip.AddPointsNoMult(700, TrackingEventSub2.gift, Now);
+		Assert.Equal(2, vip.GetCurrentLevel());
+		Assert.Equal("Gold", vip.GetCurrentVipLevelName());
+		Assert.Equal(3f, vip.GetCurrentDailyGiftMultiplier());
+		Assert.Equal(0.2f, vip.GetCurrentCoinPackageMultiplier());
+		Assert.Equal(keys + vip.GetBonusKeysForVipLevel(1) + vip.GetBonusKeysForVipLevel(2), B._keyManager._keys);
+		vip.AddPointsAndApplyMult(10, TrackingEventSub2.gift, Now);
+		Assert.Equal(730, vip.GetTotalPoints());
+
+		DateTime now = ServerTimeManager.instance.GetServerTimeLocal(false);
+		Data.lastPurchaseDate = now;
+		Assert.False(vip.CheckForAndApplyDecay(now));
+		Data.lastPurchaseDate = now.AddMonths(-3);
+		int toRemove = (int)(vip.GetPointsForNextLevel() * 0.1f);
+		Assert.True(vip.CheckForAndApplyDecay(now));
+		Assert.Equal(730 - toRemove, vip.GetTotalPoints());
+		Assert.Equal(1, vip.GetCurrentLevel());
+		Assert.False(vip.CheckForAndApplyDecay(now));
+	}
+
+	// J25: a machine unlocks for its key cost; with too few keys nothing is paid or unlocked.
+	[Fact]
+	public void UnlockingWithKeysAndWithoutEnoughKeys()
+	{
+		Start();
+		KeyManager keyManager = B._keyManager;
+		Assert.Equal(2, keyManager._keys);
+		Assert.Equal(2, keyManager.NextMachineUnlockKeyCost("secondmachine"));
+		Assert.True(keyManager.PayAndUnlockTheme("secondmachine"));
+		Assert.Equal(0, keyManager._keys);
+		Assert.Contains("secondmachine", Data.unlockedMachines);
+
+		Assert.Equal(3, keyManager.NextMachineUnlockKeyCost("thirdmachine"));
+		Assert.False(keyManager.PayAndUnlockTheme("thirdmachine"));
+		Assert.Equal(0, keyManager._keys);
+		Assert.DoesNotContain("thirdmachine", Data.unlockedMachines);
+	}
+
+	// J26: a package's coins = base x (bonus + sale bonus) x (1 + VIP coin-package multiplier); promo packages are fixed.
+	[Fact]
+	public void CoinPackageAmountWithSaleAndVipBonus()
+	{
+		Start();
+		VipManagerModel vip = B._vipManagerModel;
+		IAPPackageData package = new IAPPackageData(0, 10000, 1.5f, 4.99f, 5, false, 0.5f);
+		Assert.Equal(20000f, package.FinalCoinAmount(vip));
+		vip.AddPointsNoMult(5000, TrackingEventSub2.gift, Now);
+		Assert.Equal(1f, vip.GetCurrentCoinPackageMultiplier());
+		Assert.Equal(40000f, package.FinalCoinAmount(vip));
+		Assert.Equal(25000f, new IAPPackageData { finalCreditAmount = 25000, noMultiplier = true }.FinalCoinAmount(vip));
+	}
+
+	// J26: a purchase from the coin store ends unpaid against the billing stand-in: no coins, no purchase recorded.
+	[Fact]
+	public void APurchaseIsRefusedWhileUnpaid()
+	{
+		Start();
+		double coins = Coins;
+		Tap("topBar(Clone)/MainScreenTop/AddCredits", 2f);
+		Assert.NotNull(IAPScreen.instance);
+		Tap("coinStore(Clone)/Packages/coinPackage(Clone)/Buy", 3f);
+		Assert.Equal(coins, Coins);
+		Assert.Equal(0, Data.numPurchases);
+		Assert.True(Data.purchasedSkus == null || Data.purchasedSkus.Count == 0);
+		Assert.Null(EngineHost.Find("coinStorePostPurchase(Clone)"));
+	}
+
+	// J27: in each segment the promo with the best (lowest) priority is the one fetched and shown.
+	[Fact]
+	public void PromosAreRankedByPriorityInTheirSegment()
+	{
+		Start();
+		PromoInfo[] promos =
+		{
+			new PromoInfo { _id = "sale-a", _segmentName = "all", _priority = 2, _url = "promos/sale-a" },
+			new PromoInfo { _id = "sale-b", _segmentName = "all", _priority = 1, _url = "promos/sale-b" },
+			new PromoInfo { _id = "vip-c", _segmentName = "vip", _priority = 5, _url = "promos/vip-c" },
+		};
+		PromoManager.instance.StartCoroutine(PromoManager.instance.GotNewPromos(promos));
+		EngineHost.Run(2f);
+		Assert.Contains("all-sale-b", PromoManager.instance._downloadRequests.Keys);
+		Assert.Contains("vip-vip-c", PromoManager.instance._downloadRequests.Keys);
+		Assert.DoesNotContain("all-sale-a", PromoManager.instance._downloadRequests.Keys);
+	}
+
+	// J28: a tournament score posted to the server is kept; the top final score brings the top payout.
+	[Fact]
+	public void ATournamentScoreIsPostedAndPaysOut()
+	{
+		Start();
+		TournamentDataManager tdm = TournamentDataManager.instance;
+		Tournament tournament = tdm._tournaments.First(t => !t.IsProgressiveTournament());
+		tdm.StartTournament(tournament);
+		tdm.GetPayoutForTournament();
+		EngineHost.Run(2f);
+		tdm.AddPointsToModel(500000);
+		tdm.PostScore();
+		EngineHost.Run(2f);
+		Assert.Equal(500000, (double)tdm._keyToScore[tournament.key]);
+
+		tdm.PostScore(true);
+		EngineHost.Run(2f);
+		TournamentUserScore result = tdm._finalUserScore;
+		TournamentPayoutLevel top = tdm.GetPayouts().First(p => p.p[0] == 1);
+		Assert.True(result.final);
+		Assert.Equal(tournament.key, result.key);
+		Assert.Equal(500000, result.score);
+		Assert.Equal(top.c, result.coinPrize);
+		Assert.Equal(top.x, result.xpPrize);
+	}
+
+	// J31: the music switch in the options is saved in the player's data and mutes the music group.
+	[Fact]
+	public void AnOptionsToggleIsSaved()
+	{
+		Start();
+		Assert.True(Data.music);
+		Tap("topBar(Clone)/MainScreenTop/Options", 2f);
+		Tap("options(Clone)/Music");
+		Assert.False(Data.music);
+		Assert.False(AudioPlayer.instance.GetGroupEnabled(AudioPlayer.SoundGroup.Music));
+		Tap("options(Clone)/Close", 2f);
+
+		Tap("topBar(Clone)/MainScreenTop/Options", 2f);
+		Assert.False(EngineHost.Find("options(Clone)/Music").GetComponent<SlideToggleControl>()._state);
+		Assert.True(EngineHost.Find("options(Clone)/Sound").GetComponent<SlideToggleControl>()._state);
+	}
+}
+
+// The game keeps its state in static fields (singletons, flags, window stack, events); a new start in the same process
+// needs them as they were before the first start. Taken when the test assembly loads (types with a static constructor of
+// their own are left alone: it may register with the game), given back before each start.
+static class GameStatics
+{
+	static readonly List<KeyValuePair<FieldInfo, object>> _initial = new List<KeyValuePair<FieldInfo, object>>();
+
+	[ModuleInitializer]
+	internal static void Take()
+	{
+		foreach (Type type in typeof(Brain).Assembly.GetTypes())
+		{
+			if (type.IsGenericTypeDefinition || type.IsDefined(typeof(CompilerGeneratedAttribute), false)
+				|| (type.TypeInitializer != null && (type.Attributes & TypeAttributes.BeforeFieldInit) == 0))
+			{
+				continue;
+			}
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (!field.IsLiteral && !field.IsInitOnly)
+				{
+					_initial.Add(new KeyValuePair<FieldInfo, object>(field, Copy(field.GetValue(null))));
+				}
+			}
+		}
+	}
+
+	internal static void Restore()
+	{
+		foreach (KeyValuePair<FieldInfo, object> initial in _initial)
+		{
+			initial.Key.SetValue(null, Copy(initial.Value));
+		}
+	}
+
+	// collections are given back as new ones with their first items; other values as they were
+	static object Copy(object value)
+	{
+		if (value is ICollection && !(value is Array) && value.GetType().GetConstructor(Type.EmptyTypes) != null)
+		{
+			object copy = Activator.CreateInstance(value.GetType());
+			foreach (object item in (IEnumerable)value)
+			{
+				if (item != null && item.GetType().IsGenericType && item.GetType().GetGenericTypeDefinition() == typeof(KeyValuePair<,>))
+				{
+					((IDictionary)copy).Add(item.GetType().GetProperty("Key").GetValue(item), item.GetType().GetProperty("Value").GetValue(item));
+				}
+				else
+				{
+					value.GetType().GetMethod("Add").Invoke(copy, new[] { item });
+				}
+			}
+			return copy;
+		}
+		return value;
+	}
+}
