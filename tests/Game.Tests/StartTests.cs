@@ -8,7 +8,7 @@ using Xunit;
 public class StartTests
 {
 	// The start as the example does it: the first scene's roots, the server stand-in, frames.
-	internal static void StartGame(float seconds)
+	internal static string StartGame(float seconds)
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
@@ -16,14 +16,17 @@ public class StartTests
 		PlayerPrefs.SetString(RemoteSaves.LOCAL_SERVER_PREF, GameServer.Start(0));
 		EngineHost.LoadRoots(Path.Combine(AppContext.BaseDirectory, "first-scene.json"));
 		EngineHost.Run(seconds);
+		return dir;
 	}
 
 	[Fact]
-	public void StartRunsTheFirstSceneRoots()
+	public void StartShowsTheLobbyWithANewSaveThatTheServerAnswered()
 	{
-		StartGame(5f);
-		Assert.NotNull(Brain.instance);
-		Assert.NotNull(GameLoadingManager.instance);
-		Assert.NotNull(DataPersister.instance);
+		string dir = StartGame(10f);
+		Assert.True(Brain._fullyLoaded);
+		Assert.Equal(GameState.Lobby, UiManager.instance.GetCurrentGameState());
+		Assert.Equal(GameSettings.instance.startCoins, (double)DataPersister.instance._data.numCoins);
+		Assert.False(string.IsNullOrEmpty(DataPersister.instance._data.guid));
+		Assert.NotNull(GameServer.GetSave(DataPersister.instance._data.guid));
 	}
 }
