@@ -399,7 +399,7 @@ public class SlotMachineModel
 			_xp.AddExperienceRaw(summary._totalXp);
 		}
 
-		if (summary._tournamentPoints > 0)
+		if (summary._tournamentPoints > 0 && _brain._tdm != null)
 		{
 			_brain._tdm.AddPointsToModel(summary._tournamentPoints);
 		}

@@ -83,7 +83,8 @@ namespace UnityEngine.Audio
 		readonly Dictionary<string, float> _params = new Dictionary<string, float>();
 		public AudioMixerGroup outputAudioMixerGroup { get; set; }
 		public bool SetFloat(string name, float value) { _params[name] = value; return true; }
-		public bool GetFloat(string name, out float value) { return _params.TryGetValue(name, out value); }
+		// The mixer assets are not here: every name is taken for an exposed parameter, 0 (dB) until set.
+		public bool GetFloat(string name, out float value) { _params.TryGetValue(name, out value); return true; }
 		public bool ClearFloat(string name) { return _params.Remove(name); }
 		public AudioMixerGroup[] FindMatchingGroups(string subPath) { return new AudioMixerGroup[0]; }
 	}

@@ -19,7 +19,7 @@ public class SlotTests
 
 		public SlotMachineSpinResolverModel _resolver { get { return _model._spinResolver; } }
 
-		public Machine(double coins, bool waysToPay = false, bool loadMechanics = true)
+		public Machine(double coins, bool waysToPay = false, bool loadMechanics = true, string themeId = "wildfruits")
 		{
 			EngineHost.Init(Path.Combine(Path.GetTempPath(), "slot-tests"));
 
@@ -53,9 +53,9 @@ public class SlotTests
 			_scm._slotMachineModel = _model;
 
 			// UiManager: theme config from "slot machine - <id>", reels, tuning, symbols; SlotReelDistance: reel strips
-			GameObject theme = Object.Instantiate(Resources.Load("slot machine - wildfruits") as GameObject, machineGo.transform);
+			GameObject theme = Object.Instantiate(Resources.Load("slot machine - " + themeId) as GameObject, machineGo.transform);
 			_config = theme.GetComponent<SlotMachineThemeConfig>();
-			_config._use1024Paylines = waysToPay;
+			_config._use1024Paylines |= waysToPay;
 			_model._themeConfig = _config;
 			_model.SetupReelsForConfig(_config._reelConfigId);
 			_resolver.LoadDataNew(_config);
@@ -203,6 +203,26 @@ public class SlotTests
 		Assert.Equal(2, aces._accumulate);
 		Assert.Equal(10.0 / 30 * 2, aces._payOut, 6);
 		Assert.Equal(4, aces._realSymbolPositions.Count);
+	}
+
+	[Fact]
+	public void FourRowThemePaysItsWaysOnEveryRow()
+	{
+		Machine m = new Machine(100000, themeId: "goldmine");
+		Assert.Equal(5, m._model._numReels);
+		Assert.Equal(4, m._model._reels[0]._numSymbolsVisible);
+		Assert.Equal(6, m._model._reels[0]._numSymbols);
+		Assert.Empty(m._resolver._payLines);
+		List<PaylineResult> results = m._model.GetSpinResults(m.Board(
+			"A J SF K Q",
+			"K A J Q J",
+			"J W A SE J",
+			"Q K K A Q"));
+		// aces: reel 1 once, reel 2 once plus the wild, reel 3 once, reel 4 once: 2 ways of four
+		PaylineResult aces = results.Single(r => r._symbol == SymbolValue.Low7);
+		Assert.Equal(4, aces._count);
+		Assert.Equal(2, aces._accumulate);
+		Assert.Equal(5.0 / 40 * 2, aces._payOut, 6);
 	}
 
 	[Fact]

@@ -12,6 +12,7 @@ public class StartTests
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
+		GameStatics.Restore();
 		EngineHost.Init(dir, "test-device-0001", 1280, 720);
 		PlayerPrefs.SetString(RemoteSaves.LOCAL_SERVER_PREF, GameServer.Start(0));
 		EngineHost.LoadRoots(Path.Combine(AppContext.BaseDirectory, "first-scene.json"));

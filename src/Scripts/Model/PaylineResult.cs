@@ -139,7 +139,8 @@ public class PaylineResult
 			sb.AppendFormat(" mult {0}", _multiplier);
 		}
 		sb.AppendFormat(" pays {0:0.###} x bet", _payOut);
-		if (_paylineId >= 0 && _match == PaylineResultMatchType.InARow)
+		bool waysToPay = _processPaylineData != null && _processPaylineData._algo == SlotMachineSpinResolverModel.ProcessAlgorithm.WaysToPay;
+		if (_paylineId >= 0 && _match == PaylineResultMatchType.InARow && !waysToPay)
 		{
 			sb.AppendFormat(" line {0}", _paylineId + 1);
 		}

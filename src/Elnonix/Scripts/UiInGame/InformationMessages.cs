@@ -10,7 +10,7 @@ public class InformationMessages : MonoBehaviour
 	private SlotMachine _slotMachine;
 	private List<InformationMessage> _messages;
 	private int _orderedIndex;
-	private string _lastText;
+	private HashSet<string> _loggedThisSpin = new HashSet<string>();
 
 	private void Awake()
 	{
@@ -40,6 +40,7 @@ public class InformationMessages : MonoBehaviour
 
 	private void OnSpinStarted()
 	{
+		_loggedThisSpin.Clear();
 		ShowForEvent(InformationMessage.ShowEvent.OnSpin, null);
 	}
 
@@ -160,9 +161,8 @@ public class InformationMessages : MonoBehaviour
 		{
 			box.text = text;
 		}
-		if (text != _lastText)
+		if (_loggedThisSpin.Add(text))
 		{
-			_lastText = text;
 			FC.Debug.Log("Info: " + text);
 		}
 	}
