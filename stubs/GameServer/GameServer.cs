@@ -1,7 +1,8 @@
 // Plain stand-in of the game's server: HTTP on 127.0.0.1, in-process, in memory. It answers the endpoints RemoteSaves
 // calls in the forms the client checks (hashes through the game's SimpleHash with the request's rid, the save response
-// encrypted through the game's SimpleEncryption), with tuning, promos, gifts, win notifications and the tournament from
-// data/server-data.json, and the downloadable files of data/files/. Receipt verification always refuses.
+// encrypted through the game's SimpleEncryption), with tuning, promos, gifts, win notifications and the tournaments (a regular
+// one and a progressive jackpot) from data/server-data.json, and the downloadable files of data/files/ (promo bundles among
+// them). Receipt verification always refuses.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -15,6 +15,7 @@ public static partial class GameServer
 		public int version;
 		public DateTime created;
 		public HashSet<string> claimedGifts = new HashSet<string>();
+		public JObject jackpotGift;
 	}
 
 	private class Score
@@ -28,12 +29,16 @@ public static partial class GameServer
 	private static Dictionary<string, Account> _accounts;
 	private static Dictionary<string, string> _snIds;
 	private static Dictionary<string, List<Score>> _scores;
+	private static List<KeyValuePair<string, PostData>> _received;
+	private static Dictionary<string, double> _pools;
 
 	private static void ResetState()
 	{
 		_accounts = new Dictionary<string, Account>();
 		_snIds = new Dictionary<string, string>();
 		_scores = new Dictionary<string, List<Score>>();
+		_received = new List<KeyValuePair<string, PostData>>();
+		_pools = new Dictionary<string, double>();
 	}
 
 	// The save of a player as the server holds it: the 12-character checksum, then the json.
@@ -43,6 +48,15 @@ public static partial class GameServer
 		{
 			Account acc;
 			return _accounts.TryGetValue(guid ?? string.Empty, out acc) ? acc.save : null;
+		}
+	}
+
+	// The messages the game posted to the tracking and log endpoints ("/utd/event2", "/logs/postLog"), in order.
+	public static List<PostData> Received(string path)
+	{
+		lock (_lock)
+		{
+			return _received.Where(r => r.Key == path).Select(r => r.Value).ToList();
 		}
 	}
 
@@ -57,8 +71,8 @@ public static partial class GameServer
 			case "/tuning/time": return ServerTime(ReadPostData(req));
 			case "/tuning/registerGuid": return RegisterGuid(ReadPostData(req));
 			case "/utd/event2":
+			case "/logs/postLog": _received.Add(new KeyValuePair<string, PostData>(req.Path, ReadPostData(req))); return "0";
 			case "/utd/user":
-			case "/logs/postLog":
 			case "/friend/saveFriendInvites": ReadPostData(req); return "0";
 			case "/friend/inviteCount": return FriendCount(ReadPostData(req));
 			case "/gifts/getGifts": return GetGifts(ReadPostData(req));
@@ -66,12 +80,13 @@ public static partial class GameServer
 			case "/winNotification/WinNotifs": return WinNotifs(ReadPostData(req));
 			case "/leaderboard/List": return Tournaments(ReadPostData(req));
 			case "/leaderboard/PostScore": return PostScore(req, false);
+			case "/leaderboard/PostProgressiveScore": return PostScore(req, false, true);
 			case "/leaderboard/PostScoreFinal": return PostScore(req, true);
 			case "/leaderboard/MyScores": return MyScores(req.Query["playerGuid"]);
-			case "/leaderboard/Scores": return Json(Ranks(req.Query["tournamentKey"]).Skip(Math.Max(0, ParseInt(req.Query["startRank"]) - 1)).Take(ParseInt(req.Query["numScores"])));
+			case "/leaderboard/Scores": return Json(Ranks(req.Query["tournamentKey"]).Skip(Math.Max(0, ParseInt(req.Query["startRank"]))).Take(ParseInt(req.Query["numScores"])));
 			case "/leaderboard/Results": return Results(req);
 			case "/leaderboard/Payout":
-			case "/leaderboard/PayoutWithKey": return _serverData["tournament"]["payouts"].ToString();
+			case "/leaderboard/PayoutWithKey": return Config(req.Query["key"])["payouts"].ToString();
 			case "/verify": return Verify(req.Body);
 			case "/rv/a": return VerifyReceipt(ReadPostData(req));
 		}
@@ -298,10 +313,20 @@ public static partial class GameServer
 		return Json(GuidResponse(pd.guid, true, pd.deviceId, Json(notifs), pd.rid));
 	}
 
-	// The current round of the data file's tournament: its key, start and end.
-	private static string CurrentTournament(out DateTime start, out DateTime end)
+	// The data file's tournaments: the regular one and the progressive jackpot; a key starts with its tournament's type.
+	private static JToken[] Configs()
 	{
-		JToken t = _serverData["tournament"];
+		return new[] { _serverData["tournament"], _serverData["progressive"] };
+	}
+
+	private static JToken Config(string key)
+	{
+		return Configs().FirstOrDefault(t => (key ?? string.Empty).StartsWith((string)t["type"] + "-")) ?? _serverData["tournament"];
+	}
+
+	// The current round of a tournament: its key, start and end.
+	private static string CurrentTournament(JToken t, out DateTime start, out DateTime end)
+	{
 		long minutes = (long)t["durationMinutes"];
 		long startMinute = (long)(Now() - DateTime.UnixEpoch).TotalMinutes / minutes * minutes;
 		start = DateTime.UnixEpoch.AddMinutes(startMinute);
@@ -314,7 +339,7 @@ public static partial class GameServer
 		List<Score> scores;
 		if (!_scores.TryGetValue(key ?? string.Empty, out scores))
 		{
-			scores = _serverData["tournament"]["players"].Select(p => new Score { name = (string)p["n"], fbId = (string)p["f"], score = (double)p["s"] }).ToList();
+			scores = Config(key)["players"].Select(p => new Score { name = (string)p["n"], fbId = (string)p["f"], score = (double)p["s"] }).ToList();
 			_scores[key ?? string.Empty] = scores;
 		}
 		return scores;
@@ -326,19 +351,20 @@ public static partial class GameServer
 		List<JObject> ranks = new List<JObject>();
 		for (int i = 0; i < sorted.Count; i++)
 		{
-			JToken payout = Payout(i + 1);
+			JToken payout = Payout(key, i);
 			ranks.Add(new JObject
 			{
-				["g"] = sorted[i].guid, ["n"] = sorted[i].name, ["f"] = sorted[i].fbId, ["s"] = sorted[i].score, ["r"] = i + 1,
+				["g"] = sorted[i].guid, ["n"] = sorted[i].name, ["f"] = sorted[i].fbId, ["s"] = sorted[i].score, ["r"] = i,
 				["p"] = payout == null ? 0 : payout["c"], ["x"] = payout == null ? 0 : payout["x"],
 			});
 		}
 		return ranks;
 	}
 
-	private static JToken Payout(long rank)
+	// Ranks are 0-based (the top score is rank 0); the payout table's ranges count from 1.
+	private static JToken Payout(string key, long rank)
 	{
-		return _serverData["tournament"]["payouts"].FirstOrDefault(p => (long)p["p"][0] <= rank && rank <= (long)p["p"][1]);
+		return Config(key)["payouts"].FirstOrDefault(p => (long)p["p"][0] <= rank + 1 && rank + 1 <= (long)p["p"][1]);
 	}
 
 	private static Score PlayerScore(string key, string guid)
@@ -349,14 +375,24 @@ public static partial class GameServer
 	private static long Rank(string key, string guid)
 	{
 		JObject rank = Ranks(key).FirstOrDefault(r => (string)r["g"] == guid);
-		return rank == null ? 0 : (long)rank["r"];
+		return rank == null ? Scores(key).Count : (long)rank["r"];
+	}
+
+	private static double Pool(string key)
+	{
+		double pool;
+		return _pools.TryGetValue(key, out pool) ? pool : (double)Config(key)["prizePool"];
 	}
 
 	private static string Tournaments(PostData pd)
 	{
-		JToken t = _serverData["tournament"];
+		return Json(new JArray(Configs().Select(t => Tournament(t, pd))));
+	}
+
+	private static JObject Tournament(JToken t, PostData pd)
+	{
 		DateTime start, end;
-		string key = CurrentTournament(out start, out end);
+		string key = CurrentTournament(t, out start, out end);
 		Score score = PlayerScore(key, pd.guid);
 		double yourScore = score == null ? 0 : score.score;
 		double yourBet = 0;
@@ -384,16 +420,16 @@ public static partial class GameServer
 			["durationMinutes"] = t["durationMinutes"], ["special"] = false,
 			["startSeconds"] = (start - DateTime.UtcNow).TotalSeconds, ["endSeconds"] = (end - DateTime.UtcNow).TotalSeconds,
 			["startTime"] = start, ["endTime"] = end, ["unlockLevel"] = unlockLevel, ["numPlayers"] = Scores(key).Count,
-			["prizePool"] = t["prizePool"], ["xpPool"] = t["xpPool"], ["guid"] = pd.guid, ["yourScore"] = yourScore,
+			["prizePool"] = Pool(key), ["xpPool"] = t["xpPool"], ["guid"] = pd.guid, ["yourScore"] = yourScore,
 			["yourRank"] = yourRank, ["yourBet"] = yourBet, ["supportedThemes"] = supportedThemes, ["minBetAmount"] = minBetAmount,
 			["forceJoin"] = forceJoin, ["gemsOnReels"] = gemsOnReels, ["bigWinPoints"] = bigWinPoints, ["ianPointMode"] = ianPointMode,
 			["betAnte"] = betAnte, ["rid"] = pd.rid, ["hash"] = Hash(sb.ToString(), pd.rid),
 		};
-		return Json(new JArray(tournament));
+		return tournament;
 	}
 
 	// A LeaderboardScore posted as a form (g, k, s, b, v, d, hash and, for the final score, rid).
-	private static string PostScore(Request req, bool final)
+	private static string PostScore(Request req, bool final, bool progressive = false)
 	{
 		var f = req.Form;
 		double s = double.Parse(f["s"]);
@@ -409,7 +445,8 @@ public static partial class GameServer
 		Account acc = GetAccount(f["g"], f["d"]);
 		if (acc.deviceId != f["d"])
 		{
-			return final ? Json(new { score = double.Parse(RemoteSaves.DEVICEID_GUID_MISMATCH_ERROR) }) : Json(new { e = double.Parse(RemoteSaves.DEVICEID_GUID_MISMATCH_ERROR) });
+			return final ? Json(new { score = double.Parse(RemoteSaves.DEVICEID_GUID_MISMATCH_ERROR) }) : progressive ? Json(new { n = RemoteSaves.DEVICEID_GUID_MISMATCH_ERROR })
+				: Json(new { e = double.Parse(RemoteSaves.DEVICEID_GUID_MISMATCH_ERROR) });
 		}
 		string key = f["k"];
 		Score score = PlayerScore(key, acc.guid);
@@ -420,17 +457,47 @@ public static partial class GameServer
 		}
 		score.score = Math.Max(score.score, s);
 		DateTime start, end;
-		string currentKey = CurrentTournament(out start, out end);
+		string currentKey = CurrentTournament(Config(key), out start, out end);
 		if (final)
 		{
 			return Json(UserScore(key, acc.guid, end, rid));
 		}
+		if (progressive)
+		{
+			return Json(Jackpot(key, acc, end));
+		}
 		List<JObject> ranks = Ranks(key);
 		return Json(new JObject
 		{
-			["r"] = new JArray(ranks.Take(100)), ["p"] = _serverData["tournament"]["prizePool"], ["c"] = ranks.Count,
+			["r"] = new JArray(ranks.Take(100)), ["p"] = Pool(key), ["c"] = ranks.Count,
 			["e"] = key == currentKey ? (end - DateTime.UtcNow).TotalSeconds : 0, ["k"] = key,
 		});
+	}
+
+	// The progressive jackpot: the pool grows by "contribution" at every progressive post (the client sends no bets for it); the
+	// post that brings it to "mustHitBy" wins the pool, kept for the player as a gift until claimed or "giftSeconds" after the
+	// round's end; the pool starts again from "prizePool".
+	private static JObject Jackpot(string key, Account acc, DateTime end)
+	{
+		JToken t = Config(key);
+		double pool = Pool(key) + (double)t["contribution"];
+		if (pool >= (double)t["mustHitBy"] && (acc.jackpotGift == null || acc.claimedGifts.Contains((string)acc.jackpotGift["giftGuid"])))
+		{
+			acc.jackpotGift = new JObject
+			{
+				["guid"] = acc.guid, ["giftGuid"] = key + "-jackpot-" + Guid.NewGuid().ToString("N"), ["createdDate"] = Now(),
+				["prizeId"] = (int)TreasurePrizeType.CoinVariableAmount, ["quantity"] = (ulong)pool, ["giftDescription"] = t["displayName"],
+				["claimed"] = false, ["isProgressive"] = true, ["giftSource"] = "progressive",
+			};
+			pool = (double)t["prizePool"];
+		}
+		_pools[key] = pool;
+		JObject gift = acc.jackpotGift != null && !acc.claimedGifts.Contains((string)acc.jackpotGift["giftGuid"]) ? acc.jackpotGift : null;
+		return new JObject
+		{
+			["p"] = (ulong)pool, ["g"] = gift, ["s"] = t["giftSeconds"], ["f"] = null, ["n"] = gift == null ? null : "Player",
+			["w"] = gift == null ? 0 : gift["quantity"], ["e"] = false, ["t"] = end,
+		};
 	}
 
 	private static JObject UserScore(string key, string guid, DateTime endDate, int rid)
@@ -438,7 +505,7 @@ public static partial class GameServer
 		Score score = PlayerScore(key, guid);
 		double s = score == null ? 0 : score.score;
 		long rank = Rank(key, guid);
-		JToken payout = Payout(rank);
+		JToken payout = Payout(key, rank);
 		ulong coinPrize = payout == null ? 0 : (ulong)payout["c"];
 		ulong xpPrize = payout == null ? 0 : (ulong)payout["x"];
 		bool final = true;
@@ -457,7 +524,7 @@ public static partial class GameServer
 	private static string MyScores(string guid)
 	{
 		DateTime start, end;
-		CurrentTournament(out start, out end);
+		CurrentTournament(_serverData["tournament"], out start, out end);
 		return Json(_scores.Keys.Where(k => PlayerScore(k, guid) != null).Select(k => UserScore(k, guid, end, 0)).ToList());
 	}
 

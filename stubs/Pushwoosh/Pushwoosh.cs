@@ -1,5 +1,7 @@
 // Stand-in for the Pushwoosh push-notification SDK: accepts its calls and does nothing; registration never answers,
-// there is no launch notification and no hardware id.
+// there is no launch notification and no hardware id. Scheduled local notifications are kept until cleared.
+using System.Collections.Generic;
+
 public class Pushwoosh
 {
 	public delegate void InitializedHandler();
@@ -17,10 +19,13 @@ public class Pushwoosh
 
 	public string HWID { get { return ""; } }
 
+	// The local notifications scheduled and not cleared: text, seconds from scheduling.
+	public readonly List<KeyValuePair<string, int>> _localNotifications = new List<KeyValuePair<string, int>>();
+
 	public void RegisterForPushNotifications() { }
 	public void ClearNotificationCenter() { }
-	public void ClearLocalNotifications() { }
+	public void ClearLocalNotifications() { _localNotifications.Clear(); }
 	public void SetBadgeNumber(int number) { }
-	public void ScheduleLocalNotification(string text, int seconds) { }
+	public void ScheduleLocalNotification(string text, int seconds) { _localNotifications.Add(new KeyValuePair<string, int>(text, seconds)); }
 	public string getLaunchNotification() { return null; }
 }

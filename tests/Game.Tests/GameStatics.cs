@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
@@ -12,7 +13,7 @@ static class GameStatics
 	[ModuleInitializer]
 	internal static void Take()
 	{
-		foreach (Type type in typeof(Brain).Assembly.GetTypes())
+		foreach (Type type in typeof(Brain).Assembly.GetTypes().Concat(typeof(Pushwoosh).Assembly.GetTypes()))
 		{
 			if (type.IsGenericTypeDefinition || type.IsDefined(typeof(CompilerGeneratedAttribute), false)
 				|| (type.TypeInitializer != null && (type.Attributes & TypeAttributes.BeforeFieldInit) == 0))

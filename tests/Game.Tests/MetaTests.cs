@@ -180,6 +180,7 @@ public class MetaTests
 		Start();
 		double coins = Coins;
 		Tap("topBar(Clone)/MainScreenTop/AddCredits", 2f);
+		Tap("coinSaleWindow(Clone)/Close", 2f); // the server's running sale shows first; closing it opens the coin store
 		Assert.NotNull(IAPScreen.instance);
 		Tap("coinStore(Clone)/Packages/coinPackage(Clone)/Buy", 3f);
 		Assert.Equal(coins, Coins);

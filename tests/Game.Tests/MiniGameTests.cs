@@ -1,23 +1,25 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ProgressivePick;
 using UnityEngine;
 using Xunit;
 
-// The bonus minigames (J12-J20): each game's rule through the game's own classes, in a small live world.
+// The bonus minigames (J12-J20) through the game's own classes: the models in a small world, the games in the started
+// game's slot machine, instantiated from their views as SlotMachine instantiates the theme's minigame prefab.
 [Collection("Engine")]
 public class MiniGameTests
 {
-	// Brain, SlotMachine (with its model) and TournamentDataManager as the minigames reach them; bet = the last bet.
+	// Brain, SlotMachine (with its model) and TournamentDataManager as the minigame models reach them.
 	static Brain World(double bet)
 	{
+		GameStatics.Restore();
 		EngineHost.Init(Path.Combine(Path.GetTempPath(), "minigame-tests"));
-		Random.InitState(1234);
-		var brain = Inactive<Brain>("Brain");
+		Brain brain = Inactive<Brain>("Brain");
 		Brain.instance = brain;
 		brain._rnd = new UnityRandom(11);
 		brain._secureRnd = new UnityRandom(22);
-		var slotMachine = Inactive<SlotMachine>("SlotMachine");
+		SlotMachine slotMachine = Inactive<SlotMachine>("SlotMachine");
 		SlotMachine.instance = slotMachine;
 		brain._slotMachine = slotMachine;
 		slotMachine._model = new SlotMachineModel(brain, slotMachine);
@@ -28,10 +30,73 @@ public class MiniGameTests
 
 	static T Inactive<T>(string name) where T : Component
 	{
-		var go = new GameObject(name);
+		GameObject go = new GameObject(name);
 		go.SetActive(false);
 		return go.AddComponent<T>();
 	}
+
+	// The started game in its slot machine (bet 100).
+	static void InSlotMachine()
+	{
+		StartTests.StartGame(10f);
+		UiManager.instance.HideLobbyAndLoadSlotMachine(GameSettings.instance._themes[0], true);
+		EngineHost.Run(10f);
+		Assert.True(SlotMachine.instance._loaded);
+	}
+
+	// The started game entered through its lobby tile, with the theme's free-spin start screen and these mechanics added.
+	static SlotMachineModel InFreeSpinTheme(FreeSpinSelectionType type, string[] mechanics, string[] serialized, System.Action themeObjects)
+	{
+		StartTests.StartGame(10f);
+		SlotMachineThemeConfig config = Resources.Load<GameObject>("slot machine - wildfruits").GetComponent<SlotMachineThemeConfig>();
+		config._customMechanicsTypes = mechanics;
+		config._customMechanicsSerialized = serialized;
+		Assert.True(EngineHost.Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/wildfruits"));
+		EngineHost.Run(5f);
+		GameObject go = new GameObject("free spins start");
+		go.SetActive(false);
+		CustomFreeSpinsStartScreen start = go.AddComponent<CustomFreeSpinsStartScreen>();
+		start._type = type;
+		start._pickScreenPrefab = Resources.Load<GameObject>("views/minigames/option_pick").GetComponent<OptionPickScreen>();
+		start._lightsWheelPrefab = Resources.Load<GameObject>("views/minigames/lights_selection").GetComponent<LightsWheelSelection>();
+		start._defaultSkinName = "default";
+		go.SetActive(true);
+		themeObjects();
+		// three scatters: free spins
+		SlotMachine.instance._model._nextSpinForcedWinOverride = new ForcedWinOverride { _toWin = ForcedWinType.Scatter };
+		Assert.True(EngineHost.Tap("phone(Clone)/ui/spin"));
+		return SlotMachine.instance._model;
+	}
+
+	static T Start<T>(string view, System.Action<T> setup = null) where T : MiniGameBase
+	{
+		GameObject prefab = Resources.Load<GameObject>("views/minigames/" + view);
+		T game = Object.Instantiate(prefab).GetComponent<T>();
+		if (setup != null)
+		{
+			setup(game);
+		}
+		EngineHost.Run(3f);
+		return game;
+	}
+
+	// Taps the big win banner the minigame ends with, until the game has gone.
+	static void Finish(MiniGameBase game)
+	{
+		for (int i = 0; i < 30 && game != null; i++)
+		{
+			GameObject banner = EngineHost.Find("Cameras/Big Text/bigWinText(Clone)/banner");
+			if (banner != null && banner.activeInHierarchy)
+			{
+				EngineHost.Tap("Cameras/Big Text/bigWinText(Clone)/banner");
+			}
+			EngineHost.Run(1f);
+		}
+		Assert.True(game == null);
+	}
+
+	static double Coins { get { return DataPersister.instance._data.numCoins; } }
+	static double Bet { get { return SlotMachine.instance._model._lastBetAmount; } }
 
 	static string Text(string resource)
 	{
@@ -42,18 +107,17 @@ public class MiniGameTests
 	public void ProgressivePickModelPlaysEveryRoundOfItsWeightsAndTotalsThePicks()
 	{
 		Brain brain = World(10);
-		// Two rounds of two chests, two picks each: coins 1 + 2, then coins 4 and a x2 multiplier (applied to the running total).
+		// Two rounds of two chests, two picks each: coins 1 + 2, then coins 4 and a x2 multiplier (on the running total).
 		string weights = "tracking test_pick\nround\npicks 2\ncG 1 1\ncG 2 1\nround\npicks 2\ncG 4 1\nmG 0 1 1 2 1\n";
-		var model = new ProgressivePickGameModel(brain, weights, 2, 3);
-
+		ProgressivePickGameModel model = new ProgressivePickGameModel(brain, weights, 2, 3);
 		Assert.Equal("test_pick", model._trackingName);
 		Assert.Equal(2, model._numberOfRounds);
 		Assert.Equal(4, model._chestIndexesPicked.Count);
 		Assert.Equal(2.0, model._winningsMultiplier);
 		Assert.Equal((10 + 20 + 40) * 2.0, model._totalWinnings);
 
-		// The shipped weights: three rooms of nine chests, each ended by its grail (or reveal-all), coins paid per bet.
-		var shipped = new ProgressivePickGameModel(brain, Text("minigames/progressive_pick_weights"), 9, 3);
+		// The shipped weights: three rooms of nine chests, the first with 7 coins, a skull and the grail.
+		ProgressivePickGameModel shipped = new ProgressivePickGameModel(brain, Text("minigames/progressive_pick_weights"), 9, 3);
 		Assert.Equal(3, shipped._numberOfRounds);
 		Assert.All(shipped._allRoundsPrizes.Where(r => r != null), r => Assert.Equal(9, r.Count));
 		Assert.Equal(7, shipped._allRoundsPrizes[0].Count(p => p._type == PrizeType.Coins));
@@ -64,18 +128,290 @@ public class MiniGameTests
 	[Fact]
 	public void LightsSelectionTotalsTheWeightedPrizesForTheBonusSymbolCount()
 	{
-		Brain brain = World(60);
-		var summary = SlotMachine.instance._model._currentSpinResultSummary;
-		summary._freeSpinsPaylines.Add(new PaylineResult(SlotMachine.instance._model) { _count = 5 });
+		World(60);
+		SlotMachine.instance._model._currentSpinResultSummary._freeSpinsPaylines.Add(new PaylineResult(SlotMachine.instance._model) { _count = 5 });
 
 		// Only the 90 prize has weight; five bonus symbols give three selections; values are per 30 of bet.
-		var model = new LightsWheelSelectionModel("90,300\n1,0\nlow,high\n1,1,1,1,2,3");
+		LightsWheelSelectionModel model = new LightsWheelSelectionModel("90,300\n1,0\nlow,high\n1,1,1,1,2,3");
 		Assert.Equal(new[] { 0, 0, 0 }, model._winningSelections);
 		Assert.Equal(3 * 90 * 60 / 30f, model._totalWinnings);
 
-		// The shipped weights: the total is the sum of the selected prizes.
-		var shipped = new LightsWheelSelectionModel(Text("minigames/lights_selection_weights"));
+		LightsWheelSelectionModel shipped = new LightsWheelSelectionModel(Text("minigames/lights_selection_weights"));
 		Assert.Equal(3, shipped._winningSelections.Length);
 		Assert.Equal(shipped._winningSelections.Sum(i => shipped._prizes[i]._value), shipped._totalWinnings, 3);
+	}
+
+	[Fact]
+	public void ProgressivePickPaysTheModelsTotalIntoTheCreditsAndCountsTheBonusGame()
+	{
+		InSlotMachine();
+		double coins = Coins;
+		int played = DataPersister.instance._data.bonusGamesPlayed;
+		ProgressivePickGame game = Start<ProgressivePickGame>("progressive_pick");
+		double win = game._totalWinnings;
+		for (int pick = 0; pick < 40 && !game._endingGame; pick++)
+		{
+			ProgressivePickChest chest = game.GetComponentsInChildren<ProgressivePickChest>().FirstOrDefault(c => c._readyForPicking);
+			if (chest != null)
+			{
+				EngineHost.Tap(game.name + "/UiRoot/" + chest.name);
+			}
+			EngineHost.Run(1.5f);
+		}
+		Finish(game);
+		Assert.True(win > 0);
+		Assert.Equal(coins + win, Coins);
+		Assert.Equal(win, SlotMachine.instance._bonusGameWinnings);
+		Assert.Equal(played + 1, DataPersister.instance._data.bonusGamesPlayed);
+	}
+
+	[Fact]
+	public void WhackAMolePaysItsPayoutTableForTheTargetsHit()
+	{
+		InSlotMachine();
+		double coins = Coins;
+		// four targets to hit: the payout table's 4th entry (x3 bet) is the win
+		WhackAMoleGame game = Start<WhackAMoleGame>("whack_a_mole", g => g._configWeights = new TextAsset("4 1"));
+		for (int i = 0; i < 400 && !game._endingGame; i++)
+		{
+			WhackAMoleTarget target = game.GetComponentsInChildren<WhackAMoleTarget>().FirstOrDefault(t => t.isVisible && t._ball == null);
+			if (target != null)
+			{
+				EngineHost.Tap(game.name + "/Holes/" + target.transform.parent.name + "/" + target.name);
+			}
+			EngineHost.Run(0.25f);
+		}
+		Assert.Equal(3 * Bet, game._totalCoinsCreditBalance.GetCredits());
+		Finish(game);
+		Assert.Equal(coins + 3 * Bet, Coins);
+	}
+
+	[Fact]
+	public void BonusWheelAwardsThePrizeOfItsWinningSlice()
+	{
+		InSlotMachine();
+		double coins = Coins;
+		BonusWheelGame game = Start<BonusWheelGame>("bonus_wheel");
+		BonusWheel wheel = BonusWheel.instance;
+		int[] prizes = { 50, 10, 20, 5, 25, 15, 100, 8 };
+		BonusWheelSlice[] slices = wheel.GetComponentsInChildren<BonusWheelSlice>();
+		Assert.Equal(prizes.Length, slices.Length);
+		Assert.Equal(string.Join("\n", prizes[3].ToString().ToCharArray()), slices[3]._amountText.text);
+		double win = prizes[wheel._targetSlice] * Bet;
+		Assert.Equal(win, (double)game._totalWinnings);
+
+		EngineHost.Tap(wheel.name + "/Board/SpinButton");
+		for (int i = 0; i < 60 && !game._endingGame; i++)
+		{
+			EngineHost.Run(0.5f);
+		}
+		Finish(game);
+		Assert.Equal(coins + win, Coins);
+	}
+
+	[Fact]
+	public void WheelSpinPaysTheWeightedPrizeOfTheSliceItStopsOn()
+	{
+		InSlotMachine();
+		double coins = Coins;
+		WheelSpinScreen.WheelSpinPrize won = null;
+		WheelSpinScreen game = Start<WheelSpinScreen>("wheel_spin", g => g._spinFinishedCb = p => won = p);
+		// the slices hold the prize file's coin prizes (no cannonballs outside the board game), drawn by their weights
+		int[] amounts = { 2, 5, 10, 20 };
+		Assert.Equal(8, game._prizes.Length);
+		Assert.All(game._prizes, p => Assert.Contains((int)p._amount, amounts));
+		Assert.All(game._prizes, p => Assert.Equal(WheelSpinScreen.WheelSpinPrizeType.COINS, p._type));
+
+		EngineHost.Tap(game.name + "/SpinButton");
+		for (int i = 0; i < 60 && !game._endingGame; i++)
+		{
+			EngineHost.Run(0.5f);
+		}
+		Assert.NotNull(won);
+		Finish(game);
+		Assert.Equal(coins + won._amount * 100, Coins);
+	}
+
+	[Fact]
+	public void PachinkoBallsPayTheBucketsTheyFallInto()
+	{
+		InSlotMachine();
+		double coins = Coins;
+		PachinkoGame game = Start<PachinkoGame>("pachinko");
+		EngineHost.Run(2f);
+		for (int i = 0; i < 60 && !game._endingGame; i++)
+		{
+			EngineHost.Tap(game.name + "/Background");
+			EngineHost.Run(0.5f);
+		}
+		double win = game._totalWinnings;
+		Assert.Equal(0f, game._ballsRemaining);
+		// ten balls, each in a bucket worth 0.5, 1 or 3 bets
+		Assert.InRange(win, 10 * 0.5 * Bet, 10 * 3 * Bet);
+		Finish(game);
+		Assert.Equal(coins + win, Coins);
+	}
+
+	[Fact]
+	public void SelectorStartsThePickedGameAndEndsWhenItHasGone()
+	{
+		InSlotMachine();
+		double coins = Coins;
+		MiniGameSelector selector = Start<MiniGameSelector>("selector");
+		EngineHost.Tap(selector.name + "/Panel/WheelSpin");
+		EngineHost.Run(3f);
+		WheelSpinScreen wheel = Object.FindObjectOfType<WheelSpinScreen>();
+		Assert.NotNull(wheel);
+		Assert.False(selector._mainPanel.activeSelf);
+		EngineHost.Tap(wheel.name + "/SpinButton");
+		for (int i = 0; i < 60 && !wheel._endingGame; i++)
+		{
+			EngineHost.Run(0.5f);
+		}
+		Finish(wheel);
+		EngineHost.Run(3f);
+		Assert.True(selector == null);
+		Assert.True(Coins > coins);
+	}
+
+	[Fact]
+	public void PeterPanBoardMovesByTheDiceAndItsTilesLaunchTheirGames()
+	{
+		InSlotMachine();
+		PeterPanMiniGame board = Object.Instantiate(Resources.Load<GameObject>("views/minigames/peter_pan")).GetComponent<PeterPanMiniGame>();
+		EngineHost.Run(2f);
+		// a cannonball tile: the board's wheel spin, here with a 3-cannonball prize on every slice
+		board._wheelSpinGame._prizeWeights = new TextAsset("3,1,balls");
+		board._dbgForceType = BoardGameMoveLocation.BOARD_GAME_MOVE_TYPES.COLLECT_CANNON_BALLS;
+		// dice that do not land the player on the enemy (which would start the jackpot pick instead)
+		Brain.instance._rnd = new UnityRandom(1);
+		EngineHost.Tap(board.name + "/RollButton");
+		EngineHost.Run(10f);
+		WheelSpinScreen wheel = Object.FindObjectOfType<WheelSpinScreen>();
+		Assert.NotNull(wheel);
+		int tile = System.Array.FindIndex(board._moveLocations, l => l.transform.position.x == board._yourCharacter.transform.position.x
+			&& l.transform.position.y == board._yourCharacter.transform.position.y);
+		Assert.InRange(tile, 2, 10);
+		EngineHost.Tap(wheel.name + "/SpinButton");
+		for (int i = 0; i < 60 && !wheel._endingGame; i++)
+		{
+			EngineHost.Run(0.5f);
+			if (EngineHost.Find(wheel.name + "/WinDialog/Dialog/CloseButton") != null && EngineHost.Find(wheel.name + "/WinDialog/Dialog/CloseButton").activeInHierarchy)
+			{
+				EngineHost.Tap(wheel.name + "/WinDialog/Dialog/CloseButton");
+			}
+		}
+		Finish(wheel);
+		Assert.Equal("6", board._cannonballsAmount.text);
+
+		// a treasure tile: the progressive pick game, which pays into the credits
+		double coins = Coins;
+		board._dbgForceType = BoardGameMoveLocation.BOARD_GAME_MOVE_TYPES.TREASURE_BONUS;
+		EngineHost.Run(2f);
+		Brain.instance._rnd = new UnityRandom(3);
+		EngineHost.Tap(board.name + "/RollButton");
+		EngineHost.Run(10f);
+		ProgressivePickGame pick = Object.FindObjectOfType<ProgressivePickGame>();
+		Assert.NotNull(pick);
+		for (int i = 0; i < 40 && !pick._endingGame; i++)
+		{
+			ProgressivePickChest chest = pick.GetComponentsInChildren<ProgressivePickChest>().FirstOrDefault(c => c._readyForPicking);
+			if (chest != null)
+			{
+				EngineHost.Tap(pick.name + "/UiRoot/" + chest.name);
+			}
+			EngineHost.Run(1.5f);
+		}
+		double win = pick._totalWinnings;
+		Finish(pick);
+		Assert.Equal(coins + win, Coins);
+		EngineHost.Run(2f);
+		Assert.False(board._isPlaying);
+	}
+
+	[Fact]
+	public void FreeSpinMultiplierChoiceSetsTheOptionsSpinsAndWildSkin()
+	{
+		SlotMachineModel model = InFreeSpinTheme(FreeSpinSelectionType.Multiplier, new[] { "WildsMultiplier", "FreeSpinsWithMultipliers" }, null,
+			() => new GameObject("skins").AddComponent<SymbolAnimationSkinOverrides>());
+		OptionPickScreen screen = null;
+		for (int i = 0; i < 20 && screen == null; i++)
+		{
+			EngineHost.Run(0.5f);
+			screen = Object.FindObjectOfType<OptionPickScreen>();
+		}
+		Assert.NotNull(screen);
+		// the options take a pick once they have shown
+		for (int i = 0; i < 40 && screen != null; i++)
+		{
+			GameObject red = EngineHost.Find(screen.name + "/Options/red");
+			if (red != null && red.activeInHierarchy)
+			{
+				EngineHost.Tap(screen.name + "/Options/red");
+			}
+			EngineHost.Run(0.5f);
+		}
+		Assert.True(screen == null);
+		Assert.Equal(FreeSpinsWithMultipliers.Multipliers.x3x5x8, model.GetCustomMechanics<FreeSpinsWithMultipliers>()._startingOption);
+		Assert.Equal("red", SymbolAnimationSkinOverrides.instance.GetSkin(SymbolValue.Hi_Wild)._name);
+		Assert.True(model._isFreeSpinning);
+		Assert.InRange(model._numFreeSpins, 19, 20);
+	}
+
+	[Fact]
+	public void LightsSelectionBeforeFreeSpinsSetsItsTotalAsTheRewardSymbolsPrize()
+	{
+		// LightsWheelSelection hides the theme's 3D reels while it shows; a parent that stays inactive stands for them
+		SlotMachineModel model = InFreeSpinTheme(FreeSpinSelectionType.BonusPrize, new[] { "CustomFreeSpinSymbolReward" }, new[] { "{\"_rewardSymbol\": \"Hi_Wild\"}" }, () =>
+		{
+			GameObject reels = new GameObject("3d reels");
+			reels.SetActive(false);
+			GameObject reels3d = new GameObject("reels");
+			reels3d.transform.SetParent(reels.transform);
+			Reel3dManager.instance = reels3d.AddComponent<Reel3dManager>();
+		});
+		LightsWheelSelection lights = null;
+		for (int i = 0; i < 20 && lights == null; i++)
+		{
+			EngineHost.Run(0.5f);
+			lights = Object.FindObjectOfType<LightsWheelSelection>();
+		}
+		Assert.NotNull(lights);
+		EngineHost.Run(2f);
+		Assert.True(EngineHost.Tap(lights.name + "/ClickThrough"));
+		string shownTotal = null;
+		for (int i = 0; i < 120 && lights != null; i++)
+		{
+			EngineHost.Run(0.5f);
+			if (lights != null)
+			{
+				shownTotal = lights._totalWinText.text;
+			}
+		}
+		Assert.True(lights == null);
+		float reward = model.GetCustomMechanics<CustomFreeSpinSymbolReward>()._coinRewardForSymbol;
+		Assert.True(reward > 0);
+		Assert.Equal(reward.ToString("N0"), shownTotal);
+	}
+
+	[Fact]
+	public void AMinigameDuringFreeSpinsAddsItsWinToTheFreeSpinPayout()
+	{
+		InSlotMachine();
+		SlotMachineModel model = SlotMachine.instance._model;
+		model._isFreeSpinning = true;
+		double coins = Coins;
+		double freeSpinPayout = model._freeSpinPayout;
+		WheelSpinScreen.WheelSpinPrize won = null;
+		WheelSpinScreen game = Start<WheelSpinScreen>("wheel_spin", g => g._spinFinishedCb = p => won = p);
+		EngineHost.Tap(game.name + "/SpinButton");
+		for (int i = 0; i < 60 && !game._endingGame; i++)
+		{
+			EngineHost.Run(0.5f);
+		}
+		Finish(game);
+		double win = won._amount * Bet;
+		Assert.Equal(freeSpinPayout + win, model._freeSpinPayout);
+		Assert.Equal(coins + win, Coins);
 	}
 }

@@ -1774,6 +1774,7 @@ public class UiManager : MonoBehaviour
 			{
 				return;
 			}
+			AsynchronousLoadingManager._instance.RequestGameObjectLoad("views/newVersionAvailable", true, (GameObject go) => { if (go != null) go.GetComponent<NewVersionAvailableDialog>()._required = required; });
 		}
 	}
 

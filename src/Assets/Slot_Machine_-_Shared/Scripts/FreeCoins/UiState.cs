@@ -5,6 +5,6 @@ public enum UiState
 	Lobby,
 	SlotMachine,
 	FullScreenWindow,
-	Normal,
 	MissionControl,
+	Normal = Lobby,	// the lobby with no window over it
 }

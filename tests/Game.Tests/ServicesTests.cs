@@ -1,0 +1,276 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// Services around the game (jobs J30, J32-J35, J38-J40, J42) in the started game (first scene, server stand-in), through
+// the game's own classes and, where the player acts, through taps on the views.
+[Collection("Engine")]
+public class ServicesTests
+{
+	const string Tiles = "UI Canvas/tiledLobby(Clone)/Scroll/Tiles/";
+
+	static PersistedData Data { get { return DataPersister.instance._data; } }
+
+	static void Start()
+	{
+		StartTests.StartGame(12f);
+		Assert.True(Brain._fullyLoaded);
+	}
+
+	static void Tap(string path, float seconds = 1f)
+	{
+		Assert.True(EngineHost.Tap(path), "no button at " + path);
+		EngineHost.Run(seconds);
+	}
+
+	// frames with a short sleep, for answers of the server that come on the wall clock
+	static void RunUntil(Func<bool> done, int frames = 300)
+	{
+		for (int i = 0; i < frames && !done(); i++)
+		{
+			EngineHost.Step();
+			Thread.Sleep(10);
+		}
+		Assert.True(done(), "timed out");
+	}
+
+	static string[] Tracked()
+	{
+		return GameServer.Received("/utd/event2").Select(p => p.json).ToArray();
+	}
+
+	// J30: connecting to Facebook ends not logged in over the sign-in stand-in; the game goes on with a guest identity
+	// (no Facebook id in the save, none sent with the tournament scores).
+	[Fact]
+	public void FacebookConnectEndsAsAGuest()
+	{
+		Start();
+		Tap("bottomBar(Clone)/Facebook", 2f);
+		Assert.False(SocialNetworkFacebook._loggedIn);
+		Assert.True(string.IsNullOrEmpty(DataPersister.instance._FacebookUserId));
+		Assert.Null(SocialNetworkFacebook.UserId);
+		Assert.Equal(GameState.Lobby, UiManager.instance.GetCurrentGameState());
+		RunUntil(() => Tracked().Any(j => j.Contains("\"sub1\":\"fb_connect\"") && j.Contains("\"sub2\":\"error\"")));
+	}
+
+	// J32: the server's win notifications reach WinNotification (biggest win first), which shows one.
+	[Fact]
+	public void AWinNotificationFromTheServerIsShown()
+	{
+		Start();
+		WinNotification notification = WinNotification.instance;
+		RunUntil(() => notification._notifs.Count == 2);
+		Assert.Equal(new ulong[] { 1200000, 250000 }, notification._notifs.Select(n => n.win));
+		Assert.False(notification._isShowing);
+
+		// what LateUpdate does when the show timer (10-20 s of wall clock) is up; the panel then waits for the winner's
+		// Facebook picture before it slides in
+		notification.ShowNextNotification();
+		EngineHost.Run(1f);
+		Assert.True(notification._isShowing);
+		Assert.True(notification._panel.gameObject.activeInHierarchy);
+		Assert.Equal("Bob", notification._name.text);
+		Assert.Equal("Bob K.", notification._theme.text);
+		Assert.Equal(1200000UL.ToString("N0"), notification._coinAmount.text);
+		Assert.Single(notification._notifs);
+	}
+
+	// J33: with the tuning's ad conditions unmet (ads off, 3 days of play, level 10) no ad is shown after a spin; with
+	// them met, the ad stand-in never has an ad loaded, so none is shown either.
+	[Fact]
+	public void NoAdIsShown()
+	{
+		Start();
+		Tap(Tiles + "wildfruits", 5f);
+		Tap("phone(Clone)/ui/spin", 6f);
+		AdManager.instance.PotentiallyShowAd();
+
+		AdManager.instance.LoadAdData(new[] { 1, 0, 0, 0, 0, 5, 0 });
+		EngineHost.Run(1f);
+		AdManager.instance.PotentiallyShowAd();
+		Tap("phone(Clone)/ui/spin", 6f);
+		Assert.Equal(GameState.SlotMachine, UiManager.instance.GetCurrentGameState());
+		RunUntil(() => Tracked().Any(j => j.Contains("\"evt\":\"change_bet\"")));
+		Assert.DoesNotContain(Tracked(), j => j.Contains("\"evt\":\"ad\""));
+	}
+
+	// J34: the goldmine tile is locked until level 3; the level-up to 3 shows the new game unlocked screen, its tile then
+	// offers the unlock, and a key unlocks it.
+	[Fact]
+	public void ALockedTileUnlocksAtItsLevelWithAKey()
+	{
+		Start();
+		UITileNew goldmine = EngineHost.Find(Tiles + "goldmine").GetComponent<UITileNew>();
+		Func<string> tag = () => EngineHost.Find(Tiles + "goldmine/AnimationRoot/tag(Clone)/Text").GetComponent<TextBoxProxy>().text;
+		Assert.True(goldmine._isLocked);
+		Assert.False(goldmine._button.interactable);
+		Assert.Equal("UNLOCK AT LEVEL 3", tag());
+
+		// level 2, one XP short of level 3; a spin levels up
+		ExpManagerModel xp = Brain.instance._xp;
+		xp.AddExperienceRaw(xp._nextExpAmount - xp._expAmount);
+		xp.IncrementLevel();
+		xp.AddExperienceRaw(xp._nextExpAmount - xp._expAmount - 1);
+		Tap(Tiles + "wildfruits", 5f);
+		Tap("phone(Clone)/ui/spin", 4f);
+		Tap("levelUp(Clone)/Chests/Chest0");
+		Tap("levelUp(Clone)/Chests/Chest1");
+		Tap("levelUp(Clone)/Accept", 2f);
+		Assert.Equal(3, xp._expLevel);
+		Assert.NotNull(EngineHost.Find("newGameUnlockedScreen(Clone)"));
+
+		// play now: back in the lobby the tile offers its unlock and opens the key manager
+		int keys = Brain.instance._keyManager._keys;
+		Tap("newGameUnlockedScreen(Clone)/PlayNow", 4f);
+		Assert.Equal(GameState.Lobby, UiManager.instance.GetCurrentGameState());
+		Assert.True(goldmine._isLocked);
+		Assert.True(goldmine._button.interactable);
+		Assert.Equal("UNLOCK NOW!", tag());
+		Tap("keyManager(Clone)/Unlocked/Buy", 2f);
+		Assert.False(goldmine._isLocked);
+		Assert.Null(EngineHost.Find(Tiles + "goldmine/AnimationRoot/tag(Clone)"));
+		Assert.Contains("goldmine", Data.unlockedMachines);
+		Assert.Equal(keys - 1, Brain.instance._keyManager._keys);
+	}
+
+	// J35: a sound effect plays in its group; the sound switch mutes that group; the lobby has its music and ambience, the
+	// machine its own music.
+	[Fact]
+	public void SoundsAndMusicFollowTheirGroupsAndContext()
+	{
+		Start();
+		AudioPlayer audio = AudioPlayer.instance;
+		Func<AudioClip, bool> playing = clip => audio.GetComponentsInChildren<AudioSource>().Any(s => s.clip == clip && s.isPlaying);
+		AudioClip lobbyMusic = audio._musicAudioSource.clip;
+		Assert.Equal("FirstMusic", lobbyMusic.name);
+		Assert.True(audio._musicAudioSource.isPlaying);
+		AudioClip ambience = audio._globalAudio._lobbyAmbience._audioClip;
+		Assert.True(playing(ambience));
+
+		FCSoundClip click = audio._globalAudio._uiButtonClick;
+		audio.PlaySoundEffect(click);
+		EngineHost.Step();
+		Assert.True(playing(click._audioClip));
+		Assert.StartsWith("audio source: Important", audio.GetComponentsInChildren<AudioSource>().First(s => s.clip == click._audioClip).name);
+
+		Tap("topBar(Clone)/MainScreenTop/Options", 2f);
+		Tap("options(Clone)/Sound", 2f);
+		Assert.False(audio.GetGroupEnabled(AudioPlayer.SoundGroup.Important));
+		Assert.Equal(-80f, audio.GetGroupVolume(AudioPlayer.SoundGroup.Important));
+		Assert.Equal(0f, audio.GetGroupVolume(AudioPlayer.SoundGroup.Music));
+		audio.PlaySoundEffect(click);
+		EngineHost.Step();
+		Assert.False(playing(click._audioClip));
+		Tap("options(Clone)/Close", 2f);
+
+		Tap(Tiles + "wildfruits", 5f);
+		Assert.Equal("music_wildfruits", audio._musicAudioSource.clip.name);
+		Assert.True(audio._musicAudioSource.isPlaying);
+		Assert.False(playing(lobbyMusic));
+		Assert.False(playing(ambience));
+	}
+
+	// J38: a spin's tracking events reach the server's tracking endpoint; a logged exception uploads the log.
+	[Fact]
+	public void SpinTrackingAndTheLogReachTheServer()
+	{
+		Start();
+		Tap(Tiles + "wildfruits", 5f);
+		Tap("phone(Clone)/ui/spin", 6f);
+		Tap("topBar(Clone)/MainScreenTop/Back", 4f);
+		RunUntil(() => Tracked().Any(j => j.Contains("\"evt\":\"spin\"")));
+		string spin = Tracked().First(j => j.Contains("\"evt\":\"spin\""));
+		Assert.Contains("\"spins\":1,", spin);
+		Assert.Contains("\"coin_sink\":100,", spin);
+		Assert.Contains("\"playerGuid\":\"" + Data.guid + "\"", spin);
+		Assert.Contains(Tracked(), j => j.Contains("\"cat\":\"ftue\"") && j.Contains("\"sub6\":\"Spin1\""));
+
+		FC.Debug.LogException(new InvalidOperationException("services test failure"));
+		RunUntil(() => GameServer.Received("/logs/postLog").Count > 0);
+		PostData log = GameServer.Received("/logs/postLog").Single();
+		Assert.Equal("GenericError", log.isError);
+		Assert.Contains("services test failure", log.log);
+		Assert.Equal(Data.guid, log.guid);
+	}
+
+	// J39: the lobby's tournament icon comes from the server's file host into the disk cache; an external file (a full url)
+	// is downloaded into the memory cache and served from it the next time.
+	[Fact]
+	public void FilesAreDownloadedIntoTheCaches()
+	{
+		Start();
+		string file = TournamentDataManagerModel.IconFilenameForTheme("wildfruits");
+		byte[] served = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, GameServer.DATA_DIR, "files", file));
+		Assert.Equal(served, FCDiskUtility.instanceCache.Get(file));
+
+		string url = GameServer.Url + "/" + file;
+		DownloadFlags flags = DownloadFlags.Texture | DownloadFlags.External | DownloadFlags.CacheToMemory;
+		DownloadRequest loaded = null;
+		FCDownloadManagerSimple.instance.Download(url, flags, r => { loaded = r; return true; });
+		RunUntil(() => loaded != null);
+		Assert.True(loaded._complete);
+		Assert.Equal(32, loaded._texture.width);
+		Assert.True(FCDownloadManagerSimple.instance.CacheAccess(url));
+
+		DownloadRequest again = null;
+		FCDownloadManagerSimple.instance.Download(url, flags, r => { again = r; return true; });
+		Assert.Same(loaded, again);
+	}
+
+	// J40: the persisted-data change helpers other jobs call change the save as their callers expect.
+	[Fact]
+	public void PersistedDataChangeHelpersChangeTheSave()
+	{
+		Start();
+		Brain brain = Brain.instance;
+		int sessions = Data.numSessions;
+		PersistedDataChangeInfoSetAppVersion.Commit(Data);
+		Assert.Equal(sessions + 1, Data.numSessions);
+		Assert.Equal(AppVersion.buildDateInt, Data.gameVersion);
+		Assert.Equal(HelperMethods.DeviceId, Data.deviceId);
+
+		IAPPackageData[] packages;
+		Assert.Null(PersistedDataChangeInfoPurchase.UpdateCoinPackages(string.Empty, TuningDataManager._data.coinPurchaseData, out packages));
+		IAPPackageData package = packages[0];
+		double coins = Data.numCoins;
+		float vipPoints = brain._vipManagerModel.GetTotalPoints();
+		float expected = package.FinalCoinAmount(brain._vipManagerModel);
+		PersistedDataChangeInfoPurchase.GiveGoodsForSku(package.sku, string.Empty, brain, DateTime.UtcNow, packages);
+		Assert.Equal(coins + expected, (double)Data.numCoins, 3);
+		Assert.True(brain._vipManagerModel.GetTotalPoints() >= vipPoints + package.vipPoints);
+
+		GenericKeyValueCollection values = brain.GetGenericKeyValueCollection();
+		PersistedDataChangeInfoPurchase.GiveGoodsForSku("bonus_wheel_rebuy", string.Empty, brain, DateTime.UtcNow, packages);
+		Assert.True(values.GetBool("bonus_wheel_advanced_day"));
+		PersistedDataChangeInfoBonusWheel.RecetAdvance(brain);
+		Assert.False(values.ContainsKey("bonus_wheel_advanced_day"));
+
+		PersistedDataChangeInfoCustomFreeSpinsMultiplier.SetMultipliers(brain, FreeSpinsWithMultipliers.Multipliers.x5x8x10);
+		Assert.Equal(FreeSpinsWithMultipliers.Multipliers.x5x8x10, values.GetEnum<FreeSpinsWithMultipliers.Multipliers>(PersistedDataChangeInfoCustomFreeSpinsMultiplier.STARTING_OPTION_KEY));
+		PersistedDataChangeInfoCustomFreeSpinsMultiplier.ResetMultipliers(brain);
+		Assert.False(values.ContainsKey(PersistedDataChangeInfoCustomFreeSpinsMultiplier.STARTING_OPTION_KEY));
+		Assert.Equal(FreeSpinsWithMultipliers.Multipliers.x5x8x10, values.GetEnum<FreeSpinsWithMultipliers.Multipliers>(PersistedDataChangeInfoCustomFreeSpinsMultiplier.BETWEEN_SPINS_OPTION_KEY));
+	}
+
+	// J42: going to the background schedules the local notifications and drops the server time; back, they are cleared
+	// and the server time is fetched again.
+	[Fact]
+	public void PauseSchedulesNotificationsAndResumeRefreshesServerTime()
+	{
+		Start();
+		EngineHost.Pause(true);
+		Assert.False(ServerTimeManager.instance._hasServerTime);
+		var scheduled = Pushwoosh.Instance._localNotifications;
+		Assert.Equal(7, scheduled.Count);
+		Assert.All(scheduled, n => Assert.True(n.Value >= 1800));
+		Assert.Contains(scheduled, n => TuningDataManager._data.localBonusChestNotifs.Contains(n.Key));
+		Assert.Contains(scheduled, n => TuningDataManager._data.localNotifs.Contains(n.Key));
+
+		EngineHost.Pause(false);
+		Assert.Empty(Pushwoosh.Instance._localNotifications);
+		RunUntil(() => ServerTimeManager.instance._hasServerTime);
+	}
+}

@@ -1,0 +1,201 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The slot machine's jobs (J2, J3, J5, J8-J11) in the started game: the lobby tile, the machine's buttons, the game's
+// debug buttons, as the player reaches them.
+[Collection("Engine")]
+public class SlotFlowTests
+{
+	const string Spin = "phone(Clone)/ui/spin";
+	const string Banner = "Cameras/Big Text/bigWinText(Clone)/banner";
+	static SlotMachine M { get { return SlotMachine.instance; } }
+	static double Coins { get { return DataPersister.instance._data.numCoins; } }
+
+	// the start, then the Wild Fruits tile of the lobby
+	static string Enter()
+	{
+		string dir = StartTests.StartGame(10f);
+		Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/wildfruits", 10f);
+		return dir;
+	}
+
+	static void Tap(string path, float seconds)
+	{
+		Assert.True(EngineHost.Tap(path), "no button at " + path);
+		EngineHost.Run(seconds);
+	}
+
+	// J2: the tile loads the machine from its theme and tuning, shows it with its bet and saves it as the last machine.
+	[Fact]
+	public void TheLobbyTileEntersTheMachineShownWithItsBetAndSavedAsTheLastOne()
+	{
+		string dir = Enter();
+		Assert.Equal(GameState.SlotMachine, UiManager.instance.GetCurrentGameState());
+		Assert.True(M._loaded && M.gameObject.activeInHierarchy);
+		Assert.Equal("wildfruits", M._id);
+		Assert.Equal(5, M._reels.Count);
+		Assert.Equal(20, M._spinResolver._payLines.Count);
+		Assert.Equal(M._model.GetBetAmount(false).ToString("N0"), EngineHost.Find("phone(Clone)/ui/bet/amount").GetComponent<TextBoxProxy>().text);
+
+		// back closes the symbol help window, then leaves for the lobby, which saves
+		Tap("topBar(Clone)/MainScreenTop/Back", 2f);
+		Tap("topBar(Clone)/MainScreenTop/Back", 5f);
+		Assert.Equal(GameState.Lobby, UiManager.instance.GetCurrentGameState());
+		Assert.Contains("\"lastSlotMachine\":\"wildfruits\"", File.ReadAllText(Path.Combine(dir, "Save_Log.exe")));
+	}
+
+	// J3: a spin pays the bet, then the win: the credits, the last-win text and the info line say it, the lines are drawn.
+	[Fact]
+	public void ASpinPaysTheBetAndTheWinAndShowsTheWinningPaylines()
+	{
+		Enter();
+		Tap(Spin, 6f);
+		for (int i = 0; i < 8; i++)
+		{
+			double before = Coins;
+			Tap(Spin, 6f);
+			SlotMachineModel m = M._model;
+			double win = m._currentSpinResultSummary._totalPayout;
+			if (win > 0 && !m._gotBigWin && !m._isFreeSpinning)
+			{
+				Assert.Equal(before - m._lastBetAmount + win, Coins);
+				Assert.Equal(win.ToString("N0"), EngineHost.Find("phone(Clone)/ui/last win/amount").GetComponent<TextBoxProxy>().text);
+				Assert.StartsWith("Win " + win.ToString("N0"), EngineHost.Find("phone(Clone)/ui/info").GetComponent<TextBoxProxy>().text);
+				PaylineMesh lines = (PaylineMesh)PaylineController.instance;
+				Assert.True(lines._go.activeSelf && lines._meshRenderer.enabled);
+				Assert.Equal(16, lines._mesh.vertices.Length);
+				return;
+			}
+			if (m._gotBigWin)
+			{
+				Tap(Banner, 3f);
+			}
+		}
+		Assert.Fail("no plain win in 8 spins");
+	}
+
+	// J10: entering the machine opens the symbol help window on the theme's help symbols; the spin button closes it.
+	[Fact]
+	public void EnteringTheMachineShowsTheSymbolHelpUntilTheFirstSpin()
+	{
+		Enter();
+		MachineSymbolTutorial help = EngineHost.Find("machineSymbolTutorial(Clone)").GetComponent<MachineSymbolTutorial>();
+		Assert.Same(help, UiManager.instance._currentFullScreenWindow);
+		Assert.Equal(M._themeConfig._helpScreenSymbols, help._symbols.Select(e => e._symbol._symbolValue));
+		Assert.Equal(M._symbolCollectionManager._model.GetSymbolForSymbolId(help._symbols[0]._symbol._symbolValue)._hint, help._descriptions[0].text);
+		Assert.True(help._descriptions[0].gameObject.activeSelf);
+
+		Tap(Spin, 3f);
+		Assert.Null(EngineHost.Find("machineSymbolTutorial(Clone)"));
+		Assert.True(M._didSpin);
+	}
+
+	// J5: holding the spin button auto-spins: spins go on by themselves until the button is pushed again, or until the
+	// coins no longer pay the bet (then the out-of-coins date is kept and the coin offer opens).
+	[Fact]
+	public void HoldingSpinAutoSpinsUntilPushedAgainOrOutOfCoins()
+	{
+		Enter();
+		PersistedData data = DataPersister.instance._data;
+		Assert.True(EngineHost.Hold(Spin, 1.5f));
+		Assert.True(M._isAutoSpinning);
+		EngineHost.Run(15f);
+		Assert.True(data.numSpins >= 3, "auto spins: " + data.numSpins);
+
+		Tap(Spin, 8f);
+		Assert.False(M._isAutoSpinning);
+		int spins = data.numSpins;
+		EngineHost.Run(10f);
+		Assert.Equal(spins, data.numSpins);
+
+		double bet = M._model.GetBetAmount(false);
+		Brain.instance._credits.AddCredits(bet - Coins, true);
+		Assert.True(EngineHost.Hold(Spin, 1.5f));
+		EngineHost.Run(30f);
+		Assert.False(M._isAutoSpinning);
+		Assert.True(Coins < bet && data.numSpins > spins);
+		Assert.NotEqual(default(System.DateTime), data.oocDate);
+		Assert.NotNull(UiManager.instance._currentFullScreenWindow);
+	}
+
+	// J8: a regular win pops its amount and a cheer; a big win (10x-25x) shows the banner with the skin's label for its
+	// win/bet, counting up to the win; tapping the banner goes on. Both forced for the next spin as the debug buttons do.
+	[Fact]
+	public void WinsShowTheirMessageAndABigWinTheBannerLabelForItsSizeCountingUpToTheWin()
+	{
+		Enter();
+		Tap(Spin, 6f);
+		M._model._nextSpinForcedWinOverride = new ForcedWinOverride { _toWin = ForcedWinType.Win };
+		Tap(Spin, 3.5f);
+		Assert.Equal("+" + M._model._currentSpinResultSummary._totalPayout.ToString("N0"), EngineHost.Find("winAmount(Clone)").GetComponent<TextBoxProxy>().text);
+		GameObject cheer = EngineHost.Find("regularWinMessages(Clone)/text");
+		Assert.True(cheer.activeSelf && cheer.GetComponent<TextBoxProxy>().text.Length > 0);
+		EngineHost.Run(2.5f);
+
+		M._model._nextSpinForcedWinOverride = new ForcedWinOverride { _toWin = ForcedWinType.BigWinOver10 };
+		Tap(Spin, 25f);
+		double win = M._model._currentSpinResultSummary._totalPayout;
+		Assert.InRange(win / M._model._lastBetAmount, 10, 25);
+		Assert.True(EngineHost.Find(Banner).activeInHierarchy);
+		Assert.NotNull(EngineHost.Find(Banner + "/huge win(Clone)"));
+		Assert.Equal(win.ToString("N0"), EngineHost.Find(Banner + "/amount").GetComponent<TextBoxProxy>().text);
+
+		Tap(Banner, 5f);
+		Assert.False(EngineHost.Find(Banner).activeInHierarchy);
+	}
+
+	// J9: the paytable button opens the paytable, its pages built from the machine's pay table, paylines and mechanics.
+	[Fact]
+	public void ThePaytableButtonBuildsItsPagesFromThePayTablePaylinesAndMechanics()
+	{
+		Enter();
+		Tap(Spin, 6f);
+		Tap("phone(Clone)/ui/paytable", 3f);
+		Paytable paytable = Paytable.instance;
+		Assert.Same(paytable, UiManager.instance._currentFullScreenWindow);
+		PaytablePage[] pages = paytable._rootPages.GetComponentsInChildren<PaytablePage>(true);
+
+		PayoutTable table = M._spinResolver._payoutTable;
+		string[] shown = pages.SelectMany(p => p.GetComponentsInChildren<PaytableSymbol>(true)).Select(s => s._name.text).ToArray();
+		Assert.All(table._payOuts, e => Assert.Contains(e._source._type == PayoutTable.Source.Type.SymbolsGroup ? e._source._name
+			: M._symbolCollectionManager._model.GetSymbolForSymbolId(e._source._symbol)._name, shown));
+
+		PaytablePage lines = pages.Single(p => p._currentLayout == PaytablePage.Layout.Paylines);
+		Assert.Equal("20 PAY LINES", lines._captionText);
+		Assert.Equal(20, lines.GetComponentsInChildren<PaytablePayline>(true).Length);
+
+		int freeSpins = M._model.GetCustomMechanics<CustomFreeSpins>()._on5Amount;
+		Assert.Contains(pages, p => p.GetComponentsInChildren<TextBoxProxy>(true).Any(t => t.text.Contains("up to " + freeSpins + " FREE SPINS")));
+	}
+
+	// J11: forced results come on the next spin: a big win from the tuning's forceResults ("1, 1, 1": a big win while the
+	// player has fewer than 1, after at most 1 spin without), the 25x-50x win of the options screen's admin debug buttons,
+	// and the server's dynamic tuning (a negative segment: the poorest of 20 boards).
+	[Fact]
+	public void ForcedResultsFromTuningAdminButtonsAndDynamicTuningComeOnTheNextSpin()
+	{
+		Enter();
+		Tap(Spin, 6f);
+		TuningDataManager._data.forceResults = "1, 1, 1";
+		TuningDataManager.instance.GotTuningData(TuningDataManager._data);
+		EngineHost.Run(1f);
+		Tap(Spin, 20f);
+		Assert.True(M._model._currentSpinResultSummary._totalPayout >= M._model.bigWinAmount);
+		Assert.Equal(1, DataPersister.instance._data.bigWins);
+		Tap(Banner, 5f);
+
+		DataPersister.IsAdmin = true;
+		Tap("topBar(Clone)/MainScreenTop/Options", 2f);
+		Tap("options(Clone)/Debug/optionsDebugButtons(Clone)/ZeusBigWin", 2f);
+		Tap(Spin, 40f);
+		Assert.InRange(M._model._currentSpinResultSummary._totalPayout / M._model._lastBetAmount, 25, 50);
+		Tap(Banner, 5f);
+
+		DynamicTuningManager.instance.GotTuningData(new[] { new DynamicTuning { _segmentName = "cool-down", _percentChanceToTrigger = 1f, _numRespins = 20 } });
+		Tap(Spin, 8f);
+		Assert.Equal("cool-down", M._model._currentSpinResultSummary._forcedResult);
+		Assert.Equal(0, M._model._currentSpinResultSummary._totalPayout);
+	}
+}
