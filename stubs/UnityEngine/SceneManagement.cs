@@ -79,7 +79,7 @@ namespace UnityEngine.SceneManagement
 			var file = Path.Combine(Resources.Root, "Scenes", sceneName + ".scene.json");
 			if (!File.Exists(file))
 			{
-				EngineLoop.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings (no " + file + ")");
+				EngineLoop.Log("Scene '" + sceneName + "': no scene file, the host's first scene stays loaded");
 				return null;
 			}
 			var op = new AsyncOperation();

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ProgressivePick;
@@ -253,39 +252,52 @@ public class MiniGameTests
 	}
 
 	[Fact]
-	public void SelectorStartsThePickedGameAndEndsWhenItHasGone()
+	public void ABonusSpinStartsTheThemesMinigameAndTheMachineGoesOnWhenItHasGone()
 	{
-		InSlotMachine();
+		StartTests.StartGame(10f);
+		Assert.True(EngineHost.Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/wildfruits"));
+		EngineHost.Run(5f);
 		double coins = Coins;
-		MiniGameSelector selector = Start<MiniGameSelector>("selector");
-		EngineHost.Tap(selector.name + "/Panel/WheelSpin");
+		// OptionsScreen.ForceBonusGame's forced win: three bonus symbols
+		SlotMachine.instance._model._nextSpinForcedWinOverride = new ForcedWinOverride { _toWin = ForcedWinType.Bonus };
+		Assert.True(EngineHost.Tap("phone(Clone)/ui/spin"));
+		EngineHost.Run(6f);
+		Assert.Equal(SlotMachine.State.MinigGame, SlotMachine.instance._state);
+		MiniGameSelector selector = Object.FindObjectOfType<MiniGameSelector>();
+		Assert.NotNull(selector);
+		Assert.True(EngineHost.Tap(selector.name + "/Panel/WheelSpin"));
 		EngineHost.Run(3f);
 		WheelSpinScreen wheel = Object.FindObjectOfType<WheelSpinScreen>();
-		Assert.NotNull(wheel);
-		Assert.False(selector._mainPanel.activeSelf);
-		EngineHost.Tap(wheel.name + "/SpinButton");
+		Assert.True(EngineHost.Tap(wheel.name + "/SpinButton"));
 		for (int i = 0; i < 60 && !wheel._endingGame; i++)
 		{
 			EngineHost.Run(0.5f);
 		}
 		Finish(wheel);
-		EngineHost.Run(3f);
+		EngineHost.Run(5f);
 		Assert.True(selector == null);
-		Assert.True(Coins > coins);
+		Assert.NotEqual(SlotMachine.State.MinigGame, SlotMachine.instance._state);
+		Assert.True(Coins > coins - Bet);
+		// the picked game and the selector, both minigames, each count
+		Assert.Equal(2, DataPersister.instance._data.bonusGamesPlayed);
+		Assert.True(EngineHost.Tap("phone(Clone)/ui/spin"));
+		EngineHost.Run(1f);
+		Assert.True(SlotMachine.instance.IsSpinningOrEndOfSpin);
 	}
 
 	[Fact]
 	public void PeterPanBoardMovesByTheDiceAndItsTilesLaunchTheirGames()
 	{
 		InSlotMachine();
-		PeterPanMiniGame board = Object.Instantiate(Resources.Load<GameObject>("views/minigames/peter_pan")).GetComponent<PeterPanMiniGame>();
-		EngineHost.Run(2f);
+		// the theme's board beside the reels
+		PeterPanMiniGame board = PeterPanMiniGame.instance;
+		const string Roll = "phone(Clone)/peter_pan(Clone)/RollButton";
 		// a cannonball tile: the board's wheel spin, here with a 3-cannonball prize on every slice
 		board._wheelSpinGame._prizeWeights = new TextAsset("3,1,balls");
 		board._dbgForceType = BoardGameMoveLocation.BOARD_GAME_MOVE_TYPES.COLLECT_CANNON_BALLS;
 		// dice that do not land the player on the enemy (which would start the jackpot pick instead)
 		Brain.instance._rnd = new UnityRandom(1);
-		EngineHost.Tap(board.name + "/RollButton");
+		Assert.True(EngineHost.Tap(Roll));
 		EngineHost.Run(10f);
 		WheelSpinScreen wheel = Object.FindObjectOfType<WheelSpinScreen>();
 		Assert.NotNull(wheel);
@@ -309,7 +321,7 @@ public class MiniGameTests
 		board._dbgForceType = BoardGameMoveLocation.BOARD_GAME_MOVE_TYPES.TREASURE_BONUS;
 		EngineHost.Run(2f);
 		Brain.instance._rnd = new UnityRandom(3);
-		EngineHost.Tap(board.name + "/RollButton");
+		Assert.True(EngineHost.Tap(Roll));
 		EngineHost.Run(10f);
 		ProgressivePickGame pick = Object.FindObjectOfType<ProgressivePickGame>();
 		Assert.NotNull(pick);
