@@ -31,9 +31,11 @@ public static partial class GameServer
 	private static Dictionary<string, List<Score>> _scores;
 	private static List<KeyValuePair<string, PostData>> _received;
 	private static Dictionary<string, double> _pools;
+	private static DateTime _roundsStart;	// rounds are counted from the server's start, so a run never meets a round's end
 
 	private static void ResetState()
 	{
+		_roundsStart = Now();
 		_accounts = new Dictionary<string, Account>();
 		_snIds = new Dictionary<string, string>();
 		_scores = new Dictionary<string, List<Score>>();
@@ -328,7 +330,7 @@ public static partial class GameServer
 	private static string CurrentTournament(JToken t, out DateTime start, out DateTime end)
 	{
 		long minutes = (long)t["durationMinutes"];
-		long startMinute = (long)(Now() - DateTime.UnixEpoch).TotalMinutes / minutes * minutes;
+		long startMinute = (long)(_roundsStart - DateTime.UnixEpoch).TotalMinutes + (long)(Now() - _roundsStart).TotalMinutes / minutes * minutes;
 		start = DateTime.UnixEpoch.AddMinutes(startMinute);
 		end = start.AddMinutes(minutes);
 		return string.Format("{0}-{1}-{2}", t["type"], t["theme"], startMinute);
@@ -339,7 +341,7 @@ public static partial class GameServer
 		List<Score> scores;
 		if (!_scores.TryGetValue(key ?? string.Empty, out scores))
 		{
-			scores = Config(key)["players"].Select(p => new Score { name = (string)p["n"], fbId = (string)p["f"], score = (double)p["s"] }).ToList();
+			scores = Config(key)["players"].Select(p => new Score { guid = (string)p["g"], name = (string)p["n"], fbId = (string)p["f"], score = (double)p["s"] }).ToList();
 			_scores[key ?? string.Empty] = scores;
 		}
 		return scores;

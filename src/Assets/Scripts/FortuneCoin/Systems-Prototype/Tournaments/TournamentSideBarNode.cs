@@ -296,7 +296,7 @@ public class TournamentSideBarNode : MonoBehaviour
                 val = 1,
             }, true);
 
-            UiManager.instance.HideLobbyAndLoadSlotMachine(_config);
+            UiManager.instance.HideLobbyAndLoadSlotMachine(_config, false, true);
             UILobby.instance._lastThemeIndex = -1;
 
             StartCoroutine(SetBetForTournament());
