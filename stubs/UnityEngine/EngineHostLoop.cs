@@ -390,6 +390,7 @@ namespace UnityEngine
 
 		internal static void Step(float dt)
 		{
+			WWW.WaitForRequestsInFlight();
 			Time.Advance(dt);
 			var next = s_nextFrame;
 			s_nextFrame = new List<Action>();

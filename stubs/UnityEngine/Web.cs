@@ -1,4 +1,5 @@
-// Part of the plain stand-in of the Unity engine: WWW and WWWForm, real HTTP through HttpClient (the frame loop is never blocked).
+// Part of the plain stand-in of the Unity engine: WWW and WWWForm, real HTTP through HttpClient. A frame waits a little
+// for the requests in flight, so that game time, which the host steps faster than the wall clock, does not run ahead of them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -74,7 +75,26 @@ namespace UnityEngine
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
-			Task.Run(() => Fetch(url, postData, headers));
+			var task = Task.Run(() => Fetch(url, postData, headers));
+			lock (s_inFlight) s_inFlight.Add(new KeyValuePair<Task, DateTime>(task, DateTime.UtcNow));
+		}
+
+		// Each request holds up the frames for 3 s of wall-clock time at most.
+		static readonly List<KeyValuePair<Task, DateTime>> s_inFlight = new List<KeyValuePair<Task, DateTime>>();
+		static readonly TimeSpan s_inFlightWait = TimeSpan.FromSeconds(3);
+		internal static void WaitForRequestsInFlight()
+		{
+			KeyValuePair<Task, DateTime>[] waiting;
+			lock (s_inFlight)
+			{
+				s_inFlight.RemoveAll(p => p.Key.IsCompleted || DateTime.UtcNow - p.Value > s_inFlightWait);
+				waiting = s_inFlight.ToArray();
+			}
+			foreach (var p in waiting)
+			{
+				TimeSpan left = s_inFlightWait - (DateTime.UtcNow - p.Value);
+				if (left > TimeSpan.Zero) p.Key.Wait(left);
+			}
 		}
 
 		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 public class GameConsts
 {
 	// The themes every new player has unlocked.
-	public List<string> INITIAL_THEMES = new List<string> { "wildfruits" };
+	public List<string> INITIAL_THEMES = new List<string> { "wildfruits", "lucky7" };
 	public int START_KEYS = 2;
 	// The gift for connecting to Facebook.
 	public ulong ON_CONNECTED_COIN_BONUS = 50000;
