@@ -8,7 +8,7 @@ namespace com.adjust.sdk
 
 	public class AdjustAttribution
 	{
-		public string trackerToken, trackerName, network, campaign, adgroup, creative, clickLabel, adid;
+		public string trackerName, network;
 	}
 
 	public class AdjustConfig

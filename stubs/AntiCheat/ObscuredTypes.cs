@@ -81,8 +81,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public int CompareTo(ObscuredLong other) { return Value.CompareTo(other.Value); }
 		public int CompareTo(object obj) { return obj is ObscuredLong o ? CompareTo(o) : Value.CompareTo(obj); }
 		public override string ToString() { return Value.ToString(); }
-		public string ToString(string format) { return Value.ToString(format); }
-		public string ToString(IFormatProvider provider) { return Value.ToString(provider); }
 		public string ToString(string format, IFormatProvider provider) { return Value.ToString(format, provider); }
 	}
 
@@ -111,8 +109,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public int CompareTo(ObscuredULong other) { return Value.CompareTo(other.Value); }
 		public int CompareTo(object obj) { return obj is ObscuredULong o ? CompareTo(o) : Value.CompareTo(obj); }
 		public override string ToString() { return Value.ToString(); }
-		public string ToString(string format) { return Value.ToString(format); }
-		public string ToString(IFormatProvider provider) { return Value.ToString(provider); }
 		public string ToString(string format, IFormatProvider provider) { return Value.ToString(format, provider); }
 	}
 

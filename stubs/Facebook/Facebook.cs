@@ -1,6 +1,6 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity, Facebook.MiniJSON): FB initializes at once and is never
 // logged in; a log-in answers cancelled with an error, Graph API calls answer with an error, the app link is empty.
-// MiniJSON reads and writes real JSON (objects as Dictionary<string, object>, arrays as List<object>, long, double).
+// MiniJSON reads real JSON (objects as Dictionary<string, object>, arrays as List<object>, long, double).
 using System.Collections.Generic;
 
 namespace Facebook.MiniJSON
@@ -13,8 +13,6 @@ namespace Facebook.MiniJSON
 			try { return JsonFx.Json.JsonPlain.From(JsonFx.Json.JsonPlain.Parse(json), true); }
 			catch (Newtonsoft.Json.JsonException) { return null; }
 		}
-
-		public static string Serialize(object obj) { return Newtonsoft.Json.JsonConvert.SerializeObject(obj); }
 	}
 }
 

@@ -1,6 +1,6 @@
 // Stand-in for the Helpshift SDK (namespace Helpshift) and its HSMiniJSON: HelpshiftSdk accepts install and the
 // show-FAQ / conversation / review calls and shows nothing; there are no notifications (count 0). HSMiniJSON reads
-// and writes real JSON like Facebook's MiniJSON.
+// real JSON like Facebook's MiniJSON.
 using System.Collections.Generic;
 
 namespace Helpshift
@@ -26,6 +26,5 @@ namespace HSMiniJSON
 	public static class Json
 	{
 		public static object Deserialize(string json) { return Facebook.MiniJSON.Json.Deserialize(json); }
-		public static string Serialize(object obj) { return Facebook.MiniJSON.Json.Serialize(obj); }
 	}
 }

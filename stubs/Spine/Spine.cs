@@ -1,7 +1,7 @@
 // Stand-in for the Spine 2.x runtime (namespace Spine) and spine-unity (SkeletonRenderer, SkeletonAnimation): no
 // skeleton data exists, so every animation lasts one second. AnimationState keeps its tracks; a track's time advances
 // with the engine's game time (times the component's timeScale), Complete fires at each end of the animation and a
-// non-looping track then ends (End). SkeletonAnimation plays its AnimationName on track 0 from Awake / Reset.
+// non-looping track then ends (End). SkeletonAnimation plays its animation name on track 0 from Awake / Reset.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -18,7 +18,6 @@ namespace Spine
 	{
 		internal const float DefaultDuration = 1f;
 		internal float lastTime;
-		public string AnimationName { get; internal set; }
 		public bool Loop { get; set; }
 		public float Time { get; set; }
 		public float endTime = DefaultDuration;
@@ -29,7 +28,6 @@ namespace Spine
 		public delegate void StartEndDelegate(AnimationState state, int trackIndex);
 		public delegate void CompleteDelegate(AnimationState state, int trackIndex, int loopCount);
 
-		public event StartEndDelegate Start;
 		public event StartEndDelegate End;
 		public event CompleteDelegate Complete;
 
@@ -41,9 +39,8 @@ namespace Spine
 		{
 			ClearTrack(trackIndex);
 			while (_tracks.Count <= trackIndex) _tracks.Add(null);
-			var e = new TrackEntry { AnimationName = animationName, Loop = loop };
+			var e = new TrackEntry { Loop = loop };
 			_tracks[trackIndex] = e;
-			if (Start != null) Start(this, trackIndex);
 			return e;
 		}
 
@@ -52,11 +49,6 @@ namespace Spine
 			if (trackIndex >= _tracks.Count || _tracks[trackIndex] == null) return;
 			_tracks[trackIndex] = null;
 			if (End != null) End(this, trackIndex);
-		}
-
-		public void ClearTracks()
-		{
-			for (int i = 0; i < _tracks.Count; i++) ClearTrack(i);
 		}
 
 		public void Update(float delta)
@@ -116,8 +108,6 @@ public class SkeletonAnimation : SkeletonRenderer
 	public float timeScale = 1f;
 
 	public Spine.AnimationState state;
-
-	public string AnimationName { get { return _animationName; } }
 
 	public override void Reset()
 	{

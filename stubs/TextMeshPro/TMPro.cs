@@ -1,4 +1,4 @@
-// Stand-in for TextMesh Pro (namespace TMPro): TextMeshPro and TextMeshProUGUI keep their text, colour, alpha, font
+// Stand-in for TextMesh Pro (namespace TMPro): TextMeshPro and TextMeshProUGUI keep their text, colour, font
 // size and font material; textInfo counts the text's spaces; bounds is estimated from the text (half the font size
 // per character, one font size per line).
 using UnityEngine;
@@ -14,7 +14,6 @@ namespace TMPro
 
 		public string text { get { return m_text; } set { m_text = value ?? ""; } }
 		public Color color { get { return m_fontColor; } set { m_fontColor = value; } }
-		public float alpha { get { return m_fontColor.a; } set { m_fontColor.a = value; } }
 		public float fontSize { get { return m_fontSize; } set { m_fontSize = value; } }
 		public Material fontMaterial { get { return m_fontMaterial; } set { m_fontMaterial = value; } }
 		public TMP_TextInfo textInfo { get { return new TMP_TextInfo(m_text); } }

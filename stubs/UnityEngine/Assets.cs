@@ -8,8 +8,6 @@ namespace UnityEngine
 {
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, BGRA32 = 14, ETC_RGB4 = 34, ETC2_RGBA8 = 47 }
 	public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum SpriteMeshType { FullRect, Tight }
 
 	public class Texture : Object
 	{
@@ -17,13 +15,10 @@ namespace UnityEngine
 		public virtual int width { get { return _width; } set { _width = value; } }
 		public virtual int height { get { return _height; } set { _height = value; } }
 		public TextureWrapMode wrapMode { get; set; }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public int anisoLevel { get; set; } = 1;
 	}
 
 	public class Texture2D : Texture
 	{
-		Color[] _pixels;
 		public TextureFormat format { get; private set; }
 		internal Texture2D() : this(2, 2) { }
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
@@ -48,37 +43,21 @@ namespace UnityEngine
 				}
 			}
 			else return false;
-			_pixels = null;
 			return true;
 		}
 		static int BE(byte[] d, int i) { return d[i] << 24 | d[i + 1] << 16 | d[i + 2] << 8 | d[i + 3]; }
-
-		public Color[] GetPixels() { return (Color[])Pixels.Clone(); }
-		public Color GetPixel(int x, int y) { return Pixels[Mathf.Clamp(y, 0, _height - 1) * _width + Mathf.Clamp(x, 0, _width - 1)]; }
-		public void SetPixels(Color[] colors) { Array.Copy(colors, Pixels, Math.Min(colors.Length, Pixels.Length)); }
-		public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < _width && y < _height) Pixels[y * _width + x] = color; }
-		public void Apply() { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
-		public bool Resize(int width, int height) { _width = width; _height = height; _pixels = null; return true; }
-		Color[] Pixels { get { return _pixels ?? (_pixels = new Color[_width * _height]); } }
 	}
 
 	public sealed class Sprite : Object
 	{
 		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
-		public Rect textureRect { get { return rect; } }
 		public Vector2 pivot { get; private set; }
 		public float pixelsPerUnit { get; private set; } = 100f;
 		public Vector4 border { get; private set; }
 		public Bounds bounds { get { return new Bounds(new Vector3((rect.width / 2 - pivot.x) / pixelsPerUnit, (rect.height / 2 - pivot.y) / pixelsPerUnit, 0), new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0)); } }
 
 		internal Sprite() { texture = new Texture2D(100, 100); rect = new Rect(0, 0, 100, 100); pivot = new Vector2(50, 50); }
-
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default(Vector4))
-		{
-			return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, border = border, name = texture != null ? texture.name : "" };
-		}
 	}
 
 	public sealed class AudioClip : Object
@@ -87,9 +66,6 @@ namespace UnityEngine
 		internal AudioClip() { }
 		public float length { get { return _length; } }
 		public int frequency { get { return 44100; } }
-		public int channels { get { return 2; } }
-		public int samples { get { return (int)(_length * frequency); } }
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) { return new AudioClip { name = name, _length = (float)lengthSamples / frequency }; }
 	}
 
 	public sealed class Shader : Object
@@ -108,7 +84,6 @@ namespace UnityEngine
 			}
 		}
 		internal static string NameOf(int id) { lock (_ids) return _names[id]; }
-		public int renderQueue { get { return 2000; } }
 	}
 
 	public class Material : Object
@@ -145,19 +120,11 @@ namespace UnityEngine
 		public float GetFloat(string name) { return Get(name, 0f); }
 		public float GetFloat(int nameID) { return GetFloat(Shader.NameOf(nameID)); }
 		public void SetInt(string name, int value) { _props[name] = (float)value; }
-		public int GetInt(string name) { return (int)GetFloat(name); }
-		public void SetVector(string name, Vector4 value) { _props[name] = value; }
-		public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
 		public void SetTexture(string name, Texture value) { _props[name] = value; }
 		public void SetTexture(int nameID, Texture value) { SetTexture(Shader.NameOf(nameID), value); }
 		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
 		public void SetTextureOffset(string name, Vector2 value) { _props[name + "_ST_offset"] = value; }
-		public Vector2 GetTextureOffset(string name) { return Get(name + "_ST_offset", Vector2.zero); }
 		public void SetTextureScale(string name, Vector2 value) { _props[name + "_ST_scale"] = value; }
-		public Vector2 GetTextureScale(string name) { return Get(name + "_ST_scale", Vector2.one); }
-		public void EnableKeyword(string keyword) { if (!shaderKeywords.Contains(keyword)) shaderKeywords = shaderKeywords.Concat(new[] { keyword }).ToArray(); }
-		public void DisableKeyword(string keyword) { shaderKeywords = shaderKeywords.Where(k => k != keyword).ToArray(); }
-		public bool IsKeywordEnabled(string keyword) { return shaderKeywords.Contains(keyword); }
 	}
 
 	public sealed class Mesh : Object
@@ -170,7 +137,6 @@ namespace UnityEngine
 		public int[] triangles { get; set; } = new int[0];
 		public Vector3[] normals { get; set; } = new Vector3[0];
 		public Bounds bounds { get; set; }
-		public int vertexCount { get { return vertices.Length; } }
 		public void Clear() { vertices = new Vector3[0]; uv = new Vector2[0]; uv2 = new Vector2[0]; colors = new Color[0]; colors32 = new Color32[0]; triangles = new int[0]; normals = new Vector3[0]; }
 		public void RecalculateBounds()
 		{
@@ -179,7 +145,6 @@ namespace UnityEngine
 			foreach (var v in vertices) b.Encapsulate(v);
 			bounds = b;
 		}
-		public void RecalculateNormals() { normals = new Vector3[vertices.Length]; }
 
 		// The placeholder named "Cube" is Unity's built-in cube: 24 vertices (4 per face) in Unity's order.
 		internal void Builtin()
@@ -203,8 +168,6 @@ namespace UnityEngine
 		public Font() { }
 		public Font(string name) { this.name = name; }
 		public Material material { get; set; }
-		public int fontSize { get { return 16; } }
-		public bool dynamic { get { return true; } }
 	}
 
 	public struct Keyframe
@@ -217,21 +180,16 @@ namespace UnityEngine
 		public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
 	}
 
-	public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
-
 	// Evaluate interpolates linearly between keys (clamped at both ends).
 	[Serializable]
 	public class AnimationCurve
 	{
 		public Keyframe[] keys = new Keyframe[0];
-		public WrapMode preWrapMode { get; set; }
-		public WrapMode postWrapMode { get; set; }
 
 		public AnimationCurve() { }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; Sort(); }
 
 		public int length { get { return keys.Length; } }
-		public Keyframe this[int index] { get { return keys[index]; } }
 
 		public float Evaluate(float time)
 		{
@@ -255,13 +213,9 @@ namespace UnityEngine
 			var l = keys.ToList(); l.Add(key); keys = l.ToArray(); Sort();
 			return Array.IndexOf(keys, key);
 		}
-		public void RemoveKey(int index) { var l = keys.ToList(); l.RemoveAt(index); keys = l.ToArray(); }
-		public int MoveKey(int index, Keyframe key) { RemoveKey(index); return AddKey(key); }
 		void Sort() { keys = keys.OrderBy(k => k.time).ToArray(); }
 
 		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) { return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd)); }
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) { return Linear(timeStart, valueStart, timeEnd, valueEnd); }
-		public static AnimationCurve Constant(float timeStart, float timeEnd, float value) { return Linear(timeStart, value, timeEnd, value); }
 	}
 
 	// Here an asset bundle is a text file: one Resources path per line; its assets are loaded through Resources.
@@ -276,7 +230,6 @@ namespace UnityEngine
 			return new AssetBundle(name, text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")).ToArray());
 		}
 		public static AssetBundle LoadFromMemory(byte[] binary) { return binary == null ? null : FromText("bundle", System.Text.Encoding.UTF8.GetString(binary)); }
-		public static AssetBundle CreateFromMemoryImmediate(byte[] binary) { return LoadFromMemory(binary); }
 		public static AssetBundle LoadFromFile(string path) { return File.Exists(path) ? FromText(Path.GetFileNameWithoutExtension(path), File.ReadAllText(path)) : null; }
 		public static AssetBundle CreateFromFile(string path) { return LoadFromFile(path); }
 
@@ -287,8 +240,6 @@ namespace UnityEngine
 		}
 
 		public Object mainAsset { get { return _paths.Length == 0 ? null : Resources.Load(_paths[0]); } }
-		public bool Contains(string name) { return Find(name) != null; }
-		public string[] GetAllAssetNames() { return (string[])_paths.Clone(); }
 		public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
 		public Object LoadAsset(string name, Type type) { var p = Find(name); return p == null ? null : Resources.Load(p, type); }
 		public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
@@ -305,6 +256,5 @@ namespace UnityEngine
 		readonly Object _asset;
 		internal AssetBundleRequest(Object asset) { _asset = asset; }
 		public Object asset { get { return _asset; } }
-		public Object[] allAssets { get { return _asset == null ? new Object[0] : new[] { _asset }; } }
 	}
 }

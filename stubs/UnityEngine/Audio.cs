@@ -10,15 +10,10 @@ namespace UnityEngine
 		public float volume = 1f;
 		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
 		public int priority = 128;
 		public float panStereo;
-		public float spatialBlend;
 		public float minDistance = 1f;
 		public float maxDistance = 500f;
-		public bool ignoreListenerPause;
-		public bool ignoreListenerVolume;
-		public bool bypassEffects;
 		public Audio.AudioMixerGroup outputAudioMixerGroup;
 
 		// Playback position in seconds at _mark (unscaled game time); null when stopped.
@@ -58,21 +53,15 @@ namespace UnityEngine
 
 		public void Play() { _paused = false; _mark = Now; }
 		public void Play(ulong delay) { Play(); }
-		public void PlayDelayed(float delay) { Play(); _pos -= delay; }
-		public void PlayScheduled(double time) { Play(); }
 		public void Stop() { _mark = null; _pos = 0f; _paused = false; _oneShotEnd = -1f; }
 		public void Pause() { if (_mark != null) { _pos = time; _mark = null; _paused = true; } }
-		public void UnPause() { if (_paused) { _paused = false; _mark = Now; } }
 		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
 		public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null) _oneShotEnd = Mathf.Max(_oneShotEnd, Now + clip.length); }
-		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
-		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
 	}
 
 	public class AudioListener : Behaviour
 	{
 		public static float volume { get; set; } = 1f;
-		public static bool pause { get; set; }
 	}
 }
 
@@ -81,16 +70,12 @@ namespace UnityEngine.Audio
 	public class AudioMixer : Object
 	{
 		readonly Dictionary<string, float> _params = new Dictionary<string, float>();
-		public AudioMixerGroup outputAudioMixerGroup { get; set; }
 		public bool SetFloat(string name, float value) { _params[name] = value; return true; }
 		// The mixer assets are not here: every name is taken for an exposed parameter, 0 (dB) until set.
 		public bool GetFloat(string name, out float value) { _params.TryGetValue(name, out value); return true; }
-		public bool ClearFloat(string name) { return _params.Remove(name); }
-		public AudioMixerGroup[] FindMatchingGroups(string subPath) { return new AudioMixerGroup[0]; }
 	}
 
 	public class AudioMixerGroup : Object
 	{
-		public AudioMixer audioMixer { get; set; }
 	}
 }

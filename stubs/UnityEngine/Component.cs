@@ -19,7 +19,6 @@ namespace UnityEngine
 		public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
 		public Component GetComponent(string type) { return _gameObject.GetComponent(type); }
 		public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-		public bool TryGetComponent<T>(out T component) { return _gameObject.TryGetComponent(out component); }
 		public Component[] GetComponents(Type type) { return _gameObject.GetComponents(type); }
 		public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
 		public void GetComponents<T>(List<T> results) { _gameObject.GetComponents(results); }
@@ -36,23 +35,10 @@ namespace UnityEngine
 		public Component GetComponentInParent(Type t) { return _gameObject.GetComponentInParent(t); }
 		public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
 		public T GetComponentInParent<T>(bool includeInactive) { return _gameObject.GetComponentInParent<T>(includeInactive); }
-		public Component[] GetComponentsInParent(Type t) { return _gameObject.GetComponentsInParent(t); }
-		public Component[] GetComponentsInParent(Type t, bool includeInactive) { return _gameObject.GetComponentsInParent(t, includeInactive); }
-		public T[] GetComponentsInParent<T>() { return _gameObject.GetComponentsInParent<T>(); }
-		public T[] GetComponentsInParent<T>(bool includeInactive) { return _gameObject.GetComponentsInParent<T>(includeInactive); }
-		public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { _gameObject.GetComponentsInParent(includeInactive, results); }
 
 		public void SendMessage(string methodName) { _gameObject.SendMessage(methodName); }
 		public void SendMessage(string methodName, object value) { _gameObject.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { _gameObject.SendMessage(methodName, value, options); }
 		public void SendMessage(string methodName, SendMessageOptions options) { _gameObject.SendMessage(methodName, options); }
-		public void SendMessageUpwards(string methodName) { _gameObject.SendMessageUpwards(methodName); }
-		public void SendMessageUpwards(string methodName, object value) { _gameObject.SendMessageUpwards(methodName, value); }
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { _gameObject.SendMessageUpwards(methodName, value, options); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { _gameObject.SendMessageUpwards(methodName, options); }
-		public void BroadcastMessage(string methodName) { _gameObject.BroadcastMessage(methodName); }
-		public void BroadcastMessage(string methodName, object parameter) { _gameObject.BroadcastMessage(methodName, parameter); }
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { _gameObject.BroadcastMessage(methodName, parameter, options); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { _gameObject.BroadcastMessage(methodName, options); }
 	}
 }

@@ -25,66 +25,22 @@ namespace UnityEngine
 		public bool MoveNext() { return keepWaiting; }
 		public virtual void Reset() { }
 	}
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		float _until = -1f;
-		public float waitTime { get; set; }
-		public WaitForSecondsRealtime(float time) { waitTime = time; }
-		public override bool keepWaiting
-		{
-			get
-			{
-				if (_until < 0f) _until = Time.realtimeSinceStartup + waitTime;
-				bool wait = Time.realtimeSinceStartup < _until;
-				if (!wait) _until = -1f;
-				return wait;
-			}
-		}
-	}
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> _predicate;
-		public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-		public override bool keepWaiting { get { return !_predicate(); } }
-	}
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> _predicate;
-		public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-		public override bool keepWaiting { get { return _predicate(); } }
-	}
 
 	public class AsyncOperation : YieldInstruction
 	{
-		Action<AsyncOperation> _completed;
 		internal Action _onActivate;
-		bool _allowActivation = true;
 
 		public bool isDone { get; private set; }
 		public float progress { get; internal set; }
-		public int priority { get; set; }
-		public bool allowSceneActivation
-		{
-			get { return _allowActivation; }
-			set { _allowActivation = value; if (value && progress >= 0.9f && !isDone && _onActivate != null) Finish(); }
-		}
-		public event Action<AsyncOperation> completed
-		{
-			add { if (isDone) value(this); else _completed += value; }
-			remove { _completed -= value; }
-		}
-		// Marks the operation done (runs the scene activation first, if any) and calls completed.
+		// Marks the operation done (runs the scene activation first, if any).
 		internal void Finish()
 		{
 			if (isDone) return;
-			if (_onActivate != null && !_allowActivation) { progress = 0.9f; return; }
 			var a = _onActivate; _onActivate = null;
 			if (a != null) a();
 			progress = 1f;
 			isDone = true;
 			Coroutine.ResumeWaitingOn(this);
-			var c = _completed; _completed = null;
-			if (c != null) EngineLoop.Safe(() => c(this));
 		}
 	}
 	public class ResourceRequest : AsyncOperation

@@ -18,7 +18,6 @@ namespace UnityEngine
 		public static string DeviceId { get; private set; } = "standin-device-0001";
 		public static int ScreenWidth { get; private set; } = 1280;
 		public static int ScreenHeight { get; private set; } = 720;
-		public static string ResourcesRoot { get { return Resources.Root; } set { Resources.Root = value; } }
 		public static float DefaultFrameTime = 1f / 30f;
 		// Scene names by build index (SceneManager.LoadScene(int) / Application.LoadLevel(int)).
 		public static readonly System.Collections.Generic.List<string> SceneNames = new System.Collections.Generic.List<string>();
@@ -71,7 +70,6 @@ namespace UnityEngine
 		}
 
 		public static void Pause(bool paused) { EngineLoop.Broadcast("OnApplicationPause", paused); }
-		public static void Focus(bool focused) { EngineLoop.Broadcast("OnApplicationFocus", focused); }
 		public static void Quit() { EngineLoop.Broadcast("OnApplicationQuit", null); }
 
 		public static bool Tap(string path) { return Press(path, 0f); }
@@ -86,7 +84,7 @@ namespace UnityEngine
 				return false;
 			}
 			var pos = ScreenPoint(go);
-			var data = new PointerEventData(null) { position = pos, pressPosition = pos, pointerId = 0, eligibleForClick = true, clickCount = 1, clickTime = Time.unscaledTime, rawPointerPress = go, pointerEnter = go };
+			var data = new PointerEventData(null) { position = pos, pressPosition = pos, eligibleForClick = true, clickTime = Time.unscaledTime };
 			PointerPressed = true; PointerPosition = pos; PointerDownFrame = Time.frameCount + 1;
 			var down = Execute<IPointerDownHandler>(go, h => h.OnPointerDown(data));
 			var press = down ?? Handler<IPointerClickHandler>(go);

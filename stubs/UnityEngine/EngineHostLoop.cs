@@ -396,10 +396,8 @@ namespace UnityEngine
 			s_nextFrame = new List<Action>();
 			foreach (var a in next) Safe(a);
 			ForEnabled(null, true);
-			Time.inFixedTimeStep = true;
 			ForEnabled("FixedUpdate", true);
 			PhysicsWorld.Step(Time.deltaTime);
-			Time.inFixedTimeStep = false;
 			Coroutine.Process(4);
 			ForEnabled("Update", true);
 			Coroutine.Process(0);

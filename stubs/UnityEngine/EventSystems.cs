@@ -28,14 +28,12 @@ namespace UnityEngine.EventSystems
 		GameObject _selected;
 		public bool sendNavigationEvents = true;
 		public int pixelDragThreshold = 10;
-		public GameObject firstSelectedGameObject;
 
 		public static EventSystem current
 		{
 			get { return _current != null ? _current : (_current = FindObjectOfType<EventSystem>()); }
 			set { _current = value; }
 		}
-		public GameObject currentSelectedGameObject { get { return _selected; } }
 		public bool alreadySelecting { get; private set; }
 
 		public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, null); }
@@ -49,8 +47,6 @@ namespace UnityEngine.EventSystems
 			if (_selected != null) foreach (var h in _selected.GetComponents<ISelectHandler>()) h.OnSelect(data);
 			alreadySelecting = false;
 		}
-		public bool IsPointerOverGameObject() { return false; }
-		public bool IsPointerOverGameObject(int pointerId) { return false; }
 		protected virtual void OnEnable() { if (_current == null) _current = this; }
 		protected virtual void OnDisable() { if (_current == this) _current = null; }
 	}

@@ -50,9 +50,6 @@ namespace UnityEngine.Events
 		[NonSerialized] readonly List<Delegate> _listeners = new List<Delegate>();
 
 		protected void Add(Delegate d) { if (d != null) _listeners.Add(d); }
-		protected void Remove(Delegate d) { _listeners.Remove(d); }
-		public void RemoveAllListeners() { _listeners.Clear(); }
-		public int GetPersistentEventCount() { return calls == null ? 0 : calls.Count; }
 
 		protected void Raise(params object[] args)
 		{
@@ -69,7 +66,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { Add(call); }
-		public void RemoveListener(UnityAction call) { Remove(call); }
 		public void Invoke() { Raise(); }
 	}
 
@@ -77,7 +73,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
 		public void Invoke(T0 arg0) { Raise(arg0); }
 	}
 
@@ -85,7 +80,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEvent<T0, T1> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0, T1> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
 		public void Invoke(T0 arg0, T1 arg1) { Raise(arg0, arg1); }
 	}
 
@@ -93,7 +87,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEvent<T0, T1, T2> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0, T1, T2> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0, T1, T2> call) { Remove(call); }
 		public void Invoke(T0 arg0, T1 arg1, T2 arg2) { Raise(arg0, arg1, arg2); }
 	}
 }

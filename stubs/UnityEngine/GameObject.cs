@@ -5,8 +5,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-
 	public sealed class GameObject : Object
 	{
 		internal readonly List<Component> _components = new List<Component>();
@@ -49,8 +47,6 @@ namespace UnityEngine
 		}
 		[Obsolete] public void SetActiveRecursively(bool state) { foreach (Transform t in _transform) t.gameObject.SetActiveRecursively(state); SetActive(state); }
 
-		public static GameObject CreatePrimitive(PrimitiveType type) { return new GameObject(type.ToString()); }
-
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type componentType)
 		{
@@ -86,7 +82,6 @@ namespace UnityEngine
 			foreach (var c in _components) if (!c._destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c;
 			return null;
 		}
-		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 		public Component[] GetComponents(Type type) { var l = new List<Component>(); foreach (var c in _components) if (Match(c, type)) l.Add(c); return l.ToArray(); }
 		public T[] GetComponents<T>() { var l = new List<T>(); GetComponents(l); return l.ToArray(); }
 		public void GetComponents<T>(List<T> results) { results.Clear(); foreach (var c in _components) if (c is T && !c._destroyed) results.Add((T)(object)c); }
@@ -124,11 +119,6 @@ namespace UnityEngine
 		public Component GetComponentInParent(Type type) { var l = SearchT(type, false, false, true); return l.Count > 0 ? l[0] : null; }
 		public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
 		public T GetComponentInParent<T>(bool includeInactive) { var l = Search<T>(includeInactive, false, true); return l.Count > 0 ? l[0] : default(T); }
-		public Component[] GetComponentsInParent(Type type) { return SearchT(type, false, false, false).ToArray(); }
-		public Component[] GetComponentsInParent(Type type, bool includeInactive) { return SearchT(type, includeInactive, false, false).ToArray(); }
-		public T[] GetComponentsInParent<T>() { return Search<T>(false, false, false).ToArray(); }
-		public T[] GetComponentsInParent<T>(bool includeInactive) { return Search<T>(includeInactive, false, false).ToArray(); }
-		public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { results.Clear(); Collect(results, includeInactive, false, false); }
 
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
@@ -137,15 +127,6 @@ namespace UnityEngine
 		{
 			if (!EngineLoop.SendMessageTo(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
 				EngineLoop.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			bool any = false;
-			for (var t = _transform; t != null; t = t._parent) any |= EngineLoop.SendMessageTo(t._gameObject, methodName, value);
-			if (!any && options == SendMessageOptions.RequireReceiver) EngineLoop.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
@@ -164,7 +145,6 @@ namespace UnityEngine
 		}
 
 		public static GameObject Find(string name) { return EngineLoop.FindGameObject(name); }
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 		public static GameObject FindGameObjectWithTag(string tag) { var a = FindGameObjectsWithTag(tag); return a.Length > 0 ? a[0] : null; }
 		public static GameObject[] FindGameObjectsWithTag(string tag)
 		{

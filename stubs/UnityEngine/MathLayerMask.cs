@@ -13,11 +13,5 @@ namespace UnityEngine
 		public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
 		public static string LayerToName(int layer) { return layer >= 0 && layer < s_Names.Length ? s_Names[layer] : ""; }
 		public static int NameToLayer(string layerName) { for (int i = 0; i < s_Names.Length; i++) if (s_Names[i] == layerName && layerName != "") return i; return -1; }
-		public static int GetMask(params string[] layerNames)
-		{
-			int mask = 0;
-			foreach (var n in layerNames) { int l = NameToLayer(n); if (l != -1) mask |= 1 << l; }
-			return mask;
-		}
 	}
 }

@@ -9,8 +9,6 @@ namespace UnityEngine
 	{
 		internal bool _awoken, _enableCalled, _started;
 
-		public bool useGUILayout { get; set; } = true;
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (routine == null) throw new NullReferenceException("routine is null");
@@ -28,7 +26,6 @@ namespace UnityEngine
 			var e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null);
 			return Coroutine.Start(this, e, methodName);
 		}
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
 		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
 		public void StopCoroutine(IEnumerator routine) { Coroutine.StopWhere(c => c.Owner == this && c.Routine == routine); }
 		public void StopCoroutine(string methodName) { Coroutine.StopWhere(c => c.Owner == this && c.MethodName == methodName); }
@@ -40,7 +37,5 @@ namespace UnityEngine
 		public void CancelInvoke(string methodName) { EngineLoop.CancelInvoke(this, methodName); }
 		public bool IsInvoking() { return EngineLoop.IsInvoking(this, null); }
 		public bool IsInvoking(string methodName) { return EngineLoop.IsInvoking(this, methodName); }
-
-		public static void print(object message) { EngineLoop.Log(message); }
 	}
 }

@@ -17,7 +17,6 @@ namespace UnityEngine
 
 		public virtual string name { get { return _name; } set { _name = value; } }
 		public HideFlags hideFlags { get; set; }
-		public int GetInstanceID() { return _instanceId; }
 
 		static bool IsNull(Object o) { return (object)o == null || o._destroyed; }
 		public static bool operator ==(Object x, Object y)
@@ -62,8 +61,6 @@ namespace UnityEngine
 			EngineLoop.LogError("Destroying assets is not permitted to avoid data loss.");
 			return true;
 		}
-		public static void DestroyObject(Object obj) { Destroy(obj); }
-		public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
 
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -91,6 +88,5 @@ namespace UnityEngine
 			for (int i = 0; i < r.Length; i++) r[i] = (T)l[i];
 			return r;
 		}
-		public static T[] FindObjectsOfTypeAll<T>() where T : Object { return FindObjectsOfType<T>(true); }
 	}
 }

@@ -1,4 +1,4 @@
-// Part of the plain stand-in of the Unity engine: colliders, rigidbodies and physics queries (queries hit nothing).
+// Part of the plain stand-in of the Unity engine: colliders, rigidbodies and the physics settings.
 // PhysicsWorld: a plain step once per frame (gravity, drag, velocity, spin), trigger enter/exit by world bounds
 // (circles/spheres by distance) and a simple push-out-and-bounce for non-trigger pairs.
 using System.Collections.Generic;
@@ -59,13 +59,6 @@ namespace UnityEngine
 		public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
 		public virtual Bounds bounds { get { return new Bounds(transform.TransformPoint(offset), Vector3.zero); } }
 		internal virtual float Radius { get { return 0f; } }
-		public bool OverlapPoint(Vector2 point) { return false; }
-	}
-
-	public class BoxCollider2D : Collider2D
-	{
-		public Vector2 size = Vector2.one;
-		public override Bounds bounds { get { return new Bounds(transform.TransformPoint(offset), PhysicsWorld.Abs(Vector3.Scale(size, transform.lossyScale))); } }
 	}
 
 	public class CircleCollider2D : Collider2D
@@ -87,14 +80,11 @@ namespace UnityEngine
 		public bool freezeRotation;
 		public float sleepThreshold = 0.005f;
 		public float maxAngularVelocity = 7f;
-		public Vector3 centerOfMass;
 		bool _sleeping;
 		Vector3 _acc, _angAcc;
 
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-		public void MovePosition(Vector3 position) { this.position = position; }
-		public void MoveRotation(Quaternion rot) { rotation = rot; }
 
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
 		{
@@ -103,12 +93,7 @@ namespace UnityEngine
 			PhysicsWorld.Apply(ref velocity, ref _acc, force, mode, mass);
 		}
 		public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) { AddForce(new Vector3(x, y, z), mode); }
-		public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { AddForce(transform.TransformDirection(force), mode); }
-		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { if (!isKinematic) { _sleeping = false; PhysicsWorld.Apply(ref angularVelocity, ref _angAcc, torque, mode, mass); } }
-		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force) { }
 		public bool IsSleeping() { return _sleeping; }
-		public void Sleep() { _sleeping = true; velocity = angularVelocity = Vector3.zero; }
-		public void WakeUp() { _sleeping = false; }
 
 		internal void Step(float dt)
 		{
@@ -145,8 +130,6 @@ namespace UnityEngine
 		public bool isKinematic { get { return bodyType == RigidbodyType2D.Kinematic; } set { bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; } }
 		public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
 		public float rotation { get { return transform.eulerAngles.z; } set { transform.rotation = Quaternion.Euler(0, 0, value); } }
-		public void MovePosition(Vector2 position) { this.position = position; }
-		public void MoveRotation(float angle) { rotation = angle; }
 
 		public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
 		{
@@ -155,16 +138,7 @@ namespace UnityEngine
 			if (mode == ForceMode2D.Impulse) velocity += force / mass;
 			else _acc += force / mass;
 		}
-		public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force)
-		{
-			if (bodyType != RigidbodyType2D.Dynamic) return;
-			_sleeping = false;
-			if (mode == ForceMode2D.Impulse) angularVelocity += torque / mass;
-			else _angAcc += torque / mass;
-		}
 		public bool IsSleeping() { return _sleeping; }
-		public void Sleep() { _sleeping = true; velocity = Vector2.zero; angularVelocity = 0f; }
-		public void WakeUp() { _sleeping = false; }
 
 		// Kinematic bodies move by their velocities too; only dynamic ones feel gravity, forces and drag.
 		internal void Step(float dt)
@@ -209,44 +183,17 @@ namespace UnityEngine
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
 
-	public struct RaycastHit
-	{
-		public Vector3 point { get; set; }
-		public Vector3 normal { get; set; }
-		public float distance { get; set; }
-		public Collider collider { get; set; }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
-		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-	}
-
-	public struct RaycastHit2D
-	{
-		public Vector2 point { get; set; }
-		public Vector2 normal { get; set; }
-		public float distance { get; set; }
-		public Collider2D collider { get; set; }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
-		public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
-	}
-
 	public static class Physics
 	{
 		public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 		public static float bounceThreshold { get; set; } = 2f;
 		public static float sleepThreshold { get; set; } = 0.005f;
 		public static int solverIterationCount { get; set; } = 6;
-		public static bool queriesHitTriggers { get; set; } = true;
-		public const int DefaultRaycastLayers = -5;
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return false; }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { hitInfo = new RaycastHit(); return false; }
 	}
 
 	public static class Physics2D
 	{
 		public static Vector2 gravity { get; set; } = new Vector2(0, -9.81f);
-		public const int DefaultRaycastLayers = -5;
-		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return new RaycastHit2D(); }
-		public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) { return null; }
 	}
 
 	internal static class PhysicsWorld

@@ -6,9 +6,6 @@ namespace UnityEngine
 {
 	public sealed class RectTransform : Transform
 	{
-		public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-		public enum Axis { Horizontal = 0, Vertical = 1 }
-
 		Vector2 _anchorMin = new Vector2(0.5f, 0.5f), _anchorMax = new Vector2(0.5f, 0.5f), _pivot = new Vector2(0.5f, 0.5f);
 		Vector2 _sizeDelta = new Vector2(100f, 100f);
 
@@ -33,11 +30,6 @@ namespace UnityEngine
 			get { return (Vector2)_localPosition - AnchorRef; }
 			set { var r = AnchorRef; localPosition = new Vector3(value.x + r.x, value.y + r.y, _localPosition.z); }
 		}
-		public Vector3 anchoredPosition3D
-		{
-			get { var a = anchoredPosition; return new Vector3(a.x, a.y, _localPosition.z); }
-			set { anchoredPosition = value; _localPosition.z = value.z; }
-		}
 		public Rect rect
 		{
 			get
@@ -56,39 +48,6 @@ namespace UnityEngine
 			get { return anchoredPosition + Vector2.Scale(_sizeDelta, Vector2.one - _pivot); }
 			set { var d = value - offsetMax; _sizeDelta += d; anchoredPosition += Vector2.Scale(d, _pivot); }
 		}
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			int i = (int)axis;
-			var s = _sizeDelta;
-			s[i] = size - ParentRect.size[i] * (_anchorMax[i] - _anchorMin[i]);
-			_sizeDelta = s;
-		}
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			int axis = (edge == Edge.Top || edge == Edge.Bottom) ? 1 : 0;
-			bool end = edge == Edge.Top || edge == Edge.Right;
-			var amin = _anchorMin; var amax = _anchorMax;
-			amin[axis] = amax[axis] = end ? 1f : 0f;
-			_anchorMin = amin; _anchorMax = amax;
-			var sd = _sizeDelta; sd[axis] = size; _sizeDelta = sd;
-			var ap = anchoredPosition;
-			ap[axis] = end ? -inset - size * (1f - _pivot[axis]) : inset + size * _pivot[axis];
-			anchoredPosition = ap;
-		}
-		public void GetLocalCorners(Vector3[] corners)
-		{
-			var r = rect;
-			corners[0] = new Vector3(r.xMin, r.yMin, 0f);
-			corners[1] = new Vector3(r.xMin, r.yMax, 0f);
-			corners[2] = new Vector3(r.xMax, r.yMax, 0f);
-			corners[3] = new Vector3(r.xMax, r.yMin, 0f);
-		}
-		public void GetWorldCorners(Vector3[] corners)
-		{
-			GetLocalCorners(corners);
-			for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
-		}
-		public void ForceUpdateRectTransforms() { }
 
 		internal void CopyRectFrom(RectTransform o)
 		{

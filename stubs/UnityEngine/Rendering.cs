@@ -3,8 +3,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum SpriteDrawMode { Simple, Sliced, Tiled }
-	public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
 	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 	public enum LightType { Spot, Directional, Point, Area }
 	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
@@ -16,12 +14,9 @@ namespace UnityEngine
 		bool _instanced;
 		public int sortingOrder;
 		public string sortingLayerName = "Default";
-		public int sortingLayerID;
-		public bool receiveShadows;
 		public int lightmapIndex = -1;
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-		public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
 
 		// Every renderer has a material, as in a built scene; reading .material makes it this renderer's own copy.
 		public Material sharedMaterial
@@ -72,11 +67,7 @@ namespace UnityEngine
 	{
 		public Sprite sprite;
 		public Color color = Color.white;
-		public bool flipX;
-		public bool flipY;
-		public SpriteDrawMode drawMode;
 		public Vector2 size = Vector2.one;
-		public SpriteMaskInteraction maskInteraction;
 
 		protected override Vector3 LocalSize { get { return sprite == null ? Vector3.zero : sprite.bounds.size; } }
 		protected override Vector3 LocalCenter { get { return sprite == null ? Vector3.zero : sprite.bounds.center; } }
@@ -86,9 +77,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite;
 		public float alphaCutoff = 0.2f;
-		public bool isCustomRangeActive;
-		public int frontSortingOrder;
-		public int backSortingOrder;
 	}
 
 	public class TrailRenderer : Renderer
@@ -99,27 +87,6 @@ namespace UnityEngine
 		public Color startColor = Color.white;
 		public Color endColor = Color.white;
 		public bool emitting = true;
-		public bool autodestruct;
-		public void Clear() { }
-	}
-
-	public class LineRenderer : Renderer
-	{
-		Vector3[] _positions = new Vector3[2];
-		public float startWidth = 1f;
-		public float endWidth = 1f;
-		public Color startColor = Color.white;
-		public Color endColor = Color.white;
-		public bool useWorldSpace = true;
-		public bool loop;
-		public int positionCount { get { return _positions.Length; } set { System.Array.Resize(ref _positions, value); } }
-		public int numPositions { get { return positionCount; } set { positionCount = value; } }
-		public void SetVertexCount(int count) { positionCount = count; }
-		public void SetPosition(int index, Vector3 position) { _positions[index] = position; }
-		public Vector3 GetPosition(int index) { return _positions[index]; }
-		public void SetPositions(Vector3[] positions) { _positions = (Vector3[])positions.Clone(); }
-		public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
-		public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
 	}
 
 	public class MeshFilter : Component
@@ -153,7 +120,6 @@ namespace UnityEngine
 		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public Rect rect = new Rect(0, 0, 1, 1);
 		public bool useOcclusionCulling = true;
-		public Texture targetTexture;
 		float? _aspect;
 
 		public static Camera main
@@ -164,9 +130,7 @@ namespace UnityEngine
 				return all.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? all.FirstOrDefault();
 			}
 		}
-		public static Camera current { get { return main; } }
 		public static Camera[] allCameras { get { return FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).OrderBy(c => c.depth).ToArray(); } }
-		public static int allCamerasCount { get { return allCameras.Length; } }
 
 		public Rect pixelRect
 		{
@@ -180,7 +144,6 @@ namespace UnityEngine
 			get { return _aspect ?? (pixelRect.height > 0 ? pixelRect.width / pixelRect.height : 1f); }
 			set { _aspect = value; }
 		}
-		public void ResetAspect() { _aspect = null; }
 
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
@@ -201,7 +164,6 @@ namespace UnityEngine
 		public Vector3 ScreenToViewportPoint(Vector3 position) { var r = pixelRect; return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z); }
 		public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
 		public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
-		public void Render() { }
 	}
 
 	public class Light : Behaviour
@@ -222,13 +184,9 @@ namespace UnityEngine
 		public bool overrideSorting;
 		public int sortingOrder;
 		public string sortingLayerName = "Default";
-		public int sortingLayerID;
-		public bool pixelPerfect;
 		public float scaleFactor = 1f;
 		public float referencePixelsPerUnit = 100f;
-		public bool isRootCanvas { get { var p = transform.parent; return p == null || p.GetComponentInParent<Canvas>() == null; } }
 		public Canvas rootCanvas { get { Canvas c = this; for (var t = transform.parent; t != null; t = t.parent) { var o = t.GetComponent<Canvas>(); if (o != null) c = o; } return c; } }
-		public static void ForceUpdateCanvases() { }
 	}
 
 	public class CanvasGroup : Behaviour

@@ -1,4 +1,4 @@
-// Stand-in of UnityEngine.Resources: loads from the Resources folder (EngineHost.ResourcesRoot, by default
+// Stand-in of UnityEngine.Resources: loads from the Resources folder (Resources.Root, by default
 // <app folder>/Resources) in the view format: <path>.prefab.json (GameObject asset), <path>.asset.json
 // (ScriptableObject), text files as TextAsset; Sprite / Texture / AudioClip / Material / ... are blank placeholders.
 // Lookup is exact first, then case-insensitive. Loaded assets are cached (the same path gives the same object).
@@ -168,21 +168,6 @@ namespace UnityEngine
 				if (o != null) result.Add(o);
 			}
 			return result.ToArray();
-		}
-
-		public static T[] FindObjectsOfTypeAll<T>() where T : Object { return FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray(); }
-		public static Object[] FindObjectsOfTypeAll(Type type)
-		{
-			var l = EngineLoop.FindObjects(type, true);
-			foreach (var o in s_cache.Values.Distinct())
-			{
-				if (o == null) continue;
-				if (type.IsInstanceOfType(o)) l.Add(o);
-				var g = o as GameObject;
-				if (g != null && typeof(Component).IsAssignableFrom(type))
-					foreach (var c in g.GetComponentsInChildren(type, true)) l.Add(c);
-			}
-			return l.ToArray();
 		}
 
 		public static void UnloadAsset(Object assetToUnload) { if (assetToUnload != null) Forget(assetToUnload); }

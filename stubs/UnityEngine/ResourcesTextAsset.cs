@@ -14,7 +14,6 @@ namespace UnityEngine
 
 		public string text { get { return _text ?? (_text = DecodeText(_bytes)); } }
 		public byte[] bytes { get { return _bytes ?? (_bytes = Encoding.UTF8.GetBytes(_text)); } }
-		public long dataSize { get { return bytes.Length; } }
 		public override string ToString() { return text; }
 
 		static string DecodeText(byte[] b)

@@ -20,11 +20,6 @@ namespace UnityEngine.SceneManagement
 
 		public string name { get { return _name; } }
 		public string path { get { return _name == null ? null : "Assets/Scenes/" + _name + ".unity"; } }
-		public int buildIndex { get { return _index; } }
-		public int handle { get { return _handle; } }
-		public bool isLoaded { get { return _handle != 0; } }
-		public bool IsValid() { return _handle != 0; }
-		public int rootCount { get { return GetRootGameObjects().Length; } }
 		public GameObject[] GetRootGameObjects() { var l = new List<GameObject>(); GetRootGameObjects(l); return l.ToArray(); }
 		public void GetRootGameObjects(List<GameObject> rootGameObjects)
 		{
@@ -44,10 +39,6 @@ namespace UnityEngine.SceneManagement
 		static readonly Scene s_ddol = new Scene(-1, "DontDestroyOnLoad", -1);
 		static int s_nextHandle = 2;
 
-		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-		public static event UnityAction<Scene> sceneUnloaded;
-		public static event UnityAction<Scene, Scene> activeSceneChanged;
-
 		internal static void Reset(string firstScene)
 		{
 			s_active = new Scene(1, firstScene ?? "Main", Math.Max(0, EngineHost.SceneNames.IndexOf(firstScene ?? "Main")));
@@ -58,14 +49,6 @@ namespace UnityEngine.SceneManagement
 			var r = g.transform.root.gameObject;
 			return r._dontDestroy ? s_ddol : s_active;
 		}
-
-		public static int sceneCount { get { return 1; } }
-		public static int sceneCountInBuildSettings { get { return Math.Max(1, EngineHost.SceneNames.Count); } }
-		public static Scene GetActiveScene() { return s_active; }
-		public static bool SetActiveScene(Scene scene) { return scene == s_active; }
-		public static Scene GetSceneAt(int index) { return s_active; }
-		public static Scene GetSceneByName(string name) { return name == s_active.name ? s_active : default(Scene); }
-		public static Scene GetSceneByBuildIndex(int index) { return index == s_active.buildIndex ? s_active : default(Scene); }
 
 		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 		public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadSceneAsync(sceneName, mode); }
@@ -94,17 +77,13 @@ namespace UnityEngine.SceneManagement
 
 		static void DoLoad(string name, string file, LoadSceneMode mode)
 		{
-			var old = s_active;
 			if (mode == LoadSceneMode.Single)
 			{
 				foreach (var g in EngineLoop.Roots.ToArray()) if (!g._dontDestroy) EngineLoop.DestroyNow(g);
 				s_active = new Scene(s_nextHandle++, name, EngineHost.SceneNames.IndexOf(name));
 				Time.timeSinceLevelLoad = 0f;
-				if (sceneUnloaded != null) EngineLoop.Safe(() => sceneUnloaded(old));
 			}
 			ViewLoader.LoadRoots(file);
-			if (mode == LoadSceneMode.Single && activeSceneChanged != null) EngineLoop.Safe(() => activeSceneChanged(old, s_active));
-			if (sceneLoaded != null) EngineLoop.Safe(() => sceneLoaded(s_active, mode));
 		}
 	}
 }

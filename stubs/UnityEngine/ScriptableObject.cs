@@ -27,7 +27,5 @@ namespace UnityEngine
 			EngineLoop.Call(this, "Awake");
 			EngineLoop.Call(this, "OnEnable");
 		}
-
-		public void SetDirty() { }
 	}
 }

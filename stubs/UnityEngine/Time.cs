@@ -9,15 +9,11 @@ namespace UnityEngine
 		public static float unscaledDeltaTime { get; internal set; }
 		public static float realtimeSinceStartup { get; internal set; }
 		public static float timeSinceLevelLoad { get; internal set; }
-		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static float fixedTime { get { return time; } }
 		public static int frameCount { get; internal set; }
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
 		public static float maximumDeltaTime { get; set; } = 0.3333333f;
-		public static int captureFramerate { get; set; }
-		public static bool inFixedTimeStep { get; internal set; }
 
 		internal static void Reset()
 		{

@@ -18,10 +18,9 @@ namespace UnityEngine
 
 		protected internal Transform() { }
 
-		public bool hasChanged { get; set; }
-		public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; hasChanged = true; } }
-		public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; hasChanged = true; } }
-		public Vector3 localScale { get { return _localScale; } set { _localScale = value; hasChanged = true; } }
+		public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }
+		public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; } }
+		public Vector3 localScale { get { return _localScale; } set { _localScale = value; } }
 		public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 		public Vector3 position
 		{
@@ -39,8 +38,6 @@ namespace UnityEngine
 		public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
 		public Matrix4x4 localToWorldMatrix { get { var m = Matrix4x4.TRS(_localPosition, _localRotation, _localScale); return _parent == null ? m : _parent.localToWorldMatrix * m; } }
-		public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
-		public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
 		public Vector3 TransformPoint(Vector3 p)
 		{
@@ -58,9 +55,6 @@ namespace UnityEngine
 		static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 		public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-		public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
-		public Vector3 InverseTransformVector(Vector3 v) { return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero); }
 
 		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
 		public void Translate(Vector3 translation, Space relativeTo) { position += relativeTo == Space.World ? translation : TransformDirection(translation); }
@@ -128,17 +122,6 @@ namespace UnityEngine
 			return _children[index];
 		}
 		public int GetSiblingIndex() { return _parent != null ? _parent._children.IndexOf(this) : EngineLoop.RootIndex(_gameObject); }
-		public void SetSiblingIndex(int index)
-		{
-			if (_parent == null) { EngineLoop.SetRootIndex(_gameObject, index); return; }
-			var l = _parent._children;
-			l.Remove(this);
-			l.Insert(Mathf.Clamp(index, 0, l.Count), this);
-		}
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
-		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t._parent) if (t == p) return true; return false; }
-		public void DetachChildren() { foreach (var c in _children.ToArray()) c.SetParent(null, true); }
 
 		public Transform Find(string n)
 		{

@@ -6,19 +6,12 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-	public enum HorizontalWrapMode { Wrap, Overflow }
-	public enum VerticalWrapMode { Truncate, Overflow }
-
 	[Serializable]
 	public class RectOffset
 	{
 		public int left, right, top, bottom;
 		public RectOffset() { }
 		public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-		public int horizontal { get { return left + right; } }
-		public int vertical { get { return top + bottom; } }
 	}
 }
 
@@ -37,8 +30,6 @@ namespace UnityEngine.UI
 		public virtual Material materialForRendering { get { return material; } }
 		public virtual Texture mainTexture { get { return null; } }
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
-		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-		public int depth { get { return -1; } }
 		public virtual void SetAllDirty() { }
 		public virtual void SetVerticesDirty() { }
 		public virtual void SetMaterialDirty() { }
@@ -60,19 +51,13 @@ namespace UnityEngine.UI
 		public Sprite sprite;
 		public Sprite overrideSprite;
 		public Type type;
-		public bool preserveAspect;
 		public bool fillCenter = true;
 		public FillMethod fillMethod = FillMethod.Radial360;
 		public bool fillClockwise = true;
-		public int fillOrigin;
-		public float alphaHitTestMinimumThreshold;
 		[SerializeField] float m_FillAmount = 1f;
 
 		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
-		public bool hasBorder { get { return sprite != null && sprite.border.sqrMagnitude > 0f; } }
 		public override Texture mainTexture { get { var s = overrideSprite ?? sprite; return s != null ? s.texture : null; } }
-		public float preferredWidth { get { var s = overrideSprite ?? sprite; return s != null ? s.rect.width : 0f; } }
-		public float preferredHeight { get { var s = overrideSprite ?? sprite; return s != null ? s.rect.height : 0f; } }
 		public override void SetNativeSize()
 		{
 			var s = overrideSprite ?? sprite;
@@ -93,39 +78,15 @@ namespace UnityEngine.UI
 		[SerializeField] protected string m_Text = "";
 		public Font font;
 		public int fontSize = 14;
-		public FontStyle fontStyle;
-		public TextAnchor alignment;
 		public float lineSpacing = 1f;
 		public bool supportRichText = true;
-		public bool alignByGeometry;
-		public bool resizeTextForBestFit;
 		public int resizeTextMinSize = 10;
 		public int resizeTextMaxSize = 40;
-		public HorizontalWrapMode horizontalOverflow;
-		public VerticalWrapMode verticalOverflow;
 
 		public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 		// Rough metrics: half the font size per character, one font size per line.
-		public float preferredWidth { get { float w = 0; foreach (var l in m_Text.Split('\n')) w = Mathf.Max(w, l.Length * fontSize * 0.5f); return w; } }
-		public float preferredHeight { get { return m_Text.Split('\n').Length * fontSize * lineSpacing; } }
 		public override Texture mainTexture { get { return font != null && font.material != null ? font.material.mainTexture : null; } }
 	}
-
-	public class Shadow : UIBehaviour
-	{
-		public Color effectColor = new Color(0f, 0f, 0f, 0.5f);
-		public Vector2 effectDistance = new Vector2(1f, -1f);
-		public bool useGraphicAlpha = true;
-	}
-	public class Outline : Shadow { }
-
-	public class Mask : UIBehaviour
-	{
-		public bool showMaskGraphic = true;
-		public Graphic graphic { get { return GetComponent<Graphic>(); } }
-		public RectTransform rectTransform { get { return transform as RectTransform; } }
-	}
-	public class RectMask2D : UIBehaviour { public RectTransform rectTransform { get { return transform as RectTransform; } } }
 
 	[Serializable]
 	public struct ColorBlock
@@ -138,9 +99,6 @@ namespace UnityEngine.UI
 		}
 	}
 
-	[Serializable]
-	public struct SpriteState { public Sprite highlightedSprite, pressedSprite, selectedSprite, disabledSprite; }
-
 	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
 	{
 		public enum Transition { None, ColorTint, SpriteSwap, Animation }
@@ -149,7 +107,6 @@ namespace UnityEngine.UI
 		public Graphic targetGraphic;
 		public Transition transition = Transition.ColorTint;
 		public ColorBlock colors = ColorBlock.defaultColorBlock;
-		public SpriteState spriteState;
 		public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
 
 		// Interactable when enabled, and every CanvasGroup above allows it (up to one that ignores parent groups).
@@ -188,57 +145,9 @@ namespace UnityEngine.UI
 		public virtual void OnSubmit(BaseEventData eventData) { Press(); }
 	}
 
-	public class ToggleGroup : UIBehaviour
-	{
-		public bool allowSwitchOff;
-		readonly List<Toggle> _toggles = new List<Toggle>();
-		internal void Register(Toggle t) { if (!_toggles.Contains(t)) _toggles.Add(t); }
-		internal void Unregister(Toggle t) { _toggles.Remove(t); }
-		internal void NotifyOn(Toggle t) { foreach (var o in _toggles.ToArray()) if (o != t) o.isOn = false; }
-		public bool AnyTogglesOn() { return _toggles.Exists(t => t.isOn); }
-		internal bool AnyOtherOn(Toggle t) { return _toggles.Exists(o => o != t && o.isOn); }
-		public void SetAllTogglesOff() { foreach (var t in _toggles.ToArray()) t.isOn = false; }
-	}
-
-	public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
-	{
-		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
-		public Graphic graphic;
-		public ToggleEvent onValueChanged = new ToggleEvent();
-		[SerializeField] ToggleGroup m_Group;
-		[SerializeField] bool m_IsOn;
-
-		public ToggleGroup group
-		{
-			get { return m_Group; }
-			set { if (m_Group != null) m_Group.Unregister(this); m_Group = value; if (m_Group != null) { m_Group.Register(this); if (m_IsOn) m_Group.NotifyOn(this); } }
-		}
-		public bool isOn
-		{
-			get { return m_IsOn; }
-			set
-			{
-				if (m_IsOn == value) return;
-				if (!value && m_Group != null && !m_Group.allowSwitchOff && !m_Group.AnyOtherOn(this)) return;
-				m_IsOn = value;
-				if (value && m_Group != null) m_Group.NotifyOn(this);
-				onValueChanged.Invoke(value);
-			}
-		}
-		public void SetIsOnWithoutNotify(bool value) { m_IsOn = value; }
-		protected virtual void Awake() { if (m_Group != null) m_Group.Register(this); }
-		void Press() { if (IsActive() && IsInteractable()) isOn = !isOn; }
-		public virtual void OnPointerClick(PointerEventData eventData) { Press(); }
-		public virtual void OnSubmit(BaseEventData eventData) { Press(); }
-	}
-
 	public class Slider : Selectable
 	{
-		public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
 		[Serializable] public class SliderEvent : UnityEvent<float> { }
-		public RectTransform fillRect;
-		public RectTransform handleRect;
-		public Direction direction;
 		public SliderEvent onValueChanged = new SliderEvent();
 		[SerializeField] float m_MinValue;
 		[SerializeField] float m_MaxValue = 1f;
@@ -247,14 +156,7 @@ namespace UnityEngine.UI
 
 		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
-		public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, true); } }
 		public virtual float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value, true); } }
-		public float normalizedValue
-		{
-			get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); }
-			set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-		}
-		public void SetValueWithoutNotify(float input) { Set(input, false); }
 		void Set(float input, bool notify)
 		{
 			float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
@@ -271,7 +173,6 @@ namespace UnityEngine.UI
 		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
 		public RectTransform content;
-		public RectTransform viewport;
 		public bool horizontal = true;
 		public bool vertical = true;
 		public MovementType movementType = MovementType.Elastic;
@@ -279,7 +180,6 @@ namespace UnityEngine.UI
 		public bool inertia = true;
 		public float decelerationRate = 0.135f;
 		public float scrollSensitivity = 1f;
-		public Vector2 velocity;
 		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 		[SerializeField] Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
 
@@ -290,20 +190,15 @@ namespace UnityEngine.UI
 		}
 		public float horizontalNormalizedPosition { get { return m_NormalizedPosition.x; } set { normalizedPosition = new Vector2(value, m_NormalizedPosition.y); } }
 		public float verticalNormalizedPosition { get { return m_NormalizedPosition.y; } set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); } }
-		public void StopMovement() { velocity = Vector2.zero; }
 	}
 
 	public class InputField : Selectable
 	{
-		public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
 		[Serializable] public class SubmitEvent : UnityEvent<string> { }
 		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
 		public Text textComponent;
-		public Graphic placeholder;
-		public ContentType contentType;
 		public int characterLimit;
-		public bool readOnly;
 		public SubmitEvent onEndEdit = new SubmitEvent();
 		public OnChangeEvent onValueChanged = new OnChangeEvent();
 		[SerializeField] string m_Text = "";
@@ -322,14 +217,10 @@ namespace UnityEngine.UI
 				onValueChanged.Invoke(v);
 			}
 		}
-		public bool isFocused { get { return _focused; } }
-		public void ActivateInputField() { _focused = true; }
-		public void DeactivateInputField() { if (_focused) { _focused = false; onEndEdit.Invoke(m_Text); } }
 	}
 
 	public class LayoutElement : UIBehaviour
 	{
-		public bool ignoreLayout;
 		public float minWidth = -1f, minHeight = -1f, preferredWidth = -1f, preferredHeight = -1f, flexibleWidth = -1f, flexibleHeight = -1f;
 		public int layoutPriority = 1;
 	}
@@ -337,7 +228,6 @@ namespace UnityEngine.UI
 	public abstract class LayoutGroup : UIBehaviour
 	{
 		public RectOffset padding = new RectOffset();
-		public TextAnchor childAlignment;
 		public virtual void CalculateLayoutInputHorizontal() { }
 		public virtual void CalculateLayoutInputVertical() { }
 		public virtual void SetLayoutHorizontal() { }
@@ -345,46 +235,16 @@ namespace UnityEngine.UI
 	}
 	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
 	{
-		public float spacing;
 		public bool childForceExpandWidth = true;
 		public bool childForceExpandHeight = true;
 		public bool childControlWidth = true;
 		public bool childControlHeight = true;
 	}
-	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 	public class GridLayoutGroup : LayoutGroup
 	{
-		public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
 		public Vector2 cellSize = new Vector2(100f, 100f);
-		public Vector2 spacing;
-		public Constraint constraint;
 		public int constraintCount = 2;
-	}
-
-	public class ContentSizeFitter : UIBehaviour
-	{
-		public enum FitMode { Unconstrained, MinSize, PreferredSize }
-		public FitMode horizontalFit;
-		public FitMode verticalFit;
-	}
-
-	public static class LayoutRebuilder
-	{
-		public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-		public static void MarkLayoutForRebuild(RectTransform rect) { }
-	}
-
-	public class CanvasScaler : UIBehaviour
-	{
-		public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-		public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
-		public ScaleMode uiScaleMode;
-		public Vector2 referenceResolution = new Vector2(800f, 600f);
-		public ScreenMatchMode screenMatchMode;
-		public float matchWidthOrHeight;
-		public float scaleFactor = 1f;
-		public float referencePixelsPerUnit = 100f;
 	}
 
 	public class GraphicRaycaster : UIBehaviour

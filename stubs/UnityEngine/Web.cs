@@ -15,45 +15,19 @@ namespace UnityEngine
 	public class WWWForm
 	{
 		readonly List<KeyValuePair<string, string>> _fields = new List<KeyValuePair<string, string>>();
-		readonly List<Tuple<string, byte[], string, string>> _files = new List<Tuple<string, byte[], string, string>>();
-		readonly string _boundary = "----StandInBoundary" + Guid.NewGuid().ToString("N");
-
 		public void AddField(string fieldName, string value) { _fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
 		public void AddField(string fieldName, string value, Encoding e) { AddField(fieldName, value); }
 		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
-		{
-			_files.Add(Tuple.Create(fieldName, contents ?? new byte[0], fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream"));
-		}
 
 		public Dictionary<string, string> headers
 		{
-			get
-			{
-				return new Dictionary<string, string> { { "Content-Type", _files.Count == 0 ? "application/x-www-form-urlencoded" : "multipart/form-data; boundary=\"" + _boundary + "\"" } };
-			}
+			get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
 		}
 
-		// urlencoded name=value pairs joined by '&'; multipart when binary data was added.
+		// urlencoded name=value pairs joined by '&'.
 		public byte[] data
 		{
-			get
-			{
-				if (_files.Count == 0)
-					return Encoding.UTF8.GetBytes(string.Join("&", _fields.Select(f => WWW.EscapeURL(f.Key) + "=" + WWW.EscapeURL(f.Value))));
-				var ms = new MemoryStream();
-				Action<string> w = s => { var b = Encoding.UTF8.GetBytes(s); ms.Write(b, 0, b.Length); };
-				foreach (var f in _fields)
-					w("--" + _boundary + "\r\nContent-Type: text/plain; charset=\"utf-8\"\r\nContent-disposition: form-data; name=\"" + f.Key + "\"\r\n\r\n" + f.Value + "\r\n");
-				foreach (var f in _files)
-				{
-					w("--" + _boundary + "\r\nContent-Type: " + f.Item4 + "\r\nContent-disposition: form-data; name=\"" + f.Item1 + "\"; filename=\"" + f.Item3 + "\"\r\n\r\n");
-					ms.Write(f.Item2, 0, f.Item2.Length);
-					w("\r\n");
-				}
-				w("--" + _boundary + "--\r\n");
-				return ms.ToArray();
-			}
+			get { return Encoding.UTF8.GetBytes(string.Join("&", _fields.Select(f => WWW.EscapeURL(f.Key) + "=" + WWW.EscapeURL(f.Value)))); }
 		}
 	}
 
@@ -64,7 +38,6 @@ namespace UnityEngine
 		volatile bool _done;
 		byte[] _bytes = new byte[0];
 		string _error;
-		Dictionary<string, string> _headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
 		public string url { get; private set; }
 		public int responseCode { get; private set; }
@@ -132,10 +105,6 @@ namespace UnityEngine
 				using (var resp = await s_client.SendAsync(req, _cancel.Token))
 				{
 					responseCode = (int)resp.StatusCode;
-					var hs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-					hs["STATUS"] = "HTTP/" + resp.Version + " " + responseCode + " " + resp.ReasonPhrase;
-					foreach (var h in resp.Headers.Concat(resp.Content.Headers)) hs[h.Key] = string.Join(", ", h.Value);
-					_headers = hs;
 					_bytes = await resp.Content.ReadAsByteArrayAsync();
 					if (!resp.IsSuccessStatusCode) _error = responseCode + " " + resp.ReasonPhrase;
 				}
@@ -148,8 +117,6 @@ namespace UnityEngine
 		public bool isDone { get { return _done; } }
 		public override bool keepWaiting { get { return !_done; } }
 		public float progress { get { return _done ? 1f : 0f; } }
-		public float uploadProgress { get { return _done ? 1f : 0.5f; } }
-		public int bytesDownloaded { get { return _done ? _bytes.Length : 0; } }
 		public string error { get { return _done ? _error : null; } }
 		public byte[] bytes { get { return _done ? _bytes : new byte[0]; } }
 		public string text
@@ -161,9 +128,7 @@ namespace UnityEngine
 				return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s;
 			}
 		}
-		public Dictionary<string, string> responseHeaders { get { return _done ? _headers : new Dictionary<string, string>(); } }
 		public Texture2D texture { get { var t = new Texture2D(2, 2); LoadImageIntoTexture(t); return t; } }
-		public Texture2D textureNonReadable { get { return texture; } }
 		public AssetBundle assetBundle { get { return _done && _error == null ? AssetBundle.LoadFromMemory(_bytes) : null; } }
 		public void LoadImageIntoTexture(Texture2D tex) { if (_done && tex != null) tex.LoadImage(_bytes); }
 		public void Dispose() { if (!_done) _cancel.Cancel(); }

@@ -1,6 +1,6 @@
 // Stand-in for 2D Toolkit's tk2dButton: a touch (the engine's pointer down / up / click) raises ButtonDownEvent,
-// ButtonAutoFireEvent every frame while held, ButtonUpEvent, and on a click ButtonPressedEvent and the message
-// messageName sent to targetObject; the sprite shows buttonDownSprite while held.
+// ButtonAutoFireEvent every frame while held, ButtonUpEvent, and on a click sends the message messageName to
+// targetObject; the sprite shows buttonDownSprite while held.
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -14,7 +14,6 @@ public class tk2dButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
 	public string buttonDownSprite = "";
 	public string buttonUpSprite = "";
 
-	public event ButtonHandler ButtonPressedEvent;
 	public event ButtonHandler ButtonAutoFireEvent;
 	public event ButtonHandler ButtonDownEvent;
 	public event ButtonHandler ButtonUpEvent;
@@ -59,7 +58,6 @@ public class tk2dButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
 	public void OnPointerClick(PointerEventData eventData)
 	{
 		if (!isActiveAndEnabled) return;
-		if (ButtonPressedEvent != null) ButtonPressedEvent(this);
 		if (targetObject != null && !string.IsNullOrEmpty(messageName)) targetObject.SendMessage(messageName);
 	}
 

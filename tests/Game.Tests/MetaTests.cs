@@ -1,9 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -251,6 +248,3 @@ public class MetaTests
 	}
 }
 
-// The game keeps its state in static fields (singletons, flags, window stack, events); a new start in the same process
-// needs them as they were before the first start. Taken when the test assembly loads (types with a static constructor of
-// their own are left alone: it may register with the game), given back before each start.

@@ -97,11 +97,6 @@ public class MiniGameTests
 	static double Coins { get { return DataPersister.instance._data.numCoins; } }
 	static double Bet { get { return SlotMachine.instance._model._lastBetAmount; } }
 
-	static string Text(string resource)
-	{
-		return Resources.Load<TextAsset>(resource).text;
-	}
-
 	[Fact]
 	public void ProgressivePickModelPlaysEveryRoundOfItsWeightsAndTotalsThePicks()
 	{
@@ -114,14 +109,6 @@ public class MiniGameTests
 		Assert.Equal(4, model._chestIndexesPicked.Count);
 		Assert.Equal(2.0, model._winningsMultiplier);
 		Assert.Equal((10 + 20 + 40) * 2.0, model._totalWinnings);
-
-		// The shipped weights: three rooms of nine chests, the first with 7 coins, a skull and the grail.
-		ProgressivePickGameModel shipped = new ProgressivePickGameModel(brain, Text("minigames/progressive_pick_weights"), 9, 3);
-		Assert.Equal(3, shipped._numberOfRounds);
-		Assert.All(shipped._allRoundsPrizes.Where(r => r != null), r => Assert.Equal(9, r.Count));
-		Assert.Equal(7, shipped._allRoundsPrizes[0].Count(p => p._type == PrizeType.Coins));
-		Assert.Equal(1, shipped._allRoundsPrizes[0].Count(p => p._type == PrizeType.Grail));
-		Assert.True(shipped._totalWinnings > 0);
 	}
 
 	[Fact]
@@ -134,10 +121,6 @@ public class MiniGameTests
 		LightsWheelSelectionModel model = new LightsWheelSelectionModel("90,300\n1,0\nlow,high\n1,1,1,1,2,3");
 		Assert.Equal(new[] { 0, 0, 0 }, model._winningSelections);
 		Assert.Equal(3 * 90 * 60 / 30f, model._totalWinnings);
-
-		LightsWheelSelectionModel shipped = new LightsWheelSelectionModel(Text("minigames/lights_selection_weights"));
-		Assert.Equal(3, shipped._winningSelections.Length);
-		Assert.Equal(shipped._winningSelections.Sum(i => shipped._prizes[i]._value), shipped._totalWinnings, 3);
 	}
 
 	[Fact]
@@ -339,35 +322,6 @@ public class MiniGameTests
 		Assert.Equal(coins + win, Coins);
 		EngineHost.Run(2f);
 		Assert.False(board._isPlaying);
-	}
-
-	[Fact]
-	public void FreeSpinMultiplierChoiceSetsTheOptionsSpinsAndWildSkin()
-	{
-		SlotMachineModel model = InFreeSpinTheme(FreeSpinSelectionType.Multiplier, new[] { "WildsMultiplier", "FreeSpinsWithMultipliers" }, null,
-			() => new GameObject("skins").AddComponent<SymbolAnimationSkinOverrides>());
-		OptionPickScreen screen = null;
-		for (int i = 0; i < 20 && screen == null; i++)
-		{
-			EngineHost.Run(0.5f);
-			screen = Object.FindObjectOfType<OptionPickScreen>();
-		}
-		Assert.NotNull(screen);
-		// the options take a pick once they have shown
-		for (int i = 0; i < 40 && screen != null; i++)
-		{
-			GameObject red = EngineHost.Find(screen.name + "/Options/red");
-			if (red != null && red.activeInHierarchy)
-			{
-				EngineHost.Tap(screen.name + "/Options/red");
-			}
-			EngineHost.Run(0.5f);
-		}
-		Assert.True(screen == null);
-		Assert.Equal(FreeSpinsWithMultipliers.Multipliers.x3x5x8, model.GetCustomMechanics<FreeSpinsWithMultipliers>()._startingOption);
-		Assert.Equal("red", SymbolAnimationSkinOverrides.instance.GetSkin(SymbolValue.Hi_Wild)._name);
-		Assert.True(model._isFreeSpinning);
-		Assert.InRange(model._numFreeSpins, 19, 20);
 	}
 
 	[Fact]

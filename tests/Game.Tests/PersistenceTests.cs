@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -19,15 +17,13 @@ public class PersistenceTests
 		RunUntil(() => Brain.FullyLoaded && TuningDataManager.instance._tuningDataDownloaded && !string.IsNullOrEmpty(DataPersister.instance._data.guid));
 	}
 
-	// Frames, until the condition holds; the server answers on the wall clock.
-	static void RunUntil(Func<bool> done)
+	// Frames, until the condition holds (a frame waits for the server's answers in flight).
+	static void RunUntil(Func<bool> done, int frames = 300)
 	{
-		Stopwatch clock = Stopwatch.StartNew();
-		while (!done())
+		for (int i = 0; !done(); i++)
 		{
-			Assert.True(clock.Elapsed.TotalSeconds < 60, "timed out: fully loaded " + Brain.FullyLoaded + ", guid '" + DataPersister.instance._data.guid + "'");
+			Assert.True(i < frames, "timed out: fully loaded " + Brain.FullyLoaded + ", guid '" + DataPersister.instance._data.guid + "'");
 			EngineHost.Step();
-			Thread.Sleep(2);
 		}
 	}
 

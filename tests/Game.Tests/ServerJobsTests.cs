@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -9,15 +7,13 @@ using Xunit;
 [Collection("Engine")]
 public class ServerJobsTests
 {
-	// Frames, until the condition holds; the server answers on the wall clock.
-	static void RunUntil(Func<bool> done, float seconds = 30f)
+	// Frames, until the condition holds (a frame waits for the server's answers in flight).
+	static void RunUntil(Func<bool> done, int frames = 3600)
 	{
-		Stopwatch clock = Stopwatch.StartNew();
-		while (!done())
+		for (int i = 0; !done(); i++)
 		{
-			Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out");
+			Assert.True(i < frames, "timed out");
 			EngineHost.Step();
-			Thread.Sleep(2);
 		}
 	}
 
@@ -81,17 +77,13 @@ public class ServerJobsTests
 		Assert.True(DataPersister.instance._data.numCoins > coins + jackpot.prizePool - jackpot.minBetAmount);
 	}
 
-	// J41: a version file that requires a newer client brings the new version dialog, without its close buttons.
+	// J41: at the start, a version file that requires a newer client brings the new version dialog, without its close buttons.
 	[Fact]
 	public void ARequiredNewVersionShowsTheDialog()
 	{
-		StartTests.StartGame(5f);
+		StartTests.StartGame(0f);
 		GameServer.VersionFile = "66,65";
-		RunUntil(() =>
-		{
-			RemoteSaves.instance.CheckConnection(null);
-			return NewVersionAvailableDialog.instance != null && NewVersionAvailableDialog.instance.Shown();
-		});
+		RunUntil(() => NewVersionAvailableDialog.instance != null && NewVersionAvailableDialog.instance.Shown());
 		Assert.True(NewVersionAvailableDialog.instance._required);
 		Assert.False(NewVersionAvailableDialog.instance._closeButton.activeSelf);
 	}

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -26,13 +25,12 @@ public class ServicesTests
 		EngineHost.Run(seconds);
 	}
 
-	// frames with a short sleep, for answers of the server that come on the wall clock
+	// frames, until the condition holds (a frame waits for the server's answers in flight)
 	static void RunUntil(Func<bool> done, int frames = 300)
 	{
 		for (int i = 0; i < frames && !done(); i++)
 		{
 			EngineHost.Step();
-			Thread.Sleep(10);
 		}
 		Assert.True(done(), "timed out");
 	}

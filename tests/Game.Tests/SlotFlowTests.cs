@@ -37,6 +37,8 @@ public class SlotFlowTests
 		Assert.Equal("wildfruits", M._id);
 		Assert.Equal(5, M._reels.Count);
 		Assert.Equal(20, M._spinResolver._payLines.Count);
+		Assert.Equal(new float[] { 0, 3, 10, 40, 100 }, M._spinResolver._payoutTable.GetPayout(SymbolValue.Mid5)._payouts);
+		Assert.True(M._spinResolver._payoutTable.ContainsPayoutForGroup("anyfruit"));
 		Assert.Equal(M._model.GetBetAmount(false).ToString("N0"), EngineHost.Find("phone(Clone)/ui/bet/amount").GetComponent<TextBoxProxy>().text);
 
 		// back closes the symbol help window, then leaves for the lobby, which saves

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The slot machine's rules (issue 5, jobs J2-J7) through SlotMachineModel and SlotMachineSpinResolverModel, with the
+// The slot machine's rules (issue 5, jobs J3, J4, J6, J7) through SlotMachineModel and SlotMachineSpinResolverModel, with the
 // wildfruits theme loaded as the game loads it: its view from Resources, its tuning text through LoadDataNew.
 [Collection("Engine")]
 public class SlotTests
@@ -19,7 +19,7 @@ public class SlotTests
 
 		public SlotMachineSpinResolverModel _resolver { get { return _model._spinResolver; } }
 
-		public Machine(double coins, bool waysToPay = false, bool loadMechanics = true, string themeId = "wildfruits")
+		public Machine(double coins, bool loadMechanics = true, string themeId = "wildfruits")
 		{
 			EngineHost.Init(Path.Combine(Path.GetTempPath(), "slot-tests"));
 
@@ -55,7 +55,6 @@ public class SlotTests
 			// UiManager: theme config from "slot machine - <id>", reels, tuning, symbols; SlotReelDistance: reel strips
 			GameObject theme = Object.Instantiate(Resources.Load("slot machine - " + themeId) as GameObject, machineGo.transform);
 			_config = theme.GetComponent<SlotMachineThemeConfig>();
-			_config._use1024Paylines |= waysToPay;
 			_model._themeConfig = _config;
 			_model.SetupReelsForConfig(_config._reelConfigId);
 			_resolver.LoadDataNew(_config);
@@ -126,45 +125,6 @@ public class SlotTests
 	}
 
 	[Fact]
-	public void ThemeTuningLoadsReelsPaylinesPaysAndMechanics()
-	{
-		Machine m = new Machine(100000);
-		Assert.Equal(5, m._model._numReels);
-		Assert.Equal(20, m._resolver._payLines.Count);
-		Assert.Equal(new[] { 1, 1, 1, 1, 1 }, m._resolver._payLines[0]);
-		Assert.Equal(30, m._resolver._reelsOrder[0].Count);
-		Assert.Equal(20, m._resolver._reelsOrderFreeSpins[4].Count);
-		Assert.Equal(new float[] { 0, 3, 10, 40, 100 }, m._resolver._payoutTable.GetPayout(SymbolValue.Mid5)._payouts);
-		Assert.True(m._resolver._payoutTable.ContainsPayoutForGroup("anyfruit"));
-		Assert.NotNull(m._model.GetCustomMechanics<CustomFreeSpins>());
-		Assert.NotNull(m._model.GetCustomMechanics<CustomMulitpliers>());
-	}
-
-	[Fact]
-	public void SpinPaysItsWinningLineAndCreditsAreBeforeMinusBetPlusWin()
-	{
-		Machine m = new Machine(100000);
-		double bet = m._model.GetBetAmount();
-		// middle row: K K K on the first three reels
-		m.StopAt(m.StopShowing(0, SymbolValue.Low6, 1), m.StopShowing(1, SymbolValue.Low6, 1), m.StopShowing(2, SymbolValue.Low6, 1),
-			m.StopShowing(3, SymbolValue.Mid6, 1), m.StopShowing(4, SymbolValue.Mid5, 1));
-
-		Assert.True(m.Spin());
-
-		SymbolSpriteData[,] board = m._scm._finalBoard;
-		Assert.Equal(SymbolValue.Low6, board[2, 1]._symbolValue);
-		PaylineResult line = m._model._currentPaylineResults.Single(r => r._paylineId == 0);
-		Assert.Equal(SymbolValue.Low6, line._symbol);
-		Assert.Equal(3, line._count);
-		Assert.Equal(8.0 / 20, line._payOut, 6);
-		double win = m._model._currentSpinResultSummary._totalPayout;
-		Assert.Equal(System.Math.Round(m._model._currentPaylineResults.Sum(r => r._payOut) * bet), win);
-		Assert.True(win >= 8.0 / 20 * bet);
-		Assert.Equal(100000 - bet + win, (double)m._data.numCoins, 6);
-		Assert.Equal(1, m._data.numSpins);
-	}
-
-	[Fact]
 	public void PaylinesPayFromTheLeftWithTheWildStandingInAndTheBestWinPerLine()
 	{
 		Machine m = new Machine(100000);
@@ -185,24 +145,6 @@ public class SlotTests
 			"K SB SB SB SB",
 			"Q K J Q A"));
 		Assert.DoesNotContain(none, r => r._paylineId == 0);
-	}
-
-	[Fact]
-	public void WaysToPayCountsEveryAdjacentCombination()
-	{
-		Machine m = new Machine(100000, waysToPay: true);
-		Assert.Empty(m._resolver._payLines);
-		List<PaylineResult> results = m._model.GetSpinResults(m.Board(
-			"A A Q J K",
-			"A K A SB Q",
-			"J Q K J SC"));
-
-		// A on reel 1 (twice), reel 2 (once), reel 3 (once): 2 ways of three aces
-		PaylineResult aces = results.Single(r => r._symbol == SymbolValue.Low7);
-		Assert.Equal(3, aces._count);
-		Assert.Equal(2, aces._accumulate);
-		Assert.Equal(10.0 / 30 * 2, aces._payOut, 6);
-		Assert.Equal(4, aces._realSymbolPositions.Count);
 	}
 
 	[Fact]

@@ -5,8 +5,6 @@ public class FCSymbolMask : MonoBehaviour
 {
 	public Renderer[] _renderers;
 
-	public int _uniqueId { get; private set; }
-
 	// reels next to each other use different stencil bits (see SlotReelDistance.VerifySymbolPositions)
 	public static int GetMaskIdForReel(int reelId)
 	{
@@ -15,7 +13,6 @@ public class FCSymbolMask : MonoBehaviour
 
 	public void SetUniqueId(int id)
 	{
-		_uniqueId = id;
 		if (_renderers == null)
 		{
 			return;

@@ -212,7 +212,7 @@ public class FrameAnimation : MonoBehaviour
 		{
 			return;
 		}
-		Holoville.HOTween.Sequence item = new Holoville.HOTween.Sequence(new Holoville.HOTween.SequenceParms().Loops(-1).OnStepComplete(() =>
+		Holoville.HOTween.Sequence item = new Holoville.HOTween.Sequence(new Holoville.HOTween.SequenceParms().Loops(-1).OnStepComplete(delegate
 		{
 			_blinkRoot.gameObject.SetActive(true);
 		}));

@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
