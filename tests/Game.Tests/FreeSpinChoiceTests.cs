@@ -2,17 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 // J20 in the started game: the Lucky Sevens theme starts its free spins with the multiplier choice
 // (CustomFreeSpinsStartScreen with OptionPickScreen, FreeSpinsWithMultipliers and WildsMultiplier).
 [Collection("Engine")]
 public class FreeSpinChoiceTests
 {
-	static void Tap(string path, float seconds)
-	{
-		Assert.True(EngineHost.Tap(path), "no button at " + path);
-		EngineHost.Run(seconds);
-	}
 
 	// A scatter win (the admin debug button's forced scatters) opens the choice; the picked option sets the free spins
 	// and the wild skin, and wild lines of the free spins pay its multipliers into the credits.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 // The meta-game's rules (issue 7, jobs J21-J31) in the started game (first scene, server stand-in), through the game's
 // own classes and, where the player taps, through the views' buttons.
@@ -18,12 +19,6 @@ public class MetaTests
 	{
 		StartTests.StartGame(12f);
 		Assert.True(Brain._fullyLoaded);
-	}
-
-	static void Tap(string path, float seconds = 0.5f)
-	{
-		Assert.True(EngineHost.Tap(path), "no button at " + path);
-		EngineHost.Run(seconds);
 	}
 
 	// J21: hourly = base (+ returning bonus) times the VIP daily-gift multiplier; daily adds the played-yesterday bonus.

@@ -4,6 +4,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 // Saves and the server (issue 6, jobs J36-J37) through DataPersister, RemoteSaves and the message classes, on the game
 // started as the example starts it, with the server stand-in.
@@ -18,14 +19,6 @@ public class PersistenceTests
 	}
 
 	// Frames, until the condition holds (a frame waits for the server's answers in flight).
-	static void RunUntil(Func<bool> done, int frames = 300)
-	{
-		for (int i = 0; !done(); i++)
-		{
-			Assert.True(i < frames, "timed out: fully loaded " + Brain.FullyLoaded + ", guid '" + DataPersister.instance._data.guid + "'");
-			EngineHost.Step();
-		}
-	}
 
 	static string SaveFile(int id)
 	{

@@ -2,20 +2,13 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 // The jobs the server stand-in feeds (J27 promos, J29 progressive jackpot, J41 version check), from the start.
 [Collection("Engine")]
 public class ServerJobsTests
 {
 	// Frames, until the condition holds (a frame waits for the server's answers in flight).
-	static void RunUntil(Func<bool> done, int frames = 3600)
-	{
-		for (int i = 0; !done(); i++)
-		{
-			Assert.True(i < frames, "timed out");
-			EngineHost.Step();
-		}
-	}
 
 	// J27: the server's promo is ranked, its bundle downloaded, its window shown among the lobby pop-ups; Buy asks billing for its sku.
 	[Fact]

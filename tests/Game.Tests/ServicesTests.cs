@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 // Services around the game (jobs J30, J32-J35, J38-J40, J42) in the started game (first scene, server stand-in), through
 // the game's own classes and, where the player acts, through taps on the views.
@@ -17,22 +18,6 @@ public class ServicesTests
 	{
 		StartTests.StartGame(12f);
 		Assert.True(Brain._fullyLoaded);
-	}
-
-	static void Tap(string path, float seconds = 1f)
-	{
-		Assert.True(EngineHost.Tap(path), "no button at " + path);
-		EngineHost.Run(seconds);
-	}
-
-	// frames, until the condition holds (a frame waits for the server's answers in flight)
-	static void RunUntil(Func<bool> done, int frames = 300)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-		{
-			EngineHost.Step();
-		}
-		Assert.True(done(), "timed out");
 	}
 
 	static string[] Tracked()

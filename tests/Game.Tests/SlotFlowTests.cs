@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 // The slot machine's jobs (J2, J3, J5, J8-J11) in the started game: the lobby tile, the machine's buttons, the game's
 // debug buttons, as the player reaches them.
@@ -19,12 +20,6 @@ public class SlotFlowTests
 		string dir = StartTests.StartGame(10f);
 		Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/wildfruits", 10f);
 		return dir;
-	}
-
-	static void Tap(string path, float seconds)
-	{
-		Assert.True(EngineHost.Tap(path), "no button at " + path);
-		EngineHost.Run(seconds);
 	}
 
 	// J2: the tile loads the machine from its theme and tuning, shows it with its bet and saves it as the last machine.

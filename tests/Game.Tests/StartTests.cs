@@ -20,6 +20,22 @@ public class StartTests
 		return dir;
 	}
 
+	internal static void Tap(string path, float seconds = 1f)
+	{
+		Assert.True(EngineHost.Tap(path), "no button at " + path);
+		EngineHost.Run(seconds);
+	}
+
+	// frames, until the condition holds (a frame waits for the server's answers in flight)
+	internal static void RunUntil(Func<bool> done, int frames = 3600)
+	{
+		for (int i = 0; i < frames && !done(); i++)
+		{
+			EngineHost.Step();
+		}
+		Assert.True(done(), "timed out");
+	}
+
 	[Fact]
 	public void StartShowsTheLobbyWithANewSaveThatTheServerAnswered()
 	{

@@ -1,18 +1,13 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 // The tournament in the machine (J28, J30's identity screen) from the started game, as the player reaches it.
 [Collection("Engine")]
 public class TournamentTests
 {
 	const string Panel = "phone(Clone)/tournament/Panel/";
-
-	static void Tap(string path, float seconds)
-	{
-		Assert.True(EngineHost.Tap(path), "no button at " + path);
-		EngineHost.Run(seconds);
-	}
 
 	static string Text(string path)
 	{
