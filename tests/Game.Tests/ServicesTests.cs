@@ -203,6 +203,31 @@ public class ServicesTests
 		Assert.Same(loaded, again);
 	}
 
+	// J34/J39: the background downloader fetches the unlocked downloadable theme (lucky7) at the start; without it in the
+	// cache a tap on its tile downloads its bundle again with the tile's progress, then enters the machine from the bundle.
+	[Fact]
+	public void AThemeIsDownloadedWithTheTileProgressAndPlayedFromItsBundle()
+	{
+		Start();
+		string file = DownloadManager.GetThemePackageFilename("lucky7");
+		byte[] served = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, GameServer.DATA_DIR, "files", file));
+		Assert.Equal(served, FCDiskUtility.instanceCache.Get(file));
+
+		DownloadManager.instance.DeleteFile(file);
+		UITileNew tile = EngineHost.Find(Tiles + "lucky7").GetComponent<UITileNew>();
+		float progress = -1;
+		Tap(Tiles + "lucky7", 0f);
+		RunUntil(() =>
+		{
+			progress = tile._downloadAnimation != null ? tile._downloadAnimation.progress : progress;
+			return SlotMachine.instance != null && SlotMachine.instance._loaded;
+		});
+		Assert.Equal(100f, progress);
+		Assert.True(tile._downloadAnimation == null);
+		Assert.Equal("lucky7", SlotMachine.instance._id);
+		Assert.Equal(served, FCDiskUtility.instanceCache.Get(file));
+	}
+
 	// J40: the persisted-data change helpers other jobs call change the save as their callers expect.
 	[Fact]
 	public void PersistedDataChangeHelpersChangeTheSave()
