@@ -1,5 +1,6 @@
 // The start: does the engine's and the player's part only. It creates the first scene's root objects
-// (first-scene.json), starts the game's server stand-in, steps frames and reads the player's commands:
+// (first-scene.json), starts the game's server stand-in, steps frames and reads the player's commands.
+// A second argument "Lights" starts the Lights game: the same scripts with its own resources (Lights/Resources).
 //   tap PATH            a touch on the button at that GameObject path
 //   hold PATH SECONDS   a touch held for that long
 //   wait SECONDS        let the game run
@@ -15,7 +16,7 @@ static class Program
 	{
 		string dataPath = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "slots-example-data");
 		Directory.CreateDirectory(dataPath);
-		EngineHost.Init(dataPath, "example-device-0001", 1280, 720);
+		EngineHost.Init(dataPath, "example-device-0001", 1280, 720, args.Length > 1 ? Path.Combine(AppContext.BaseDirectory, args[1], "Resources") : null);
 		PlayerPrefs.SetString(RemoteSaves.LOCAL_SERVER_PREF, GameServer.Start(0));
 		EngineHost.LoadRoots(Path.Combine(AppContext.BaseDirectory, "first-scene.json"));
 		EngineHost.Run(5f);

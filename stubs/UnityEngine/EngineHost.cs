@@ -28,10 +28,12 @@ namespace UnityEngine
 		public static int PointerDownFrame { get; private set; } = -1;
 		public static int PointerUpFrame { get; private set; } = -1;
 
-		public static void Init(string persistentDataPath, string deviceId = "standin-device-0001", int screenWidth = 1280, int screenHeight = 720)
+		// productResources: a product's own Resources folder, looked in before the shared one (null: none).
+		public static void Init(string persistentDataPath, string deviceId = "standin-device-0001", int screenWidth = 1280, int screenHeight = 720, string productResources = null)
 		{
 			EngineLoop.Reset();
 			Resources.Reset();
+			Resources.Product = productResources;
 			SceneManager.Reset(null);
 			PersistentDataPath = persistentDataPath;
 			if (!string.IsNullOrEmpty(persistentDataPath)) Directory.CreateDirectory(persistentDataPath);

@@ -1,6 +1,7 @@
 // Stand-in of UnityEngine.Resources: loads from the Resources folder (Resources.Root, by default
 // <app folder>/Resources) in the view format: <path>.prefab.json (GameObject asset), <path>.asset.json
 // (ScriptableObject), text files as TextAsset; Sprite / Texture / AudioClip / Material / ... are blank placeholders.
+// A product's own Resources folder (Resources.Product, set by EngineHost.Init) is looked in first.
 // Lookup is exact first, then case-insensitive. Loaded assets are cached (the same path gives the same object).
 using System;
 using System.Collections.Generic;
@@ -14,6 +15,7 @@ namespace UnityEngine
 		static readonly string[] TextExts = { ".txt", ".json", ".csv", ".bytes", ".xml", ".html", ".htm", ".yaml", ".yml", ".md" };
 		static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
 		static string s_root;
+		internal static string Product;
 
 		internal static string Root
 		{
@@ -26,13 +28,18 @@ namespace UnityEngine
 			foreach (var k in s_cache.Where(kv => ReferenceEquals(kv.Value, o)).Select(kv => kv.Key).ToList()) s_cache.Remove(k);
 		}
 
-		// The file for a resource path + suffix: exact, then case-insensitive segment by segment.
+		// The file for a resource path + suffix, in the product's folder, then in Root: exact, then case-insensitive
+		// segment by segment.
 		static string Resolve(string path, string suffix)
 		{
-			var exact = Path.Combine(Root, path + suffix);
+			return (Product != null ? Resolve(Product, path, suffix) : null) ?? Resolve(Root, path, suffix);
+		}
+		static string Resolve(string root, string path, string suffix)
+		{
+			var exact = Path.Combine(root, path + suffix);
 			if (File.Exists(exact)) return exact;
 			var parts = (path + suffix).Split('/');
-			var dir = Root;
+			var dir = root;
 			for (int i = 0; i < parts.Length; i++)
 			{
 				if (!Directory.Exists(dir)) return null;

@@ -5,10 +5,27 @@ using Xunit;
 using static StartTests;
 
 // J20 in the started game: the Lucky Sevens theme starts its free spins with the multiplier choice
-// (CustomFreeSpinsStartScreen with OptionPickScreen, FreeSpinsWithMultipliers and WildsMultiplier).
+// (CustomFreeSpinsStartScreen with OptionPickScreen, FreeSpinsWithMultipliers and WildsMultiplier); the Lights game's
+// machine (3D reels) starts them with the lights bonus-prize selection (LightsWheelSelection, CustomFreeSpinSymbolReward).
 [Collection("Engine")]
 public class FreeSpinChoiceTests
 {
+	// Runs the free spins to their end, taking the big win banners away; their payout.
+	static double PlayFreeSpins(SlotMachine machine)
+	{
+		double freeSpinPayout = -1;
+		machine.OnEndFreeSpins += p => freeSpinPayout = p;
+		for (int i = 0; i < 120 && freeSpinPayout < 0; i++)
+		{
+			GameObject banner = EngineHost.Find("Cameras/Big Text/bigWinText(Clone)/banner");
+			if (banner != null && banner.activeInHierarchy)
+			{
+				EngineHost.Tap("Cameras/Big Text/bigWinText(Clone)/banner");
+			}
+			EngineHost.Run(1f);
+		}
+		return freeSpinPayout;
+	}
 
 	// A scatter win (the admin debug button's forced scatters) opens the choice; the picked option sets the free spins
 	// and the wild skin, and wild lines of the free spins pay its multipliers into the credits.
@@ -52,17 +69,7 @@ public class FreeSpinChoiceTests
 		Assert.True(model._isFreeSpinning);
 		Assert.InRange(model._numFreeSpins, 19, 20);
 
-		double freeSpinPayout = -1;
-		machine.OnEndFreeSpins += p => freeSpinPayout = p;
-		for (int i = 0; i < 120 && freeSpinPayout < 0; i++)
-		{
-			GameObject banner = EngineHost.Find("Cameras/Big Text/bigWinText(Clone)/banner");
-			if (banner != null && banner.activeInHierarchy)
-			{
-				EngineHost.Tap("Cameras/Big Text/bigWinText(Clone)/banner");
-			}
-			EngineHost.Run(1f);
-		}
+		double freeSpinPayout = PlayFreeSpins(machine);
 		List<PaylineResult> multiplied = lines.Where(r => r._multiplier > 1).ToList();
 		Assert.NotEmpty(multiplied);
 		Assert.All(multiplied, r => Assert.Contains(r._multiplier, new[] { 3, 5, 8 }));
@@ -70,5 +77,52 @@ public class FreeSpinChoiceTests
 		Assert.Equal(paid, freeSpinPayout);
 		Assert.Equal(coins + paid, (double)DataPersister.instance._data.numCoins);
 		Assert.Equal("default", SymbolAnimationSkinOverrides.instance.GetSkin(SymbolValue.Hi_Wild)._name);
+	}
+
+	// Scatters on the 3D reels open the lights selection; its total is the prize of each reward symbol (the wild) that
+	// the free spins show, paid on top of their lines.
+	[Fact]
+	public void TheLightsSelectionTotalIsPaidForEachRewardSymbolOfTheFreeSpins()
+	{
+		StartTests.StartGame(10f, "Lights");
+		Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/lights", 10f);
+		SlotMachine machine = SlotMachine.instance;
+		Assert.False(machine._oldReels);
+		Assert.Equal(5, Reel3dManager.instance._reels.Length);
+		CustomFreeSpinSymbolReward reward = machine._model.GetCustomMechanics<CustomFreeSpinSymbolReward>();
+		DataPersister.IsAdmin = true;
+		Tap("topBar(Clone)/MainScreenTop/Options", 2f);
+		Tap("options(Clone)/Debug/optionsDebugButtons(Clone)/ForceScatters", 2f);
+		Tap("phone(Clone)/ui/spin", 0f);
+
+		LightsWheelSelection lights = null;
+		for (int i = 0; i < 40 && lights == null; i++)
+		{
+			EngineHost.Run(0.5f);
+			lights = Object.FindObjectOfType<LightsWheelSelection>();
+		}
+		Assert.NotNull(lights);
+		string shownTotal = null;
+		for (int i = 0; i < 160 && lights != null; i++)
+		{
+			EngineHost.Run(0.5f);
+			shownTotal = lights != null ? lights._totalWinText.text : shownTotal;
+		}
+		Assert.True(lights == null);
+		Assert.True(reward._coinRewardForSymbol > 0);
+		Assert.Equal(reward._coinRewardForSymbol.ToString("N0"), shownTotal);
+
+		int symbols = 0;
+		double paid = 0, lines = 0;
+		machine.OnPostProcessSpinResults += (results, summary) =>
+		{
+			symbols += reward._symbolsThisSpin;
+			lines += results.Sum(r => r._payOut) * machine._model._lastBetAmount;
+			paid += summary._totalPayout;
+		};
+		double freeSpinPayout = PlayFreeSpins(machine);
+		Assert.True(symbols > 0);
+		Assert.Equal(paid, freeSpinPayout);
+		Assert.Equal(symbols * reward._coinRewardForSymbol, paid - lines, 3);
 	}
 }

@@ -43,30 +43,6 @@ public class MiniGameTests
 		Assert.True(SlotMachine.instance._loaded);
 	}
 
-	// The started game entered through its lobby tile, with the theme's free-spin start screen and these mechanics added.
-	static SlotMachineModel InFreeSpinTheme(FreeSpinSelectionType type, string[] mechanics, string[] serialized, System.Action themeObjects)
-	{
-		StartTests.StartGame(10f);
-		SlotMachineThemeConfig config = Resources.Load<GameObject>("slot machine - wildfruits").GetComponent<SlotMachineThemeConfig>();
-		config._customMechanicsTypes = mechanics;
-		config._customMechanicsSerialized = serialized;
-		Assert.True(EngineHost.Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/wildfruits"));
-		EngineHost.Run(5f);
-		GameObject go = new GameObject("free spins start");
-		go.SetActive(false);
-		CustomFreeSpinsStartScreen start = go.AddComponent<CustomFreeSpinsStartScreen>();
-		start._type = type;
-		start._pickScreenPrefab = Resources.Load<GameObject>("views/minigames/option_pick").GetComponent<OptionPickScreen>();
-		start._lightsWheelPrefab = Resources.Load<GameObject>("views/minigames/lights_selection").GetComponent<LightsWheelSelection>();
-		start._defaultSkinName = "default";
-		go.SetActive(true);
-		themeObjects();
-		// three scatters: free spins
-		SlotMachine.instance._model._nextSpinForcedWinOverride = new ForcedWinOverride { _toWin = ForcedWinType.Scatter };
-		Assert.True(EngineHost.Tap("phone(Clone)/ui/spin"));
-		return SlotMachine.instance._model;
-	}
-
 	static T Start<T>(string view, System.Action<T> setup = null) where T : MiniGameBase
 	{
 		GameObject prefab = Resources.Load<GameObject>("views/minigames/" + view);
@@ -322,42 +298,6 @@ public class MiniGameTests
 		Assert.Equal(coins + win, Coins);
 		EngineHost.Run(2f);
 		Assert.False(board._isPlaying);
-	}
-
-	[Fact]
-	public void LightsSelectionBeforeFreeSpinsSetsItsTotalAsTheRewardSymbolsPrize()
-	{
-		// LightsWheelSelection hides the theme's 3D reels while it shows; a parent that stays inactive stands for them
-		SlotMachineModel model = InFreeSpinTheme(FreeSpinSelectionType.BonusPrize, new[] { "CustomFreeSpinSymbolReward" }, new[] { "{\"_rewardSymbol\": \"Hi_Wild\"}" }, () =>
-		{
-			GameObject reels = new GameObject("3d reels");
-			reels.SetActive(false);
-			GameObject reels3d = new GameObject("reels");
-			reels3d.transform.SetParent(reels.transform);
-			Reel3dManager.instance = reels3d.AddComponent<Reel3dManager>();
-		});
-		LightsWheelSelection lights = null;
-		for (int i = 0; i < 20 && lights == null; i++)
-		{
-			EngineHost.Run(0.5f);
-			lights = Object.FindObjectOfType<LightsWheelSelection>();
-		}
-		Assert.NotNull(lights);
-		EngineHost.Run(2f);
-		Assert.True(EngineHost.Tap(lights.name + "/ClickThrough"));
-		string shownTotal = null;
-		for (int i = 0; i < 120 && lights != null; i++)
-		{
-			EngineHost.Run(0.5f);
-			if (lights != null)
-			{
-				shownTotal = lights._totalWinText.text;
-			}
-		}
-		Assert.True(lights == null);
-		float reward = model.GetCustomMechanics<CustomFreeSpinSymbolReward>()._coinRewardForSymbol;
-		Assert.True(reward > 0);
-		Assert.Equal(reward.ToString("N0"), shownTotal);
 	}
 
 	[Fact]
