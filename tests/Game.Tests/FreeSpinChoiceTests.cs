@@ -88,8 +88,15 @@ public class FreeSpinChoiceTests
 		Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/lights", 10f);
 		SlotMachine machine = SlotMachine.instance;
 		Assert.False(machine._oldReels);
-		Assert.Equal(5, Reel3dManager.instance._reels.Length);
 		CustomFreeSpinSymbolReward reward = machine._model.GetCustomMechanics<CustomFreeSpinSymbolReward>();
+		// a spin's 3D reels stop on the board that is paid
+		Tap("phone(Clone)/ui/spin", 6f);
+		SymbolSpriteData[,] board = machine._model._symbolCollectionManagerModel._finalBoard;
+		for (int reel = 0; reel < 5; reel++)
+		{
+			Assert.Equal(Enumerable.Range(0, 3).Select(row => "Reel3dSymbolSlot - " + board[reel, row]._symbolValue),
+				Reel3dManager.instance._visibleSymbols[reel].OrderBy(s => s.GetVisibleId()).Select(s => s.name));
+		}
 		DataPersister.IsAdmin = true;
 		Tap("topBar(Clone)/MainScreenTop/Options", 2f);
 		Tap("options(Clone)/Debug/optionsDebugButtons(Clone)/ForceScatters", 2f);
