@@ -34,7 +34,7 @@ namespace UnityEngine
 		{
 			return (Product != null ? Resolve(Product, path, suffix) : null) ?? Resolve(Root, path, suffix);
 		}
-		static string Resolve(string root, string path, string suffix)
+		internal static string Resolve(string root, string path, string suffix)
 		{
 			var exact = Path.Combine(root, path + suffix);
 			if (File.Exists(exact)) return exact;
