@@ -73,6 +73,29 @@ public class SlotFlowTests
 		Assert.Fail("no plain win in 8 spins");
 	}
 
+	// The bet cycle button steps through the bets and wraps to the first; with the max-bet confirm on, its Yes raises the
+	// bet to the highest affordable and spins.
+	[Fact]
+	public void TheBetCycleWrapsAndTheConfirmedMaxBetSpins()
+	{
+		Enter();
+		Tap(Spin, 6f);
+		SlotMachineModel m = M._model;
+		for (int i = 1; i <= m._betAmounts.Length; i++)
+		{
+			Tap("phone(Clone)/ui/bet cycle", 0.2f);
+			Assert.Equal(i % m._betAmounts.Length, m._currentBetAmountIndex);
+		}
+
+		GameSettings.instance._confirmMaxBet = true;
+		int spins = DataPersister.instance._data.numSpins;
+		Tap("phone(Clone)/ui/max bet", 1f);
+		Assert.Equal("YES", EngineHost.Find("messageBox(Clone)/Yes/Text").GetComponent<TextBoxProxy>().text);
+		Tap("messageBox(Clone)/Yes", 1f);
+		Assert.Equal(m._betAmounts.Length - 1, m._currentBetAmountIndex);
+		Assert.Equal(spins + 1, DataPersister.instance._data.numSpins);
+	}
+
 	// J10: entering the machine opens the symbol help window on the theme's help symbols; the spin button closes it.
 	[Fact]
 	public void EnteringTheMachineShowsTheSymbolHelpUntilTheFirstSpin()
