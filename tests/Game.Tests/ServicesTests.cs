@@ -14,6 +14,14 @@ public class ServicesTests
 
 	static PersistedData Data { get { return DataPersister.instance._data; } }
 
+	// the audio player's errors (a sound missing its clip, a fade of a sound that already ended)
+	static readonly System.Collections.Generic.List<string> AudioErrors = new System.Collections.Generic.List<string>();
+
+	static ServicesTests()
+	{
+		Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error && text.StartsWith("AudioPlayer")) AudioErrors.Add(text); };
+	}
+
 	static void Start()
 	{
 		StartTests.StartGame(12f);
@@ -86,6 +94,7 @@ public class ServicesTests
 	public void ALockedTileUnlocksAtItsLevelWithAKey()
 	{
 		Start();
+		AudioErrors.Clear();
 		UITileNew goldmine = EngineHost.Find(Tiles + "goldmine").GetComponent<UITileNew>();
 		Func<string> tag = () => EngineHost.Find(Tiles + "goldmine/AnimationRoot/tag(Clone)/Text").GetComponent<TextBoxProxy>().text;
 		Assert.True(goldmine._isLocked);
@@ -117,14 +126,18 @@ public class ServicesTests
 		Assert.Null(EngineHost.Find(Tiles + "goldmine/AnimationRoot/tag(Clone)"));
 		Assert.Contains("goldmine", Data.unlockedMachines);
 		Assert.Equal(keys - 1, Brain.instance._keyManager._keys);
+		Assert.Empty(AudioErrors);
 	}
 
 	// J35: a sound effect plays in its group; the sound switch mutes that group; the lobby has its music and ambience, the
-	// machine its own music.
+	// machine its own music; the side bar plays its sounds.
 	[Fact]
 	public void SoundsAndMusicFollowTheirGroupsAndContext()
 	{
 		Start();
+		AudioErrors.Clear();
+		Tap("sideBar(Clone)/Panel/Collapsed/Title", 2f);
+		Tap("sideBar(Clone)/ClickBlock", 2f);
 		AudioPlayer audio = AudioPlayer.instance;
 		Func<AudioClip, bool> playing = clip => audio.GetComponentsInChildren<AudioSource>().Any(s => s.clip == clip && s.isPlaying);
 		AudioClip lobbyMusic = audio._musicAudioSource.clip;
@@ -154,6 +167,7 @@ public class ServicesTests
 		Assert.True(audio._musicAudioSource.isPlaying);
 		Assert.False(playing(lobbyMusic));
 		Assert.False(playing(ambience));
+		Assert.Empty(AudioErrors);
 	}
 
 	// J38: a spin's tracking events reach the server's tracking endpoint; a logged exception uploads the log.
@@ -161,10 +175,12 @@ public class ServicesTests
 	public void SpinTrackingAndTheLogReachTheServer()
 	{
 		Start();
+		AudioErrors.Clear();
 		Tap(Tiles + "wildfruits", 5f);
 		Tap("phone(Clone)/ui/spin", 6f);
 		Tap("topBar(Clone)/MainScreenTop/Back", 4f);
 		RunUntil(() => Tracked().Any(j => j.Contains("\"evt\":\"spin\"")));
+		Assert.Empty(AudioErrors); // the spin and the way back to the lobby (its daily bonus counter)
 		string spin = Tracked().First(j => j.Contains("\"evt\":\"spin\""));
 		Assert.Contains("\"spins\":1,", spin);
 		Assert.Contains("\"coin_sink\":100,", spin);
