@@ -258,7 +258,7 @@ public class SlotMachineModel
 		if (_xp != null)
 		{
 			bool custom = _themeConfig != null && _themeConfig._useCustomExperienceFromBet;
-			_xp.AddExperienceRaw(_lastBetAmount * (custom ? _themeConfig._customExperienceFromBet : 1.0));
+			_xp.AddExperienceRaw(_lastBetAmount * (custom ? _themeConfig._customExperienceFromBet : 1.0), true);
 		}
 		if (_brain._tdm != null && _brain._tdm.IsBettingInTournament())
 		{

@@ -72,6 +72,29 @@ public class MetaTests
 		Assert.Contains(gift.giftGuid, Data.claimedGifts);
 	}
 
+	// J22, J23: an XP gift's stars fly from its row to the XP bar and the row leaves the gift box; a spin's bet XP shows on the bar.
+	[Fact]
+	public void XpFromAGiftAndFromASpinReachesTheBar()
+	{
+		Start();
+		TextBoxProxy bar = EngineHost.Find("topBar(Clone)/MainScreenTop/XP/ExpText").GetComponent<TextBoxProxy>();
+		FreeGifts gift = FreeGiftManager.instance._freeGifts.Values.Single(g => g.prizeId == (int)TreasurePrizeType.ExperienceVariableAmount);
+		Tap("bottomBar(Clone)/GiftBox", 2f);
+		Tap("giftBox(Clone)/Content/giftBoxRow(Clone)/Collect", 5f); // the coins, then the XP
+		Tap("giftBox(Clone)/Content/giftBoxRow(Clone)/Collect", 5f);
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<GiftBoxRow>());
+		Assert.Equal((double)gift.quantity, ExpManager.instance._expAmountView);
+		Assert.Equal(Mathf.FloorToInt((float)(gift.quantity / B._xp._nextExpAmount) * 100f) + "%", bar.text);
+
+		Tap("giftBox(Clone)/Close", 2f);
+		Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/wildfruits", 10f);
+		Tap("phone(Clone)/ui/spin", 6f);
+		double xp = gift.quantity + SlotMachine.instance._model._lastBetAmount;
+		Assert.Equal(xp, B._xp._expAmount);
+		Assert.Equal(xp, ExpManager.instance._expAmountView);
+		Assert.Equal(Mathf.FloorToInt((float)(xp / B._xp._nextExpAmount) * 100f) + "%", bar.text);
+	}
+
 	// J23: XP past the level's target levels up (extra XP carried over) after the level-up prizes are given.
 	[Fact]
 	public void XpCrossingALevelGivesItsPrizes()

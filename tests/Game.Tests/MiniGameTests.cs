@@ -105,7 +105,14 @@ public class MiniGameTests
 		InSlotMachine();
 		double coins = Coins;
 		int played = DataPersister.instance._data.bonusGamesPlayed;
+		// this draw ends on the third round's reveal-all, which spews the coins of every chest left at once
+		Brain.instance._secureRnd = new UnityRandom(27);
+		int exceptions = 0;
+		Application.LogCallback log = (text, trace, type) => exceptions += type == LogType.Exception ? 1 : 0;
+		Application.logMessageReceived += log;
 		ProgressivePickGame game = Start<ProgressivePickGame>("progressive_pick");
+		bool revealAll = false;
+		game.OnChestPick += (g, c, prize, amount) => revealAll |= prize._type == PrizeType.RevealAll;
 		double win = game._totalWinnings;
 		for (int pick = 0; pick < 40 && !game._endingGame; pick++)
 		{
@@ -121,6 +128,9 @@ public class MiniGameTests
 		Assert.Equal(coins + win, Coins);
 		Assert.Equal(win, SlotMachine.instance._bonusGameWinnings);
 		Assert.Equal(played + 1, DataPersister.instance._data.bonusGamesPlayed);
+		Application.logMessageReceived -= log;
+		Assert.True(revealAll);
+		Assert.Equal(0, exceptions);
 	}
 
 	[Fact]
