@@ -144,27 +144,34 @@ public class MiniGameTests
 		Assert.Equal(coins + 3 * Bet, Coins);
 	}
 
+	// over several spins: the pointer (at the top) rests on the slice that is paid
 	[Fact]
-	public void BonusWheelAwardsThePrizeOfItsWinningSlice()
+	public void BonusWheelAwardsThePrizeOfItsWinningSliceWhereItStops()
 	{
 		InSlotMachine();
-		double coins = Coins;
-		BonusWheelGame game = Start<BonusWheelGame>("bonus_wheel");
-		BonusWheel wheel = BonusWheel.instance;
-		int[] prizes = { 50, 10, 20, 5, 25, 15, 100, 8 };
-		BonusWheelSlice[] slices = wheel.GetComponentsInChildren<BonusWheelSlice>();
-		Assert.Equal(prizes.Length, slices.Length);
-		Assert.Equal(string.Join("\n", prizes[3].ToString().ToCharArray()), slices[3]._amountText.text);
-		double win = prizes[wheel._targetSlice] * Bet;
-		Assert.Equal(win, (double)game._totalWinnings);
-
-		EngineHost.Tap(wheel.name + "/Board/SpinButton");
-		for (int i = 0; i < 60 && !game._endingGame; i++)
+		for (int spin = 0; spin < 3; spin++)
 		{
-			EngineHost.Run(0.5f);
+			double coins = Coins;
+			BonusWheelGame game = Start<BonusWheelGame>("bonus_wheel");
+			BonusWheel wheel = BonusWheel.instance;
+			int[] prizes = { 50, 10, 20, 5, 25, 15, 100, 8 };
+			BonusWheelSlice[] slices = wheel.GetComponentsInChildren<BonusWheelSlice>();
+			Assert.Equal(prizes.Length, slices.Length);
+			Assert.Equal(string.Join("\n", prizes[3].ToString().ToCharArray()), slices[3]._amountText.text);
+			double win = prizes[wheel._targetSlice] * Bet;
+			Assert.Equal(win, (double)game._totalWinnings);
+
+			EngineHost.Tap(wheel.name + "/Board/SpinButton");
+			for (int i = 0; i < 60 && !game._endingGame; i++)
+			{
+				EngineHost.Run(0.5f);
+			}
+			Assert.InRange(Mathf.DeltaAngle(slices[wheel._targetSlice].transform.eulerAngles.z, 0f), -180f / prizes.Length, 180f / prizes.Length);
+			Finish(game);
+			Assert.Equal(coins + win, Coins);
+			EngineHost.Run(1f);
+			Assert.True(wheel == null);
 		}
-		Finish(game);
-		Assert.Equal(coins + win, Coins);
 	}
 
 	[Fact]
@@ -226,7 +233,9 @@ public class MiniGameTests
 		Assert.NotNull(selector);
 		Assert.True(EngineHost.Tap(selector.name + "/Panel/WheelSpin"));
 		EngineHost.Run(3f);
+		WheelSpinScreen.WheelSpinPrize won = null;
 		WheelSpinScreen wheel = Object.FindObjectOfType<WheelSpinScreen>();
+		wheel._spinFinishedCb = p => won = p;
 		Assert.True(EngineHost.Tap(wheel.name + "/SpinButton"));
 		for (int i = 0; i < 60 && !wheel._endingGame; i++)
 		{
@@ -236,9 +245,11 @@ public class MiniGameTests
 		EngineHost.Run(5f);
 		Assert.True(selector == null);
 		Assert.NotEqual(SlotMachine.State.MinigGame, SlotMachine.instance._state);
-		Assert.True(Coins > coins - Bet);
-		// the picked game and the selector, both minigames, each count
-		Assert.Equal(2, DataPersister.instance._data.bonusGamesPlayed);
+		// the picked game's win, paid once, is the spin's bonus win (win message, tournament points); one bonus game
+		double win = won._amount * Bet;
+		Assert.Equal(win, SlotMachine.instance._bonusGameWinnings);
+		Assert.Equal(coins - Bet + SlotMachine.instance._model._currentSpinResultSummary._totalPayout + win, Coins);
+		Assert.Equal(1, DataPersister.instance._data.bonusGamesPlayed);
 		Assert.True(EngineHost.Tap("phone(Clone)/ui/spin"));
 		EngineHost.Run(1f);
 		Assert.True(SlotMachine.instance.IsSpinningOrEndOfSpin);

@@ -47,7 +47,7 @@ public class MiniGameSelector : MiniGameBase
     {
         if (_isGameStarted && !_endingGame && _currentGame == null)
         {
-            StartCoroutine(EndGame(0.5f, true));
+            HideWindow();
         }
     }
 
