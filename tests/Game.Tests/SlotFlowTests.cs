@@ -195,4 +195,28 @@ public class SlotFlowTests
 		Assert.Equal("cool-down", M._model._currentSpinResultSummary._forcedResult);
 		Assert.Equal(0, M._model._currentSpinResultSummary._totalPayout);
 	}
+
+	// J11 on a machine without a bonus game (Lucky Sevens): the tuning's forced bonus ("3, 1, 1": a bonus while the player
+	// has played fewer than 1, after at most 1 spin without) comes as another win, which stands for the bonus: it is
+	// given once and the spins after it are not forced.
+	[Fact]
+	public void AForcedBonusTurnedIntoAWinOnAMachineWithoutABonusIsGivenOnce()
+	{
+		StartTests.StartGame(10f);
+		Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/lucky7", 10f);
+		Tap(Spin, 6f);
+		TuningDataManager._data.forceResults = "3, 1, 1";
+		TuningDataManager.instance.GotTuningData(TuningDataManager._data);
+		EngineHost.Run(1f);
+		int forced = 0;
+		for (int i = 0; i < 4; i++)
+		{
+			Tap(Spin, 8f);
+			forced += M._model._currentSpinResultSummary._forcedResult == "Forced: Win" ? 1 : 0;
+			EngineHost.Tap(Banner);
+			EngineHost.Run(3f);
+		}
+		Assert.Equal(1, forced);
+		Assert.Equal(0, DataPersister.instance._data.bonusGamesPlayed);
+	}
 }

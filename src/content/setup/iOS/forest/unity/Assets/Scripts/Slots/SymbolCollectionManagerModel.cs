@@ -630,6 +630,12 @@ public class SymbolCollectionManagerModel
 			_replayTrigger = true;
 
 			_forcedResult = "Forced: " + forcedWin._toWin;
+
+			// a win turned for the theme stands for the objective it was turned from
+			if (forcedWin._fromWin != forcedWin._toWin && _forcedWins.ContainsKey(forcedWin._fromWin))
+			{
+				GotForcedWinObjective(forcedWin._fromWin, _forcedWins[forcedWin._fromWin].First.Value._objectiveCount);
+			}
 		}
 
 		_forcedWin = wonWinType;
