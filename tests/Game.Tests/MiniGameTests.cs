@@ -210,20 +210,21 @@ public class MiniGameTests
 		Assert.Equal(coins + win, Coins);
 	}
 
-	[Fact]
-	public void ABonusSpinStartsTheThemesMinigameAndTheMachineGoesOnWhenItHasGone()
+	// A bonus spin (OptionsScreen.ForceBonusGame's forced win: three bonus symbols) on Wild Fruits, its selector's wheel
+	// spin played to its end (first tapping `tapInSelector`); the selector.
+	static MiniGameSelector PlayABonus(string tapInSelector = null)
 	{
-		StartTests.StartGame(10f);
-		Assert.True(EngineHost.Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/wildfruits"));
-		EngineHost.Run(5f);
-		double coins = Coins;
-		// OptionsScreen.ForceBonusGame's forced win: three bonus symbols
 		SlotMachine.instance._model._nextSpinForcedWinOverride = new ForcedWinOverride { _toWin = ForcedWinType.Bonus };
 		Assert.True(EngineHost.Tap("phone(Clone)/ui/spin"));
 		EngineHost.Run(6f);
 		Assert.Equal(SlotMachine.State.MinigGame, SlotMachine.instance._state);
 		MiniGameSelector selector = Object.FindObjectOfType<MiniGameSelector>();
 		Assert.NotNull(selector);
+		if (tapInSelector != null)
+		{
+			Assert.True(EngineHost.Tap(tapInSelector));
+			EngineHost.Run(1f);
+		}
 		Assert.True(EngineHost.Tap(selector.name + "/Panel/WheelSpin"));
 		EngineHost.Run(3f);
 		WheelSpinScreen wheel = Object.FindObjectOfType<WheelSpinScreen>();
@@ -234,6 +235,17 @@ public class MiniGameTests
 		}
 		Finish(wheel);
 		EngineHost.Run(5f);
+		return selector;
+	}
+
+	[Fact]
+	public void ABonusSpinStartsTheThemesMinigameAndTheMachineGoesOnWhenItHasGone()
+	{
+		StartTests.StartGame(10f);
+		Assert.True(EngineHost.Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/wildfruits"));
+		EngineHost.Run(5f);
+		double coins = Coins;
+		MiniGameSelector selector = PlayABonus();
 		Assert.True(selector == null);
 		Assert.NotEqual(SlotMachine.State.MinigGame, SlotMachine.instance._state);
 		Assert.True(Coins > coins - Bet);
@@ -245,24 +257,42 @@ public class MiniGameTests
 	}
 
 	[Fact]
-	public void PeterPanBoardMovesByTheDiceAndItsTilesLaunchTheirGames()
+	public void PeterPanBoardRollsOnceForEachBonusAndItsTilesLaunchTheirGames()
 	{
-		InSlotMachine();
+		StartTests.StartGame(10f);
+		Assert.True(EngineHost.Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/wildfruits"));
+		EngineHost.Run(5f);
 		// the theme's board beside the reels
 		PeterPanMiniGame board = PeterPanMiniGame.instance;
 		const string Roll = "phone(Clone)/peter_pan(Clone)/RollButton";
-		// a cannonball tile: the board's wheel spin, here with a 3-cannonball prize on every slice
-		board._wheelSpinGame._prizeWeights = new TextAsset("3,1,balls");
+		// no roll without a bonus
+		double coins = Coins;
+		Assert.True(EngineHost.Tap(Roll));
+		EngineHost.Run(3f);
+		Assert.False(board._isPlaying);
+		Assert.Equal(coins, Coins);
+
+		// each bonus wins a roll, not taken while the bonus game is open
+		PlayABonus(Roll);
+		Assert.False(board._isPlaying);
+		PlayABonus();
+
+		// a roll to a cannonball tile (a second tap while it rolls rolls no more): the board's wheel spin, here with a
+		// 5-bet prize on every slice
+		board._wheelSpinGame._prizeWeights = new TextAsset("5,1,coins");
 		board._dbgForceType = BoardGameMoveLocation.BOARD_GAME_MOVE_TYPES.COLLECT_CANNON_BALLS;
 		// dice that do not land the player on the enemy (which would start the jackpot pick instead)
 		Brain.instance._rnd = new UnityRandom(1);
 		Assert.True(EngineHost.Tap(Roll));
+		EngineHost.Run(1f);
+		Assert.True(EngineHost.Tap(Roll));
 		EngineHost.Run(10f);
+		Assert.Single(Object.FindObjectsOfType<WheelSpinScreen>());
 		WheelSpinScreen wheel = Object.FindObjectOfType<WheelSpinScreen>();
-		Assert.NotNull(wheel);
 		int tile = System.Array.FindIndex(board._moveLocations, l => l.transform.position.x == board._yourCharacter.transform.position.x
 			&& l.transform.position.y == board._yourCharacter.transform.position.y);
 		Assert.InRange(tile, 2, 10);
+		coins = Coins;
 		EngineHost.Tap(wheel.name + "/SpinButton");
 		for (int i = 0; i < 60 && !wheel._endingGame; i++)
 		{
@@ -273,17 +303,25 @@ public class MiniGameTests
 			}
 		}
 		Finish(wheel);
-		Assert.Equal("6", board._cannonballsAmount.text);
-
-		// a treasure tile: the progressive pick game, which pays into the credits
-		double coins = Coins;
-		board._dbgForceType = BoardGameMoveLocation.BOARD_GAME_MOVE_TYPES.TREASURE_BONUS;
+		Assert.Equal(coins + 5 * Bet, Coins);
 		EngineHost.Run(2f);
-		Brain.instance._rnd = new UnityRandom(3);
+		Assert.False(board._isPlaying);
+
+		// the second roll, to the enemy: the cannonball pick, one pick for each of the 3 cannonballs, pays the picks
+		board._testJackpotGame = true;
 		Assert.True(EngineHost.Tap(Roll));
 		EngineHost.Run(10f);
 		ProgressivePickGame pick = Object.FindObjectOfType<ProgressivePickGame>();
 		Assert.NotNull(pick);
+		double shown = 0, multiplier = 1;
+		int picks = 0;
+		pick.OnChestPick += (g, c, prize, amount) =>
+		{
+			picks++;
+			shown += amount;
+			multiplier *= prize._type == PrizeType.Multiplier ? prize._multiplier : 1;
+		};
+		coins = Coins;
 		for (int i = 0; i < 40 && !pick._endingGame; i++)
 		{
 			ProgressivePickChest chest = pick.GetComponentsInChildren<ProgressivePickChest>().FirstOrDefault(c => c._readyForPicking);
@@ -293,10 +331,13 @@ public class MiniGameTests
 			}
 			EngineHost.Run(1.5f);
 		}
-		double win = pick._totalWinnings;
 		Finish(pick);
-		Assert.Equal(coins + win, Coins);
+		Assert.Equal(3, picks);
+		Assert.True(shown > 0);
+		Assert.Equal(coins + shown * multiplier, Coins);
 		EngineHost.Run(2f);
+		Assert.True(EngineHost.Tap(Roll));
+		EngineHost.Run(3f);
 		Assert.False(board._isPlaying);
 	}
 

@@ -67,6 +67,8 @@ public class PeterPanMiniGame : MonoBehaviour
 
 	private int _numCannonBalls = 3;
 
+	private int _rollsWon;
+
 	Tweener _moveTween;
 
 	private SlotMachine _slotMachine;
@@ -77,10 +79,12 @@ public class PeterPanMiniGame : MonoBehaviour
 		_enemyLocationIndex = 3;		
 		_slotMachine = SlotMachine.instance;
 		_slotMachine.OnReelStop += OnReelStop;
+		_slotMachine.ShouldStartMinigame += OnBonus;
 	}
     private void OnDestroy()
 	{
 		_slotMachine.OnReelStop -= OnReelStop;
+		_slotMachine.ShouldStartMinigame -= OnBonus;
 	}
 
 	void Start()
@@ -145,8 +149,20 @@ public class PeterPanMiniGame : MonoBehaviour
 	}
 
 
+	// a bonus wins the board a roll
+	bool OnBonus()
+	{
+		_rollsWon++;
+		return true;
+	}
+
 	public void ExpandAndRoll()
 	{
+		if(_rollsWon <= 0 || _isPlaying || _slotMachine._state == SlotMachine.State.MinigGame)
+		{
+			return;
+		}
+		_rollsWon--;
 		_isPlaying = true;
 
 		_expanded = true;
@@ -426,7 +442,7 @@ public class PeterPanMiniGame : MonoBehaviour
 		else
 		{			
 			double credits = _testMode ? prize._amount * 1000 : SlotMachine.instance._model._lastBetAmount * prize._amount;
-			CreditBalance.instanceTotalCredits.AddCredits(credits);
+			Brain.instance._credits.AddCredits(credits, true);
 		}
 
 		MusicController.instance.PlayMusic(0f);

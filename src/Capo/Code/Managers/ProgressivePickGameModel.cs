@@ -199,7 +199,7 @@ public class ProgressivePickGameModel
 		_numberOfRounds = rounds;
 	}
 
-	double CalculateResults()
+	public double CalculateResults()
 	{
 		int chestsPicked = 0;
 		int goodPicks = 0;

@@ -875,6 +875,11 @@ public class ProgressivePickGame : MiniGameBase
             _model._roundSettings.Add(new RoundSettings());
             _model._roundSettings[0]._picks = amount;
         }
+        // the model played its picks when the game woke: play them again with this number
+        _model._allRoundsPrizes.Clear();
+        _model._chestIndexesPicked.Clear();
+        _model._totalWinnings = _model.CalculateResults();
+        _currentRoundPrizes = _model._allRoundsPrizes[_currentRound];
     }
     
     public void SetHintText(string text)
