@@ -1,8 +1,9 @@
 // Stand-in for Prime31's Google In-App Billing and Etcetera plugins. Billing answers unpaid: init reports billing
-// supported, queryInventory answers the SKUs asked (no price known) and no purchases, purchaseProduct fails as
-// cancelled by the user. Only a test's own call to GoogleIAB.TestArmPurchase(sku) lets the next purchase of that SKU
-// complete (awaiting verification, then succeeded). Events are raised on the next frame, as the Android side would.
-// EtceteraAndroid shows nothing (no dialog, web view or mail composer), so its events are never raised.
+// supported, queryInventory answers the SKUs asked, each at the price its name gives (coin4_99: $4.99), and no
+// purchases, purchaseProduct fails as cancelled by the user. Only a test's own call to GoogleIAB.TestArmPurchase(sku)
+// lets the next purchase of that SKU complete (awaiting verification, then succeeded). Events are raised on the next
+// frame, as the Android side would. EtceteraAndroid shows nothing (no dialog, web view or mail composer), so its
+// events are never raised.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -92,8 +93,15 @@ namespace Prime31
 		public static void queryInventory(string[] skus)
 		{
 			var infos = new List<GoogleSkuInfo>();
-			foreach (var s in skus) infos.Add(new GoogleSkuInfo { productId = s });
+			foreach (var s in skus) infos.Add(new GoogleSkuInfo { productId = s, price = Price(s) });
 			GoogleIABManager.Inventory(new List<GooglePurchase>(_owned), infos);
+		}
+
+		// the store's price of a SKU as it formats it: the dollars and cents at the end of the name (coin4_99: "$4.99")
+		static string Price(string sku)
+		{
+			var m = System.Text.RegularExpressions.Regex.Match(sku, @"(\d+)_(\d\d)$");
+			return m.Success ? "$" + m.Groups[1].Value + "." + m.Groups[2].Value : null;
 		}
 
 		public static void purchaseProduct(string sku, string developerPayload)

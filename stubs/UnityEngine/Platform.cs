@@ -112,6 +112,7 @@ namespace UnityEngine
 
 		public static void SetString(string key, string value) { Set(key, "s", value); }
 		public static string GetString(string key, string defaultValue = "") { return Get(key, "s") ?? defaultValue; }
+		public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
 		public static void Save()
 		{
 			var prefs = Prefs;

@@ -165,7 +165,8 @@ public class MetaTests
 		Assert.Equal(25000f, new IAPPackageData { finalCreditAmount = 25000, noMultiplier = true }.FinalCoinAmount(vip));
 	}
 
-	// J26: a purchase from the coin store ends unpaid against the billing stand-in: no coins, no purchase recorded.
+	// J26: the coin store shows each package's coins (base x bonus factor) at the store's price; a purchase from it ends
+	// unpaid against the billing stand-in: no coins, no purchase recorded.
 	[Fact]
 	public void APurchaseIsRefusedWhileUnpaid()
 	{
@@ -174,6 +175,10 @@ public class MetaTests
 		Tap("topBar(Clone)/MainScreenTop/AddCredits", 2f);
 		Tap("coinSaleWindow(Clone)/Close", 2f); // the server's running sale shows first; closing it opens the coin store
 		Assert.NotNull(IAPScreen.instance);
+		IAPPackage[] shown = EngineHost.Find("coinStore(Clone)/Packages").GetComponentsInChildren<IAPPackage>();
+		IAPPackage small = shown.Single(p => p._data.sku == "coin4_99"), big = shown.Single(p => p._data.sku == "coin199_99");
+		Assert.Equal(new[] { "33,000", "$4.99", "3,200,000", "$199.99" }, new[] { small._totalCredits.text, small._dollarPrice.text, big._totalCredits.text, big._dollarPrice.text });
+		Assert.EndsWith("+10%</color>", small._percentBonus.text);
 		Tap("coinStore(Clone)/Packages/coinPackage(Clone)/Buy", 3f);
 		Assert.Equal(coins, Coins);
 		Assert.Equal(0, Data.numPurchases);

@@ -25,7 +25,7 @@ public class RemoteSaves : MonoBehaviour {
 	public static int _localServerCounter = 0;
 	public static string _versionVersion = "prod";
 	public static S3ServerType _s3Server = S3ServerType.Cloudfront;
-	public static ServerType _server = ServerType.Local;
+	public static ServerType _server = ServerType.Prod;
 	public const string LOCAL_SERVER_PREF = "localServerHost";
 	public static int DEVICEID_GUID_MISMATCH_ERROR_INT = -101;
 	public static string DEVICEID_GUID_MISMATCH_ERROR = DEVICEID_GUID_MISMATCH_ERROR_INT.ToString();
@@ -62,8 +62,10 @@ public class RemoteSaves : MonoBehaviour {
 				return SERVER_DEV;
 			} else if ( _server == ServerType.Stage ) {
 				return SERVER_PROD_STAGE;
+			} else if ( PlayerPrefs.HasKey( LOCAL_SERVER_PREF ) ) {
+				return PlayerPrefs.GetString( LOCAL_SERVER_PREF );
 			} else {
-				return PlayerPrefs.GetString( LOCAL_SERVER_PREF, "http://127.0.0.1:8080" );
+				return _localServerCounter % 2 == 0 ? "http://localhost:8080/" : _localServerCounter % 2 == 1 ? "http://10.0.0.5:8080" : "http://192.168.1.6:8080";
 			}
 		}
 	}
@@ -100,6 +102,9 @@ public class RemoteSaves : MonoBehaviour {
 
 	private void Awake() {
 		instance = this;
+		if ( PlayerPrefs.HasKey( LOCAL_SERVER_PREF ) ) {
+			_server = ServerType.Local;
+		}
         _nextRetry = DateTime.MinValue;
         _lastSuccessTime = DateTime.MinValue;
         _currentS3Server = ( int )_s3Server;
