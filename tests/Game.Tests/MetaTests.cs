@@ -21,11 +21,14 @@ public class MetaTests
 		Assert.True(Brain._fullyLoaded);
 	}
 
-	// J21: hourly = base (+ returning bonus) times the VIP daily-gift multiplier; daily adds the played-yesterday bonus.
+	// J21: hourly = base (+ returning bonus) times the VIP daily-gift multiplier; daily adds the played-yesterday bonus; the
+	// daily button counts down to the next daily gift and collects when it is ready.
 	[Fact]
 	public void HourlyAndDailyBonusesPayTheirBaseTimesTheVipMultiplier()
 	{
 		Start();
+		Func<string> dailyText = () => EngineHost.Find("bottomBar(Clone)/Daily/On/Text").GetComponent<TMPro.TextMeshProUGUI>().text;
+		Assert.Equal("00:00:00", dailyText()); // a new player's gift waits for a machine to be played
 		VipManagerModel vip = B._vipManagerModel;
 		vip.AddPointsNoMult(200, TrackingEventSub2.gift, Now);
 		float vipMult = vip.GetCurrentDailyGiftMultiplier();
@@ -44,6 +47,8 @@ public class MetaTests
 		Data.numSessions = 2;
 		Data.lastDayPlayed = ServerTimeManager.instance.GetServerTimeLocal(false).Date.AddDays(-1);
 		DailyGiftController.instance._nextCollectionTime = Data.lastDayPlayed.AddDays(1);
+		EngineHost.Run(1f);
+		Assert.Equal("COLLECT!", dailyText());
 		coins = Coins;
 		float daily = TuningDataManager._data.dailyBase;
 		float returning = daily * (TuningDataManager._data.dailyReturningMultiplier - 1f);
@@ -52,6 +57,9 @@ public class MetaTests
 		Assert.Equal(coins + (daily + returning) * vipMult, Coins, 3);
 		Assert.Equal(1, Data.daysPlayedInARow);
 		Assert.False(DailyGiftController.instance._IsGiftReady);
+		EngineHost.Run(2f);
+		Assert.Matches(@"^\d\d:\d\d:\d\d$", dailyText());
+		Assert.True(EngineHost.Find("bottomBar(Clone)/Daily/Off").activeSelf);
 	}
 
 	// J22: a gift from the server is collected once from the gift box.
@@ -106,9 +114,9 @@ public class MetaTests
 		Assert.False(xp.WillLevelUp());
 	}
 
-	// J24: VIP tiers from points, their multipliers and keys, and the monthly decay for players who stopped paying.
+	// J24: VIP tiers from points, their multipliers and keys.
 	[Fact]
-	public void VipTiersMultipliersAndMonthlyDecay()
+	public void VipTiersMultipliersAndKeys()
 	{
 		Start();
 		VipManagerModel vip = B._vipManagerModel;
@@ -121,16 +129,37 @@ public class MetaTests
 		Assert.Equal(keys + vip.GetBonusKeysForVipLevel(1) + vip.GetBonusKeysForVipLevel(2), B._keyManager._keys);
 		vip.AddPointsAndApplyMult(10, TrackingEventSub2.gift, Now);
 		Assert.Equal(730, vip.GetTotalPoints());
+	}
 
-		DateTime now = ServerTimeManager.instance.GetServerTimeLocal(false);
-		Data.lastPurchaseDate = now;
-		Assert.False(vip.CheckForAndApplyDecay(now));
-		Data.lastPurchaseDate = now.AddMonths(-3);
-		int toRemove = (int)(vip.GetPointsForNextLevel() * 0.1f);
-		Assert.True(vip.CheckForAndApplyDecay(now));
-		Assert.Equal(730 - toRemove, vip.GetTotalPoints());
-		Assert.Equal(1, vip.GetCurrentLevel());
-		Assert.False(vip.CheckForAndApplyDecay(now));
+	// J24: when the tuning comes (as at a start), the VIP level follows its thresholds; a VIP who last paid in an earlier
+	// month loses 10% of his level's points, once that month; in the month's last week the lobby warns him.
+	[Fact]
+	public void TheTuningsVipThresholdsAndTheMonthlyDecayWithItsWarning()
+	{
+		Start();
+		VipManagerModel vip = B._vipManagerModel;
+		Data.vipPoints = 520;
+		Data.lastPurchaseDate = Now.AddMonths(-3);
+		Assert.Equal(1, vip.GetCurrentLevel()); // the built-in thresholds, 150 and 500
+		TuningData tuning = TuningDataManager._data;
+		tuning.vipPointsToNextLevel = new List<int> { 100, 300, 1000, 30000, 265000, 700000, 1500000, 2000000 };
+		tuning.serverTime = new DateTime(Now.Year, Now.Month, DateTime.DaysInMonth(Now.Year, Now.Month) - 2, 12, 0, 0, DateTimeKind.Utc);
+		TuningDataManager.instance.GotTuningData(tuning);
+		EngineHost.Run(2f);
+		Assert.Equal(2, vip.GetCurrentLevel());
+		Assert.Equal(420, vip.GetTotalPoints());
+		TuningDataManager.instance.GotTuningData(tuning);
+		EngineHost.Run(1f);
+		Assert.Equal(420, vip.GetTotalPoints());
+
+		Func<string> popUp = () => EngineHost.Find("vipPopUp(Clone)/Panel/MainText").GetComponent<TMPro.TextMeshProUGUI>().text;
+		Tap("vipPopUp(Clone)/Close", 2f); // the Facebook sync pop-up comes first
+		Assert.Equal("You haven't purchased coins recently!", popUp());
+		Tap("vipPopUp(Clone)/Close", 2f);
+
+		Tap("topBar(Clone)/MainScreenTop/AddCredits", 2f);
+		Tap("coinSaleWindow(Clone)/Close", 2f);
+		Assert.Equal("980 to next VIP level", EngineHost.Find("coinStore(Clone)/Vip/ToNext").GetComponent<TMPro.TextMeshProUGUI>().text);
 	}
 
 	// J25: a machine unlocks for its key cost; with too few keys nothing is paid or unlocked.

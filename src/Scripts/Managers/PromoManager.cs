@@ -826,6 +826,10 @@ public class PromoManager : MonoBehaviour
         {
             return true;
         }
+        if (vipManagerModel.ConditionallyShowDecayWarning())
+        {
+            return true;
+        }
         if (DailyGiftController.instance._IsGiftReady)
         {
             UiManager.instance.ShowDailyBonusWindow();

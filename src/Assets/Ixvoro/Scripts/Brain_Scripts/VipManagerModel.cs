@@ -148,6 +148,7 @@ public class VipManagerModel
         _vipLevels[i]._bonusKeys = data.vipBonusKeysUnlocked[i];
         _vipLevels[i]._dailyGiftMultiplier = data.vipDailyGiftMultiplier[i];
       }
+      _pointsLastTimeLevelChecked = -1;
     }
   }
 
@@ -159,6 +160,7 @@ public class VipManagerModel
     if (_dataLoaded && _tuningDataLoaded)
     {
         CheckUnlockAllThemesStatusStartUp(_tuningDataLoadedTime);
+        CheckForAndApplyDecay(_tuningDataLoadedTime);
     }
   }
 

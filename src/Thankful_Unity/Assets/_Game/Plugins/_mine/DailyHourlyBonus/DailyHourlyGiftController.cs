@@ -22,6 +22,7 @@ public class DailyHourlyGiftController : MonoBehaviour
         {
             _bonus.BUpdate();
         }
+        _dailyGiftController.BUpdate();
     }
 
     public void CollectBonuses()
