@@ -43,6 +43,8 @@ public class ConflictAndBetTests
 		DataPersister.instance.SaveData(true, true);
 		RunUntil(() => DeviceGuidConflictDialog.instance != null && DeviceGuidConflictDialog.instance.IsShown() && !UiManager.instance._inStateTransition);
 		Assert.True(RemoteSaves.instance._ApiLocked);
+		Assert.Equal("Your game is currently registered to another device. Press Retry to play it on this device.",
+			EngineHost.Find("deviceGuidConflict(Clone)/Body").GetComponent<TextBoxProxy>().text);
 
 		int version = Data.versionNumber;
 		Tap("deviceGuidConflict(Clone)/Retry", 0.1f);
