@@ -229,7 +229,7 @@ public class MiniGameTests
 
 	// A bonus spin (OptionsScreen.ForceBonusGame's forced win: three bonus symbols) on Wild Fruits, its selector's wheel
 	// spin played to its end (first tapping `tapInSelector`); the selector.
-	static MiniGameSelector PlayABonus(string tapInSelector = null)
+	static MiniGameSelector PlayABonus(out WheelSpinScreen.WheelSpinPrize won, string tapInSelector = null)
 	{
 		SlotMachine.instance._model._nextSpinForcedWinOverride = new ForcedWinOverride { _toWin = ForcedWinType.Bonus };
 		Assert.True(EngineHost.Tap("phone(Clone)/ui/spin"));
@@ -244,9 +244,9 @@ public class MiniGameTests
 		}
 		Assert.True(EngineHost.Tap(selector.name + "/Panel/WheelSpin"));
 		EngineHost.Run(3f);
-		WheelSpinScreen.WheelSpinPrize won = null;
+		WheelSpinScreen.WheelSpinPrize prize = null;
 		WheelSpinScreen wheel = Object.FindObjectOfType<WheelSpinScreen>();
-		wheel._spinFinishedCb = p => won = p;
+		wheel._spinFinishedCb = p => prize = p;
 		Assert.True(EngineHost.Tap(wheel.name + "/SpinButton"));
 		for (int i = 0; i < 60 && !wheel._endingGame; i++)
 		{
@@ -254,6 +254,7 @@ public class MiniGameTests
 		}
 		Finish(wheel);
 		EngineHost.Run(5f);
+		won = prize;
 		return selector;
 	}
 
@@ -264,7 +265,7 @@ public class MiniGameTests
 		Assert.True(EngineHost.Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/wildfruits"));
 		EngineHost.Run(5f);
 		double coins = Coins;
-		MiniGameSelector selector = PlayABonus();
+		MiniGameSelector selector = PlayABonus(out WheelSpinScreen.WheelSpinPrize won);
 		Assert.True(selector == null);
 		Assert.NotEqual(SlotMachine.State.MinigGame, SlotMachine.instance._state);
 		// the picked game's win, paid once, is the spin's bonus win (win message, tournament points); one bonus game
@@ -294,9 +295,9 @@ public class MiniGameTests
 		Assert.Equal(coins, Coins);
 
 		// each bonus wins a roll, not taken while the bonus game is open
-		PlayABonus(Roll);
+		PlayABonus(out _, Roll);
 		Assert.False(board._isPlaying);
-		PlayABonus();
+		PlayABonus(out _);
 
 		// a roll to a cannonball tile (a second tap while it rolls rolls no more): the board's wheel spin, here with a
 		// 5-bet prize on every slice
