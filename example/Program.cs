@@ -1,11 +1,14 @@
 // The start: does the engine's and the player's part only. It creates the first scene's root objects
-// (first-scene.json), starts the game's server stand-in, steps frames and reads the player's commands.
-// A second argument "Lights" starts the Lights game: the same scripts with its own resources (Lights/Resources).
+// (first-scene.json), starts the game's server stand-in (or uses a running one: --server URL), steps frames and reads
+// the player's commands. A second argument "Lights" starts the Lights game: the same scripts with its own resources
+// (Lights/Resources). --device ID plays that device (default example-device-0001).
 //   tap PATH            a touch on the button at that GameObject path
 //   hold PATH SECONDS   a touch held for that long
 //   wait SECONDS        let the game run
+//   pause, resume       the app goes to the background, and comes back
 //   quit
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using UnityEngine;
@@ -14,10 +17,22 @@ static class Program
 {
 	static int Main(string[] args)
 	{
+		string device = "example-device-0001", server = null;
+		List<string> rest = new List<string>();
+		for (int i = 0; i < args.Length; i++)
+		{
+			if (args[i] == "--device" && i + 1 < args.Length) device = args[++i];
+			else if (args[i] == "--server" && i + 1 < args.Length) server = args[++i];
+			else rest.Add(args[i]);
+		}
+		args = rest.ToArray();
 		string dataPath = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "slots-example-data");
 		Directory.CreateDirectory(dataPath);
-		EngineHost.Init(dataPath, "example-device-0001", 1280, 720, args.Length > 1 ? Path.Combine(AppContext.BaseDirectory, args[1], "Resources") : null);
-		PlayerPrefs.SetString(RemoteSaves.LOCAL_SERVER_PREF, GameServer.Start(0));
+		EngineHost.Init(dataPath, device, 1280, 720, args.Length > 1 ? Path.Combine(AppContext.BaseDirectory, args[1], "Resources") : null);
+		server = server ?? GameServer.Start(0);
+		PlayerPrefs.SetString(RemoteSaves.LOCAL_SERVER_PREF, server);
+		TournamentGameUiFCE.FACEBOOK_URL = server + "/{0}/picture?type=square";
+		TournamentGameUiFCE.FACEBOOK_URL_LARGE = server + "/{0}/picture?type=large";
 		EngineHost.LoadRoots(Path.Combine(AppContext.BaseDirectory, "first-scene.json"));
 		EngineHost.Run(5f);
 
@@ -49,12 +64,17 @@ static class Program
 				case "wait":
 					EngineHost.Run(Seconds(parts[1]));
 					break;
+				case "pause":
+				case "resume":
+					EngineHost.Pause(parts[0] == "pause");
+					EngineHost.Run(0.5f);
+					break;
 				case "quit":
 					EngineHost.Quit();
 					GameServer.Stop();
 					return 0;
 				default:
-					Console.WriteLine("commands: tap PATH | hold PATH SECONDS | wait SECONDS | quit");
+					Console.WriteLine("commands: tap PATH | hold PATH SECONDS | wait SECONDS | pause | resume | quit");
 					break;
 			}
 		}

@@ -1,5 +1,5 @@
 // Stand-in for the Pushwoosh push-notification SDK: accepts its calls and does nothing; registration never answers,
-// there is no launch notification and no hardware id. Scheduled local notifications are kept until cleared.
+// there is no launch notification and no hardware id. Scheduled local notifications are kept (and logged) until cleared.
 using System.Collections.Generic;
 
 public class Pushwoosh
@@ -24,8 +24,19 @@ public class Pushwoosh
 
 	public void RegisterForPushNotifications() { }
 	public void ClearNotificationCenter() { }
-	public void ClearLocalNotifications() { _localNotifications.Clear(); }
+	public void ClearLocalNotifications()
+	{
+		UnityEngine.Debug.Log("Pushwoosh: local notifications cleared: " + _localNotifications.Count);
+		_localNotifications.Clear();
+	}
+
 	public void SetBadgeNumber(int number) { }
-	public void ScheduleLocalNotification(string text, int seconds) { _localNotifications.Add(new KeyValuePair<string, int>(text, seconds)); }
+
+	public void ScheduleLocalNotification(string text, int seconds)
+	{
+		UnityEngine.Debug.Log("Pushwoosh: local notification in " + seconds + " s: " + text);
+		_localNotifications.Add(new KeyValuePair<string, int>(text, seconds));
+	}
+
 	public string getLaunchNotification() { return null; }
 }
