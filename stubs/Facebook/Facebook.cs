@@ -1,7 +1,10 @@
-// Stand-in for the Facebook SDK for Unity (Facebook.Unity, Facebook.MiniJSON): FB initializes at once and is never
-// logged in; a log-in answers cancelled with an error, Graph API calls answer with an error, the app link is empty.
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity, Facebook.MiniJSON): FB initializes at once; a log-in logs in a
+// local player (FB.LOCAL_USER_ID, FB.LOCAL_FIRST_NAME) until a log-out. Logged in, Graph API calls answer for that player:
+// /me (id, first name), /me/permissions (those the log-in asked for, granted), any other call an empty list (no friends);
+// logged out, an error. The app link is empty.
 // MiniJSON reads real JSON (objects as Dictionary<string, object>, arrays as List<object>, long, double).
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Facebook.MiniJSON
 {
@@ -42,15 +45,20 @@ namespace Facebook.Unity
 
 	public class AccessToken
 	{
-		public static AccessToken CurrentAccessToken { get; private set; }
-		public string TokenString { get; private set; }
-		public string UserId { get; private set; }
+		public static AccessToken CurrentAccessToken { get; internal set; }
+		public string TokenString { get; internal set; }
+		public string UserId { get; internal set; }
 	}
 
 	public static class FB
 	{
+		public const string LOCAL_USER_ID = "300000000000001";
+		public const string LOCAL_FIRST_NAME = "Sam";
+
+		static string[] _granted = new string[0];
+
 		public static bool IsInitialized { get; private set; }
-		public static bool IsLoggedIn { get { return false; } }
+		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
 		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
 		{
@@ -60,15 +68,22 @@ namespace Facebook.Unity
 
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
 		{
-			if (callback != null) callback(new Result { Error = "Facebook log-in is not available", RawResult = "{\"cancelled\":true}" });
+			_granted = permissions == null ? new string[0] : permissions.ToArray();
+			AccessToken.CurrentAccessToken = new AccessToken { TokenString = "local-token", UserId = LOCAL_USER_ID };
+			if (callback != null) callback(new Result { RawResult = "{\"user_id\":\"" + LOCAL_USER_ID + "\",\"access_token\":\"local-token\"}" });
 		}
 
-		public static void LogOut() { }
+		public static void LogOut() { AccessToken.CurrentAccessToken = null; }
 		public static void ActivateApp() { }
 
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
 		{
-			if (callback != null) callback(new Result { Error = "Not logged in to Facebook", RawResult = "" });
+			if (callback == null) return;
+			string granted = string.Join(",", _granted.Select(p => "{\"permission\":\"" + p + "\",\"status\":\"granted\"}"));
+			if (!IsLoggedIn) callback(new Result { Error = "Not logged in to Facebook", RawResult = "" });
+			else if (query == "/me") callback(new Result { RawResult = "{\"id\":\"" + LOCAL_USER_ID + "\",\"first_name\":\"" + LOCAL_FIRST_NAME + "\"}" });
+			else if (query == "/me/permissions") callback(new Result { RawResult = "{\"data\":[" + granted + "]}" });
+			else callback(new Result { RawResult = "{\"data\":[]}" });
 		}
 
 		public static void GetAppLink(FacebookDelegate<IAppLinkResult> callback)

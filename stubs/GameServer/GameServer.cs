@@ -133,9 +133,11 @@ public static partial class GameServer
 		}
 	}
 
-	// The files the game downloads from its file host (textures, bundles): data/files/<path>.
+	// The files the game downloads from its file host (textures, bundles): data/files/<path>; a player's picture (what the
+	// Facebook graph answers at /<id>/picture) is a blank one.
 	private static byte[] ReadFile(string path)
 	{
+		path = path.EndsWith("/picture") ? "images/picture.png" : path;
 		string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, DATA_DIR, "files"));
 		string full = Path.GetFullPath(Path.Combine(root, path.TrimStart('/')));
 		return full.StartsWith(root + Path.DirectorySeparatorChar) && File.Exists(full) ? File.ReadAllBytes(full) : null;

@@ -233,11 +233,13 @@ public static partial class GameServer
 		return "0";
 	}
 
+	// A social network id already linked to another game answers that game, whose guid the asking device takes over.
 	private static string RegisterSnId(PostData pd)
 	{
 		string owner;
 		if (!string.IsNullOrEmpty(pd.snId) && _snIds.TryGetValue(pd.snId, out owner) && owner != pd.guid && _accounts[owner].save != null)
 		{
+			_accounts[owner].deviceId = pd.deviceId;
 			return Json(GuidResponse(owner, true, pd.deviceId, _accounts[owner].save, pd.rid));
 		}
 		GetAccount(pd.guid, pd.deviceId);

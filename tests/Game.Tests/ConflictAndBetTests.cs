@@ -18,35 +18,62 @@ public class ConflictAndBetTests
 		return dir;
 	}
 
-	// The game installed again on the same device (an empty data dir), on the same server (its accounts kept).
-	static void Reinstall()
+	// The game started again (as the example's start does, on a running server) on a device, with its data dir (a new one:
+	// installed again); the first start quits first.
+	static void StartAgain(string device, string dir = null)
 	{
+		EngineHost.Quit();
 		GameStatics.Restore();
-		EngineHost.Init(Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")), "test-device-0001", 1280, 720);
+		EngineHost.Init(dir ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")), device, 1280, 720);
 		PlayerPrefs.SetString(RemoteSaves.LOCAL_SERVER_PREF, GameServer.Url);
 		EngineHost.LoadRoots(Path.Combine(AppContext.BaseDirectory, "first-scene.json"));
 		RunUntil(() => Brain.FullyLoaded);
 	}
 
-	// J37: another device took the guid over (/tuning/registerGuid): the server answers the next save with -101, the game
-	// locks its server calls and shows DeviceGuidConflictDialog; Retry registers the guid back to this device, unlocks,
-	// saves (now accepted) and closes the dialog.
+	// J37: the game's data started on another device (a second start, same data dir, on the same server): the server answers its
+	// save with -101, the game locks its server calls and shows DeviceGuidConflictDialog; Retry registers the guid to this
+	// device (/tuning/registerGuid), unlocks, saves (now accepted) and closes the dialog.
 	[Fact]
 	public void AGuidOfAnotherDeviceShowsTheConflictDialogAndRetryRegistersIt()
 	{
-		StartAndWaitForGuid();
-		PostData other = new PostData();
-		other.deviceId = "test-device-0002";
-		WWW taken = new WWW(RemoteSaves.REGISTER_GUID_URL, other.HashMessageAndGetForm());
-		RunUntil(() => taken.isDone);
-
-		DataPersister.instance.SaveData(true, true);
+		string dir = StartAndWaitForGuid();
+		StartAgain("test-device-0002", dir);
 		RunUntil(() => DeviceGuidConflictDialog.instance != null && DeviceGuidConflictDialog.instance.IsShown() && !UiManager.instance._inStateTransition);
 		Assert.True(RemoteSaves.instance._ApiLocked);
 
 		int version = Data.versionNumber;
 		Tap("deviceGuidConflict(Clone)/Retry", 0.1f);
 		RunUntil(() => !RemoteSaves.instance._ApiLocked && DeviceGuidConflictDialog.instance == null && Data.versionNumber > version);
+	}
+
+	// J37: a Facebook player's other devices: connecting there finds the first device's game (/saves/addSnId) and CloudSyncDialog
+	// offers it; Yes loads it, No keeps the device's own game; either way the game goes on under that guid, its saves accepted.
+	[Fact]
+	public void AFacebookPlayersSecondDeviceShowsCloudSyncAndEachAnswerDoesWhatItSays()
+	{
+		StartAndWaitForGuid();
+		Tap("bottomBar(Clone)/Facebook", 2f);
+		string guid = Data.guid;
+		Data.numCoins = 777777;
+		DataPersister.instance.SaveData(true, true);
+		RunUntil(() => GameServer.GetSave(guid).Contains("\"numCoins\":777777"));
+
+		foreach (string answer in new[] { "Yes", "No" })
+		{
+			StartAgain("test-device-" + answer);
+			double coins = Data.numCoins;
+			Tap("bottomBar(Clone)/Facebook", 0.1f);
+			RunUntil(() => CloudSyncDialog.instance != null && CloudSyncDialog.instance.IsShown() && !UiManager.instance._inStateTransition);
+			Assert.Contains("Coins: 777,777", CloudSyncDialog.instance._bodyText2.text);
+			Tap("cloudSync(Clone)/" + answer, 0.1f);
+			RunUntil(() => !UiManager.instance._getNewestSave && UiManager.instance.GetCurrentGameState() == GameState.Lobby);
+			int version = Data.versionNumber;
+			DataPersister.instance.SaveData(true, true);
+			RunUntil(() => Data.versionNumber > version);
+			Assert.Equal(guid, Data.guid);
+			Assert.Equal(answer == "Yes" ? 777777d : coins, (double)Data.numCoins);
+			Assert.False(RemoteSaves.instance._ApiLocked);
+		}
 	}
 
 	// J37: a new install on a device whose game the server holds gets that save back (saveVersion -2): the downloaded
@@ -61,7 +88,7 @@ public class ConflictAndBetTests
 		DataPersister.instance.SaveData(true, true);
 		RunUntil(() => Data.versionNumber > version);
 
-		Reinstall();
+		StartAgain("test-device-0001");
 		RunUntil(() => DownloadingAndErrorDialog.GetInstance(DownloadingAndErrorDialog.DialogState.DownloadedSaveReadyToLoad) != null);
 		Assert.NotEqual(777777d, (double)Data.numCoins);
 

@@ -25,18 +25,23 @@ public class ServicesTests
 		return GameServer.Received("/utd/event2").Select(p => p.json).ToArray();
 	}
 
-	// J30: connecting to Facebook ends not logged in over the sign-in stand-in; the game goes on with a guest identity
-	// (no Facebook id in the save, none sent with the tournament scores).
+	// J30: connecting to Facebook logs the local player in over the sign-in stand-in: the Graph's name and id, the id kept in the
+	// save the server holds, the name in the notifications a pause schedules; a disconnect logs out.
 	[Fact]
-	public void FacebookConnectEndsAsAGuest()
+	public void FacebookConnectLogsInAndKeepsTheIdInTheSave()
 	{
 		Start();
 		Tap("bottomBar(Clone)/Facebook", 2f);
+		Assert.True(SocialNetworkFacebook._loggedIn);
+		Assert.Equal(Facebook.Unity.FB.LOCAL_USER_ID, Data.fbUserId);
+		Assert.Equal(Facebook.Unity.FB.LOCAL_FIRST_NAME, DataPersister.instance._FirstName);
+		EngineHost.Pause(true);
+		Assert.All(Pushwoosh.Instance._localNotifications, n => Assert.StartsWith(Facebook.Unity.FB.LOCAL_FIRST_NAME + ", ", n.Key));
+		RunUntil(() => GameServer.GetSave(Data.guid).Contains("\"fbUserId\":\"" + Facebook.Unity.FB.LOCAL_USER_ID + "\""));
+
+		SocialNetworkFacebook.Disconnect();
 		Assert.False(SocialNetworkFacebook._loggedIn);
-		Assert.True(string.IsNullOrEmpty(DataPersister.instance._FacebookUserId));
-		Assert.Null(SocialNetworkFacebook.UserId);
-		Assert.Equal(GameState.Lobby, UiManager.instance.GetCurrentGameState());
-		RunUntil(() => Tracked().Any(j => j.Contains("\"sub1\":\"fb_connect\"") && j.Contains("\"sub2\":\"error\"")));
+		Assert.Null(Data.fbUserId);
 	}
 
 	// J32: the server's win notifications reach WinNotification (biggest win first), which shows one.
@@ -50,11 +55,12 @@ public class ServicesTests
 		Assert.False(notification._isShowing);
 
 		// what LateUpdate does when the show timer (10-20 s of wall clock) is up; the panel then waits for the winner's
-		// Facebook picture before it slides in
+		// Facebook picture (from the server stand-in) before it slides in
 		notification.ShowNextNotification();
-		EngineHost.Run(1f);
+		RunUntil(() => notification._panel.anchoredPosition.x == notification._xShown);
 		Assert.True(notification._isShowing);
 		Assert.True(notification._panel.gameObject.activeInHierarchy);
+		Assert.NotNull(notification._fbImage.texture);
 		Assert.Equal("Bob", notification._name.text);
 		Assert.Equal("Bob K.", notification._theme.text);
 		Assert.Equal(1200000UL.ToString("N0"), notification._coinAmount.text);
@@ -117,6 +123,17 @@ public class ServicesTests
 		Assert.Null(EngineHost.Find(Tiles + "goldmine/AnimationRoot/tag(Clone)"));
 		Assert.Contains("goldmine", Data.unlockedMachines);
 		Assert.Equal(keys - 1, Brain.instance._keyManager._keys);
+	}
+
+	// An admin device (DataPersister._adminDeviceIds) has the debug buttons in the options; Add Keys adds five keys.
+	[Fact]
+	public void AnAdminDevicesOptionsShowTheDebugButtons()
+	{
+		StartTests.StartGame(10f, device: "a-1382fa5ee4cf303cec88093ae38163ea");
+		Tap("topBar(Clone)/MainScreenTop/Options", 2f);
+		int keys = Brain.instance._keyManager._keys;
+		Tap("options(Clone)/Debug/optionsDebugButtons(Clone)/AddKeys");
+		Assert.Equal(keys + 5, Brain.instance._keyManager._keys);
 	}
 
 	// J35: a sound effect plays in its group; the sound switch mutes that group; the lobby has its music and ambience, the

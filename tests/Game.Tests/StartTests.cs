@@ -9,13 +9,15 @@ public class StartTests
 {
 	// The start as the example does it: the first scene's roots, the server stand-in, frames; a product ("Lights")
 	// starts with its own resources.
-	internal static string StartGame(float seconds, string product = null)
+	internal static string StartGame(float seconds, string product = null, string device = "test-device-0001")
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		GameStatics.Restore();
-		EngineHost.Init(dir, "test-device-0001", 1280, 720, product == null ? null : Path.Combine(AppContext.BaseDirectory, product, "Resources"));
+		EngineHost.Init(dir, device, 1280, 720, product == null ? null : Path.Combine(AppContext.BaseDirectory, product, "Resources"));
 		PlayerPrefs.SetString(RemoteSaves.LOCAL_SERVER_PREF, GameServer.Start(0));
+		TournamentGameUiFCE.FACEBOOK_URL = GameServer.Url + "/{0}/picture?type=square";
+		TournamentGameUiFCE.FACEBOOK_URL_LARGE = GameServer.Url + "/{0}/picture?type=large";
 		EngineHost.LoadRoots(Path.Combine(AppContext.BaseDirectory, "first-scene.json"));
 		EngineHost.Run(seconds);
 		return dir;
