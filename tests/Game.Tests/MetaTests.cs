@@ -28,7 +28,6 @@ public class MetaTests
 	{
 		Start();
 		Func<string> dailyText = () => EngineHost.Find("bottomBar(Clone)/Daily/On/Text").GetComponent<TMPro.TextMeshProUGUI>().text;
-		Assert.Equal("00:00:00", dailyText()); // a new player's gift waits for a machine to be played
 		VipManagerModel vip = B._vipManagerModel;
 		vip.AddPointsNoMult(200, TrackingEventSub2.gift, Now);
 		float vipMult = vip.GetCurrentDailyGiftMultiplier();

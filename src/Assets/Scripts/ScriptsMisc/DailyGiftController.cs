@@ -136,7 +136,6 @@ public class DailyGiftController : MonoBehaviour
 			_offButton.targetGraphic.enabled = true;
 			
 			TimeSpan timeToGift = TimeToNextGift();
-			if(timeToGift < TimeSpan.Zero) timeToGift = TimeSpan.Zero; // a first session's gift waits for a machine to be played
 			
 			if(timeToGift.Days > 0)
 			{
