@@ -140,8 +140,9 @@ public class SlotFlowTests
 		Assert.NotNull(UiManager.instance._currentFullScreenWindow);
 	}
 
-	// J8: a regular win pops its amount and a cheer; a big win (10x-25x) shows the banner with the skin's label for its
-	// win/bet, counting up to the win; tapping the banner goes on. Both forced for the next spin as the debug buttons do.
+	// J8: a regular win pops its amount and a cheer; the info line names a multiplied line's multiplier and its line pay; a
+	// big win (10x-25x) shows the banner with the skin's label for its win/bet, counting up to the win; tapping the banner
+	// goes on. All forced for the next spin as the debug buttons do.
 	[Fact]
 	public void WinsShowTheirMessageAndABigWinTheBannerLabelForItsSizeCountingUpToTheWin()
 	{
@@ -152,6 +153,14 @@ public class SlotFlowTests
 		Assert.Equal("+" + M._model._currentSpinResultSummary._totalPayout.ToString("N0"), EngineHost.Find("winAmount(Clone)").GetComponent<TextBoxProxy>().text);
 		GameObject cheer = EngineHost.Find("regularWinMessages(Clone)/text");
 		Assert.True(cheer.activeSelf && cheer.GetComponent<TextBoxProxy>().text.Length > 0);
+		EngineHost.Run(2.5f);
+
+		M._model._nextSpinForcedWinOverride = new ForcedWinOverride { _toWin = ForcedWinType.WinWithSymbol, _argSymbolValue = SymbolValue.Mid7 };
+		Tap(Spin, 3.5f);
+		PaylineResult seven = M._model._currentPaylineResults.First(r => r._symbol == SymbolValue.Mid7);
+		InformationMessages.instance.ShowPayline(seven);
+		double linePay = M._spinResolver._payoutTable.GetPayout(SymbolValue.Mid7)._payouts[seven._count - 1] * M._model._lastBetAmount / 20;
+		Assert.EndsWith("2x " + seven._count + " of a Kind Seven pays " + linePay.ToString("N0"), EngineHost.Find("phone(Clone)/ui/info").GetComponent<TextBoxProxy>().text);
 		EngineHost.Run(2.5f);
 
 		M._model._nextSpinForcedWinOverride = new ForcedWinOverride { _toWin = ForcedWinType.BigWinOver10 };

@@ -143,7 +143,8 @@ public class InformationMessages : MonoBehaviour
 			.Replace("%TOURNEY_MIN_BET%", TournamentDataManager._data != null ? TournamentDataManager._data.minBetAmount.ToString("N0") : string.Empty);
 		if (result != null)
 		{
-			double win = Mathf.Round((float)(result._payOut * model._lastBetAmount));
+			// the win of one way before its multiplier: the text adds the multiplier and the ways count itself
+			double win = Mathf.Round((float)(result._payOut * model._lastBetAmount / (result._multiplier * result._accumulate)));
 			text = text.Replace("%TOTAL_WIN_AMOUNT%", model._currentSpinResultSummary._totalPayout.ToString("N0"))
 				.Replace("%MULTIPLIER_PREFIX%", result._multiplier > 1 ? result._multiplier + "x " : string.Empty)
 				.Replace("%SYMBOL_COUNT%", result._count.ToString())
