@@ -54,4 +54,25 @@ public class TournamentTests
 		Assert.Equal(4, tdm.GetCurrentPlayerRank()); // behind the server's three players
 		Assert.Equal("4", player._rankText.text);
 	}
+
+	// J29: Gold Mine, entered from the lobby, joins its progressive jackpot tournament and shows the jackpot pool in the machine.
+	[Fact]
+	public void GoldMineShowsItsJackpotPoolInTheMachine()
+	{
+		StartTests.StartGame(12f);
+		TournamentDataManager tdm = TournamentDataManager.instance;
+		Tournament jackpot = tdm._tournaments.First(t => t.IsProgressiveTournament());
+		System.Collections.Generic.List<JackpotCounter> set = new System.Collections.Generic.List<JackpotCounter>();
+		JackpotCounterManager.instance.OnSet += set.Add;
+		DataPersister.instance._data.xpLevel = 3;
+		Brain.instance._xp.RestoreFromDataPersister(DataPersister.instance._data);
+		Assert.True(Brain.instance._keyManager.PayAndUnlockTheme(jackpot.theme));
+
+		Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/" + jackpot.theme, 10f);
+		Assert.True(tdm.ProgressiveTournamentActive());
+		JackpotCounter counter = EngineHost.Find("phone(Clone)/tournament/Progressive/Jackpot/slotsProgressiveCounter(Clone)").GetComponent<JackpotCounter>();
+		Assert.True(counter.gameObject.activeInHierarchy);
+		Assert.Contains(counter, set);
+		Assert.Equal("$", counter._digits[jackpot.prizePool.ToString("F0").Length]._digitText.text); // the pool's digits, then "$"
+	}
 }
