@@ -99,12 +99,18 @@ public class MiniGameTests
 		Assert.Equal(3 * 90 * 60 / 30f, model._totalWinnings);
 	}
 
+	// a game (seeded) that ends on the last round's reveal all: the round's coins show on the other chests, one prize a
+	// chest, without an error, and the credits show what is paid
 	[Fact]
 	public void ProgressivePickPaysTheModelsTotalIntoTheCreditsAndCountsTheBonusGame()
 	{
 		InSlotMachine();
 		double coins = Coins;
 		int played = DataPersister.instance._data.bonusGamesPlayed;
+		Brain.instance._secureRnd = new UnityRandom(38);
+		string errors = string.Empty;
+		Application.LogCallback log = (text, stack, type) => errors += type == LogType.Exception && stack.Contains("ProgressivePickGame") ? text : string.Empty;
+		Application.logMessageReceived += log;
 		ProgressivePickGame game = Start<ProgressivePickGame>("progressive_pick");
 		double win = game._totalWinnings;
 		for (int pick = 0; pick < 40 && !game._endingGame; pick++)
@@ -116,7 +122,14 @@ public class MiniGameTests
 			}
 			EngineHost.Run(1.5f);
 		}
+		ProgressivePickPrize[] shown = game.GetComponentsInChildren<ProgressivePickPrize>();
+		Assert.Contains(shown, p => p.transform.Find("RevealAll").gameObject.activeSelf);
+		Assert.Equal(9, shown.Length);
+		Assert.Equal(9, shown.Select(p => p.transform.position).Distinct().Count());
+		Assert.Equal(win, game._totalCoinsCreditBalance.GetCredits());
 		Finish(game);
+		Application.logMessageReceived -= log;
+		Assert.Equal(string.Empty, errors);
 		Assert.True(win > 0);
 		Assert.Equal(coins + win, Coins);
 		Assert.Equal(win, SlotMachine.instance._bonusGameWinnings);
