@@ -27,6 +27,10 @@ public static partial class GameServer
 	// "required,optional" client versions served as the version file; a test may raise them.
 	public static string VersionFile;
 
+	// The seed of the game's generator sent with the tuning: a new one at each session's tuning unless the data file's
+	// tuning fixes one ("rng"); a test may fix it.
+	public static int? Seed;
+
 	// Starts the server on 127.0.0.1 (port 0: a free port) and returns its base URL, e.g. "http://127.0.0.1:40123".
 	public static string Start(int port = 0)
 	{
@@ -35,6 +39,7 @@ public static partial class GameServer
 		{
 			_serverData = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, DATA_DIR, "server-data.json")));
 			VersionFile = (string)_serverData["versionFile"];
+			Seed = (int?)_serverData["tuning"]["rng"];
 			ResetState();
 		}
 		if (port == 0)

@@ -201,6 +201,7 @@ public static partial class GameServer
 		JObject t = (JObject)_serverData["tuning"].DeepClone();
 		t["deviceId"] = deviceId;
 		t["serverTime"] = Now();
+		t["rng"] = Seed ?? Random.Shared.Next();
 		return t;
 	}
 

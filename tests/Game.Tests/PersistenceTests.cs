@@ -119,7 +119,7 @@ public class PersistenceTests
 
 		Assert.NotNull(GameServer.GetSave(data.guid));
 		Assert.True(data.versionNumber >= 1);
-		Assert.Equal(1234567, TuningDataManager._data.rng);
+		Assert.Equal(GameServer.Seed, TuningDataManager._data.rng);
 		Assert.Equal(HelperMethods.DeviceId, TuningDataManager._data.deviceId);
 		Assert.True(ServerTimeManager.instance._hasServerTime);
 		Assert.Null(EncryptedMessage.DecryptMessageV2<SaveResponse>(SimpleEncryption.Encrypt("not a save response")));

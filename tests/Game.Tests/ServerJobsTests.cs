@@ -33,6 +33,22 @@ public class ServerJobsTests
 		Assert.Equal(coins, (double)DataPersister.instance._data.numCoins);
 	}
 
+	// A new seed at each session's tuning (unless the data file or a test fixes one, as StartGame does): two sessions draw
+	// different numbers from the generator the boards come from.
+	[Fact]
+	public void TwoSessionsDrawFromDifferentSeeds()
+	{
+		int[] draws = new int[2];
+		for (int i = 0; i < 2; i++)
+		{
+			StartTests.StartGame(0f);
+			GameServer.Seed = null;
+			RunUntil(() => Brain.FullyLoaded && TuningDataManager.instance._tuningDataDownloaded);
+			draws[i] = Brain.instance._secureRnd._rand.Next();
+		}
+		Assert.NotEqual(draws[0], draws[1]);
+	}
+
 	// Spins when the machine is idle (a tap on spin now and then) until the condition holds.
 	static void SpinUntil(Func<bool> done)
 	{

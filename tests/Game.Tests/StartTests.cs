@@ -16,6 +16,7 @@ public class StartTests
 		GameStatics.Restore();
 		EngineHost.Init(dir, "test-device-0001", 1280, 720, product == null ? null : Path.Combine(AppContext.BaseDirectory, product, "Resources"));
 		PlayerPrefs.SetString(RemoteSaves.LOCAL_SERVER_PREF, GameServer.Start(0));
+		GameServer.Seed = 1234567; // the tests' boards come from one fixed seed
 		EngineHost.LoadRoots(Path.Combine(AppContext.BaseDirectory, "first-scene.json"));
 		EngineHost.Run(seconds);
 		return dir;
