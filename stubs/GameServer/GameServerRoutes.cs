@@ -186,7 +186,7 @@ public static partial class GameServer
 			["deviceId"] = deviceId,
 			["gr"] = gr,
 			["t"] = getTuning ? Tuning(deviceId) : null,
-			["dt"] = null,
+			["dt"] = getTuning ? _serverData["dynamicTuning"] : null,
 			["p"] = getPromos ? _serverData["promos"] : null,
 		};
 		Console.WriteLine(string.Format("GameServer: save answered: guid({0}) saveVersion({1}) newGuid({2}) tuning({3}) serverTime({4})",

@@ -8,15 +8,15 @@ using Xunit;
 public class StartTests
 {
 	// The start as the example does it: the first scene's roots, the server stand-in, frames; a product ("Lights")
-	// starts with its own resources.
-	internal static string StartGame(float seconds, string product = null)
+	// starts with its own resources. The tests' boards come from one fixed seed unless a test asks for the server's own.
+	internal static string StartGame(float seconds, string product = null, int? seed = 1234567)
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		GameStatics.Restore();
 		EngineHost.Init(dir, "test-device-0001", 1280, 720, product == null ? null : Path.Combine(AppContext.BaseDirectory, product, "Resources"));
 		PlayerPrefs.SetString(RemoteSaves.LOCAL_SERVER_PREF, GameServer.Start(0));
-		GameServer.Seed = 1234567; // the tests' boards come from one fixed seed
+		GameServer.Seed = seed;
 		EngineHost.LoadRoots(Path.Combine(AppContext.BaseDirectory, "first-scene.json"));
 		EngineHost.Run(seconds);
 		return dir;
