@@ -8,8 +8,8 @@ using Xunit;
 public class StartTests
 {
 	// The start as the example does it: the first scene's roots, the server stand-in, frames; a product ("Lights")
-	// starts with its own resources.
-	internal static string StartGame(float seconds, string product = null, string device = "test-device-0001")
+	// starts with its own resources. The tests' boards come from one fixed seed unless a test asks for the server's own.
+	internal static string StartGame(float seconds, string product = null, string device = "test-device-0001", int? seed = 1234567)
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
@@ -18,6 +18,7 @@ public class StartTests
 		PlayerPrefs.SetString(RemoteSaves.LOCAL_SERVER_PREF, GameServer.Start(0));
 		TournamentGameUiFCE.FACEBOOK_URL = GameServer.Url + "/{0}/picture?type=square";
 		TournamentGameUiFCE.FACEBOOK_URL_LARGE = GameServer.Url + "/{0}/picture?type=large";
+		GameServer.Seed = seed;
 		EngineHost.LoadRoots(Path.Combine(AppContext.BaseDirectory, "first-scene.json"));
 		EngineHost.Run(seconds);
 		return dir;
