@@ -115,7 +115,7 @@ namespace UnityEngine
 		}
 
 		// As Unity's serializer: serialized fields of game types that are null get "" / empty arrays and lists /
-		// new instances of [Serializable] classes (nested ones too, to a depth of 7).
+		// new instances of [Serializable] classes (nested ones too, set or new, to a depth of 7).
 		internal static void FillSerialized(object o, int depth = 0)
 		{
 			if (o == null || depth > 7) return;
@@ -131,7 +131,9 @@ namespace UnityEngine
 				}
 			foreach (var f in fs)
 			{
-				if (f.GetValue(o) != null) continue;
+				var have = f.GetValue(o);
+				if (have != null && IsSerializableClass(have.GetType())) FillSerialized(have, depth + 1);
+				if (have != null) continue;
 				var v = Empty(f.FieldType);
 				if (v == null) continue;
 				if (!(v is string) && !(v is IEnumerable)) FillSerialized(v, depth + 1);

@@ -197,6 +197,34 @@ public class SlotFlowTests
 
 		int freeSpins = M._model.GetCustomMechanics<CustomFreeSpins>()._on5Amount;
 		Assert.Contains(pages, p => p.GetComponentsInChildren<TextBoxProxy>(true).Any(t => t.text.Contains("up to " + freeSpins + " FREE SPINS")));
+		AssertSymbolPagesHaveTheirText(pages, 3);
+	}
+
+	// the wild, scatter and bonus pages: caption, details and text
+	static void AssertSymbolPagesHaveTheirText(PaytablePage[] pages, int count)
+	{
+		PaytablePage[] symbolPages = pages.Where(p => p._currentLayout == PaytablePage.Layout.SymbolWithDescription).ToArray();
+		Assert.Equal(count, symbolPages.Length);
+		Assert.All(symbolPages, p => Assert.True(p._captionText.Length > 0 && p._detailsText.Length > 0 && p._layoutSymbolWithDescription._text.text.Length > 0));
+	}
+
+	// Gold Mine's paytable, with its progressive jackpot tournament, opens on the jackpot page: the pool and the minimum bet.
+	[Fact]
+	public void GoldMinesPaytableOpensOnItsJackpotPage()
+	{
+		StartTests.StartGame(12f);
+		DataPersister.instance._data.xpLevel = 3;
+		Brain.instance._xp.RestoreFromDataPersister(DataPersister.instance._data);
+		Assert.True(Brain.instance._keyManager.PayAndUnlockTheme("goldmine"));
+		Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/goldmine", 10f);
+		Tap(Spin, 6f);
+		Tap("phone(Clone)/ui/paytable", 3f);
+		PaytablePage[] pages = Paytable.instance._rootPages.GetComponentsInChildren<PaytablePage>(true);
+		PaytablePage first = pages.Single(p => p.gameObject.activeSelf);
+		Assert.Equal(PaytablePage.Layout.ProgressiveTournament, first._currentLayout);
+		Assert.Matches("^[1-9][0-9,]+$", first._layoutProgressiveTournament.jackPotValue.text);
+		Assert.StartsWith("Bet ", first._layoutProgressiveTournament.betDetails.text);
+		AssertSymbolPagesHaveTheirText(pages, 2);
 	}
 
 	// J11: forced results come on the next spin: a big win from the tuning's forceResults ("1, 1, 1": a big win while the
