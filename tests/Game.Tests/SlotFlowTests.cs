@@ -89,6 +89,32 @@ public class SlotFlowTests
 		Assert.True(M._didSpin);
 	}
 
+	// J7: the mid-reel meter: the basket on the third reel collects the board's J, Q, K, A and bells into the meter (25 fill
+	// it) and a full meter starts the bonus game. The boards are set as the options' replay-board debug button replays one.
+	[Fact]
+	public void TheBasketOnTheThirdReelFillsTheMidReelMeterAndAFullMeterStartsTheBonusGame()
+	{
+		Enter();
+		Tap(Spin, 6f);
+		SymbolCollectionManagerModel board = M._symbolCollectionManager._model;
+		MidReelAnimationBar meter = Object.FindObjectOfType<MidReelAnimationBar>();
+		SymbolValue[] collects = { SymbolValue.Low4, SymbolValue.Low5, SymbolValue.Low6, SymbolValue.Low7, SymbolValue.Mid6 };
+		int collected = 0;
+		while (collected < 25)
+		{
+			for (int reel = 0; reel < 5; reel++)
+			{
+				board._lastFinalBoardPositions[reel] = reel == 2 ? 11 : 0; // the basket in the middle of the third reel
+			}
+			board._replayTrigger = true;
+			Tap(Spin, 6f);
+			Assert.Equal(SymbolValue.Hi_Special1, board._finalBoard[2, 1]._symbolValue);
+			collected += board._finalBoard.Cast<SymbolSpriteData>().Count(s => collects.Contains(s._symbolValue));
+			Assert.Equal(Mathf.Min(1f, collected / 25f), meter._percent);
+		}
+		RunUntil(() => EngineHost.Find("selector(Clone)") != null, 300);
+	}
+
 	// J5: holding the spin button auto-spins: spins go on by themselves until the button is pushed again, or until the
 	// coins no longer pay the bet (then the out-of-coins date is kept and the coin offer opens).
 	[Fact]

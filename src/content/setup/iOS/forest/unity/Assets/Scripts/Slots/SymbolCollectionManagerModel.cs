@@ -1266,7 +1266,7 @@ public class SymbolCollectionManagerModel
 	private SymbolValue CheckForSpecialSymbol (SymbolValue value) {
 		if (value == SymbolValue.Hi_Special1 || value == SymbolValue.Hi_Special2) {
 			_slotMachineModel.HandleSpecialSymbol (ref value);
-			if (value == SymbolValue.Hi_Special1 || value == SymbolValue.Hi_Special2 || value == SymbolValue.None){
+			if ((value == SymbolValue.Hi_Special1 || value == SymbolValue.Hi_Special2 || value == SymbolValue.None) && !_symbolDict.ContainsKey(value)){
 				return SymbolValue.Low7;
 			}
 		}
