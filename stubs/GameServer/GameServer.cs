@@ -31,6 +31,9 @@ public static partial class GameServer
 	// tuning fixes one ("rng"); a test may fix it.
 	public static int? Seed;
 
+	// The length of the tournaments' rounds in minutes: the data file's durationMinutes, unless a test makes short rounds.
+	public static double? RoundMinutes;
+
 	// Starts the server on 127.0.0.1 (port 0: a free port) and returns its base URL, e.g. "http://127.0.0.1:40123".
 	public static string Start(int port = 0)
 	{
@@ -40,6 +43,7 @@ public static partial class GameServer
 			_serverData = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, DATA_DIR, "server-data.json")));
 			VersionFile = (string)_serverData["versionFile"];
 			Seed = (int?)_serverData["tuning"]["rng"];
+			RoundMinutes = null;
 			ResetState();
 		}
 		if (port == 0)

@@ -31,7 +31,7 @@ public static partial class GameServer
 	private static Dictionary<string, List<Score>> _scores;
 	private static List<KeyValuePair<string, PostData>> _received;
 	private static Dictionary<string, double> _pools;
-	private static DateTime _roundsStart;	// rounds are counted from the server's start, so a run never meets a round's end
+	private static DateTime _roundsStart;	// rounds are counted from the server's start
 
 	private static void ResetState()
 	{
@@ -272,29 +272,44 @@ public static partial class GameServer
 			{
 				continue;
 			}
-			int prizeId = (int)Enum.Parse(typeof(TreasurePrizeType), (string)g["prize"]);
-			ulong quantity = (ulong)g["quantity"];
-			string description = (string)g["giftDescription"];
-			string source = (string)g["giftSource"];
-			sb.Append(',');
-			sb.Append(acc.guid).Append(',').Append(giftGuid).Append(',').Append(',');
-			sb.AppendSpecial(acc.created);
-			sb.Append(',').Append(prizeId).Append(',').Append(quantity).Append(',').Append(description);
-			sb.Append(',').Append(false).Append(',').Append(false).Append(',').Append(source);
-			gifts.Add(new JObject
+			AddGift(gifts, sb, new JObject
 			{
 				["guid"] = acc.guid, ["giftGuid"] = giftGuid, ["versionNumber"] = null, ["createdDate"] = acc.created,
-				["prizeId"] = prizeId, ["quantity"] = quantity, ["giftDescription"] = description, ["claimed"] = false,
-				["isAdmin"] = false, ["giftSource"] = source,
+				["prizeId"] = (int)Enum.Parse(typeof(TreasurePrizeType), (string)g["prize"]), ["quantity"] = (ulong)g["quantity"],
+				["giftDescription"] = g["giftDescription"], ["claimed"] = false, ["isAdmin"] = false, ["giftSource"] = g["giftSource"],
 			});
 		}
-		string json = "{}";
+		// the prizes of the ended rounds the player has not claimed: their gifts, and their final scores by key
+		JObject finalScores = new JObject();
+		foreach (string key in _scores.Keys.Where(k => PlayerScore(k, acc.guid) != null).ToList())
+		{
+			JArray prizes = TournamentGifts(key, acc);
+			if (prizes.Any(p => !(bool)p["claimed"]))
+			{
+				foreach (JToken p in prizes)
+				{
+					AddGift(gifts, sb, (JObject)p);
+				}
+				finalScores[key] = UserScore(key, acc, 0);
+			}
+		}
+		string json = Json(finalScores);
 		sb.Append(',').Append(pd.rid.ToString("d")).Append(',').Append(json);
 		return Json(new JObject
 		{
 			["freeGifts"] = gifts, ["guid"] = pd.guid, ["deviceId"] = pd.deviceId, ["json"] = json,
 			["rid"] = pd.rid, ["hash"] = Hash(sb.ToString(), pd.rid),
 		});
+	}
+
+	// A gift of a gift list, and its part of the list's hash (FreeGifts.GetHashMessage).
+	private static void AddGift(JArray gifts, StringBuilder sb, JObject g)
+	{
+		sb.Append(',').Append((string)g["guid"]).Append(',').Append((string)g["giftGuid"]).Append(',').Append(',');
+		sb.AppendSpecial((DateTime)g["createdDate"]);
+		sb.Append(',').Append((int)g["prizeId"]).Append(',').Append((ulong)g["quantity"]).Append(',').Append((string)g["giftDescription"]);
+		sb.Append(',').Append((bool)g["claimed"]).Append(',').Append(false).Append(',').Append((string)g["giftSource"]);
+		gifts.Add(g);
 	}
 
 	private static string ClaimGift(PostData pd)
@@ -327,14 +342,25 @@ public static partial class GameServer
 		return Configs().FirstOrDefault(t => (key ?? string.Empty).StartsWith((string)t["type"] + "-")) ?? _serverData["tournament"];
 	}
 
-	// The current round of a tournament: its key, start and end.
+	// The current round of a tournament: its key (ending with the round's start in seconds), start and end.
 	private static string CurrentTournament(JToken t, out DateTime start, out DateTime end)
 	{
-		long minutes = (long)t["durationMinutes"];
-		long startMinute = (long)(_roundsStart - DateTime.UnixEpoch).TotalMinutes + (long)(Now() - _roundsStart).TotalMinutes / minutes * minutes;
-		start = DateTime.UnixEpoch.AddMinutes(startMinute);
-		end = start.AddMinutes(minutes);
-		return string.Format("{0}-{1}-{2}", t["type"], t["theme"], startMinute);
+		long seconds = RoundSeconds(t);
+		long startSecond = (long)(_roundsStart - DateTime.UnixEpoch).TotalSeconds + (long)(Now() - _roundsStart).TotalSeconds / seconds * seconds;
+		start = DateTime.UnixEpoch.AddSeconds(startSecond);
+		end = start.AddSeconds(seconds);
+		return string.Format("{0}-{1}-{2}", t["type"], t["theme"], startSecond);
+	}
+
+	private static long RoundSeconds(JToken t)
+	{
+		return (long)((RoundMinutes ?? (double)t["durationMinutes"]) * 60);
+	}
+
+	// The end of the round a key names.
+	private static DateTime RoundEnd(string key)
+	{
+		return DateTime.UnixEpoch.AddSeconds(long.Parse(key.Substring(key.LastIndexOf('-') + 1)) + RoundSeconds(Config(key)));
 	}
 
 	private static List<Score> Scores(string key)
@@ -420,7 +446,7 @@ public static partial class GameServer
 		JObject tournament = new JObject
 		{
 			["key"] = key, ["name"] = t["name"], ["displayName"] = displayName, ["image"] = t["image"], ["theme"] = theme,
-			["durationMinutes"] = t["durationMinutes"], ["special"] = false,
+			["durationMinutes"] = RoundSeconds(t) / 60.0, ["special"] = false,
 			["startSeconds"] = (start - DateTime.UtcNow).TotalSeconds, ["endSeconds"] = (end - DateTime.UtcNow).TotalSeconds,
 			["startTime"] = start, ["endTime"] = end, ["unlockLevel"] = unlockLevel, ["numPlayers"] = Scores(key).Count,
 			["prizePool"] = Pool(key), ["xpPool"] = t["xpPool"], ["guid"] = pd.guid, ["yourScore"] = yourScore,
@@ -463,7 +489,7 @@ public static partial class GameServer
 		string currentKey = CurrentTournament(Config(key), out start, out end);
 		if (final)
 		{
-			return Json(UserScore(key, acc.guid, end, rid));
+			return Json(UserScore(key, acc, rid));
 		}
 		if (progressive)
 		{
@@ -503,32 +529,62 @@ public static partial class GameServer
 		};
 	}
 
-	private static JObject UserScore(string key, string guid, DateTime endDate, int rid)
+	// A player's score in a round; final once the round has ended, with the prizes as gifts (coins, then XP) to claim.
+	private static JObject UserScore(string key, Account acc, int rid)
 	{
+		string guid = acc.guid;
 		Score score = PlayerScore(key, guid);
 		double s = score == null ? 0 : score.score;
 		long rank = Rank(key, guid);
 		JToken payout = Payout(key, rank);
 		ulong coinPrize = payout == null ? 0 : (ulong)payout["c"];
 		ulong xpPrize = payout == null ? 0 : (ulong)payout["x"];
-		bool final = true;
+		DateTime endDate = RoundEnd(key);
+		bool final = Now() >= endDate;
+		JArray prizes = final ? TournamentGifts(key, acc) : new JArray();
+		string gifts = prizes.Count == 0 ? null : Json(new JObject { ["freeGifts"] = prizes, ["guid"] = guid });
+		string machine = (string)Config(key)["theme"];
+		string displayName = (string)Config(key)["displayName"];
 		StringBuilder sb = new StringBuilder();
 		sb.Append(guid).Append(",").Append(key).Append(",").Append(s.ToString("r")).Append(",").Append(rank.ToString("d")).Append(",");
 		sb.Append(final).Append(",");
 		sb.AppendSpecial(endDate);
-		sb.Append(",").Append(coinPrize.ToString("d")).Append(",").Append(xpPrize.ToString("d")).Append(",,,,").Append(rid.ToString("d"));
+		sb.Append(",").Append(coinPrize.ToString("d")).Append(",").Append(xpPrize.ToString("d")).Append(",").Append(gifts);
+		sb.Append(",").Append(machine).Append(",").Append(displayName).Append(",").Append(rid.ToString("d"));
 		return new JObject
 		{
 			["guid"] = guid, ["key"] = key, ["score"] = s, ["rank"] = rank, ["final"] = final, ["endDate"] = endDate,
-			["coinPrize"] = coinPrize, ["xpPrize"] = xpPrize, ["rid"] = rid, ["hash"] = Hash(sb.ToString(), rid),
+			["coinPrize"] = coinPrize, ["xpPrize"] = xpPrize, ["gifts"] = gifts, ["machine"] = machine, ["displayName"] = displayName,
+			["rid"] = rid, ["hash"] = Hash(sb.ToString(), rid),
 		};
+	}
+
+	// The prizes of an ended round for a player: a coin gift and an XP gift (Tournament.GetCoinGiftGuid / GetXpGiftGuid), none
+	// without a payout for the player's rank.
+	private static JArray TournamentGifts(string key, Account acc)
+	{
+		JToken payout = Payout(key, Rank(key, acc.guid));
+		JArray gifts = new JArray();
+		if (payout == null || Now() < RoundEnd(key))
+		{
+			return gifts;
+		}
+		foreach (var prize in new[] { (global::Tournament.GetCoinGiftGuid(key), TreasurePrizeType.CoinVariableAmount, (ulong)payout["c"]),
+			(global::Tournament.GetXpGiftGuid(key), TreasurePrizeType.ExperienceVariableAmount, (ulong)payout["x"]) })
+		{
+			gifts.Add(new JObject
+			{
+				["guid"] = acc.guid, ["giftGuid"] = prize.Item1, ["versionNumber"] = null, ["createdDate"] = RoundEnd(key),
+				["prizeId"] = (int)prize.Item2, ["quantity"] = prize.Item3, ["giftDescription"] = Config(key)["displayName"],
+				["claimed"] = acc.claimedGifts.Contains(prize.Item1), ["isAdmin"] = false, ["isTournament"] = true, ["giftSource"] = "tournament",
+			});
+		}
+		return gifts;
 	}
 
 	private static string MyScores(string guid)
 	{
-		DateTime start, end;
-		CurrentTournament(_serverData["tournament"], out start, out end);
-		return Json(_scores.Keys.Where(k => PlayerScore(k, guid) != null).Select(k => UserScore(k, guid, end, 0)).ToList());
+		return Json(_scores.Keys.Where(k => PlayerScore(k, guid) != null).Select(k => UserScore(k, _accounts[guid], 0)).ToList());
 	}
 
 	private static string Results(Request req)

@@ -1,5 +1,8 @@
+using System;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static StartTests;
 
@@ -14,13 +17,28 @@ public class TournamentTests
 		return EngineHost.Find(path).GetComponent<TextBoxProxy>().text;
 	}
 
+	// Frames at the wall clock's pace until the condition holds: a round ends by the server's clock, not the game's.
+	static void RunUntilInTime(Func<bool> done, double seconds)
+	{
+		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
+		while (!done() && DateTime.UtcNow < until)
+		{
+			EngineHost.Step();
+			Thread.Sleep(10);
+		}
+		Assert.True(done(), "timed out");
+	}
+
 	// J28, J30: at the unlock level the side bar's Enter joins the tournament in its machine, which shows the tournament panel,
 	// the bet interstitial and the guest identity screen; a bet under the minimum brings the panel's overlay; a win's points are
-	// posted and fly to the player's row of the ranking, ranked by the server.
+	// posted and fly to the player's row of the ranking, ranked by the server. At the round's end (the server's rounds made
+	// short) the results screen shows the machine and the prizes of the player's rank, and claiming pays them into the save.
 	[Fact]
 	public void ASideBarJoinPlaysTheTournamentInTheMachinePanel()
 	{
-		StartTests.StartGame(12f);
+		StartTests.StartGame(0f);
+		GameServer.RoundMinutes = 0.15;
+		EngineHost.Run(12f);
 		TournamentDataManager tdm = TournamentDataManager.instance;
 		Tournament tournament = tdm._tournaments.First(t => !t.IsProgressiveTournament());
 		DataPersister.instance._data.xpLevel = tournament.GetLockLevel();
@@ -53,5 +71,19 @@ public class TournamentTests
 		Assert.Equal(points.ToString("N0"), player._coinsText.text);
 		Assert.Equal(4, tdm.GetCurrentPlayerRank()); // behind the server's three players
 		Assert.Equal("4", player._rankText.text);
+
+		PersistedData data = DataPersister.instance._data;
+		RunUntilInTime(() => EngineHost.Find("resultsScreen(Clone)/Loaded") != null && EngineHost.Find("resultsScreen(Clone)/Loaded").activeInHierarchy, 20);
+		RunUntil(() => EngineHost.Find("resultsScreen(Clone)/Loaded/ThemeImage").GetComponent<RawImage>().texture != null); // the machine's icon
+		Assert.Equal(tournament.displayName, Text("resultsScreen(Clone)/Loaded/ThemeName"));
+		Assert.Equal("RANK 4th", Text("resultsScreen(Clone)/Loaded/Rank"));
+		Assert.Equal("<sprite=0>25,000", Text("resultsScreen(Clone)/Loaded/Coins"));
+		FreeGiftManager.instance.CheckForGifts(true); // the server's gift list holds the round's prizes too, until claimed
+		RunUntil(() => FreeGiftManager.instance._tourneyGifts.Count == 2);
+		double coins = data.numCoins, xp = data.xpAmount;
+		Tap("resultsScreen(Clone)/Loaded/Claim", 2f);
+		Assert.Equal(new[] { coins + 25000, xp + 500 }, new double[] { data.numCoins, data.xpAmount });
+		Assert.Contains(Tournament.GetCoinGiftGuid(tournament.key), data.claimedGifts);
+		Assert.Empty(FreeGiftManager.instance._tourneyGifts);
 	}
 }
