@@ -543,7 +543,7 @@ public static partial class GameServer
 		ulong xpPrize = payout == null ? 0 : (ulong)payout["x"];
 		DateTime endDate = RoundEnd(key);
 		bool final = Now() >= endDate;
-		JArray prizes = final ? TournamentGifts(key, acc) : new JArray();
+		JArray prizes = TournamentGifts(key, acc);
 		string gifts = prizes.Count == 0 ? null : Json(new JObject { ["freeGifts"] = prizes, ["guid"] = guid });
 		string machine = (string)Config(key)["theme"];
 		string displayName = (string)Config(key)["displayName"];
