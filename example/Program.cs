@@ -26,7 +26,7 @@ static class Program
 			else rest.Add(args[i]);
 		}
 		args = rest.ToArray();
-		string dataPath = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "slots-example-data");
+		string dataPath = args.Length > 0 ? Path.GetFullPath(args[0]) : Path.Combine(Path.GetTempPath(), "slots-example-data");
 		Directory.CreateDirectory(dataPath);
 		EngineHost.Init(dataPath, device, 1280, 720, args.Length > 1 ? Path.Combine(AppContext.BaseDirectory, args[1], "Resources") : null);
 		server = server ?? GameServer.Start(0);

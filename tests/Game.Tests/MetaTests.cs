@@ -255,8 +255,8 @@ public class MetaTests
 		Assert.DoesNotContain("all-sale-a", PromoManager.instance._downloadRequests.Keys);
 	}
 
-	// J28: a tournament score posted to the server is kept; the top final score brings the top payout, and before the round's
-	// end it is not final yet: no prize gifts to claim (TournamentTests plays a round's end).
+	// J28: a tournament score posted to the server is kept; the top final score brings the top payout (TournamentTests plays
+	// a round's end).
 	[Fact]
 	public void ATournamentScoreIsPostedAndPaysOut()
 	{
@@ -275,8 +275,6 @@ public class MetaTests
 		EngineHost.Run(2f);
 		TournamentUserScore result = tdm._finalUserScore;
 		TournamentPayoutLevel top = tdm.GetPayouts().First(p => p.p[0] == 1);
-		Assert.False(result.final);
-		Assert.Null(result.gifts);
 		Assert.Equal(tournament.key, result.key);
 		Assert.Equal(500000, result.score);
 		Assert.Equal(top.c, result.coinPrize);

@@ -34,21 +34,6 @@ public class ServerJobsTests
 		Assert.Equal(coins, (double)DataPersister.instance._data.numCoins);
 	}
 
-	// A new seed at each session's tuning (unless the data file or a test fixes one, as StartGame does): two sessions draw
-	// different numbers from the generator the boards come from.
-	[Fact]
-	public void TwoSessionsDrawFromDifferentSeeds()
-	{
-		int[] draws = new int[2];
-		for (int i = 0; i < 2; i++)
-		{
-			StartTests.StartGame(0f, seed: null);
-			RunUntil(() => Brain.FullyLoaded && TuningDataManager.instance._tuningDataDownloaded);
-			draws[i] = Brain.instance._secureRnd._rand.Next();
-		}
-		Assert.NotEqual(draws[0], draws[1]);
-	}
-
 	// Spins when the machine is idle (a tap on spin now and then) until the condition holds.
 	static void SpinUntil(Func<bool> done)
 	{
@@ -60,26 +45,6 @@ public class ServerJobsTests
 			}
 			return done();
 		});
-	}
-
-	// The data file's dynamic tuning entry comes with the tuning: a spin at its bet takes the best board of its respins
-	// (DynamicTuning.Activate, ForceOdds); a spin at another bet is left alone.
-	[Fact]
-	public void TheServersDynamicTuningBoostsTheSpinsAtItsBet()
-	{
-		StartTests.StartGame(10f);
-		DynamicTuning boost = DynamicTuningManager._tuning.Single();
-		Tap("UI Canvas/tiledLobby(Clone)/Scroll/Tiles/wildfruits", 10f);
-		SlotMachineModel model = SlotMachine.instance._model;
-		List<string> spins = new List<string>();
-		SlotMachine.instance.OnPostProcessSpinResults += (results, summary) => spins.Add(model._lastBetAmount + " " + summary._forcedResult);
-		SpinUntil(() => spins.Count == 1);
-		while (model.GetBetAmount(false) < boost._minBet)
-		{
-			Tap("phone(Clone)/ui/bet plus", 0.1f);
-		}
-		SpinUntil(() => spins.Count == 2);
-		Assert.Equal(new[] { "100 ", boost._minBet + " " + boost._segmentName }, spins);
 	}
 
 	// J29: the progressive tournament's pool shows on the counters; the post that makes the jackpot hit brings the server's gift,

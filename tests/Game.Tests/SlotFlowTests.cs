@@ -106,6 +106,7 @@ public class SlotFlowTests
 		Assert.Equal(M._themeConfig._helpScreenSymbols, help._symbols.Select(e => e._symbol._symbolValue));
 		Assert.Equal(M._symbolCollectionManager._model.GetSymbolForSymbolId(help._symbols[0]._symbol._symbolValue)._hint, help._descriptions[0].text);
 		Assert.True(help._descriptions[0].gameObject.activeSelf);
+		Assert.NotEqual("", EngineHost.Find("machineSymbolTutorial(Clone)/title").GetComponent<TextBoxProxy>().text);
 
 		Tap(Spin, 3f);
 		Assert.Null(EngineHost.Find("machineSymbolTutorial(Clone)"));
@@ -123,6 +124,9 @@ public class SlotFlowTests
 		MidReelAnimationBar meter = Object.FindObjectOfType<MidReelAnimationBar>();
 		SymbolValue[] collects = { SymbolValue.Low4, SymbolValue.Low5, SymbolValue.Low6, SymbolValue.Low7, SymbolValue.Mid6 };
 		int collected = 0;
+		string errors = string.Empty; // e.g. a flying symbol without the collected symbol's sprite
+		Application.LogCallback log = (text, stack, type) => errors += type == LogType.Error ? text : string.Empty;
+		Application.logMessageReceived += log;
 		while (collected < 25)
 		{
 			for (int reel = 0; reel < 5; reel++)
@@ -135,6 +139,8 @@ public class SlotFlowTests
 			collected += board._finalBoard.Cast<SymbolSpriteData>().Count(s => collects.Contains(s._symbolValue));
 			Assert.Equal(Mathf.Min(1f, collected / 25f), meter._percent);
 		}
+		Application.logMessageReceived -= log;
+		Assert.Equal(string.Empty, errors);
 		RunUntil(() => EngineHost.Find("selector(Clone)") != null, 300);
 	}
 
@@ -255,7 +261,7 @@ public class SlotFlowTests
 
 	// J11: forced results come on the next spin: a big win from the tuning's forceResults ("1, 1, 1": a big win while the
 	// player has fewer than 1, after at most 1 spin without), the 25x-50x win of the options screen's admin debug buttons,
-	// and the server's dynamic tuning (a negative segment: the poorest of 20 boards).
+	// and the server's dynamic tuning, which comes with the tuning and forces only the spins in its bet window.
 	[Fact]
 	public void ForcedResultsFromTuningAdminButtonsAndDynamicTuningComeOnTheNextSpin()
 	{
@@ -276,10 +282,15 @@ public class SlotFlowTests
 		Assert.InRange(M._model._currentSpinResultSummary._totalPayout / M._model._lastBetAmount, 25, 50);
 		Tap(Banner, 5f);
 
-		DynamicTuningManager.instance.GotTuningData(new[] { new DynamicTuning { _segmentName = "cool-down", _percentChanceToTrigger = 1f, _numRespins = 20 } });
+		DynamicTuning boost = DynamicTuningManager._tuning.Single();
 		Tap(Spin, 8f);
-		Assert.Equal("cool-down", M._model._currentSpinResultSummary._forcedResult);
-		Assert.Equal(0, M._model._currentSpinResultSummary._totalPayout);
+		Assert.Null(M._model._currentSpinResultSummary._forcedResult);
+		while (M._model.GetBetAmount(false) < boost._minBet)
+		{
+			Tap("phone(Clone)/ui/bet plus", 0.1f);
+		}
+		Tap(Spin, 8f);
+		Assert.Equal(boost._segmentName, M._model._currentSpinResultSummary._forcedResult);
 	}
 
 	// J11 on a machine without a bonus game (Lucky Sevens): the tuning's forced bonus ("3, 1, 1": a bonus while the player

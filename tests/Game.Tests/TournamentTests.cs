@@ -31,14 +31,13 @@ public class TournamentTests
 
 	// J28, J30: at the unlock level the side bar's Enter joins the tournament in its machine, which shows the tournament panel,
 	// the bet interstitial and the guest identity screen; a bet under the minimum brings the panel's overlay; a win's points are
-	// posted and fly to the player's row of the ranking, ranked by the server. At the round's end (the server's rounds made
-	// short) the results screen shows the machine and the prizes of the player's rank, and claiming pays them into the save.
+	// posted and fly to the player's row of the ranking, ranked by the server. At the round's end (the server's round made to
+	// end a few seconds after the post) the results screen shows the machine and the prizes of the player's rank, and claiming pays them into the save.
 	[Fact]
 	public void ASideBarJoinPlaysTheTournamentInTheMachinePanel()
 	{
-		StartTests.StartGame(0f);
-		GameServer.RoundMinutes = 0.15;
-		EngineHost.Run(12f);
+		DateTime serverStart = DateTime.UtcNow;
+		StartTests.StartGame(12f);
 		TournamentDataManager tdm = TournamentDataManager.instance;
 		Tournament tournament = tdm._tournaments.First(t => !t.IsProgressiveTournament());
 		DataPersister.instance._data.xpLevel = tournament.GetLockLevel();
@@ -73,6 +72,8 @@ public class TournamentTests
 		Assert.Equal("4", player._rankText.text);
 
 		PersistedData data = DataPersister.instance._data;
+		GameServer.RoundMinutes = (DateTime.UtcNow - serverStart).TotalMinutes + 0.15; // the same round, ending in 9 s
+		tdm.PostScore(false, true); // the game's periodic post, whose answer brings the round's new end
 		RunUntilInTime(() => EngineHost.Find("resultsScreen(Clone)/Loaded") != null && EngineHost.Find("resultsScreen(Clone)/Loaded").activeInHierarchy, 20);
 		RunUntil(() => EngineHost.Find("resultsScreen(Clone)/Loaded/ThemeImage").GetComponent<RawImage>().texture != null); // the machine's icon
 		Assert.Equal(tournament.displayName, Text("resultsScreen(Clone)/Loaded/ThemeName"));
