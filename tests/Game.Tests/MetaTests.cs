@@ -166,6 +166,8 @@ public class MetaTests
 		TuningData tuning = TuningDataManager._data;
 		tuning.vipPointsToNextLevel = new List<int> { 100, 300, 1000, 30000, 265000, 700000, 1500000, 2000000 };
 		tuning.serverTime = new DateTime(Now.Year, Now.Month, DateTime.DaysInMonth(Now.Year, Now.Month) - 2, 12, 0, 0, DateTimeKind.Utc);
+		DataPersister.instance._log.numVipSyncShown = 3; // not signed in: the sync pop-up shows as at a start, in the lobby pop-ups' frame
+		vip.TryShowVipSyncPopUp();
 		TuningDataManager.instance.GotTuningData(tuning);
 		EngineHost.Run(2f);
 		Assert.Equal(2, vip.GetCurrentLevel());

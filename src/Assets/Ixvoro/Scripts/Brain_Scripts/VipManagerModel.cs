@@ -686,7 +686,6 @@ public class VipManagerModel
       {
         //Show the pop up, and update our flag for when we last shown
         VipManagerView.instance.ShowDecayWarningPopup();
-        log.lastVipDecayShown = System.DateTime.Now;
         return true;
       }
     }

@@ -269,6 +269,7 @@ public class VipManagerView : MonoBehaviour
     {
         ShowVipPopUp(ShowDecayWarningPopup, (VipPopUpWindow popUp) => {
             popUp.SetVipPopUp(VipPopUpWindow.VipPopUpType.DECAY_WARNING);
+            DataPersister.instance._log.lastVipDecayShown = System.DateTime.Now;
         });
     }
     //////////////////////////////////////
