@@ -44,14 +44,11 @@ public class OrderedReels
 	{
 		_symbols[reelId] = data;
 		_weights[reelId] = weights;
-		_useWeights = weights != null && weights.Count > 0 && CollectionExtensions.IsAny(weights, (int a) => a != 1);
-		if (_useWeights)
+		_useWeights = System.Array.Exists(_weights, (List<int> w) => w != null && w.Count > 0 && CollectionExtensions.IsAny(w, (int a) => a != 1));
+		_weightsShuffleBags[reelId] = new URandom.ShuffleBagCollection<int>(_slotMachine._brain._secureRnd._rand);
+		for (int i = 0; i < data.Count; i++)
 		{
-			_weightsShuffleBags[reelId] = new URandom.ShuffleBagCollection<int>(_slotMachine._brain._secureRnd._rand);
-			for (int i = 0; i < data.Count; i++)
-			{
-				_weightsShuffleBags[reelId].Add(i, weights[i]);
-			}
+			_weightsShuffleBags[reelId].Add(i, (weights != null && i < weights.Count) ? weights[i] : 1);
 		}
 		SetupInitialTallPositions(reelId, tallSymbolHeight);
 	}

@@ -1094,7 +1094,7 @@ public class SlotMachineSpinResolverModel {
                 return a != 1;
             });
             if (!isStrip) {
-                break;
+                continue;
             }
             int numSymbolsVisible = (int)(SlotReelModel.EXTRA_SYMBOLS_TOP + _slotMachineModel._reels[0]._numSymbolsVisible / 2f);
             for (int j = 0; j < numSymbolsVisible; j++) {
