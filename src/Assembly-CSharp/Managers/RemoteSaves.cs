@@ -722,6 +722,7 @@ public class RemoteSaves : MonoBehaviour {
 			yield return new WaitForSeconds( UnityEngine.Random.Range( 3f, 6f ) );
 			StartCoroutine( RegisterSocialNetworkIdCor( snId, snType, cb ) );
 			CheckConnection( null );
+			yield break;
 		}
 		if ( cb != null ) {
 			cb( rv );
@@ -1440,15 +1441,15 @@ public class RemoteSaves : MonoBehaviour {
 				yield return new WaitForSeconds( UnityEngine.Random.Range( 10f, 20f ) );
 			}
 			if ( this._queuedScore != null && this._queuedCallback != null ) {
-				StartCoroutine( this.PostTournamentScoreCorWhenReady( this._queuedCallback, this._queuedScore, null ) );
+				StartCoroutine( this.PostTournamentScoreCorWhenReady( this._queuedCallback, this._queuedScore, progressiveCb ) );
 			} else if ( !emergencyTimeout ) {
-				StartCoroutine( this.PostTournamentScoreCorWhenReady( cb, score ) );
+				StartCoroutine( this.PostTournamentScoreCorWhenReady( cb, score, progressiveCb ) );
 			} else {
 				this._postingScore = false;
 			}
 		} else {
 			if ( this._queuedScore != null && this._queuedCallback != null ) {
-				StartCoroutine( this.PostTournamentScoreCorWhenReady( this._queuedCallback, this._queuedScore ) );
+				StartCoroutine( this.PostTournamentScoreCorWhenReady( this._queuedCallback, this._queuedScore, progressiveCb ) );
 			} else {
 				this._postingScore = false;
 			}
