@@ -59,10 +59,10 @@ public class CustomAmbientSounds : MonoBehaviour {
     }
 
     void OnFadeMusic(float time, float volume, float delay) {
-        _musicVolume = _musicEnabled ? volume : 0.001f;
+        _musicVolume = volume;
         foreach (var src in _audioSources) {
             if (src != null) {
-                AudioPlayer.instance.FadeAudioSource(src, time, _musicVolume, delay);
+                AudioPlayer.instance.FadeAudioSource(src, time, _musicEnabled ? _musicVolume : 0.001f, delay);
             }
         }
         _audioSources.RemoveAll(source => source == null);
