@@ -80,7 +80,7 @@ public class CustomSlotMachineButtonsBehaviour : MonoBehaviour
                 {
                     SetAll(true, false);
                     
-                    if (!_buyCoins._blinking)
+                    if (_buyCoins != null && !_buyCoins._blinking)
                     {
                         _buyCoins.SetHighlighted(true);
                     }
@@ -112,7 +112,7 @@ public class CustomSlotMachineButtonsBehaviour : MonoBehaviour
     {
         SetAll(true);
         
-        if (DoBlinkBuyButton())
+        if (_buyCoins != null && DoBlinkBuyButton())
         {
             _buyCoins.StartBlinking(_BUY_BUTTON_ON_TIME, _BUY_BUTTON_OFF_TIME);
         }
@@ -160,11 +160,11 @@ public class CustomSlotMachineButtonsBehaviour : MonoBehaviour
         {
             SetAll(true, false);
             
-            if (DoBlinkBuyButton())
+            if (_buyCoins != null && DoBlinkBuyButton())
             {
                 _buyCoins.StartBlinking(_BUY_BUTTON_ON_TIME, _BUY_BUTTON_OFF_TIME);
             }
-            else
+            else if (_buyCoins != null)
             {
                 _buyCoins.SetHighlighted(true);
             }
@@ -199,7 +199,7 @@ public class CustomSlotMachineButtonsBehaviour : MonoBehaviour
             {
                 SetAll(true, false);
                     
-                if (!_buyCoins._blinking)
+                if (_buyCoins != null && !_buyCoins._blinking)
                 {
                     _buyCoins.SetHighlighted(true);
                 }
