@@ -39,7 +39,9 @@ public class CustomFont : MonoBehaviour {
   }
 
   public void SetTextSpecial(double value) {
+    string template = text;
     text = ReplaceValues(value);
+    _text = template;
   }
 
   private string ReplaceValues(double value) {
@@ -50,7 +52,7 @@ public class CustomFont : MonoBehaviour {
     string retVal = text.Replace("%NUM_COMMA%", value.ToString("N0"));
 
     retVal = retVal.Replace("%NUM%", value.ToString());
-    retVal = retVal.Replace("%NUM_DECIMAL%", decimalValue.ToString("N0"));
+    retVal = retVal.Replace("%NUM_DECIMAL%", decimalValue.ToString("00"));
     retVal = retVal.Replace("%NUM_WHOLE%", wholeValue.ToString());
     return retVal;
   }
