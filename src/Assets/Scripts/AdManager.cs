@@ -120,7 +120,7 @@ public class AdManager : MonoBehaviour {
 
 	private void OnSlotMachineLoad() {
 		Log ("AdManager: On slot machine load. Status: " + _adStatus);
-		if (_canSeeAds == PotentialToSeeAds.CurrentlyAble && HasPreloaded()) {
+		if (_activated && _canSeeAds == PotentialToSeeAds.CurrentlyAble && HasPreloaded()) {
 			double diffMinutes = System.DateTime.Now.Subtract(_lastTimeSeenAd).TotalMinutes;
 
 			Log ("AdManager: On slot machine load. WE HAVE PRELOADED PROPERLY Time: " + diffMinutes);
