@@ -152,12 +152,14 @@ public class AsynchronousBundleLoadingManager : MonoBehaviour {
 		
 		if(request._assetBundleRequest.asset != null) {
 			
-			if(request._callback != null) {
-				request._callback((GameObject)request._assetBundleRequest.asset);
-			}
+			GameObject result = (GameObject)request._assetBundleRequest.asset;
 			
 			if(request._instantiateOnCompletion) {
-				Instantiate(request._assetBundleRequest.asset);
+				result = Instantiate(request._assetBundleRequest.asset) as GameObject;
+			}
+			
+			if(request._callback != null) {
+				request._callback(result);
 			}						
 		}				
 	}
