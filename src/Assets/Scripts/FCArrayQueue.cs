@@ -79,7 +79,7 @@ public class FCArrayQueue<T> where T : class
 		T ret2 = Dequeue();
 		_queue[idx] = ret1;
 		++_currentSize;
-		--_currentOldestIdx;
+		_currentOldestIdx = idx;
 		return ret2;
 	}
 
@@ -139,15 +139,18 @@ public class FCArrayQueue<T> where T : class
 				T tmp = _queue[i];
 				if (tmp != null)
 				{
-					if (_currentOldestIdx == -1)
+					if (_queue[(i + _maxSize - 1) % _maxSize] == null)
 					{
 						_currentOldestIdx = i;
 					}
-					_currentNewestIdx = i+1;
+					if (_queue[(i + 1) % _maxSize] == null)
+					{
+						_currentNewestIdx = i+1;
+					}
 					++_currentSize;
 				}
 			}
-			if (_currentSize == 0)
+			if (_currentSize == 0 || _currentSize == _maxSize)
 			{
 				_currentNewestIdx = 0;
 				_currentOldestIdx = 0;
