@@ -336,6 +336,10 @@ public class TournamentLobbySideBar : MonoBehaviour
 
             _isShown = true;
         }
+        else
+        {
+            _locked = false;
+        }
 
         _clickBlock.gameObject.SetActive(false);
     }
