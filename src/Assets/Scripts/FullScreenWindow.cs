@@ -361,7 +361,7 @@ public class FullScreenWindow : MonoBehaviour, iWindow {
             return;
         }
 
-        FC.Debug.Log(string.Format("Hide: hiding window @@@@@@@@@@@@@@@@@@@@ window={0}, {1}", gameObject.name, UiManager.instance.GetCurrentStateDebugInfo()));
+        FC.Debug.Log(string.Format("Hide: hiding window @@@@@@@@@@@@@@@@@@@@ window={0}, {1}", gameObject.name, UiManager.instance != null ? (object)UiManager.instance.GetCurrentStateDebugInfo() : "null"));
         _shown = false;
         _closing = true;
         StartCoroutine(HideCor());
@@ -472,7 +472,7 @@ public class FullScreenWindow : MonoBehaviour, iWindow {
     }
 
     public void Show(Action cb = null) {
-        FC.Debug.Log(string.Format("Show: showing window @@@@@@@@@@@@@@@@@@@@ window={0}, {1}", gameObject.name, UiManager.instance.GetCurrentStateDebugInfo()));
+        FC.Debug.Log(string.Format("Show: showing window @@@@@@@@@@@@@@@@@@@@ window={0}, {1}", gameObject.name, UiManager.instance != null ? (object)UiManager.instance.GetCurrentStateDebugInfo() : "null"));
         if (cb != null)
             AddOnCloseCallback(cb);
         if (_shown || !_ready) {
