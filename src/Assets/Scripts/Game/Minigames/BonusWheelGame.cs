@@ -341,7 +341,7 @@ public class BonusWheelGame : MiniGameBase
             {
                 int prize = int.Parse(prizeValues[index]);
                 _prizes.Add(prize);
-                _prizeWeights.Add(index, int.Parse(weights[index]));
+                _prizeWeights.Add(_prizes.Count - 1, int.Parse(weights[index]));
             }
         }
     }
