@@ -68,6 +68,10 @@ public class MidReelAnimation : MonoBehaviour {
 		StopSpecialSymbolAnimation();
 		if (_revealingHiddenSymbols) {
 			StopCoroutine("RevealHiddenSymbolsCor");
+			for (int i=0; i<_hiddenSymbols.Count; i++) {
+				_hiddenSymbols[i].ShowSymbol();
+			}
+			_revealingHiddenSymbols = false;
 		}
 		
 		// reset bar
