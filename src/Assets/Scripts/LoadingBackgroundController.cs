@@ -13,7 +13,7 @@ public class LoadingBackgroundController : MonoBehaviour
     public UnityEngine.UI.Slider _progressBarClassicPrefab = null;
     public RectTransform _sliderRoot = null;
     private UnityEngine.UI.Slider _progressBar = null;
-    private UnityEngine.UI.Image[] _colorableParts = null;
+    private UnityEngine.UI.Image[] _colorableParts = new UnityEngine.UI.Image[0];
     public GameObject _logo;
     private LogoAnimator _logoAnimator;
 
