@@ -296,7 +296,10 @@ public class MachineSymbolTutorial : FullScreenWindow
             List<SymbolValue> foundSymbols = new List<SymbolValue>();
             for (int i = 0, max = _symbols.Count; i < max; i++)
             {
-                foundSymbols.Add(_symbols[i]._symbol._symbolValue);
+                if (_symbols[i]._symbol != null)
+                {
+                    foundSymbols.Add(_symbols[i]._symbol._symbolValue);
+                }
             }
 
             var missingSymbols = SlotMachine.instance._themeConfig._helpScreenSymbols.Except(foundSymbols);
@@ -322,6 +325,17 @@ public class MachineSymbolTutorial : FullScreenWindow
     public void SetupButtons() {
         UiManagerSlotMachine ui = UiManager.instance._slotMachineUi;
         _zTranslation = transform.position.z;
+
+        Transform[] highlights = ui._helpScreenHighlightedAreas;
+        for (int i = 0; i < highlights.Length; i++)
+        {
+            highlights[i].Translate(0, 0, _zTranslation);
+        }
+
+        if (Brain._widescreen && LobbyTopBar.instance._paytableButton != null)
+        {
+            LobbyTopBar.instance._paytableButton.transform.Translate(0, 0, _zTranslation);
+        }
 
         _buttonsMoved = true;
 

@@ -71,6 +71,11 @@ public class MachineSymbolTutorialAnimator : MonoBehaviour
 
         foreach (MachineSymbolTutorial.SymbolEntry s in _tutorial._symbols)
         {
+            if (s._symbol == null)
+            {
+                positions.Add(positions[positions.Count - 1]);
+                continue;
+            }
             Vector3 pos = s._symbol._t.position + new Vector3(0, SlotMachine.instance._symbolHeight/2, 0);
             pos.z = _initialPosition.z;
             positions.Add(pos);
@@ -100,7 +105,7 @@ public class MachineSymbolTutorialAnimator : MonoBehaviour
 
                 //display the label next to the symbol
                 var td = _tutorial._descriptions[i];
-                if (td != null)
+                if (td != null && sym._symbol != null)
                 {
                     td.gameObject.SetActive(true);
 
@@ -117,7 +122,7 @@ public class MachineSymbolTutorialAnimator : MonoBehaviour
 
             // tween, animate the symbol movement
             Tweener moveTween = HOTween.To(o, 0.7f, new TweenParms().Prop("position", new PlugVector3Path(arc, PathType.Linear)).OnComplete(() => {
-                if (sym != null) {
+                if (sym != null && sym._symbol != null) {
                     _tutorial.MoveToHelpPositionZOnly(sym);
                     _tutorial.ShowDescription(index, false);
                     AudioPlayer.instance.PlaySoundEffect(_touchSounds[index], 0f, 1f, null, null, 0f, 1f, 0f, null, AudioPlayer.SoundGroup.Important, 0f);

@@ -67,7 +67,7 @@ public class MachineSymbolTutorialBlinkAnimator : MonoBehaviour
         for (int i = 0; i < _tutorial._symbols.Count; i++)
         {
             var symbol = _tutorial._symbols[i];
-            if (symbol._symbol._symbolIcon != null)
+            if (symbol._symbol != null && symbol._symbol._symbolIcon != null)
             {
                 SpriteRenderer sr = symbol._symbol._symbolIcon._staticAnimationSR;
                 if (sr != null)
