@@ -111,12 +111,12 @@ public class TripleTextBox : MonoBehaviour
 				_textMat.SetFloat("_Alpha", 1);
 			}
 			
-			if (_outline != null)
+			if (_outlineMat != null)
 			{
 				_outlineMat.SetFloat("_Alpha", 1);
 			}
 			
-			if (_shadow != null)
+			if (_shadowMat != null)
 			{
 				_shadowMat.SetFloat("_Alpha", 1);
 			}
