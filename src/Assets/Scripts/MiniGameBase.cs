@@ -299,6 +299,9 @@ public class MiniGameBase : MonoBehaviour, iWindow
 
         DataPersister.instance._data.bonusGamesPlayed++;
         Brain.instance._slotMachineModel.OnBonusGamePlayed(DataPersister.instance._data.bonusGamesPlayed);
+        Action<int> bonusGamesPlayedCb = _onBonusGamesPlayedIncremented;
+        if (bonusGamesPlayedCb != null)
+            bonusGamesPlayedCb(DataPersister.instance._data.bonusGamesPlayed);
 
         double tournamentPoints = 0f;
         // get the current spin summary
