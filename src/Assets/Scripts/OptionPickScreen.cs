@@ -36,6 +36,9 @@ public class OptionPickScreen : MonoBehaviour, iWindow
     public void Show()
     {
         __isRunning = true;
+        _optionSelected = false;
+        _closing = false;
+        _closingDelay = 2.8f;
 
         var t = transform;
         t.localScale = new Vector3(1f, 0f, 1f);
