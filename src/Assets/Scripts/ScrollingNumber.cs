@@ -263,6 +263,7 @@ public class ScrollingNumber : MonoBehaviour
 			localPos.y = 0f;
 			_baseDigits[ i ].transform.localPosition = localPos;
 			_baseDigits[ i ].transform.Translate( 0f, _digitHeight * curNum, 0f );
+			_baseDigits[ i ].transform.parent.gameObject.SetActive( true );
 		}
 
 		for( int i = numLength; i < _maxLength; i++ )
