@@ -765,8 +765,11 @@ public class SlotReelSymbol : MonoBehaviour
 			}
 		}
 
-		_animationSprite.color = new Color(1.0f, 1.0f, 1.0f, 0.0f);
-		HOTween.To(_animationSprite, expandingTime * 0.9f, new TweenParms().Prop("color", new Color(1.0f, 1.0f, 1.0f, 1.0f)));
+		if (_animationSprite != null)
+		{
+			_animationSprite.color = new Color(1.0f, 1.0f, 1.0f, 0.0f);
+			HOTween.To(_animationSprite, expandingTime * 0.9f, new TweenParms().Prop("color", new Color(1.0f, 1.0f, 1.0f, 1.0f)));
+		}
 
 		// animate animation object by scaling it vertically only
 		if (_animationHolder != null)
@@ -784,7 +787,7 @@ public class SlotReelSymbol : MonoBehaviour
 		GameObject fxPrefab = SlotMachine.instance._themeConfig._fxExpandPrefab;
 
 		
-		if (fxPrefab != null)
+		if (fxPrefab != null && _animationSprite != null)
 		{
 			var expandingFx = GameObject.Instantiate(fxPrefab) as GameObject;
 			if (expandingFx != null)
