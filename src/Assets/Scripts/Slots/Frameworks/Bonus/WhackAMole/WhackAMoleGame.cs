@@ -330,7 +330,7 @@ public class WhackAMoleGame : MiniGameBase
             _targetsHit++;
 
             double coins = PayoutMultiplier(_targetsHit) * SlotMachine.instance._model._lastBetAmount;
-            double coinsToPay = coins - _coinsPayed;
+            double coinsToPay = Math.Floor(coins - _coinsPayed);
             _coinsPayed += (int)coinsToPay;
             AddCoins(coinsToPay);
 
