@@ -214,7 +214,7 @@ public class PaylineController : MonoBehaviour
 			playWinAccents = true;
 		}
 		
-		if (playWinAccents && playFirstSound && _firstAnimLoop && !firstItemFirstLoop)
+		if (playWinAccents && playFirstSound && firstItemFirstLoop)
 		{
 			bool winLineWhooshDefault = false;
 			bool playSound = (SlotMachine.instance.ShouldPlayWinLineWhooshSound != null) ? SlotMachine.instance.ShouldPlayWinLineWhooshSound.Invoke() : winLineWhooshDefault;
@@ -262,9 +262,9 @@ public class PaylineController : MonoBehaviour
 				
 				if (firstItemFirstLoop)
 				{
-					firstItemFirstLoop = false;
 					state._firstLoop = _firstAnimLoop;
 					state._firstItem = firstItemFirstLoop;
+					firstItemFirstLoop = false;
 					if (_skipFirstPaylineText)
 					{
 						skippedFirstPayline = true;
