@@ -340,7 +340,7 @@ public class SpewManager : MonoBehaviour, iWindow {
         yield break;
       }
 
-      if (nextCoinLaunchTime <= Time.time) {
+      if (nextCoinLaunchTime <= Time.time && _coinQueue.Count > 0) {
         nextCoinLaunchTime = Time.time + COIN_LAUNCH_INTERVAL;
 
         TreasureCoin coin = _coinQueue.Last.Value;
