@@ -243,7 +243,7 @@ public class SymbolAnimation : MonoBehaviour
 		if (_mask != null)
 		{
 			_mask.SetUniqueId(uniqueMaskId);
-			if (_staticAnimation.useMaskMaterial)
+			if (_staticAnimation != null && _staticAnimation.useMaskMaterial)
 			{
 				_staticAnimation.SetMaskId();
 			}
