@@ -621,6 +621,7 @@ public class UiManager : MonoBehaviour
 				yield return new WaitForSeconds(3.0f);
 			} else {
 				instance.ShowLobby();
+				yield return 1;
 			}
 			while(this._inStateTransition) {
 				yield return 1;
