@@ -736,7 +736,7 @@ public class TournamentDataManager : MonoBehaviour
     {
         if (response != null)
         {
-            if (_progressiveWins != null)
+            if (_progressiveWins != null && _data != null)
             {
                 if (response.g != null && !_progressiveWins.ContainsKey(_data.key))
                 {
