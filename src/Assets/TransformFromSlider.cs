@@ -10,7 +10,7 @@ public class TransformFromSlider : MonoBehaviour
 	private void Update () 
 	{
 		sliderValue = slider.value;
-		Vector3 pos = transform.position;
+		Vector3 pos = transform.localPosition;
 		pos.x = sliderValue;
 		transform.localPosition = pos;
 	}
