@@ -47,6 +47,7 @@ public class PachinkoBucket : PachinkoPegGroupObject
 		
 		Vector3 lp = front.localPosition;
 		lp.z = frontZ;
+		front.localPosition = lp;
 		
 		//Fixes buckets overriding Num Coin Text depth
 		if (numCoins != null)
