@@ -140,6 +140,7 @@ public class DownloadRequest
 			}
 			_assetBundle = www.assetBundle;
 		}
+		_loadingAssetBundle = false;
 		FC.Debug.Log("loaded asset bundle: " + _path);
 
 		var callbacks = new HashSet<Action<DownloadRequest>>();
