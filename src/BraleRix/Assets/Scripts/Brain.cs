@@ -612,7 +612,7 @@ public class Brain : MonoBehaviour
 			{
 				return;
 			}
-			if(SlotMachine.instance.IsSpinningOrEndOfSpin)
+			if(SlotMachine.instance != null && SlotMachine.instance.IsSpinningOrEndOfSpin)
 			{
 				return;
 			}
