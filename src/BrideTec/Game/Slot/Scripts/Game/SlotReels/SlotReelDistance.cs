@@ -602,7 +602,7 @@ public class SlotReelDistance : MonoBehaviour, iReel
 		{
 			return this._symbolCollectionModel.GetNextSymbolSpriteIdSlotDesigner(this._reelId, true);
 		}
-		return null;
+		return this._symbolCollectionModel.GetNextSpinningSymbolSpriteId(this._reelId);
 	}
 
 	private SymbolSpriteData GetNextSymbolSpriteId()
