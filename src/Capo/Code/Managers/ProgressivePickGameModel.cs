@@ -214,6 +214,10 @@ public class ProgressivePickGameModel
 		for (int currentRound = 0; currentRound < _numberOfRounds; currentRound ++)
 		{
 			var prizesForRound = CreatePrizesForRound(currentRound);
+			if (prizesForRound == null)
+			{
+				break;
+			}
 
             _allRoundsPrizes.Add(prizesForRound);
 			var prizes = prizesForRound;
@@ -327,6 +331,10 @@ public class ProgressivePickGameModel
                 {
                     roundCompleted = true;
                     _winningsMultiplier = EXCALIBUR_FINISH_MULTIPLIER;
+                }
+                if (picksInEachRound >= chestsNumber)
+                {
+                    roundCompleted = true;
                 }
 
 			}

@@ -524,6 +524,10 @@ public class ProgressivePickGame : MiniGameBase
         {
             nextRoundTrigger = true;
         }
+        if (_chestsNumberPicked >= _model._chestsNumber)
+        {
+            nextRoundTrigger = true;
+        }
         
         if (_model._roundSettings[r]._goodpicks != -1)
         {
