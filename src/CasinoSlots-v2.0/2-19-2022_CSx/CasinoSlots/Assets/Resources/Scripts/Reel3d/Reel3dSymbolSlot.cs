@@ -88,7 +88,7 @@ public class Reel3dSymbolSlot : MonoBehaviour
 
         Texture2D texture = sprite.texture;
         Texture2D highlightTex = highlightSprite.texture;
-        Texture2D blurTex = blurredSprite.texture;
+        Texture2D blurTex = blurredSprite != null ? blurredSprite.texture : null;
 
         Rect atlasRect = GetAtlasRect(prefab._normalSprite);
         Rect atlasRect2 = GetAtlasRect(prefab._highlightSprite);
