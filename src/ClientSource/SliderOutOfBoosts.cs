@@ -73,6 +73,10 @@ public class SliderOutOfBoosts : MonoBehaviour
 
 	public void Hide(bool immediately = false)
 	{
+		if (!_showing && !immediately)
+		{
+			return;
+		}
 		_showing = false;
 		_time = immediately ? _slideTime : 0f;
 		if (immediately && _panel != null)
