@@ -2439,7 +2439,7 @@ public class SlotMachine : MonoBehaviour
     {
 		if (ShouldSpinAgain())
         {
-            SpinAgainWithDelayCor(0.1f);
+            StartCoroutine(SpinAgainWithDelayCor(0.1f));
         }
     }
 
