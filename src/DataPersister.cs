@@ -204,7 +204,7 @@ public class DataPersister
       //fall back to oldData.
       FC.Debug.Log( "error loading downloaded save:" );
       FC.Debug.Log( errMsg );
-      if( string.IsNullOrEmpty( oldData ) || !TryLoadingDataFile<PersistedData>( -1, out _data, out errMsg, oldData, true ) ) // eewww hardcoded -1
+      if( string.IsNullOrEmpty( oldData ) || !TryLoadingDataFile<PersistedData>( -1, out _data, out errMsg, HelperMethods.GetValidatingMessageHash( oldData ) + oldData, true ) ) // eewww hardcoded -1
       {
         if( errMsg != null )
           RemoteSaves.instance.UploadUserError( "LoadSave", errMsg );
