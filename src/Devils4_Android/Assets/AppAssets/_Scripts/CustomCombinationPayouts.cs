@@ -52,6 +52,7 @@ public class CustomCombinationPayouts : CustomMechanics {
                             res._didSubstitution = true;
                             res._replacedSymbols[i] = ss;
                             wildCount++;
+                            break;
                         }
                     }
                 }
@@ -117,7 +118,7 @@ public class CustomCombinationPayouts : CustomMechanics {
             return res;
         }
 
-        public virtual SymbolValue GetWinSymbol() {
+        public override SymbolValue GetWinSymbol() {
             return _leftPart._symbols[0];
         }
         public override int GetWinCount() {
