@@ -177,7 +177,11 @@ public class OffScreenCameras : MonoBehaviour
       }
 
       if( symPos == null )
+      {
         FC.Debug.LogError( "Add symbol animation position to list." );
+        Destroy( animationCopy.gameObject );
+        return;
+      }
 
       animationCopy._t.parent = symPos._reelsHolderT;
       animationCopy._t.localPosition = Vector3.zero;
