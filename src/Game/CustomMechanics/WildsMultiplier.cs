@@ -57,11 +57,13 @@ public class WildsMultiplier : CustomMechanics {
       break;
     case MulitiplierGeneration.Individual:
       multiplierSetForTheSpin._individual = new int[_model._numReels, _model._reels[0]._numSymbolsVisible];
+      multiplierSetForTheSpin._individualIndex = new int[_model._numReels, _model._reels[0]._numSymbolsVisible];
       for (int i = 0; i < _model._numReels; i++) {
         for (int j = 0; j < _model._reels[0]._numSymbolsVisible; j++) {
           int multiplier = 1;
           if (board[i, j]._symbolValue == SymbolValue.Hi_Wild) {
             multiplier = GetMultiplier(fsCount, ref multiplierSetForTheSpin._multiplierIndex);
+            multiplierSetForTheSpin._individualIndex[i, j] = multiplierSetForTheSpin._multiplierIndex;
           }
           multiplierSetForTheSpin._individual[i, j] = multiplier;
           if (multiplier > 1) {
@@ -282,11 +284,13 @@ public class WildsMultiplier : CustomMechanics {
         if (!exist) {
           int mult = _mulitiplierGeneration == MulitiplierGeneration.Individual ?
               m._individual[r._reelPositions[i], r._symbolPositions[i]] : m._multiplier;
+          int index = _mulitiplierGeneration == MulitiplierGeneration.Individual ?
+              m._individualIndex[r._reelPositions[i], r._symbolPositions[i]] : m._multiplierIndex;
           _wilds.Add(new WildEntry() {
             _row = r._reelPositions[i],
             _col = r._symbolPositions[i],
             _multiplier = mult,
-            _index = m._multiplierIndex
+            _index = index
           });
         }
       }
@@ -415,6 +419,7 @@ public class WildsMultiplier : CustomMechanics {
     public int _multiplierIndex = 0;
     public int _multiplier = 1;
     public int[,] _individual; // within a board
+    public int[,] _individualIndex; // within a board
   }
 
   public enum MultiplierLogic {
