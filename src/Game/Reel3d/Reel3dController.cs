@@ -557,7 +557,7 @@ public class Reel3dController : MonoBehaviour, iReel
         }
 
         //Turn on settled symbol VFX on block start
-        if (_symbolVfx._turnOnLandedSymbolsOnBlockStart)
+        if (_symbolVfx != null && _symbolVfx._turnOnLandedSymbolsOnBlockStart)
         {
             _symbolPoolSpawned.ForEach(s => { if (IsSymbolVisible(s)) s.TurnOn(false); else s.TurnOff(false); });
             _reelSpeed = 0;
@@ -595,7 +595,7 @@ public class Reel3dController : MonoBehaviour, iReel
             _tbOverGlowMaterial.SetFloat("_RainbowMode", 0);
         }
 
-        if (_reelVfx._anticipationOn)
+        if (_reelVfx != null && _reelVfx._anticipationOn)
         {
             _anticipationDividerMaterial.SetFloat("_RainbowMode", _tbGlowMaterial.GetFloat("_RainbowMode"));
             _anticipationLightsMaterial.SetFloat("_RainbowMode", _tbGlowMaterial.GetFloat("_RainbowMode"));
@@ -692,7 +692,7 @@ public class Reel3dController : MonoBehaviour, iReel
         _tbGlowMaterial.SetColor("_Color", _glowColor);
         _tbOverGlowMaterial.SetColor("_Color", _overglowColor);
 
-        if (_reelVfx._anticipationOn)
+        if (_reelVfx != null && _reelVfx._anticipationOn)
         {
             _anticipationDividerMaterial.SetColor("_Color", _glowColor);
             _anticipationLightsMaterial.SetColor("_Color", _glowColor);
