@@ -39,7 +39,7 @@ public class CustomObjects : MonoBehaviour
                     case TargetParent.Default: target = transform; break;
                     case TargetParent.ReelsHolder: target = _slotMachine._reelsHolder; break;
                     case TargetParent.UiFront:
-                        target = _slotMachine._uiManagerSlotMachine._uiFrontRoot.transform;
+                        target = _slotMachine._uiManagerSlotMachine._uiFrontRoot != null ? _slotMachine._uiManagerSlotMachine._uiFrontRoot.transform : null;
 
                         if (target == null)
                         {
