@@ -119,7 +119,15 @@ public class CustomScatterPayout : CustomMechanics
 
                     if (_normalizePayout)
                     {
-                        finalMultiplier = result.NormalizePayout(multiplier);
+                        PaylineResult normalizer = result;
+
+                        if (normalizer == null)
+                        {
+                            normalizer = new PaylineResult(_model, PaylineResultMatchType.Scatter, _symbol, symbolPositions.Count, false, string.Empty, 0, 1);
+                            normalizer.SetPositionsFromList(symbolPositions);
+                        }
+
+                        finalMultiplier = normalizer.NormalizePayout(multiplier);
                     }
 
                     if (res._payOut > finalMultiplier)
