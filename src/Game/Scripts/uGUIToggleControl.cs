@@ -30,7 +30,7 @@ public class uGUIToggleControl : MonoBehaviour
     void Start()
     {
         GetComponent<Button>().onClick.AddListener(() => OnClick());
-        OnClick();
+        _mark.SetActive(_on);
     }
 
     void OnClick()
