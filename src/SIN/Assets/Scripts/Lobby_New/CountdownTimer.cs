@@ -116,6 +116,7 @@ public class CountdownTimer : MonoBehaviour
 
 	public void StopTimer()
 	{
+		_running = false;
 		_timerText.text = "00:00:00";
 	}
 
