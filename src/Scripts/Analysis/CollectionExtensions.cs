@@ -134,7 +134,7 @@ public static class CollectionExtensions {
 	
 	public static B Foldr<A, B>(this List<A> list, Func<A, B, B> append, [Optional] B zero) {
 		B result = zero;
-		for (int i=0, c=list.Count; i != c; ++i) {
+		for (int i=list.Count-1; i >= 0; --i) {
 			result = append(list[i], result);
 		}
 		return result;
