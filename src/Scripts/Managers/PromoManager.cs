@@ -331,6 +331,10 @@ public class PromoManager : MonoBehaviour
         if (_fullPromoList == null || _fullPromoList.Length <= 0)
         {
             FC.Debug.LogError("NO PROMOS LOADED IN CLIENT!");
+            if (_fullPromoList == null)
+            {
+                return;
+            }
         }
         for (int i = 0; i < _fullPromoList.Length; i++)
         {
