@@ -85,7 +85,7 @@ public class SymbolLandAnimation : MonoBehaviour
     {
         foreach(var anim in _instances)
         {
-            if(anim._t.parent == symbol._t)
+            if(anim != null && anim._t.parent == symbol._t)
             {
                 Destroy(anim.gameObject);
             }
