@@ -280,6 +280,9 @@ public class BrainForPausing : MonoBehaviour
 		TimeSpan toMidnight = DateTime.Now.Date.AddDays(1).Subtract(DateTime.Now); 
 		int secondsToMidnight = (int)toMidnight.TotalSeconds;
 		
+		if(_chestNotifs == null || _playNotifs == null)
+			return; // shuffle bags are built by the tuning data callback
+
 		if(IsDaytimeHours(secondsUntilBonus))
 		{
 			if(_chestNotifs == null || _chestNotifs.Size == 0)
