@@ -180,7 +180,7 @@ public class LevelUpAnimationNew : LevelUpAnimationBase
         if (_prizeViews != null)
         {
             foreach (var pView in _prizeViews)
-                Destroy(pView.gameObject);
+                if (pView != null) Destroy(pView.gameObject);
 
             _prizeViews.Clear();
         }
@@ -254,7 +254,7 @@ public class LevelUpAnimationNew : LevelUpAnimationBase
         for (int i = 0; i < _winningPrizes.Count; i++)
         {
             var prizeView = _prizeViews[i];
-            prizeView.StopHighlight();
+            if (prizeView != null) prizeView.StopHighlight();
         }
 
         foreach(var o in _enabledGameObjects)
