@@ -220,7 +220,7 @@ public class BigWinText : MonoBehaviour
         }
         else
         {
-            HOTween.To(bigWin, 0.3f, new TweenParms().Prop("position", _bigWinEndPos)
+            Tweener hideTween = HOTween.To(bigWin, 0.3f, new TweenParms().Prop("position", _bigWinEndPos)
                 .Ease(EaseType.Linear));
 
             if (bigWin == _customBigWin._t)
@@ -229,7 +229,17 @@ public class BigWinText : MonoBehaviour
             }
 
             _coinsLight.enabled = false;
-            yield return new WaitForSeconds(0.3f);
+            float elapsed = 0f;
+            while (elapsed < 0.3f && bigWin != _currentBigWin)
+            {
+                yield return null;
+                elapsed += Time.deltaTime;
+            }
+            if (bigWin == _currentBigWin)
+            {
+                hideTween.Kill();
+                yield break;
+            }
             bigWin.gameObject.SetActive(false);
         }
 	}
