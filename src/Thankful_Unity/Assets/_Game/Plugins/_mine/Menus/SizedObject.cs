@@ -63,6 +63,11 @@ public class SizedObject : MonoBehaviour
         UpdateValues();
     }
 
+    private void OnDestroy()
+    {
+        FlexibleUICamera._onCameraUpdate -= UpdateValues;
+    }
+
     private void Update()
     {
         if (_isDirty) { UpdateValues(); }
