@@ -71,7 +71,8 @@ public class FCCacheMemory<T> where T : class
 	{
 		// get cache index to insert into. remove old element there if there is one.
 		FCLRUCacheObject<T> getObj = _cache[_cacheIdx];
-		if (getObj != null)
+		FCLRUCacheObject<T> currentObj = null;
+		if (getObj != null && _cacheDict.TryGetValue(getObj._key, out currentObj) && currentObj == getObj)
 		{
 			_cacheDict.Remove(getObj._key);
 			if (_objectRemovedCallback != null)
