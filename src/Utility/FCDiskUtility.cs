@@ -197,6 +197,10 @@ public class FCDiskUtility
 			{
 				FC.Debug.LogErrorFormat("DeleteDirectory: failed deleting '{0}': {1}", directory, e.ToString());
 			}
+			if (_isCache)
+			{
+				_onDisk.Clear();
+			}
 			CreateRootFolder();
 		}
 	}
