@@ -21,7 +21,7 @@ public class PersistedDataChangeInfoSetAppVersion : PersistedDataChangeInfoBase
 		pd.deviceId = HelperMethods.DeviceId;
 		pd.platform = DataPersister.GetPlatform();
 		pd.gameId = "jbc";
-		pd.utcTimeOffset = (int)(DateTime.Now.Subtract(DateTime.UtcNow).TotalHours + 0.5);
+		pd.utcTimeOffset = (int)Math.Floor(DateTime.Now.Subtract(DateTime.UtcNow).TotalHours + 0.5);
 		pd.numSessions += 1;
 	}
 }
