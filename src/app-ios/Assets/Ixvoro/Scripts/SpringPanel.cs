@@ -39,7 +39,7 @@ public class SpringPanel : MonoBehaviour
   {
     float deltaTime = Time.unscaledDeltaTime;
     bool atTarget = false;
-    Vector3 vector = Vector2.zero;
+    Vector3 vector = this.target;
     float t = UIMath.SpringLerp(this.strength, deltaTime);
     if (this.moveType == SpringPanel.MoveType.XAxis || this.moveType == SpringPanel.MoveType.Both)
     {
