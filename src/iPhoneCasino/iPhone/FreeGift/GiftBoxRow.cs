@@ -100,7 +100,7 @@ public class GiftBoxRow : MonoBehaviour
 				{
 					ExpManager instance = ExpManager.instance;
 					float z = _prizeImage.transform.position.z;
-					Vector3 position = ExpManager.instance._starT.position;
+					Vector3 position = (ExpManager.instance._starT != null) ? ExpManager.instance._starT.position : ExpManager.instance.transform.position;
 					float starSpawnZBias = z - position.z;
 					Action onComplete = delegate
 					{

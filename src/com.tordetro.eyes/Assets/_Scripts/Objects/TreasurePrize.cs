@@ -241,7 +241,7 @@ public class TreasurePrize : FCMonoBehaviour {
 				Vector3 textLocation = _view.transform.position;
 				starExplosionLocation.z = textLocation.z;
 			}
-			float zOffset = _view.transform.position.z - ExpManager.instance._starT.position.z;
+			float zOffset = textT.position.z - ((ExpManager.instance._starT != null) ? ExpManager.instance._starT.position.z : ExpManager.instance.transform.position.z);
 			ExpManager.instance.AddFakeExperienceWithSpewingStars(
 										expToExtraRewardPoints, textT, 5f, false,
 										1.0f, false, 70f, 250f, false, -50.0f, zOffset);
