@@ -554,8 +554,8 @@ public class SymbolCollectionManagerModel
 						break;
 
 					case ForcedWinType.AllSymbolsOnReelAre:
-						// argInt for the reel (1,2,3,4,5) starts at 1
-						int forceWinReel = Mathf.Max(forcedWin._argInt,1);
+						// argInt for the reel (0,1,2,3,4) starts at 0, -1 for any reel
+						int forceWinReel = Mathf.Max(forcedWin._argInt, -1);
 						// argSymbolValue for the symbol value to check
 						SymbolValue symbolVal = forcedWin._argSymbolValue;
 						if (forceWinReel != -1)
