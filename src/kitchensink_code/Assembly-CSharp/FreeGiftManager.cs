@@ -191,7 +191,7 @@ public class FreeGiftManager : FCMonoBehaviour
 			}
 			foreach (KeyValuePair<string, FreeGifts> tourneyGift in _tourneyGifts)
 			{
-				if (Tournament.GetTournamentKeyFromGift(tourneyGift.Value) == value2.key)
+				if (Tournament.GetTournamentKeyFromGift(tourneyGift.Value) == value2.key && !value2.giftList.Contains(tourneyGift.Value))
 				{
 					value2.giftList.Add(tourneyGift.Value);
 				}
