@@ -725,7 +725,7 @@ public class ReelSpinManager : MonoBehaviour {
                 int previousSpecifiedPosIndex = 0;
                 for (int moreInfoIndex = infoIndex; moreInfoIndex >= 0; moreInfoIndex--)
                 {
-                    if (singleReelInfo[moreInfoIndex]._reelPos > 0)
+                    if (singleReelInfo[moreInfoIndex]._reelPos >= 0)
                     {
                         previousSpecifiedPosIndex = moreInfoIndex;
                         currentIndex = singleReelInfo[moreInfoIndex]._reelPos;
@@ -787,7 +787,7 @@ public class ReelSpinManager : MonoBehaviour {
             {
                 for (int sfxIndex = 0; sfxIndex < info._sfx.Count; sfxIndex++)
                 {
-                    if (_sfxDict[info._sfx[sfxIndex]]._looping)
+                    if (_sfxDict.ContainsKey(info._sfx[sfxIndex]) && _sfxDict[info._sfx[sfxIndex]] != null && _sfxDict[info._sfx[sfxIndex]]._looping)
                     {
                         for (int consequtiveInfo = infoIndex + 1; consequtiveInfo < singleReelInfo.Count; consequtiveInfo++)
                         {
@@ -1156,7 +1156,7 @@ public class ReelSpinManager : MonoBehaviour {
                 }
             }
 
-            if (!success && !conditionSet._negate)
+            if (success == conditionSet._negate)
             {
                 return false;
             }
