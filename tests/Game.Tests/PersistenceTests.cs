@@ -51,6 +51,11 @@ public class PersistenceTests
 		PersistedData loaded = Load();
 		Assert.Equal(123456d, (double)loaded.numCoins);
 		Assert.Equal(guid, loaded.guid);
+
+		// a downloaded save that does not load falls back to the save in play, its progress kept
+		DataPersister.instance.ReplaceDataWithDownloadedSave("000000000000{not a save", guid, 0);
+		Assert.Equal(123456d, (double)DataPersister.instance._data.numCoins);
+		Assert.Equal(guid, DataPersister.instance._data.guid);
 	}
 
 	[Fact]
