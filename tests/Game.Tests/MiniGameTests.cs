@@ -85,6 +85,11 @@ public class MiniGameTests
 		Assert.Equal(4, model._chestIndexesPicked.Count);
 		Assert.Equal(2.0, model._winningsMultiplier);
 		Assert.Equal((10 + 20 + 40) * 2.0, model._totalWinnings);
+
+		// More picks than chests: the round ends when every chest is picked, each prize counted once.
+		model = new ProgressivePickGameModel(brain, "round\npicks 3\ncG 1 1\ncG 2 1\n", 2, 3);
+		Assert.Equal(2, model._chestIndexesPicked.Count);
+		Assert.Equal(10 + 20, model._totalWinnings);
 	}
 
 	[Fact]
