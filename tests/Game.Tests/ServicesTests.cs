@@ -234,6 +234,14 @@ public class ServicesTests
 		DownloadRequest again = null;
 		FCDownloadManagerSimple.instance.Download(url, flags, r => { again = r; return true; });
 		Assert.Same(loaded, again);
+
+		// after its directory is deleted a file is not found in the cache, and when added again it is written again
+		byte[] bytes = { 1, 2, 3 };
+		FCDiskUtility.instanceCache.Add("dir/file.bin", bytes);
+		FCDiskUtility.instanceCache.DeleteDirectory("dir");
+		Assert.Null(FCDiskUtility.instanceCache.GetFullPathIfExists("dir/file.bin"));
+		FCDiskUtility.instanceCache.Add("dir/file.bin", bytes);
+		Assert.Equal(bytes, FCDiskUtility.instanceCache.Get("dir/file.bin"));
 	}
 
 	// J34/J39: the background downloader fetches the unlocked downloadable theme (lucky7) at the start; without it in the
