@@ -129,11 +129,7 @@ public class SlotFlowTests
 		Application.logMessageReceived += log;
 		while (collected < 25)
 		{
-			for (int reel = 0; reel < 5; reel++)
-			{
-				board._lastFinalBoardPositions[reel] = reel == 2 ? 11 : 0; // the basket in the middle of the third reel
-			}
-			board._replayTrigger = true;
+			ReplayTheBasketBoard();
 			Tap(Spin, 6f);
 			Assert.Equal(SymbolValue.Hi_Special1, board._finalBoard[2, 1]._symbolValue);
 			collected += board._finalBoard.Cast<SymbolSpriteData>().Count(s => collects.Contains(s._symbolValue));
@@ -142,6 +138,37 @@ public class SlotFlowTests
 		Application.logMessageReceived -= log;
 		Assert.Equal(string.Empty, errors);
 		RunUntil(() => EngineHost.Find("selector(Clone)") != null, 300);
+	}
+
+	// The basket's collected symbols show again after a basket spin, also after a spin started while the last basket
+	// spin's were still hidden.
+	[Fact]
+	public void ASpinStartedWhileTheBasketHidesTheCollectedSymbolsLetsLaterBasketSpinsShowThemAgain()
+	{
+		Enter();
+		Tap(Spin, 6f);
+		System.Func<bool> anyHidden = () => Object.FindObjectsOfType<SlotReelSymbol>().Any(s => s._symbolIcon != null ? !s._symbolIcon.gameObject.activeSelf : s._sprite.color.a == 0);
+		ReplayTheBasketBoard();
+		Assert.True(EngineHost.Tap(Spin));
+		RunUntil(anyHidden, 300);
+		Tap(Spin, 6f); // a new spin while they are hidden
+		ReplayTheBasketBoard();
+		Tap(Spin, 6f);
+		Assert.Equal(SymbolValue.Hi_Special1, M._symbolCollectionManager._model._finalBoard[2, 1]._symbolValue);
+		EngineHost.Run(3f);
+		Assert.False(anyHidden());
+	}
+
+	// the board with the basket in the middle of the third reel, for the next spin, as the options' replay-board debug
+	// button replays one
+	static void ReplayTheBasketBoard()
+	{
+		SymbolCollectionManagerModel board = M._symbolCollectionManager._model;
+		for (int reel = 0; reel < 5; reel++)
+		{
+			board._lastFinalBoardPositions[reel] = reel == 2 ? 11 : 0;
+		}
+		board._replayTrigger = true;
 	}
 
 	// J5: holding the spin button auto-spins: spins go on by themselves until the button is pushed again, or until the
@@ -205,6 +232,26 @@ public class SlotFlowTests
 
 		Tap(Banner, 5f);
 		Assert.False(EngineHost.Find(Banner).activeInHierarchy);
+	}
+
+	// A banner shown while the last one is going away on the same transform (here the free spins summary over a big win)
+	// stays up and blocks the flow until it is tapped.
+	[Fact]
+	public void ABannerShownWhileTheLastOneGoesAwayStaysUntilTapped()
+	{
+		Enter();
+		Tap(Spin, 6f);
+		M._model._nextSpinForcedWinOverride = new ForcedWinOverride { _toWin = ForcedWinType.BigWinOver10 };
+		Tap(Spin, 25f);
+		Assert.True(EngineHost.Find(Banner).activeInHierarchy);
+		BigWinText.instance.ShowFreeSpinsSummary(M._model._currentSpinResultSummary);
+		EngineHost.Run(2f);
+		Assert.True(BigWinText.instance._isBlockingFlow);
+		Assert.True(EngineHost.Find(Banner).activeInHierarchy);
+
+		Tap(Banner, 5f);
+		Assert.False(EngineHost.Find(Banner).activeInHierarchy);
+		Assert.False(BigWinText.instance._isBlockingFlow);
 	}
 
 	// J9: the paytable button opens the paytable, its pages built from the machine's pay table, paylines and mechanics.
