@@ -439,7 +439,7 @@ public class SlotMachine : MonoBehaviour
 
 		_state = State.Idle;
 
-		_symbolLayer = Layers.symbolsLayerMask;
+		_symbolLayer = Layers.symbolsLayer;
 		_sliderFreeSpin = SliderOutOfBoosts.instanceFreeSpin;
 
 		UiManager.instance._slotMachine = this;

@@ -195,7 +195,7 @@ public class AnimatedProgressBar : MonoBehaviour {
 
 		if(_leftIsRounded) {
 			g = MakeCorner("left", new Material(_defaultMat));
-			g.layer = Layers.uiLayerMask;
+			g.layer = Layers.uiLayer;
 			_leftMesh = g.GetComponent<MeshFilter>().sharedMesh;
 			_leftT = g.transform;
 			_leftT.localScale = _sidesScale;
@@ -204,7 +204,7 @@ public class AnimatedProgressBar : MonoBehaviour {
 			_materials[2] = g.GetComponent<Renderer>().sharedMaterial;
 		}
 		g = MakeCorner("right", new Material(_defaultMat));
-		g.layer = Layers.uiLayerMask;
+		g.layer = Layers.uiLayer;
 		_rightMesh = g.GetComponent<MeshFilter>().sharedMesh;
 		_rightT = g.transform;
 		_rightT.localScale = _sidesScale;

@@ -4,8 +4,8 @@ public static class Layers
 	public const string symbols = "Symbols";
 	public const string reelsOverlay = "ReelsOverlay";
 
-	public const int uiLayerMask = 5;
-	public const int reelsLayerMask = 8;
-	public const int symbolsLayerMask = 9;
-	public const int reelsOverlayLayerMask = 10;
+	public const int uiLayer = 5;
+	public const int reelsLayer = 8;
+	public const int symbolsLayer = 9;
+	public const int reelsOverlayLayer = 10;
 }

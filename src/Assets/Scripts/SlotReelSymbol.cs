@@ -95,7 +95,7 @@ public class SlotReelSymbol : MonoBehaviour
 					symbol._tweener = null;
 				}
 
-				SlotMachine.instance.ResetSymbolLayerAndZ(symbol, Layers.symbolsLayerMask);
+				SlotMachine.instance.ResetSymbolLayerAndZ(symbol, Layers.symbolsLayer);
 
 				if (symbol._symbolHighlight != null)
 				{
@@ -587,7 +587,7 @@ public class SlotReelSymbol : MonoBehaviour
 		poolAnim.SetMaskIdToReel(_reelId);
 
 		HelperMethods.ChangeLayer(poolAnim.gameObject,
-			Layers.symbolsLayerMask,
+			Layers.symbolsLayer,
 			true);
 		
 		poolAnim._t.parent = _t;
@@ -694,7 +694,7 @@ public class SlotReelSymbol : MonoBehaviour
 					_expandingSymbolAnimation.SetMaskId(_uniqueMaskId);
 				}
 				HelperMethods.ChangeLayer(_expandingSymbolAnimation.gameObject,
-					Layers.symbolsLayerMask, true);
+					Layers.symbolsLayer, true);
 				
 				_expandingSymbolAnimation._t.parent = _animationHolder;
 				_expandingSymbolAnimation._t.localPosition = new Vector3(0.0f, yOffset, 0.0f);
@@ -924,7 +924,7 @@ public class SlotReelSymbol : MonoBehaviour
 		if (!_isAnimating)
 		{
 			_isAnimating = true;
-			SlotMachine.instance.SetSymbolLayerAndZ(this, Layers.reelsLayerMask, 0.0f);
+			SlotMachine.instance.SetSymbolLayerAndZ(this, Layers.reelsLayer, 0.0f);
 		}
 	}
 	private void EndSymbolAnim()
@@ -939,7 +939,7 @@ public class SlotReelSymbol : MonoBehaviour
 			SetSpriteVisible(true);
 		}
 
-		SlotMachine.instance.ResetSymbolLayerAndZ(this, Layers.symbolsLayerMask);
+		SlotMachine.instance.ResetSymbolLayerAndZ(this, Layers.symbolsLayer);
 	}
 	#endregion //private_methods
 }

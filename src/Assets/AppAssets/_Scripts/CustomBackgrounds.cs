@@ -79,7 +79,7 @@ public class CustomBackgrounds : MonoBehaviour {
         refPos.y = 0;
         bg.transform.localPosition = refPos;
         bg.transform.localScale = _scale;
-        bg.layer = Layers.reelsLayerMask;
+        bg.layer = Layers.reelsLayer;
 
         for (int i = 0; i < parts.Length; i++) {
             var part = parts[i];
@@ -88,7 +88,7 @@ public class CustomBackgrounds : MonoBehaviour {
             obj.transform.parent = bg.transform;
             obj.transform.localPosition = part._position;
             obj.transform.localScale = part._scale;
-            obj.layer = Layers.reelsLayerMask;
+            obj.layer = Layers.reelsLayer;
 
             if (part._spriteU != null) {
                 var sr = obj.AddComponent<SpriteRenderer>();

@@ -201,7 +201,7 @@ public class ProgressivePickChest : MonoBehaviour
             {
                 particleSystem.transform.parent = _t.parent;
                 particleSystem.transform.position = _t.position + new Vector3(0f, 0f, -50f);
-                HelperMethods.ChangeLayer(particleSystem.gameObject, Layers.uiLayerMask, false);
+                HelperMethods.ChangeLayer(particleSystem.gameObject, Layers.uiLayer, false);
             }
         }
     }

@@ -30,7 +30,7 @@ public class CustomCoinRewardsView : MonoBehaviour {
                 bool isLastCoin = i == _customCoinRewards._symbolPositions.Count - 1;
 
                 initialPositions.Add(reelSymbol._t.position);
-                HelperMethods.ChangeLayer(reelSymbol.gameObject, Layers.reelsOverlayLayerMask, false);
+                HelperMethods.ChangeLayer(reelSymbol.gameObject, Layers.reelsOverlayLayer, false);
                 Animate(reelSymbol, finalPos, 0.5f, new Vector3(1.4f, 1.4f, 1), () => {
                     if (isLastCoin) {
                         var payout = 0d;
@@ -60,7 +60,7 @@ public class CustomCoinRewardsView : MonoBehaviour {
 
                 var reelSymbol = _slotMachine.GetSymbolForPosition(p._col, p._row + SlotReelModel.EXTRA_SYMBOLS_TOP);
                 Animate(reelSymbol, initialPositions[i], 0.5f, Vector3.one, () => {
-                    HelperMethods.ChangeLayer(reelSymbol.gameObject, Layers.symbolsLayerMask, false);
+                    HelperMethods.ChangeLayer(reelSymbol.gameObject, Layers.symbolsLayer, false);
                 });
             }
             yield return new WaitForSeconds(0.5f);

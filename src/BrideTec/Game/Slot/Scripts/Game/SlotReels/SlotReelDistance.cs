@@ -1432,7 +1432,7 @@ public class SlotReelDistance : MonoBehaviour, iReel
 			SlotReelDistance.TallSymbolEntry tallSymbolEntry = new SlotReelDistance.TallSymbolEntry();
 			tallSymbolEntry._go = new GameObject();
 			tallSymbolEntry._go.name = "tall_symbol_" + this._reelId;
-			tallSymbolEntry._go.layer = Layers.symbolsLayerMask;
+			tallSymbolEntry._go.layer = Layers.symbolsLayer;
 			tallSymbolEntry._inUse = false;
 			tallSymbolEntry._sprite = tallSymbolEntry._go.AddComponent<tk2dSprite>();
 			tallSymbolEntry._t = tallSymbolEntry._go.transform;
