@@ -1,5 +1,5 @@
 // Stand-in of the core of UnityEngine.EventSystems: event data and the pointer down / up / click handler
-// interfaces that EngineHost.Tap / Hold call (H2's widgets, e.g. Button, implement IPointerClickHandler).
+// interfaces that EngineHost.Tap / Hold call (the UI widgets, e.g. Button, implement IPointerClickHandler).
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
