@@ -29,13 +29,13 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 	[Serializable, JsonConverter(typeof(ObscuredConverter))]
 	public struct ObscuredInt : IEquatable<ObscuredInt>, IComparable<ObscuredInt>, IComparable, IFormattable, IObscured
 	{
-		static int _cryptoKey = (int)444444;
+		static int _cryptoKey = 444444;
 		[SerializeField] int currentCryptoKey;
 		[SerializeField] int hiddenValue;
 
-		ObscuredInt(int value) { int key = _cryptoKey; currentCryptoKey = key; hiddenValue = value ^ key; }
+		ObscuredInt(int value) { currentCryptoKey = _cryptoKey; hiddenValue = value ^ currentCryptoKey; }
 
-		public static void SetNewCryptoKey(int newKey) { _cryptoKey = (int)(int)newKey; }
+		public static void SetNewCryptoKey(int newKey) { _cryptoKey = newKey; }
 
 		int Value { get { return hiddenValue ^ currentCryptoKey; } }
 		object IObscured.Plain { get { return Value; } }
@@ -59,13 +59,13 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 	[Serializable, JsonConverter(typeof(ObscuredConverter))]
 	public struct ObscuredLong : IEquatable<ObscuredLong>, IComparable<ObscuredLong>, IComparable, IFormattable, IObscured
 	{
-		static long _cryptoKey = (long)444444;
+		static long _cryptoKey = 444444;
 		[SerializeField] long currentCryptoKey;
 		[SerializeField] long hiddenValue;
 
-		ObscuredLong(long value) { long key = _cryptoKey; currentCryptoKey = key; hiddenValue = value ^ key; }
+		ObscuredLong(long value) { currentCryptoKey = _cryptoKey; hiddenValue = value ^ currentCryptoKey; }
 
-		public static void SetNewCryptoKey(long newKey) { _cryptoKey = (long)newKey; }
+		public static void SetNewCryptoKey(long newKey) { _cryptoKey = newKey; }
 
 		long Value { get { return hiddenValue ^ currentCryptoKey; } }
 		object IObscured.Plain { get { return Value; } }
@@ -87,13 +87,13 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 	[Serializable, JsonConverter(typeof(ObscuredConverter))]
 	public struct ObscuredULong : IEquatable<ObscuredULong>, IComparable<ObscuredULong>, IComparable, IFormattable, IObscured
 	{
-		static ulong _cryptoKey = (ulong)444444;
+		static ulong _cryptoKey = 444444;
 		[SerializeField] ulong currentCryptoKey;
 		[SerializeField] ulong hiddenValue;
 
-		ObscuredULong(ulong value) { ulong key = _cryptoKey; currentCryptoKey = key; hiddenValue = value ^ key; }
+		ObscuredULong(ulong value) { currentCryptoKey = _cryptoKey; hiddenValue = value ^ currentCryptoKey; }
 
-		public static void SetNewCryptoKey(ulong newKey) { _cryptoKey = (ulong)newKey; }
+		public static void SetNewCryptoKey(ulong newKey) { _cryptoKey = newKey; }
 
 		ulong Value { get { return hiddenValue ^ currentCryptoKey; } }
 		object IObscured.Plain { get { return Value; } }
@@ -115,13 +115,13 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 	[Serializable, JsonConverter(typeof(ObscuredConverter))]
 	public struct ObscuredFloat : IEquatable<ObscuredFloat>, IComparable<ObscuredFloat>, IComparable, IFormattable, IObscured
 	{
-		static int _cryptoKey = (int)444444;
+		static int _cryptoKey = 444444;
 		[SerializeField] int currentCryptoKey;
 		[SerializeField] int hiddenValue;
 
-		ObscuredFloat(float value) { int key = _cryptoKey; currentCryptoKey = key; hiddenValue = BitConverter.SingleToInt32Bits(value) ^ key; }
+		ObscuredFloat(float value) { currentCryptoKey = _cryptoKey; hiddenValue = BitConverter.SingleToInt32Bits(value) ^ currentCryptoKey; }
 
-		public static void SetNewCryptoKey(float newKey) { _cryptoKey = (int)(int)newKey; }
+		public static void SetNewCryptoKey(float newKey) { _cryptoKey = (int)newKey; }
 
 		float Value { get { return BitConverter.Int32BitsToSingle(hiddenValue ^ currentCryptoKey); } }
 		object IObscured.Plain { get { return Value; } }
@@ -145,13 +145,13 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 	[Serializable, JsonConverter(typeof(ObscuredConverter))]
 	public struct ObscuredDouble : IEquatable<ObscuredDouble>, IComparable<ObscuredDouble>, IComparable, IFormattable, IObscured
 	{
-		static long _cryptoKey = (long)444444;
+		static long _cryptoKey = 444444;
 		[SerializeField] long currentCryptoKey;
 		[SerializeField] long hiddenValue;
 
-		ObscuredDouble(double value) { long key = _cryptoKey; currentCryptoKey = key; hiddenValue = BitConverter.DoubleToInt64Bits(value) ^ key; }
+		ObscuredDouble(double value) { currentCryptoKey = _cryptoKey; hiddenValue = BitConverter.DoubleToInt64Bits(value) ^ currentCryptoKey; }
 
-		public static void SetNewCryptoKey(long newKey) { _cryptoKey = (long)newKey; }
+		public static void SetNewCryptoKey(long newKey) { _cryptoKey = newKey; }
 
 		double Value { get { return BitConverter.Int64BitsToDouble(hiddenValue ^ currentCryptoKey); } }
 		object IObscured.Plain { get { return Value; } }
