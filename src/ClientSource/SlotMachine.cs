@@ -1560,7 +1560,7 @@ public class SlotMachine : MonoBehaviour
                         points += bonusGameTournamentPoints;
                     }
 
-                    float customAmount = (float)(points / ((double)_model._lastBetAmount * 10));
+                    float customAmount = (float)(points / (_model._lastBetAmount * 10));
 
                     if (points > 0.0d && TournamentDataManager.instance.IsTournamentKeyStillValid(tourneyKey))
                     {
@@ -2914,7 +2914,7 @@ public class SlotMachine : MonoBehaviour
 
         if (TournamentDataManager.instance.GuamStyleTournamentPoints())
         {
-            var points = TournamentDataManagerModel.GetNormalPointsForBet((double)_model._lastBetAmount);
+            var points = TournamentDataManagerModel.GetNormalPointsForBet(_model._lastBetAmount);
 
             if (_model._isFreeSpinning && _totalFreeSpins != 0)
             {

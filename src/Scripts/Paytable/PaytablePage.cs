@@ -282,12 +282,12 @@ public class PaytablePage : MonoBehaviour
 
 					if (s_caption != string.Empty)
 					{
-						((Component)_caption).gameObject.SetActive(true);
+						_caption.gameObject.SetActive(true);
 						_caption.text = s_caption;
 					}
 					else
 					{
-						((Component)_caption).gameObject.SetActive(false);
+						_caption.gameObject.SetActive(false);
 					}
 				}
 			}

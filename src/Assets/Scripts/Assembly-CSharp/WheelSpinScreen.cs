@@ -206,7 +206,7 @@ public class WheelSpinScreen : MiniGameBase
             WheelSpinPrize wheelSpinPrize = _prizeShuffleBag.Next();
             _prizes[k] = wheelSpinPrize;
             string text2 = string.Empty;
-            text2 = ((wheelSpinPrize._type != WheelSpinPrizeType.COINS) ? wheelSpinPrize._amount.ToString() : ((double)SlotMachine.instance._model._lastBetAmount * wheelSpinPrize._amount).ToString("N0"));
+            text2 = ((wheelSpinPrize._type != WheelSpinPrizeType.COINS) ? wheelSpinPrize._amount.ToString() : (SlotMachine.instance._model._lastBetAmount * wheelSpinPrize._amount).ToString("N0"));
             if (_textOrientation == TextOrientation.Vertical)
             {
                 string text3 = string.Empty;
@@ -422,7 +422,7 @@ public class WheelSpinScreen : MiniGameBase
                 }
                 else
                 {
-                    double num = (_testMode ? (wheelSpinPrize._amount * 1000.0) : ((double)SlotMachine.instance._model._lastBetAmount * wheelSpinPrize._amount));
+                    double num = (_testMode ? (wheelSpinPrize._amount * 1000.0) : (SlotMachine.instance._model._lastBetAmount * wheelSpinPrize._amount));
                     _winAmountText.text = num.ToString("N0");
                 }
             }
@@ -431,7 +431,7 @@ public class WheelSpinScreen : MiniGameBase
         {
             if (wheelSpinPrize._type == WheelSpinPrizeType.COINS)
             {
-                double num2 = (_testMode ? (wheelSpinPrize._amount * 1000.0) : ((double)SlotMachine.instance._model._lastBetAmount * wheelSpinPrize._amount));
+                double num2 = (_testMode ? (wheelSpinPrize._amount * 1000.0) : (SlotMachine.instance._model._lastBetAmount * wheelSpinPrize._amount));
                 AddCoins(num2);
             }
             StartCoroutine(EndGame(0.5f, true, null));

@@ -457,14 +457,14 @@ public class PaylineController : MonoBehaviour
 					if (animateIcon)
 					{
 						//Highlight icons per reel
-						SlotReelSymbol reelSymbol = payline.GetSymbolForIdx((int)i);
+						SlotReelSymbol reelSymbol = payline.GetSymbolForIdx(i);
 						reelSymbol.PlaySymbolAnim(_symbolHighlights[i], state);
 					}
 				}
 				else if (animateIcon) {
 					//Highlight overall payline
 					
-					SlotReelSymbol reelSymbol = payline.GetSymbolForIdx((int)i);
+					SlotReelSymbol reelSymbol = payline.GetSymbolForIdx(i);
 					if (isTallIcon && reelSymbol._attachedTallSymbol != null)
 					{
 						//Skip all parts of a single tall symbol

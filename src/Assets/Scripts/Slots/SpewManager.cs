@@ -566,7 +566,7 @@ public class SpewManager : MonoBehaviour, iWindow {
     {
       bool canPlayAudio = true;
 
-      if ((int)UiManager.instance.GetCurrentGameState() != (int)GameState.Lobby)
+      if (UiManager.instance.GetCurrentGameState() != GameState.Lobby)
       {
         canPlayAudio = reference != null && reference._themeConfig != null && reference._themeConfig._playExperienceSound;
       }

@@ -261,7 +261,7 @@ public class CreditBalance : MonoBehaviour {
 			return 2;
 		}
 
-		float multiplier = (float) (winAmount / (double) SlotMachine.instance._model._lastBetAmount);
+		float multiplier = (float) (winAmount / SlotMachine.instance._model._lastBetAmount);
 
 		const float SHORTEST_WIN_ANIM_TIME = 0.5f;
 
@@ -307,7 +307,7 @@ public class CreditBalance : MonoBehaviour {
 	}
 
 	static float AnimationTimeDefault(double winAmount) {
-		float multiplier = (float) (winAmount / (double) SlotMachine.instance._model._lastBetAmount);
+		float multiplier = (float) (winAmount / SlotMachine.instance._model._lastBetAmount);
 
 		float winAnimTime = 10;
 		if (multiplier > 0 && multiplier < 10) {
@@ -330,7 +330,7 @@ public class CreditBalance : MonoBehaviour {
 	}
 
 	public static bool PlayCoinsLoopSoundForWinAmount(double winAmount) {
-		float multiplier = (float) (winAmount / (double) SlotMachine.instance._model._lastBetAmount);
+		float multiplier = (float) (winAmount / SlotMachine.instance._model._lastBetAmount);
 
 		// Let's not play this if the multiplier is not large enough
 		return multiplier > 5.0f;

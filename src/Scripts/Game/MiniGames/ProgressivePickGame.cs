@@ -419,7 +419,7 @@ public class ProgressivePickGame : MiniGameBase
             case PrizeType.Coins:
             {
                 SpewPoints(coinsToAdd, 0.2f, chest._t, new Vector3(0f, 0f, -50f), _totalCoinsCreditBalance, 0.5f, false, null, CoinSpewType.Normal, null, false);
-                RevealStep((int)_numberOfGoodChestsPicked);
+                RevealStep(_numberOfGoodChestsPicked);
             }
             break;
             
@@ -488,14 +488,14 @@ public class ProgressivePickGame : MiniGameBase
             {
                 if(_goodPickSounds.Length > 0) 
                 {
-                    AudioPlayer.instance.PlaySoundEffect(_goodPickSounds[(int)(_numberOfGoodChestsPicked) % _goodPickSounds.Length], 0f, 1f, null, null, 0f, 1f, 0f, null, AudioPlayer.SoundGroup.Important, 0f);
+                    AudioPlayer.instance.PlaySoundEffect(_goodPickSounds[_numberOfGoodChestsPicked % _goodPickSounds.Length], 0f, 1f, null, null, 0f, 1f, 0f, null, AudioPlayer.SoundGroup.Important, 0f);
                 }
             }
             else
             {
                 if (_goodPickSounds.Length > 0 && _goodPickSounds.Length == 5)
                 {
-                    int currentPick = (int)(_numberOfGoodChestsPicked) + 1;
+                    int currentPick = _numberOfGoodChestsPicked + 1;
                     int soundIndex = 0;
                     switch (currentPick)
                     {

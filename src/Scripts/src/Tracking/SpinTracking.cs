@@ -164,7 +164,7 @@ public class SpinTracking
 		if(!Brain.instance._slotMachineModel.SimulatorRunning())
 		{
 			tEvent.txt_val = BetAmountManager.GetBetDescription(tEvent.bet);
-			tEvent.bet = (ulong)((double)SlotMachine.instance._model._lastBetAmount);
+			tEvent.bet = (ulong)SlotMachine.instance._model._lastBetAmount;
 			
 			FC.Debug.LogFormat("SpinTracking.AddFeatureWin: {0}: bet({1:N0}) winAmt({2:N0}) val1({3:N0}) val2({4:N0})", tEvent.feature, tEvent.bet, tEvent.coin_source, tEvent.val, tEvent.val2);
 			TrackingEngine.UploadEvent(tEvent, true);

@@ -257,7 +257,7 @@ public class BonusWheelGame : MiniGameBase
 
         int winningSlice = _prizeWeights.Next();
 
-        _totalWinnings = _prizes[winningSlice] * (double)SlotMachine.instance._model._lastBetAmount;
+        _totalWinnings = _prizes[winningSlice] * SlotMachine.instance._model._lastBetAmount;
 
         if (!SlotMachine.instance._simulatorRunning)
         {

@@ -8,7 +8,7 @@ public class SortingLayerModif : MonoBehaviour
 
     private void Start()
     {
-        var renderer = GetComponent<Renderer>() as Renderer;
+        var renderer = GetComponent<Renderer>();
 
         if (renderer != null)
         {

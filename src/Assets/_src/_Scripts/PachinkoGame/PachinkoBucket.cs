@@ -30,8 +30,8 @@ public class PachinkoBucket : PachinkoPegGroupObject
 	
 	void Start()
 	{
-		Transform front = _t.FindChild("front") as Transform;
-		Transform numCoins = _t.FindChild("num coins") as Transform;
+		Transform front = _t.FindChild("front");
+		Transform numCoins = _t.FindChild("num coins");
 		float frontZ = -190f;
 		
 		if (front == null)

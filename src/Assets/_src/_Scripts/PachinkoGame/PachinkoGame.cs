@@ -200,7 +200,7 @@ public class PachinkoGame : MiniGameBase
 	IEnumerator SetBucketValue()
 	{
 		PachinkoBucket[]buckets = GetComponentsInChildren<PachinkoBucket>();
-		double lastBet = (double) SlotMachine.instance._model._lastBetAmount;
+		double lastBet = SlotMachine.instance._model._lastBetAmount;
 
 		if ( TournamentDataManager.instance.GuamStyleTournamentPoints() )
 		{

@@ -102,7 +102,7 @@ public class CustomCoinRewards : CustomMechanics {
 
         if (_triggered) {
             var mul = _weightsBag.Next();
-            _winAmount = mul * (double)_model._lastBetAmount;
+            _winAmount = mul * _model._lastBetAmount;
             summary._totalPayout += _winAmount;
             if (!SlotMachine.instance._simulatorRunning) {
                 FC.Debug.LogFormat("CustomCoinRewards: you won x{0:N0} {1:N0}", mul, _winAmount);

@@ -40,7 +40,7 @@ public class CreditBalanceModel
         }
         else
         {
-            this.OnCreditsSubtracted(amt * ((double) -1), (double) this._pd.numCoins);
+            this.OnCreditsSubtracted(-amt, this._pd.numCoins);
             isWin = true;
         }
         if (addToView && (this._view != null))

@@ -765,7 +765,7 @@ public class TournamentDataManager : MonoBehaviour
                 return false;
             }
 
-            if (!resp.g.claimed && (double)SlotMachine.instance._model._lastBetAmount >= _data.minBetAmount)
+            if (!resp.g.claimed && SlotMachine.instance._model._lastBetAmount >= _data.minBetAmount)
                 return true;
         }
 

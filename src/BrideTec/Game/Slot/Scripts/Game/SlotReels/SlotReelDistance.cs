@@ -1192,7 +1192,7 @@ public class SlotReelDistance : MonoBehaviour, iReel
 		{
 			if (this.IsFinalBoardSymbol())
 			{
-				symbol.SetExpText(Math.Round((double)this._machine._model._lastBetAmount * 0.2));
+				symbol.SetExpText(Math.Round(this._machine._model._lastBetAmount * SlotMachineModel.XP_STAR_BET_RATIO));
 				return true;
 			}
 			symbol.HideText();

@@ -252,7 +252,7 @@ public class CustomOverlaySymbols : CustomMechanics
 			}
 			else
 			{
-				totalXp = (double)_model._lastBetAmount * 0.2 * overlaySymbolCount * _brain._vipManagerModel.GetCurrentXpMultiplier();
+				totalXp = _model._lastBetAmount * SlotMachineModel.XP_STAR_BET_RATIO * overlaySymbolCount * _brain._vipManagerModel.GetCurrentXpMultiplier();
 
            		_model.LogActionFormat ("HandleOverlaySymbols: xp {0} -> {1}", _model._xp._expAmount.ToString(), (_model._xp._expAmount + totalXp).ToString());
            		_model._xp.AddExperienceRaw (totalXp);
