@@ -302,17 +302,17 @@ IEnumerator ProcessQueueCor(bool retry = false, bool advance = false) {
         StartCoroutine(ProcessQueueCor(advance: true));
         yield break;
     }
-    if (response._result == -3) {
+    if (response._result == PersistedDataChangeInfoBase.RESULT_RETRY) {
         FC.Debug.LogErrorFormat("PersistedDataChangeManager.ProcessQueue: got RETRY result. retrying. responseChangeId({0}) error({1})", response._changeId, response._clientError);
         StartCoroutine(ProcessQueueCor(retry: true));
         yield break;
     }
-    if (response._result == -5) {
+    if (response._result == PersistedDataChangeInfoBase.RESULT_UNSET) {
         FC.Debug.LogErrorFormat("PersistedDataChangeManager.ProcessQueue: got UNSET result. retrying. responseChangeId({0}) error({1})", response._changeId, response._clientError);
         StartCoroutine(ProcessQueueCor(retry: true));
         yield break;
     }
-    if (response._result == -4) {
+    if (response._result == PersistedDataChangeInfoBase.RESULT_OOS) {
         FC.Debug.LogErrorFormat("PersistedDataChangeManager.ProcessQueue: got OOS result. OOS. responseChangeId({0}) error({1})", response._changeId, response._clientError);
         OOS(_currentChangeBeingVerified, response);
         yield break;
@@ -323,7 +323,7 @@ IEnumerator ProcessQueueCor(bool retry = false, bool advance = false) {
         RemoteSaves.instance.ShowDeviceGuidConflictScreen();
         yield break;
     }
-    if (response._result == 0) {
+    if (response._result == PersistedDataChangeInfoBase.RESULT_SUCCESS) {
         // ok.
     } else {
         FC.Debug.LogErrorFormat("PersistedDataChangeManager.ProcessQueue: got UNKNOWN result. OOS. responseChangeId({0}) error({1}) response({2})", response._changeId, response._clientError, response._result);

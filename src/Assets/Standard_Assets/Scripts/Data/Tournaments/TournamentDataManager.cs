@@ -113,7 +113,7 @@ public class TournamentDataManager : MonoBehaviour
         _response = null;
         _model._lastSentScore = -1;
         _checkTournamentEndForGiftsTime = 0;
-        _forceUpdateTime = 37;
+        _forceUpdateTime = TournamentDataManagerModel.SEND_SCORE_TIME;
         _tournamentEndingMode = false;
 		_lastTimeShownFacebookConnectDialog = DateTime.MinValue;
     }
@@ -171,7 +171,7 @@ public class TournamentDataManager : MonoBehaviour
 
             if (Time.time >= _checkTournamentEndForGiftsTime && _keyToEndTime.Count > 0 )
             {
-                _checkTournamentEndForGiftsTime = Time.time + 10;
+                _checkTournamentEndForGiftsTime = Time.time + TournamentDataManagerModel.TIME_BETWEEN_CHECK_ENDED_TOURNAMENTS;
                 DateTime now = DateTime.UtcNow.ToLocalTime();
                 HashSet<string> keys = null;
                 foreach (var kvp in _keyToEndTime)
@@ -206,7 +206,7 @@ public class TournamentDataManager : MonoBehaviour
                 TryShowTournamentResults();
             }
 
-            if (_model._timeLastTournamentRefresh.AddSeconds(15) < DateTime.Now)
+            if (_model._timeLastTournamentRefresh.AddSeconds(TournamentDataManagerModel.TOURNAMENT_REFRESH_TIME_SECONDS) < DateTime.Now)
             {
                 LoadTournaments();
             }
@@ -486,7 +486,7 @@ public class TournamentDataManager : MonoBehaviour
             Debug.LogError("No data object in GetPayoutForTournament!");
             return;
         }
-        if (_model._timeLastPayoutsSent.AddSeconds(15) < DateTime.Now)
+        if (_model._timeLastPayoutsSent.AddSeconds(TournamentDataManagerModel.PAYOUT_REQUEST_SECONDS) < DateTime.Now)
         {
 	        _getPayoutsKey = _model._data.key;
             _model._timeLastPayoutsSent = DateTime.Now;
@@ -1112,7 +1112,7 @@ public class TournamentDataManager : MonoBehaviour
 
         _tournamentEndingMode = false;
         _tournamentActive = true;
-        _forceUpdateTime = 37;
+        _forceUpdateTime = TournamentDataManagerModel.SEND_SCORE_TIME;
         _waitTimeAfterFirstScore = 2.5f;
 
         if (TournamentGameUiFCE.instance != null)
@@ -1386,7 +1386,7 @@ public class TournamentDataManager : MonoBehaviour
     {
 		_awaitingFinalResponse = true;
         PostTournamentScore(true);
-        _checkTournamentEndForGiftsTime = Time.time + 10;
+        _checkTournamentEndForGiftsTime = Time.time + TournamentDataManagerModel.TIME_BETWEEN_CHECK_ENDED_TOURNAMENTS;
     }
 
     public bool TournamentForThemeExists(string theme)
