@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static StartTests;
 
-// J37's conflicts with the server's saves (device/guid, cloud save) and J4's bet buttons in the machine, in the started game.
+// The conflicts with the server's saves (device/guid, cloud save) and the bet buttons in the machine, in the started game.
 [Collection("Engine")]
 public class ConflictAndBetTests
 {
@@ -30,7 +30,7 @@ public class ConflictAndBetTests
 		RunUntil(() => Brain.FullyLoaded);
 	}
 
-	// J37: the game's data started on another device (a second start, same data dir, on the same server): the server answers its
+	// The game's data started on another device (a second start, same data dir, on the same server): the server answers its
 	// save with -101, the game locks its server calls and shows DeviceGuidConflictDialog; Retry registers the guid to this
 	// device (/tuning/registerGuid), unlocks, saves (now accepted) and closes the dialog.
 	[Fact]
@@ -48,7 +48,7 @@ public class ConflictAndBetTests
 		RunUntil(() => !RemoteSaves.instance._ApiLocked && DeviceGuidConflictDialog.instance == null && Data.versionNumber > version);
 	}
 
-	// J37: a Facebook player's other devices: connecting there finds the first device's game (/saves/addSnId) and CloudSyncDialog
+	// A Facebook player's other devices: connecting there finds the first device's game (/saves/addSnId) and CloudSyncDialog
 	// offers it; Yes loads it, No keeps the device's own game; either way the game goes on under that guid, its saves accepted.
 	[Fact]
 	public void AFacebookPlayersSecondDeviceShowsCloudSyncAndEachAnswerDoesWhatItSays()
@@ -78,7 +78,7 @@ public class ConflictAndBetTests
 		}
 	}
 
-	// J37: a new install on a device whose game the server holds gets that save back (saveVersion -2): the downloaded
+	// A new install on a device whose game the server holds gets that save back (saveVersion -2): the downloaded
 	// save dialog (CloudSyncDialog only comes after a Facebook login) loads it, and the coins come back.
 	[Fact]
 	public void ANewInstallOnTheSameDeviceGetsTheServersSaveBack()
@@ -100,7 +100,7 @@ public class ConflictAndBetTests
 		Assert.Equal(777777d, (double)Data.numCoins);
 	}
 
-	// J4: bet plus/minus step the shown bet; max bet (no confirm: game-settings' _confirmMaxBet is off) takes the highest
+	// Bet plus/minus step the shown bet; max bet (no confirm: game-settings' _confirmMaxBet is off) takes the highest
 	// bet the coins pay and spins; leaving saves the machine's bet; a bet the coins can't pay shows the out of coins line.
 	[Fact]
 	public void BetButtonsChangeTheShownAndSavedBetAndTooFewCoinsShowTheMessage()

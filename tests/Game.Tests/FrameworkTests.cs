@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using Xunit;
 
-// The game framework's rules that the jobs rest on (issue 4).
+// The game framework's rules that the jobs rest on.
 public class FrameworkTests
 {
 	// Coin amounts on tiles, prizes and the tournament side bar: cut (not rounded) to one decimal, or to three digits.
@@ -31,7 +31,7 @@ public class FrameworkTests
 		Assert.Throws<ArgumentException>(() => HelperMethods.ParseEnum<GameState>("Casino", false));
 	}
 
-	// J37: a server message's hash text (AppendSpecial) is the same after the JSON round trip it makes to the server and back.
+	// A server message's hash text (AppendSpecial) is the same after the JSON round trip it makes to the server and back.
 	[Fact]
 	public void MessageHashTextSurvivesAJsonRoundTrip()
 	{

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static StartTests;
 
-// J20 in the started game: the Lucky Sevens theme starts its free spins with the multiplier choice
+// In the started game: the Lucky Sevens theme starts its free spins with the multiplier choice
 // (CustomFreeSpinsStartScreen with OptionPickScreen, FreeSpinsWithMultipliers and WildsMultiplier); the Lights game's
 // machine (3D reels) starts them with the lights bonus-prize selection (LightsWheelSelection, CustomFreeSpinSymbolReward).
 [Collection("Engine")]

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using static StartTests;
 
-// The meta-game's rules (issue 7, jobs J21-J31) in the started game (first scene, server stand-in), through the game's
+// The meta-game's rules in the started game (first scene, server stand-in), through the game's
 // own classes and, where the player taps, through the views' buttons.
 [Collection("Engine")]
 public class MetaTests
@@ -21,7 +21,7 @@ public class MetaTests
 		Assert.True(Brain._fullyLoaded);
 	}
 
-	// J21: hourly = base (+ returning bonus) times the VIP daily-gift multiplier; daily adds the played-yesterday bonus; the
+	// Hourly = base (+ returning bonus) times the VIP daily-gift multiplier; daily adds the played-yesterday bonus; the
 	// daily button counts down to the next daily gift and collects when it is ready.
 	[Fact]
 	public void HourlyAndDailyBonusesPayTheirBaseTimesTheVipMultiplier()
@@ -61,7 +61,7 @@ public class MetaTests
 		Assert.True(EngineHost.Find("bottomBar(Clone)/Daily/Off").activeSelf);
 	}
 
-	// J22: a gift from the server is collected once from the gift box.
+	// A gift from the server is collected once from the gift box.
 	[Fact]
 	public void AGiftIsCollectedOnce()
 	{
@@ -79,7 +79,7 @@ public class MetaTests
 		Assert.Contains(gift.giftGuid, Data.claimedGifts);
 	}
 
-	// J22, J23: an XP gift's stars fly from its row to the XP bar and the row leaves the gift box; a spin's bet XP shows on the bar.
+	// An XP gift's stars fly from its row to the XP bar and the row leaves the gift box; a spin's bet XP shows on the bar.
 	[Fact]
 	public void XpFromAGiftAndFromASpinReachesTheBar()
 	{
@@ -102,7 +102,7 @@ public class MetaTests
 		Assert.Equal(Mathf.FloorToInt((float)(xp / B._xp._nextExpAmount) * 100f) + "%", bar.text);
 	}
 
-	// J23: XP past the level's target levels up (extra XP carried over) after the level-up prizes are given.
+	// XP past the level's target levels up (extra XP carried over) after the level-up prizes are given.
 	[Fact]
 	public void XpCrossingALevelGivesItsPrizes()
 	{
@@ -136,7 +136,7 @@ public class MetaTests
 		Assert.False(xp.WillLevelUp());
 	}
 
-	// J24: VIP tiers from points, their multipliers and keys.
+	// VIP tiers from points, their multipliers and keys.
 	[Fact]
 	public void VipTiersMultipliersAndKeys()
 	{
@@ -153,7 +153,7 @@ public class MetaTests
 		Assert.Equal(730, vip.GetTotalPoints());
 	}
 
-	// J24: when the tuning comes (as at a start), the VIP level follows its thresholds; a VIP who last paid in an earlier
+	// When the tuning comes (as at a start), the VIP level follows its thresholds; a VIP who last paid in an earlier
 	// month loses 10% of his level's points, once that month; in the month's last week the lobby warns him.
 	[Fact]
 	public void TheTuningsVipThresholdsAndTheMonthlyDecayWithItsWarning()
@@ -186,7 +186,7 @@ public class MetaTests
 		Assert.Equal("980 to next VIP level", EngineHost.Find("coinStore(Clone)/Vip/ToNext").GetComponent<TMPro.TextMeshProUGUI>().text);
 	}
 
-	// J25: a machine unlocks for its key cost; with too few keys nothing is paid or unlocked.
+	// A machine unlocks for its key cost; with too few keys nothing is paid or unlocked.
 	[Fact]
 	public void UnlockingWithKeysAndWithoutEnoughKeys()
 	{
@@ -204,7 +204,7 @@ public class MetaTests
 		Assert.DoesNotContain("thirdmachine", Data.unlockedMachines);
 	}
 
-	// J26: a package's coins = base x (bonus + sale bonus) x (1 + VIP coin-package multiplier); promo packages are fixed.
+	// A package's coins = base x (bonus + sale bonus) x (1 + VIP coin-package multiplier); promo packages are fixed.
 	[Fact]
 	public void CoinPackageAmountWithSaleAndVipBonus()
 	{
@@ -218,7 +218,7 @@ public class MetaTests
 		Assert.Equal(25000f, new IAPPackageData { finalCreditAmount = 25000, noMultiplier = true }.FinalCoinAmount(vip));
 	}
 
-	// J26: the coin store shows each package's coins (base x bonus factor) at the store's price; a purchase from it ends
+	// The coin store shows each package's coins (base x bonus factor) at the store's price; a purchase from it ends
 	// unpaid against the billing stand-in: no coins, no purchase recorded.
 	[Fact]
 	public void APurchaseIsRefusedWhileUnpaid()
@@ -239,7 +239,7 @@ public class MetaTests
 		Assert.Null(EngineHost.Find("coinStorePostPurchase(Clone)"));
 	}
 
-	// J27: in each segment the promo with the best (lowest) priority is the one fetched and shown.
+	// In each segment the promo with the best (lowest) priority is the one fetched and shown.
 	[Fact]
 	public void PromosAreRankedByPriorityInTheirSegment()
 	{
@@ -257,7 +257,7 @@ public class MetaTests
 		Assert.DoesNotContain("all-sale-a", PromoManager.instance._downloadRequests.Keys);
 	}
 
-	// J28: a tournament score posted to the server is kept; the top final score brings the top payout (TournamentTests plays
+	// A tournament score posted to the server is kept; the top final score brings the top payout (TournamentTests plays
 	// a round's end).
 	[Fact]
 	public void ATournamentScoreIsPostedAndPaysOut()
@@ -283,7 +283,7 @@ public class MetaTests
 		Assert.Equal(top.x, result.xpPrize);
 	}
 
-	// J31: the music switch in the options is saved in the player's data and mutes the music group.
+	// The music switch in the options is saved in the player's data and mutes the music group.
 	[Fact]
 	public void AnOptionsToggleIsSaved()
 	{

@@ -4,7 +4,7 @@ using ProgressivePick;
 using UnityEngine;
 using Xunit;
 
-// The bonus minigames (J12-J20) through the game's own classes: the models in a small world, the games in the started
+// The bonus minigames through the game's own classes: the models in a small world, the games in the started
 // game's slot machine, instantiated from their views as SlotMachine instantiates the theme's minigame prefab.
 [Collection("Engine")]
 public class MiniGameTests

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using static StartTests;
 
-// Saves and the server (issue 6, jobs J36-J37) through DataPersister, RemoteSaves and the message classes, on the game
+// Saves and the server through DataPersister, RemoteSaves and the message classes, on the game
 // started as the example starts it, with the server stand-in.
 [Collection("Engine")]
 public class PersistenceTests

@@ -5,13 +5,13 @@ using UnityEngine;
 using Xunit;
 using static StartTests;
 
-// The jobs the server stand-in feeds (J27 promos, J29 progressive jackpot, J41 version check), from the start.
+// The jobs the server stand-in feeds (promos, progressive jackpot, version check), from the start.
 [Collection("Engine")]
 public class ServerJobsTests
 {
 	// Frames, until the condition holds (a frame waits for the server's answers in flight).
 
-	// J27: the server's promo is ranked, its bundle downloaded, its window shown among the lobby pop-ups; Buy asks billing for its sku.
+	// The server's promo is ranked, its bundle downloaded, its window shown among the lobby pop-ups; Buy asks billing for its sku.
 	[Fact]
 	public void TheServersPromoIsDownloadedShownAndItsSaleBundleIsOffered()
 	{
@@ -47,7 +47,7 @@ public class ServerJobsTests
 		});
 	}
 
-	// J29: the progressive tournament's pool shows on the counters; the post that makes the jackpot hit brings the server's gift,
+	// The progressive tournament's pool shows on the counters; the post that makes the jackpot hit brings the server's gift,
 	// which the next spin in the tournament claims with the winner dialog.
 	[Fact]
 	public void TheProgressiveJackpotShowsAndItsWinnerDialogAppears()
@@ -71,7 +71,7 @@ public class ServerJobsTests
 		Assert.True(DataPersister.instance._data.numCoins > coins + jackpot.prizePool - jackpot.minBetAmount);
 	}
 
-	// J41: at the start, a version file that requires a newer client brings the new version dialog, without its close buttons.
+	// At the start, a version file that requires a newer client brings the new version dialog, without its close buttons.
 	[Fact]
 	public void ARequiredNewVersionShowsTheDialog()
 	{

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using static StartTests;
 
-// Services around the game (jobs J30, J32-J35, J38-J40, J42) in the started game (first scene, server stand-in), through
+// Services around the game in the started game (first scene, server stand-in), through
 // the game's own classes and, where the player acts, through taps on the views.
 [Collection("Engine")]
 public class ServicesTests
@@ -33,7 +33,7 @@ public class ServicesTests
 		return GameServer.Received("/utd/event2").Select(p => p.json).ToArray();
 	}
 
-	// J30: connecting to Facebook logs the local player in over the sign-in stand-in: the Graph's name and id, the id kept in the
+	// Connecting to Facebook logs the local player in over the sign-in stand-in: the Graph's name and id, the id kept in the
 	// save the server holds, the name in the notifications a pause schedules; a disconnect logs out.
 	[Fact]
 	public void FacebookConnectLogsInAndKeepsTheIdInTheSave()
@@ -52,7 +52,7 @@ public class ServicesTests
 		Assert.Null(Data.fbUserId);
 	}
 
-	// J32: the server's win notifications reach WinNotification (biggest win first), which shows one.
+	// The server's win notifications reach WinNotification (biggest win first), which shows one.
 	[Fact]
 	public void AWinNotificationFromTheServerIsShown()
 	{
@@ -75,7 +75,7 @@ public class ServicesTests
 		Assert.Single(notification._notifs);
 	}
 
-	// J33: with the tuning's ad conditions unmet (ads off, 3 days of play, level 10) no ad is shown after a spin; with
+	// With the tuning's ad conditions unmet (ads off, 3 days of play, level 10) no ad is shown after a spin; with
 	// them met, the ad stand-in never has an ad loaded, so none is shown either.
 	[Fact]
 	public void NoAdIsShown()
@@ -94,7 +94,7 @@ public class ServicesTests
 		Assert.DoesNotContain(Tracked(), j => j.Contains("\"evt\":\"ad\""));
 	}
 
-	// J34: the goldmine tile is locked until level 3; the level-up to 3 shows the new game unlocked screen, its tile then
+	// The goldmine tile is locked until level 3; the level-up to 3 shows the new game unlocked screen, its tile then
 	// offers the unlock, and a key unlocks it.
 	[Fact]
 	public void ALockedTileUnlocksAtItsLevelWithAKey()
@@ -146,7 +146,7 @@ public class ServicesTests
 		Assert.Equal(keys + 5, Brain.instance._keyManager._keys);
 	}
 
-	// J35: a sound effect plays in its group; the sound switch mutes that group; the lobby has its music and ambience, the
+	// A sound effect plays in its group; the sound switch mutes that group; the lobby has its music and ambience, the
 	// machine its own music; the side bar plays its sounds.
 	[Fact]
 	public void SoundsAndMusicFollowTheirGroupsAndContext()
@@ -187,7 +187,7 @@ public class ServicesTests
 		Assert.Empty(AudioErrors);
 	}
 
-	// J38: a spin's tracking events reach the server's tracking endpoint; a logged exception uploads the log.
+	// A spin's tracking events reach the server's tracking endpoint; a logged exception uploads the log.
 	[Fact]
 	public void SpinTrackingAndTheLogReachTheServer()
 	{
@@ -212,7 +212,7 @@ public class ServicesTests
 		Assert.Equal(Data.guid, log.guid);
 	}
 
-	// J39: the lobby's tournament icon comes from the server's file host into the disk cache; an external file (a full url)
+	// The lobby's tournament icon comes from the server's file host into the disk cache; an external file (a full url)
 	// is downloaded into the memory cache and served from it the next time.
 	[Fact]
 	public void FilesAreDownloadedIntoTheCaches()
@@ -244,7 +244,7 @@ public class ServicesTests
 		Assert.Equal(bytes, FCDiskUtility.instanceCache.Get("dir/file.bin"));
 	}
 
-	// J34/J39: the background downloader fetches the unlocked downloadable theme (lucky7) at the start; without it in the
+	// The background downloader fetches the unlocked downloadable theme (lucky7) at the start; without it in the
 	// cache a tap on its tile downloads its bundle again with the tile's progress, then enters the machine from the bundle.
 	[Fact]
 	public void AThemeIsDownloadedWithTheTileProgressAndPlayedFromItsBundle()
@@ -269,7 +269,7 @@ public class ServicesTests
 		Assert.Equal(served, FCDiskUtility.instanceCache.Get(file));
 	}
 
-	// J40: the persisted-data change helpers other jobs call change the save as their callers expect.
+	// The persisted-data change helpers other jobs call change the save as their callers expect.
 	[Fact]
 	public void PersistedDataChangeHelpersChangeTheSave()
 	{
@@ -304,7 +304,7 @@ public class ServicesTests
 		Assert.Equal(FreeSpinsWithMultipliers.Multipliers.x5x8x10, values.GetEnum<FreeSpinsWithMultipliers.Multipliers>(PersistedDataChangeInfoCustomFreeSpinsMultiplier.BETWEEN_SPINS_OPTION_KEY));
 	}
 
-	// J42: going to the background schedules the local notifications and drops the server time; back, they are cleared
+	// Going to the background schedules the local notifications and drops the server time; back, they are cleared
 	// and the server time is fetched again.
 	[Fact]
 	public void PauseSchedulesNotificationsAndResumeRefreshesServerTime()

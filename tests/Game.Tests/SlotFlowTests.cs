@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static StartTests;
 
-// The slot machine's jobs (J2, J3, J5, J8-J11) in the started game: the lobby tile, the machine's buttons, the game's
+// The slot machine's jobs in the started game: the lobby tile, the machine's buttons, the game's
 // debug buttons, as the player reaches them.
 [Collection("Engine")]
 public class SlotFlowTests
@@ -22,7 +22,7 @@ public class SlotFlowTests
 		return dir;
 	}
 
-	// J2: the tile loads the machine from its theme and tuning, shows it with its bet and saves it as the last machine.
+	// The tile loads the machine from its theme and tuning, shows it with its bet and saves it as the last machine.
 	[Fact]
 	public void TheLobbyTileEntersTheMachineShownWithItsBetAndSavedAsTheLastOne()
 	{
@@ -43,7 +43,7 @@ public class SlotFlowTests
 		Assert.Contains("\"lastSlotMachine\":\"wildfruits\"", File.ReadAllText(Path.Combine(dir, "Save_Log.exe")));
 	}
 
-	// J3: a spin pays the bet, then the win: the credits, the last-win text and the info line say it, the lines are drawn.
+	// A spin pays the bet, then the win: the credits, the last-win text and the info line say it, the lines are drawn.
 	[Fact]
 	public void ASpinPaysTheBetAndTheWinAndShowsTheWinningPaylines()
 	{
@@ -96,7 +96,7 @@ public class SlotFlowTests
 		Assert.Equal(spins + 1, DataPersister.instance._data.numSpins);
 	}
 
-	// J10: entering the machine opens the symbol help window on the theme's help symbols; the spin button closes it.
+	// Entering the machine opens the symbol help window on the theme's help symbols; the spin button closes it.
 	[Fact]
 	public void EnteringTheMachineShowsTheSymbolHelpUntilTheFirstSpin()
 	{
@@ -113,7 +113,7 @@ public class SlotFlowTests
 		Assert.True(M._didSpin);
 	}
 
-	// J7: the mid-reel meter: the basket on the third reel collects the board's J, Q, K, A and bells into the meter (25 fill
+	// The mid-reel meter: the basket on the third reel collects the board's J, Q, K, A and bells into the meter (25 fill
 	// it) and a full meter starts the bonus game. The boards are set as the options' replay-board debug button replays one.
 	[Fact]
 	public void TheBasketOnTheThirdReelFillsTheMidReelMeterAndAFullMeterStartsTheBonusGame()
@@ -171,7 +171,7 @@ public class SlotFlowTests
 		board._replayTrigger = true;
 	}
 
-	// J5: holding the spin button auto-spins: spins go on by themselves until the button is pushed again, or until the
+	// Holding the spin button auto-spins: spins go on by themselves until the button is pushed again, or until the
 	// coins no longer pay the bet (then the out-of-coins date is kept and the coin offer opens).
 	[Fact]
 	public void HoldingSpinAutoSpinsUntilPushedAgainOrOutOfCoins()
@@ -199,7 +199,7 @@ public class SlotFlowTests
 		Assert.NotNull(UiManager.instance._currentFullScreenWindow);
 	}
 
-	// J8: a regular win pops its amount and a cheer; the info line names a multiplied line's multiplier and its line pay; a
+	// A regular win pops its amount and a cheer; the info line names a multiplied line's multiplier and its line pay; a
 	// big win (10x-25x) shows the banner with the skin's label for its win/bet, counting up to the win; tapping the banner
 	// goes on. All forced for the next spin as the debug buttons do.
 	[Fact]
@@ -254,7 +254,7 @@ public class SlotFlowTests
 		Assert.False(BigWinText.instance._isBlockingFlow);
 	}
 
-	// J9: the paytable button opens the paytable, its pages built from the machine's pay table, paylines and mechanics.
+	// The paytable button opens the paytable, its pages built from the machine's pay table, paylines and mechanics.
 	[Fact]
 	public void ThePaytableButtonBuildsItsPagesFromThePayTablePaylinesAndMechanics()
 	{
@@ -306,7 +306,7 @@ public class SlotFlowTests
 		AssertSymbolPagesHaveTheirText(pages, 2);
 	}
 
-	// J11: forced results come on the next spin: a big win from the tuning's forceResults ("1, 1, 1": a big win while the
+	// Forced results come on the next spin: a big win from the tuning's forceResults ("1, 1, 1": a big win while the
 	// player has fewer than 1, after at most 1 spin without), the 25x-50x win of the options screen's admin debug buttons,
 	// and the server's dynamic tuning, which comes with the tuning and forces only the spins in its bet window.
 	[Fact]
@@ -340,7 +340,7 @@ public class SlotFlowTests
 		Assert.Equal(boost._segmentName, M._model._currentSpinResultSummary._forcedResult);
 	}
 
-	// J11 on a machine without a bonus game (Lucky Sevens): the tuning's forced bonus ("3, 1, 1": a bonus while the player
+	// Forced results on a machine without a bonus game (Lucky Sevens): the tuning's forced bonus ("3, 1, 1": a bonus while the player
 	// has played fewer than 1, after at most 1 spin without) comes as another win, which stands for the bonus: it is
 	// given once and the spins after it are not forced.
 	[Fact]

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The slot machine's rules (issue 5, jobs J3, J4, J6, J7) through SlotMachineModel and SlotMachineSpinResolverModel, with the
+// The slot machine's rules through SlotMachineModel and SlotMachineSpinResolverModel, with the
 // wildfruits theme loaded as the game loads it: its view from Resources, its tuning text through LoadDataNew.
 [Collection("Engine")]
 public class SlotTests

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using static StartTests;
 
-// The tournament in the machine (J28, J30's identity screen) from the started game, as the player reaches it.
+// The tournament in the machine (and its identity screen) from the started game, as the player reaches it.
 [Collection("Engine")]
 public class TournamentTests
 {
@@ -29,7 +29,7 @@ public class TournamentTests
 		Assert.True(done(), "timed out");
 	}
 
-	// J28, J30: at the unlock level the side bar's Enter joins the tournament in its machine, which shows the tournament panel,
+	// At the unlock level the side bar's Enter joins the tournament in its machine, which shows the tournament panel,
 	// the bet interstitial and the guest identity screen; a bet under the minimum brings the panel's overlay; a win's points are
 	// posted and fly to the player's row of the ranking, ranked by the server. At the round's end (the server's round made to
 	// end a few seconds after the post) the results screen shows the machine and the prizes of the player's rank, and claiming pays them into the save.
@@ -88,7 +88,7 @@ public class TournamentTests
 		Assert.Empty(FreeGiftManager.instance._tourneyGifts);
 	}
 
-	// J29: Gold Mine, entered from the lobby, joins its progressive jackpot tournament and shows the jackpot pool in the machine.
+	// Gold Mine, entered from the lobby, joins its progressive jackpot tournament and shows the jackpot pool in the machine.
 	[Fact]
 	public void GoldMineShowsItsJackpotPoolInTheMachine()
 	{
