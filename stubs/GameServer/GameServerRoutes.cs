@@ -487,8 +487,8 @@ public static partial class GameServer
 			Scores(key).Add(score);
 		}
 		score.score = Math.Max(score.score, s);
-		DateTime start, end;
-		string currentKey = CurrentTournament(Config(key), out start, out end);
+		DateTime end;
+		string currentKey = CurrentTournament(Config(key), out _, out end);
 		if (final)
 		{
 			return Json(UserScore(key, acc, rid));

@@ -202,7 +202,6 @@ namespace UnityEngine.UI
 		public SubmitEvent onEndEdit = new SubmitEvent();
 		public OnChangeEvent onValueChanged = new OnChangeEvent();
 		[SerializeField] string m_Text = "";
-		bool _focused;
 
 		public string text
 		{

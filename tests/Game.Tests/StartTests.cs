@@ -43,7 +43,7 @@ public class StartTests
 	[Fact]
 	public void StartShowsTheLobbyWithANewSaveThatTheServerAnswered()
 	{
-		string dir = StartGame(10f);
+		StartGame(10f);
 		Assert.True(Brain._fullyLoaded);
 		Assert.Equal(GameState.Lobby, UiManager.instance.GetCurrentGameState());
 		Assert.Equal(GameSettings.instance.startCoins, (double)DataPersister.instance._data.numCoins);
