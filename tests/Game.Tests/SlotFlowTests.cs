@@ -166,7 +166,7 @@ public class SlotFlowTests
 		SymbolCollectionManagerModel board = M._symbolCollectionManager._model;
 		for (int reel = 0; reel < 5; reel++)
 		{
-			board._lastFinalBoardPositions[reel] = reel == 2 ? 11 : 0;
+			board._lastFinalBoardPositions[reel] = reel == 2 ? 11 : 0; // the basket in the middle of the third reel
 		}
 		board._replayTrigger = true;
 	}
