@@ -119,15 +119,7 @@ public class CustomScatterPayout : CustomMechanics
 
                     if (_normalizePayout)
                     {
-                        PaylineResult normalizer = result;
-
-                        if (normalizer == null)
-                        {
-                            normalizer = new PaylineResult(_model, PaylineResultMatchType.Scatter, _symbol, symbolPositions.Count, false, string.Empty, 0, 1);
-                            normalizer.SetPositionsFromList(symbolPositions);
-                        }
-
-                        finalMultiplier = normalizer.NormalizePayout(multiplier);
+                        finalMultiplier = (result ?? res).NormalizePayout(multiplier); // the payout's normalization reads only the machine's model
                     }
 
                     if (res._payOut > finalMultiplier)
