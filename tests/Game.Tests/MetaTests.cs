@@ -151,6 +151,16 @@ public class MetaTests
 		Assert.Equal(keys + vip.GetBonusKeysForVipLevel(1) + vip.GetBonusKeysForVipLevel(2), B._keyManager._keys);
 		vip.AddPointsAndApplyMult(10, TrackingEventSub2.gift, Now);
 		Assert.Equal(730, vip.GetTotalPoints());
+
+		// closed, a level-up pop-up hands its keys to the top bar, past the ten it has room to show too
+		EngineHost.Run(2f);
+		Tap("vipPopUp(Clone)/Close", 10f); // the level-up above, five keys
+		Tap("vipPopUp(Clone)/Close", 2f); // the Facebook sync pop-up after it
+		vip.AddPointsNoMult(300000, TrackingEventSub2.gift, Now);
+		Assert.Equal(5, vip.GetCurrentLevel());
+		EngineHost.Run(2f);
+		Tap("vipPopUp(Clone)/Close", 10f);
+		Assert.Equal(B._keyManager._keys.ToString(), KeyManagerUI.instance._text.text);
 	}
 
 	// When the tuning comes (as at a start), the VIP level follows its thresholds; a VIP who last paid in an earlier

@@ -200,6 +200,7 @@ public class VipPopUpWindow : FullScreenWindow
                         _subText.gameObject.SetActive(true);
                         _subText.fontSize = 28;
                         _subText.text = string.Format("You've won {0} free keys!", keysToGive);
+                        _keysToGive = keysToGive;
 
                         if (keysToGive > 10)
                         {
@@ -213,7 +214,6 @@ public class VipPopUpWindow : FullScreenWindow
                         }
 
                         _givingKeys = true;
-                        _keysToGive = keysToGive;
                     }
                     _panelMain.sizeDelta = new Vector2(_panelMain.sizeDelta.x, _panelMain.sizeDelta.y + 180);
                 }
