@@ -257,13 +257,17 @@ public class ServicesTests
 		DownloadManager.instance.DeleteFile(file);
 		UITileNew tile = EngineHost.Find(Tiles + "lucky7").GetComponent<UITileNew>();
 		float progress = -1;
+		bool downloading = false;
 		Tap(Tiles + "lucky7", 0f);
 		RunUntil(() =>
 		{
 			progress = tile._downloadAnimation != null ? tile._downloadAnimation.progress : progress;
+			downloading |= DownloadManager.instance.IsAnythingDownloading();
 			return SlotMachine.instance != null && SlotMachine.instance._loaded;
 		});
 		Assert.Equal(100f, progress);
+		Assert.True(downloading);
+		Assert.False(DownloadManager.instance.IsAnythingDownloading());
 		Assert.True(tile._downloadAnimation == null);
 		Assert.Equal("lucky7", SlotMachine.instance._id);
 		Assert.Equal(served, FCDiskUtility.instanceCache.Get(file));

@@ -141,11 +141,11 @@ public class DownloadManager : MonoBehaviour
   }
   
   public bool IsAnythingDownloading() {
-    if (_currentDownload == null && _downloads.Count == 0) {
-      return true;
+    if (_currentDownload == null && _queue.Count == 0) {
+      return false;
     }
     
-    return false;
+    return true;
   }
 
   public DownloadRequest IsThemeDownloading(string theme) {
