@@ -145,6 +145,14 @@ public class SlotTests
 			"K SB SB SB SB",
 			"Q K J Q A"));
 		Assert.DoesNotContain(none, r => r._paylineId == 0);
+
+		// a tuning that includes the global payline file takes every range it names from that file
+		GameLoadingManager.instance._globalPaylineFile = new TextAsset(
+			"payline line_Config5x3_1 { 2,2,2,2,2 }\npayline line_Config5x3_2 { 1,1,1,1,1 }\npayline line_Config5x3_3 { 3,3,3,3,3 }\n");
+		m._config._tuningConfig = new TextAsset(m._config._tuningConfig.text
+			+ "\ninclude \"Paylines.inc\"\npayline line_Config5x3_1..line_Config5x3_1\npayline line_Config5x3_3..line_Config5x3_3\n");
+		m._resolver.LoadDataNew(m._config);
+		Assert.Equal(new[] { new[] { 1, 1, 1, 1, 1 }, new[] { 2, 2, 2, 2, 2 } }, m._resolver._payLines);
 	}
 
 	[Fact]

@@ -1401,6 +1401,7 @@ public class SlotMachineSpinResolverModel {
             var reelRegexCompiled = new Regex(paylineRegex);
             var paylineMatches = reelRegexCompiled.Matches(input);
 
+            payLines.Clear();
             foreach (Match m in paylineMatches) {
                 var startRange = m.Groups["start_range"].Value;
                 var endRange = m.Groups["end_range"].Value;
@@ -1442,7 +1443,9 @@ public class SlotMachineSpinResolverModel {
         
         var paylineRegex = "payline line" + lineSuffix + @"(?<line_num>\d+)\s+{\s+(?<payline>[0-9]+(,[0-9]+)*)\s+}";
         
-        payLines.Clear();
+        if (startRange == -1) {
+            payLines.Clear();
+        }
         if (use1024Paylines) {
             FC.Debug.Log("Using Ways To Pay");
         } else {
