@@ -339,14 +339,14 @@ public class ProgressivePickGameModel
 
 			}
 
-            totalWin *= _winningsMultiplier;
-
 			if (lives <= 0)
 			{
 				//dead
 				break;
 			}
 		}
+
+        totalWin *= _winningsMultiplier;
 		
 		if (!_brain._slotMachineModel.SimulatorRunning())
 		{

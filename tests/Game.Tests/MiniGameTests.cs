@@ -90,6 +90,10 @@ public class MiniGameTests
 		model = new ProgressivePickGameModel(brain, "round\npicks 3\ncG 1 1\ncG 2 1\n", 2, 3);
 		Assert.Equal(2, model._chestIndexesPicked.Count);
 		Assert.Equal(10 + 20, model._totalWinnings);
+
+		// A multiplier of the first round multiplies the total once, not again at each later round.
+		model = new ProgressivePickGameModel(brain, "round\npicks 2\ncG 1 1\nmG 0 1 1 2 1\nround\npicks 1\ncG 4 1\n", 2, 3);
+		Assert.Equal((10 + 40) * 2.0, model._totalWinnings);
 	}
 
 	[Fact]
