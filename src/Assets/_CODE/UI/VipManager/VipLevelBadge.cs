@@ -24,12 +24,19 @@ public class VipLevelBadge : MonoBehaviour
         {
             SetVipLevelBadge(Brain.instance._vipManagerModel.GetCurrentLevel());
 
-            Brain.instance._vipManagerModel._onVipLevelUp += (diff) => 
-            {
-                SetVipLevelBadge(Brain.instance._vipManagerModel.GetCurrentLevel());
-            };
+            Brain.instance._vipManagerModel._onVipLevelUp += OnVipLevelUp;
         }
     } 
+
+    void OnVipLevelUp(int diff)
+    {
+        SetVipLevelBadge(Brain.instance._vipManagerModel.GetCurrentLevel());
+    }
+
+    void OnDestroy()
+    {
+        Brain.instance._vipManagerModel._onVipLevelUp -= OnVipLevelUp;
+    }
     
     public void SetVipLevelBadge(int level)
     {
